@@ -1,0 +1,956 @@
+#define DISP_DEBUG_LOG
+using System;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public class SeqMapTutorial : MonoBehaviour
+{
+	private enum PointCommand
+	{
+		Error = -1,
+		TargetIcon,
+		LandmarkIcon,
+		MainQuest,
+		QuestStep,
+		QuestBonus,
+		BarButton,
+		ExitButton,
+		PartyMenu,
+		ComposeMenu,
+		PresentIcon,
+		Max
+	}
+
+	private enum TutorialCommand
+	{
+		Error = -1,
+		BringQuestList,
+		BringMainMenu,
+		HidePanel,
+		DisableTouchBlock,
+		ShowCommonDialog,
+		Max
+	}
+
+	public enum TutorialSeqState
+	{
+		WaitLoad,
+		partC,
+		partD,
+		DramaEnd,
+		None,
+		Max
+	}
+
+	public Transform _uiRoot;
+
+	public SeqMap _seqMap;
+
+	private PanelTutorialDialog _panelTutorial;
+
+	private string _partName;
+
+	private TextAsset _curDramaTxt;
+
+	private bool _isHolding;
+
+	private string _holdCommand;
+
+	private BoxCollider _activeCollider;
+
+	private float _colliderDepth;
+
+	public static bool _showQuestList = true;
+
+	private TutorialSeqState _state;
+
+	private void Awake()
+	{
+		_panelTutorial = null;
+		_partName = string.Empty;
+		_curDramaTxt = null;
+		_isHolding = false;
+		_holdCommand = string.Empty;
+		_activeCollider = null;
+		_colliderDepth = 0f;
+		_state = TutorialSeqState.None;
+	}
+
+	private void Update()
+	{
+		// States from DramaEnd upward are idle. WaitLoad, partC and partD are the only states that
+		// are ticked.
+		if (_state < TutorialSeqState.DramaEnd)
+		{
+			switch (_state)
+			{
+			case TutorialSeqState.WaitLoad:
+				if (_panelTutorial.IsTextureReady())
+				{
+					_panelTutorial.StartEvent(base.gameObject);
+					if (_partName == "C")
+					{
+						_state = TutorialSeqState.partC;
+					}
+					else
+					{
+						_state = TutorialSeqState.partD;
+					}
+				}
+				break;
+			case TutorialSeqState.partC:
+				CheckStepTrigger_partC();
+				break;
+			case TutorialSeqState.partD:
+				CheckStepTrigger_partD();
+				break;
+			}
+			// CheckStepEnd is skipped while loading, so IsEnd cannot end a chapter before
+			// StartEvent has run.
+			if (_state != TutorialSeqState.WaitLoad)
+			{
+				CheckStepEnd();
+			}
+			if (Input.GetKeyDown(KeyCode.D))
+			{
+				int currentChapterNo = TutorialManager.GetCurrentChapterNo();
+				DebugUtils.Log("_holdCommand = " + _holdCommand + ", DramaChapterNo = " + currentChapterNo + "TutStep = " + TutorialManager.GetCurrentTutorialStep(), eDebugLogLevel.Verbose);
+			}
+			if (Input.GetKeyDown(KeyCode.A))
+			{
+				PanelAreaMap.AreaMapState areaMapState = _seqMap.GetAreaMapState();
+				DebugUtils.Log("AreaMapState = " + areaMapState.ToString(), eDebugLogLevel.Verbose);
+			}
+		}
+	}
+
+	public void StartTutorial()
+	{
+		DebugUtils.Log("StartMapTutorial()", eDebugLogLevel.Verbose);
+		if (_panelTutorial == null)
+		{
+			GameObject gameObject = NGUITools.AddChild(base.gameObject, Resources.Load("2D/Prefab/Tutorial/Panel_Tutorial") as GameObject);
+			_panelTutorial = gameObject.GetComponent<PanelTutorialDialog>();
+		}
+		_partName = TutorialManager.GetCurrentPartName();
+		int currentChapterNo = TutorialManager.GetCurrentChapterNo();
+		string path = "Data/Drama/";
+		// Part "C" plays main0-Cv01. Any other part name plays main0-Dv01, and the chapter number
+		// picks the section inside that file.
+		path = ((!(_partName == "C")) ? (path + "main0-Dv01") : (path + "main0-Cv01"));
+		_curDramaTxt = Resources.Load(path) as TextAsset;
+		_panelTutorial.LoadDramaData(_curDramaTxt.text, currentChapterNo.ToString());
+		_panelTutorial.EnableTouchBlock(true);
+		TutorialManager.TutorialStep currentTutorialStep = TutorialManager.GetCurrentTutorialStep();
+		// The quest list stays hidden for steps 0–7 and 11–13 and is shown otherwise. For example,
+		// step 9 shows it and step 12 hides it. The numbers are compared against the TutorialStep
+		// enum values.
+		if ((int)currentTutorialStep <= 7 || ((int)currentTutorialStep > 10 && (int)currentTutorialStep < 14))
+		{
+			_showQuestList = false;
+		}
+		else
+		{
+			_showQuestList = true;
+		}
+		DebugUtils.Log("CurrentStep = " + currentTutorialStep.ToString() + ", Part = " + _partName + ", chapter = " + currentChapterNo + ", showMainQuest = " + _showQuestList.ToString(), eDebugLogLevel.Verbose);
+		_state = TutorialSeqState.WaitLoad;
+	}
+
+	public TutorialSeqState GetTutorialState()
+	{
+		return _state;
+	}
+
+	public void DismissPointer(bool restoreCollider)
+	{
+		_panelTutorial.HidePointer();
+		if (restoreCollider && (bool)_activeCollider)
+		{
+			// Puts back the z saved by DisableInputExcept. Passing false leaves the target raised,
+			// and EnableCurrentCollider can raise it again later.
+			Vector3 center = _activeCollider.center;
+			center.z = _colliderDepth;
+			_activeCollider.center = center;
+		}
+	}
+
+	public void EnableCurrentCollider(bool setPointer)
+	{
+		if (!_activeCollider)
+		{
+			return;
+		}
+		Vector3 center = _activeCollider.center;
+		// Raises the collider that DisableInputExcept picked again without re-saving its depth, so
+		// the saved original z is kept.
+		center.z = -20f;
+		_activeCollider.center = center;
+		if (setPointer)
+		{
+			Vector3 pointerLocalPosition = _panelTutorial.GetPointerLocalPosition();
+			_panelTutorial.SetPointer(new Vector2(pointerLocalPosition.x, pointerLocalPosition.y));
+		}
+	}
+
+	public void EndMapTutorial()
+	{
+		_state = TutorialSeqState.None;
+		if ((bool)_panelTutorial)
+		{
+			// The panel is deactivated before it is destroyed, so it disappears this frame even if
+			// NGUI defers the destroy.
+			_panelTutorial.gameObject.SetActive(false);
+			NGUITools.Destroy(_panelTutorial.gameObject);
+			_panelTutorial = null;
+		}
+	}
+
+	public void OnTapGUI()
+	{
+		if (!_panelTutorial)
+		{
+			return;
+		}
+		DebugUtils.Log("SeqMapTutorial.OnTapGUI()", eDebugLogLevel.Verbose);
+		_panelTutorial.HidePanel();
+		if ((bool)_activeCollider)
+		{
+			Vector3 center = _activeCollider.center;
+			center.z = _colliderDepth;
+			_activeCollider.center = center;
+		}
+		// Resumes only when the script is paused on "UserInput" and is actually running. Outside
+		// the two part states there is no running script to resume.
+		if (_state != TutorialSeqState.None && _state != TutorialSeqState.DramaEnd && _state != TutorialSeqState.WaitLoad && _isHolding && _holdCommand == "UserInput")
+		{
+			_panelTutorial.ResumeTutorialEvent();
+			// Runs at once so that a tap on the last line of the script ends the chapter in this
+			// frame rather than the next one.
+			CheckStepEnd();
+		}
+	}
+
+	private void CheckStepTrigger_partC()
+	{
+		// Nothing polls while no hold is active. A "UserInput" hold is released only by OnTapGUI.
+		if (!_isHolding || (_isHolding && _holdCommand == "UserInput"))
+		{
+			return;
+		}
+		int currentChapterNo = TutorialManager.GetCurrentChapterNo();
+		if (currentChapterNo == 1)
+		{
+			// Chapter 1 waits for the area map to finish loading and reach Update before the
+			// dialogue goes on.
+			if (SeqMap._currentMapType == SeqMap.MapType.Area && _holdCommand == "LoadScene")
+			{
+				PanelAreaMap.AreaMapState areaMapState = _seqMap.GetAreaMapState();
+				if (areaMapState == PanelAreaMap.AreaMapState.Update)
+				{
+					_isHolding = false;
+					_holdCommand = string.Empty;
+					_panelTutorial.ResumeTutorialEvent();
+				}
+			}
+			if (_holdCommand == "TutorialStep")
+			{
+				TutorialManager.TutorialStep currentTutorialStep = TutorialManager.GetCurrentTutorialStep();
+				if (currentTutorialStep == TutorialManager.TutorialStep.RouteBattle_1)
+				{
+					_isHolding = false;
+					_holdCommand = string.Empty;
+					_panelTutorial.ResumeTutorialEvent();
+				}
+			}
+		}
+		else if (currentChapterNo == 2)
+		{
+			if (SeqMap._currentMapType == SeqMap.MapType.Area && _holdCommand == "OpenRouteEffect")
+			{
+				PanelAreaMap.AreaMapState areaMapState2 = _seqMap.GetAreaMapState();
+				if (areaMapState2 == PanelAreaMap.AreaMapState.Update)
+				{
+					_isHolding = false;
+					_holdCommand = string.Empty;
+					_panelTutorial.ResumeTutorialEvent();
+				}
+			}
+			else if (SeqMap._currentMapType == SeqMap.MapType.Town && _holdCommand == "OpenTownPanel")
+			{
+				PanelTown.LandmarkState townState = _seqMap.GetTownState();
+				if (townState == PanelTown.LandmarkState.Update)
+				{
+					_isHolding = false;
+					_holdCommand = string.Empty;
+					_panelTutorial.ResumeTutorialEvent();
+				}
+			}
+		}
+		else if (currentChapterNo == 3 || currentChapterNo == 5)
+		{
+			if (_holdCommand == "TutorialStep")
+			{
+				TutorialManager.TutorialStep currentTutorialStep2 = TutorialManager.GetCurrentTutorialStep();
+				if ((currentChapterNo == 3 && currentTutorialStep2 == TutorialManager.TutorialStep.MainQuest_1_1) || (currentChapterNo == 5 && currentTutorialStep2 == TutorialManager.TutorialStep.MainQuest_1_2))
+				{
+					_isHolding = false;
+					_holdCommand = string.Empty;
+					_panelTutorial.ResumeTutorialEvent();
+				}
+			}
+		}
+		else if ((currentChapterNo == 4 || currentChapterNo == 6) && _holdCommand == "OpenTownPanel")
+		{
+			PanelTown.LandmarkState townState2 = _seqMap.GetTownState();
+			if (townState2 == PanelTown.LandmarkState.Update)
+			{
+				_isHolding = false;
+				_holdCommand = string.Empty;
+				_panelTutorial.ResumeTutorialEvent();
+			}
+		}
+	}
+
+	private void CheckStepTrigger_partD()
+	{
+		if (!_isHolding)
+		{
+			return;
+		}
+		if (_isHolding && _holdCommand == "UserInput")
+		{
+			return;
+		}
+		if (_holdCommand == "OpenTownPanel")
+		{
+			PanelTown.LandmarkState townState = _seqMap.GetTownState();
+			if (townState == PanelTown.LandmarkState.Update)
+			{
+				_isHolding = false;
+				_holdCommand = string.Empty;
+				_panelTutorial.ResumeTutorialEvent();
+			}
+		}
+		else if (_holdCommand == "DismissTownPanel")
+		{
+			PanelTown.LandmarkState townState2 = _seqMap.GetTownState();
+			// The script waits until the town panel reports LandmarkState.Max, which this code
+			// treats as the panel having been dismissed.
+			if (townState2 == PanelTown.LandmarkState.Max)
+			{
+				_isHolding = false;
+				_holdCommand = string.Empty;
+				_panelTutorial.ResumeTutorialEvent();
+			}
+		}
+		else if (_holdCommand == "OpenHelperPanel")
+		{
+			SeqMap.MapSeqState mapSeqState = _seqMap.GetMapSeqState();
+			if (mapSeqState == SeqMap.MapSeqState.SelectHelper)
+			{
+				_isHolding = false;
+				_holdCommand = string.Empty;
+				_panelTutorial.ResumeTutorialEvent();
+			}
+		}
+		else if (_holdCommand == "LoadScene")
+		{
+			PanelAreaMap.AreaMapState areaMapState = _seqMap.GetAreaMapState();
+			if (areaMapState == PanelAreaMap.AreaMapState.Update)
+			{
+				_isHolding = false;
+				_holdCommand = string.Empty;
+				_panelTutorial.ResumeTutorialEvent();
+			}
+		}
+		else if (_holdCommand == "LoadWorld")
+		{
+			// "LoadWorld" waits until the present icon exists; no other world state is checked.
+			if ((bool)_seqMap.GetPresentIcon())
+			{
+				_isHolding = false;
+				_holdCommand = string.Empty;
+				_panelTutorial.ResumeTutorialEvent();
+			}
+		}
+		else if (_holdCommand == "TutorialStep")
+		{
+			TutorialManager.TutorialStep currentTutorialStep = TutorialManager.GetCurrentTutorialStep();
+			int currentChapterNo = TutorialManager.GetCurrentChapterNo();
+			// Any step above 20 releases the hold, whatever the chapter. Below that, chapter 4
+			// needs MainQuest_2_2 and chapter 6 needs RouteBattle_2.
+			if ((int)currentTutorialStep > 20 || (currentChapterNo == 4 && currentTutorialStep == TutorialManager.TutorialStep.MainQuest_2_2) || (currentChapterNo == 6 && currentTutorialStep == TutorialManager.TutorialStep.RouteBattle_2))
+			{
+				_isHolding = false;
+				_holdCommand = string.Empty;
+				_panelTutorial.ResumeTutorialEvent();
+			}
+		}
+	}
+
+	private void CheckStepEnd()
+	{
+		if (_panelTutorial.IsEnd())
+		{
+			_state = TutorialSeqState.DramaEnd;
+			TutorialManager.NextChapter();
+			DebugUtils.Log("TutorialSeqState.DramaEnd: hold = " + _isHolding + ", holdCmd = " + _holdCommand, eDebugLogLevel.Verbose);
+			TutorialManager.TutorialStep currentTutorialStep = TutorialManager.GetCurrentTutorialStep();
+			bool nextTutorialSceneSkip = true;
+			// These three steps start a town event whose dialogue lives in the same drama file.
+			// The file is reloaded for the new chapter and loading waits again, so this component
+			// keeps control instead of skipping to the next scene.
+			if (currentTutorialStep == TutorialManager.TutorialStep.TownEvent_IntroToMainQuest || currentTutorialStep == TutorialManager.TutorialStep.TownEvent_ChapterInfo || currentTutorialStep == TutorialManager.TutorialStep.TownEvent_HelperActive)
+			{
+				nextTutorialSceneSkip = false;
+				int currentChapterNo = TutorialManager.GetCurrentChapterNo();
+				_panelTutorial.LoadDramaData(_curDramaTxt.text, currentChapterNo.ToString());
+				_state = TutorialSeqState.WaitLoad;
+			}
+			else if (_isHolding && _holdCommand == "UserInput")
+			{
+				_isHolding = false;
+				_holdCommand = string.Empty;
+				nextTutorialSceneSkip = false;
+			}
+			// Runs after NextChapter because the skip flag depends on the step that NextChapter
+			// has just set.
+			if (TutorialManager.IsTutorialSequence())
+			{
+				TutorialManager.NextTutorialSequence(nextTutorialSceneSkip);
+			}
+		}
+	}
+
+	private void SequenceCommand(object param)
+	{
+		string keyword = (string)param;
+		DebugUtils.Log("===============================SequenceCommand:" + keyword, eDebugLogLevel.Verbose);
+		TutorialCommand tutorialCommand;
+		try
+		{
+			// Script keywords must match the enum names exactly, including case. Unknown ones map
+			// to Error and do nothing.
+			tutorialCommand = (TutorialCommand)Enum.Parse(typeof(TutorialCommand), keyword);
+		}
+		catch (ArgumentException)
+		{
+			tutorialCommand = TutorialCommand.Error;
+		}
+		switch (tutorialCommand)
+		{
+		case TutorialCommand.BringQuestList:
+			_showQuestList = true;
+			_seqMap.BringQuestListIn();
+			break;
+		case TutorialCommand.BringMainMenu:
+			_seqMap.BringMainMenuIn();
+			break;
+		case TutorialCommand.HidePanel:
+			_panelTutorial.HidePanel();
+			break;
+		case TutorialCommand.DisableTouchBlock:
+			_panelTutorial.EnableTouchBlock(false);
+			break;
+		case TutorialCommand.ShowCommonDialog:
+			CreateCommonDialog();
+			break;
+		}
+	}
+
+	private void SetPointerIcon(string keyword)
+	{
+		DebugUtils.Log("SetPointerIcon: " + keyword, eDebugLogLevel.Verbose);
+		Vector2 zero = Vector2.zero;
+		// Divides by the UI root's y scale to turn world positions into UI-root units. For
+		// example, a scale of 0.0025 gives a factor of 400.
+		float num = 1f / _uiRoot.localScale.y;
+		PointCommand pointCommand;
+		try
+		{
+			pointCommand = (PointCommand)Enum.Parse(typeof(PointCommand), keyword);
+		}
+		catch (ArgumentException)
+		{
+			pointCommand = PointCommand.Error;
+		}
+		bool buttonIcon = false;
+		bool isBack = false;
+		switch (pointCommand)
+		{
+		case PointCommand.TargetIcon:
+		{
+			GameObject currentTargetIcon = _seqMap.GetCurrentTargetIcon();
+			if (!currentTargetIcon)
+			{
+				break;
+			}
+			Vector3 pos = currentTargetIcon.transform.position;
+			pos *= num;
+			// Offsets place the pointer just above and left of the target: x - 40 and y + 120 for
+			// the target icon, and x - 30 and y + 30 for a landmark.
+			zero.x = pos.x - 40f;
+			zero.y = pos.y + 120f;
+			break;
+		}
+		case PointCommand.LandmarkIcon:
+		{
+			QuestDigest nextMainQuest = DataManager.quest.nextMainQuest;
+			// Place 1 is the fallback when there is no next main quest. DisableInputExcept uses
+			// the same rule, so the pointer and the raised collider land on the same landmark.
+			int placeId = 1;
+			if (nextMainQuest != null)
+			{
+				placeId = nextMainQuest.place_id;
+			}
+			GameObject landmarkIcon = _seqMap.GetLandmarkIcon(placeId);
+			if (!landmarkIcon)
+			{
+				break;
+			}
+			Vector3 pos2 = landmarkIcon.transform.position;
+			pos2 *= num;
+			zero.x = pos2.x - 30f;
+			zero.y = pos2.y + 30f;
+			break;
+		}
+		// Fixed UI-root coordinates for widgets that do not move, so they do not depend on the UI
+		// root scale.
+		case PointCommand.MainQuest:
+			zero.x = -51f;
+			zero.y = 113f;
+			break;
+		case PointCommand.QuestStep:
+			zero.x = 210f;
+			zero.y = 112f;
+			break;
+		case PointCommand.QuestBonus:
+			zero.x = 382f;
+			zero.y = 99f;
+			break;
+		case PointCommand.BarButton:
+			zero.x = -310f;
+			zero.y = -13f;
+			buttonIcon = true;
+			break;
+		case PointCommand.ExitButton:
+			zero.x = 380f;
+			zero.y = 267f;
+			isBack = true;
+			break;
+		case PointCommand.PartyMenu:
+		{
+			Vector3 menuBtnPos2 = _seqMap.GetMenuBtnPos(PanelMainMenu.MainMenuType.Party);
+			zero.x = menuBtnPos2.x;
+			zero.y = menuBtnPos2.y + 30f;
+			break;
+		}
+		case PointCommand.ComposeMenu:
+		{
+			Vector3 menuBtnPos = _seqMap.GetMenuBtnPos(PanelMainMenu.MainMenuType.Compose);
+			zero.x = menuBtnPos.x;
+			zero.y = menuBtnPos.y + 30f;
+			break;
+		}
+		case PointCommand.PresentIcon:
+			zero.x = -190f;
+			zero.y = -200f;
+			break;
+		}
+		// An unknown keyword still calls SetPointer, at (0, 0).
+		_panelTutorial.SetPointer(zero, buttonIcon, isBack, false);
+	}
+
+	private void DisableInputExcept(string keyword)
+	{
+		PointCommand pointCommand;
+		try
+		{
+			pointCommand = (PointCommand)Enum.Parse(typeof(PointCommand), keyword);
+		}
+		catch (ArgumentException)
+		{
+			pointCommand = PointCommand.Error;
+		}
+		// Both fields are cleared first, so an unknown keyword or a missing target leaves no
+		// collider raised. A later restore then leaves the previous target alone.
+		_activeCollider = null;
+		_colliderDepth = 0f;
+		GameObject gameObject = null;
+		switch (pointCommand)
+		{
+		case PointCommand.TargetIcon:
+		{
+			gameObject = _seqMap.GetCurrentTargetIcon();
+			if (!gameObject)
+			{
+				break;
+			}
+			BoxCollider[] componentsInChildren = gameObject.transform.GetComponentsInChildren<BoxCollider>(true);
+			if (componentsInChildren != null)
+			{
+				// Takes the first BoxCollider found among the icon's children, inactive ones
+				// included. An icon with no collider gives an empty array, not null, so the null
+				// check does not guard this index.
+				_activeCollider = componentsInChildren[0];
+			}
+			break;
+		}
+		case PointCommand.LandmarkIcon:
+		{
+			QuestDigest nextMainQuest = DataManager.quest.nextMainQuest;
+			int placeId = 1;
+			if (nextMainQuest != null)
+			{
+				placeId = nextMainQuest.place_id;
+			}
+			gameObject = _seqMap.GetLandmarkIcon(placeId);
+			if (!gameObject)
+			{
+				break;
+			}
+			BoxCollider[] componentsInChildren2 = gameObject.transform.GetComponentsInChildren<BoxCollider>(true);
+			if (componentsInChildren2 != null)
+			{
+				_activeCollider = componentsInChildren2[0];
+			}
+			break;
+		}
+		case PointCommand.MainQuest:
+			gameObject = _seqMap.GetMainQuestItem();
+			if ((bool)gameObject)
+			{
+				_activeCollider = gameObject.GetComponent<BoxCollider>();
+			}
+			break;
+		case PointCommand.BarButton:
+			gameObject = _seqMap.GetBarButton();
+			if ((bool)gameObject)
+			{
+				_activeCollider = gameObject.GetComponent<BoxCollider>();
+				UIButton component3 = gameObject.GetComponent<UIButton>();
+				component3.isEnabled = true;
+			}
+			break;
+		case PointCommand.ExitButton:
+			gameObject = _seqMap.GetExitButton();
+			_activeCollider = gameObject.GetComponent<BoxCollider>();
+			UIButton component2 = gameObject.GetComponent<UIButton>();
+			component2.isEnabled = true;
+			break;
+		case PointCommand.PartyMenu:
+			gameObject = _seqMap.GetMenuBtnObj(PanelMainMenu.MainMenuType.Party);
+			_activeCollider = gameObject.GetComponent<BoxCollider>();
+			UIButton component5 = gameObject.GetComponent<UIButton>();
+			component5.isEnabled = true;
+			break;
+		case PointCommand.ComposeMenu:
+			gameObject = _seqMap.GetMenuBtnObj(PanelMainMenu.MainMenuType.Compose);
+			_activeCollider = gameObject.GetComponent<BoxCollider>();
+			UIButton component4 = gameObject.GetComponent<UIButton>();
+			component4.isEnabled = true;
+			break;
+		case PointCommand.PresentIcon:
+			gameObject = _seqMap.GetPresentIcon();
+			_activeCollider = gameObject.GetComponent<BoxCollider>();
+			break;
+		}
+		if ((bool)_activeCollider)
+		{
+			Vector3 center = _activeCollider.center;
+			_colliderDepth = center.z;
+			// Moves the collider's centre to z = -20 so the NGUI raycast hits it ahead of the
+			// touch blocker, leaving it as the only tappable target. The original z is saved first
+			// so DismissPointer or OnTapGUI can put it back.
+			center.z = -20f;
+			_activeCollider.center = center;
+		}
+	}
+
+	private void HoldTutorialDrama(string cmd)
+	{
+		DebugUtils.Log("HoldTutorialDrama( " + cmd + " )", eDebugLogLevel.Verbose);
+		_isHolding = true;
+		_holdCommand = cmd;
+	}
+
+	private void CreateCommonDialog()
+	{
+		GameObject obj = NGUITools.AddChild(base.gameObject, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
+		PanelCommonDialog dialog = obj.GetComponent<PanelCommonDialog>();
+		string text = string.Empty;
+		text += "礼物箱中\n";
+		text += "收到了精灵石的礼物。\n";
+		text += "礼物可在主题画面获取。";
+		dialog.SetCommonDialog(delegate(bool ret)
+		{
+			// The callback can run after this component is destroyed. Unity's overloaded ==
+			// reports a destroyed object as null, and that is what the check catches.
+			DebugUtils.Assert(this != null, "在Lambda演算中对象无效");
+			if (!(this == null))
+			{
+				SoundManager.GetSePlayer().PlaySE("SE_FIX");
+				dialog.Dismiss(true);
+				dialog = null;
+				// Sets the end-of-tutorial message flag before the script resumes, so later steps
+				// can see it.
+				TutorialManager._showTutorialEndMsg = true;
+				_panelTutorial.ResumeTutorialEvent();
+			}
+		}, PanelCommonDialog.TitleType.None, string.Empty, text, true, false);
+		dialog.SetOKButtonTxt("OK");
+	}
+}
+public class SeqPartyTutorial : MonoBehaviour
+{
+	private enum PointCommand
+	{
+		Error = -1,
+		SubFrame,
+		ExtraCard,
+		Max
+	}
+
+	private enum TutorialCommand
+	{
+		Error = -1,
+		HidePanel,
+		ShowSubFrame,
+		ShowExtraCard,
+		Max
+	}
+
+	public enum TutorialSeqState
+	{
+		WaitLoad,
+		Tutorial_PartyList,
+		Tutorial_CardSelect,
+		Comment,
+		DramaEnd,
+		None,
+		Max
+	}
+
+	public SeqParty _seqParty;
+
+	public PanelPartyList _panelPartyList;
+
+	public PanelCardList _panelCardList;
+
+	public UIDraggablePanel _partyList;
+
+	private PanelTutorialDialog _panelTutorial;
+
+	private bool _isHolding;
+
+	private string _holdCommand;
+
+	private BoxCollider _activeCollider;
+
+	private float _colliderDepth;
+
+	private TutorialSeqState _state;
+
+	private void Awake()
+	{
+		_panelTutorial = null;
+		_isHolding = false;
+		_holdCommand = string.Empty;
+		_activeCollider = null;
+		_colliderDepth = 0f;
+		_state = TutorialSeqState.None;
+	}
+
+	private void Update()
+	{
+		// DramaEnd, None and Max all stop the update.
+		if (_state >= TutorialSeqState.DramaEnd)
+		{
+			return;
+		}
+		switch (_state)
+		{
+		case TutorialSeqState.WaitLoad:
+			if (_panelTutorial.IsTextureReady())
+			{
+				_panelTutorial.StartEvent(base.gameObject);
+				_state = TutorialSeqState.Tutorial_PartyList;
+			}
+			break;
+		case TutorialSeqState.Tutorial_PartyList:
+			// The party script moves on one stage each time the card list slides in and then out.
+			// Each hold is released only in the stage that expects it.
+			if (_isHolding && _holdCommand == "CardListIn" && _panelCardList.IsPanelIn())
+			{
+				_isHolding = false;
+				_holdCommand = string.Empty;
+				_state = TutorialSeqState.Tutorial_CardSelect;
+				_panelTutorial.ResumeTutorialEvent();
+			}
+			break;
+		case TutorialSeqState.Tutorial_CardSelect:
+			if (_isHolding && _holdCommand == "CardListOut" && !_panelCardList.IsPanelIn())
+			{
+				_isHolding = false;
+				_holdCommand = string.Empty;
+				_state = TutorialSeqState.Comment;
+				_panelTutorial.ResumeTutorialEvent();
+			}
+			break;
+		case TutorialSeqState.Comment:
+			if (_panelTutorial.IsEnd())
+			{
+				_state = TutorialSeqState.DramaEnd;
+				TutorialManager.NextChapter();
+				// Leaves the party screen for the map once the chapter has moved on, so the map
+				// tutorial picks up the next chapter.
+				_seqParty.gameObject.SendMessage("ExitSeqParty", "Map");
+			}
+			break;
+		}
+	}
+
+	public void StartTutorial()
+	{
+		DebugUtils.Log("StartPartyTutorial()", eDebugLogLevel.Verbose);
+		if (_panelTutorial == null)
+		{
+			GameObject gameObject = NGUITools.AddChild(base.gameObject, Resources.Load("2D/Prefab/Tutorial/Panel_Tutorial") as GameObject);
+			_panelTutorial = gameObject.GetComponent<PanelTutorialDialog>();
+		}
+		string path = "Data/Drama/main0-Dv01";
+		TextAsset textAsset = Resources.Load(path) as TextAsset;
+		int currentChapterNo = TutorialManager.GetCurrentChapterNo();
+		_panelTutorial.LoadDramaData(textAsset.text, currentChapterNo.ToString());
+		_panelTutorial.EnableTouchBlock(true);
+		// Both lists are locked from scrolling so the pointed items stay where the fixed pointer
+		// offsets expect them.
+		_panelPartyList.DisableScrollList(true);
+		_panelCardList.DisableScrollList(true);
+		_state = TutorialSeqState.WaitLoad;
+	}
+
+	private void SequenceCommand(object param)
+	{
+		string keyword = (string)param;
+		TutorialCommand tutorialCommand;
+		try
+		{
+			tutorialCommand = (TutorialCommand)Enum.Parse(typeof(TutorialCommand), keyword);
+		}
+		catch (ArgumentException)
+		{
+			tutorialCommand = TutorialCommand.Error;
+		}
+		switch (tutorialCommand)
+		{
+		case TutorialCommand.HidePanel:
+			_panelTutorial.HidePanel();
+			break;
+		case TutorialCommand.ShowSubFrame:
+			// Scrolls the party list 500 units left so the sub frame comes into view. The SubFrame
+			// pointer position assumes this shift.
+			_partyList.MoveRelative(new Vector3(-500f, 0f, 0f));
+			break;
+		case TutorialCommand.ShowExtraCard:
+			// Index 4 must match the card that DisableInputExcept raises for ExtraCard.
+			_panelCardList.SetFocus(4);
+			break;
+		}
+	}
+
+	public void OnTapGUI()
+	{
+		if (!_panelTutorial)
+		{
+			return;
+		}
+		DebugUtils.Log("SeqPartyTutorial.OnTapGUI()", eDebugLogLevel.Verbose);
+		_panelTutorial.HidePanel();
+		if ((bool)_activeCollider)
+		{
+			Vector3 center = _activeCollider.center;
+			center.z = _colliderDepth;
+			_activeCollider.center = center;
+		}
+	}
+
+	private void SetPointerIcon(string keyword)
+	{
+		DebugUtils.Log("SetPointerIcon: " + keyword, eDebugLogLevel.Verbose);
+		Vector2 zero = Vector2.zero;
+		PointCommand pointCommand;
+		try
+		{
+			pointCommand = (PointCommand)Enum.Parse(typeof(PointCommand), keyword);
+		}
+		catch (ArgumentException)
+		{
+			pointCommand = PointCommand.Error;
+		}
+		switch (pointCommand)
+		{
+		case PointCommand.SubFrame:
+			zero.x = 70f;
+			zero.y = 60f;
+			break;
+		case PointCommand.ExtraCard:
+			zero.x = 40f;
+			zero.y = 50f;
+			break;
+		}
+		_panelTutorial.SetPointer(zero, false, false, false);
+	}
+
+	private void DisableInputExcept(string keyword)
+	{
+		PointCommand pointCommand;
+		try
+		{
+			pointCommand = (PointCommand)Enum.Parse(typeof(PointCommand), keyword);
+		}
+		catch (ArgumentException)
+		{
+			pointCommand = PointCommand.Error;
+		}
+		_activeCollider = null;
+		_colliderDepth = 0f;
+		GameObject gameObject = null;
+		switch (pointCommand)
+		{
+		case PointCommand.SubFrame:
+			gameObject = _panelPartyList.GetSubCardItem(0);
+			if ((bool)gameObject)
+			{
+				_activeCollider = gameObject.GetComponent<BoxCollider>();
+			}
+			break;
+		case PointCommand.ExtraCard:
+			gameObject = _panelCardList.GetCardItem(4);
+			if ((bool)gameObject)
+			{
+				_activeCollider = gameObject.GetComponent<BoxCollider>();
+			}
+			break;
+		}
+		if ((bool)_activeCollider)
+		{
+			Vector3 center = _activeCollider.center;
+			_colliderDepth = center.z;
+			// Same depth trick as on the map screen: z = -20 puts this collider in front of the
+			// touch blocker, and _colliderDepth keeps the old z so OnTapGUI can restore it.
+			center.z = -20f;
+			_activeCollider.center = center;
+		}
+	}
+
+	private void HoldTutorialDrama(string cmd)
+	{
+		DebugUtils.Log("HoldTutorialDrama( " + cmd + " )", eDebugLogLevel.Verbose);
+		_isHolding = true;
+		_holdCommand = cmd;
+		DebugUtils.Log("_state = " + _state, eDebugLogLevel.Verbose);
+	}
+}
