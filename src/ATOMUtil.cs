@@ -84,7 +84,7 @@ public class ATOMUtil : MonoBehaviour {
         {
             SequenceManager.ShowProgressIcon(false);
 
-            if (res != DP_RESULT.NONE || msg == null)
+            if (res != DP_RESULT.OK || msg == null)
             {
                 msg = rewardError;
             }

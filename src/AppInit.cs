@@ -274,7 +274,7 @@ public class AppInit : MonoBehaviour
 					checkAgreement();
 					serverErrorMsg = string.Empty;
 				}
-			}, popupMessage);
+			}, popupMessage, "OK");
 			return;
 		}
 	}

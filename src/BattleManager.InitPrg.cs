@@ -168,7 +168,7 @@ public partial class BattleManager : MonoBehaviour
 
         int nBattleBG = 10;
 
-        QuestHistory quest = DataManager.quest.lastPlayedQuest;
+        QuestDigest quest = DataManager.quest.lastPlayedQuest;
         if (quest != null)
         {
             QuestDigest digest = DataManager.quest.findDigest(quest.quest_id);
@@ -582,7 +582,7 @@ public partial class BattleManager : MonoBehaviour
 
                     // On failure the state stays at ReportWait and the flow continues only through
                     // the error dialog, which leads to the Map.
-                    if (result != DP_RESULT.SUCCESS)
+                    if (result != DP_RESULT.OK)
                     {
                         DebugUtils.LogWarning("BattleResult提交失败:" + result.ToString());
                         ShowBattleErrorDialog(result);
@@ -595,7 +595,7 @@ public partial class BattleManager : MonoBehaviour
                         // 報告成功
 
                         // 結果画面を出す
-                        _resultWin = battleGui.SetPanelResultWin(earning);
+                        _resultWin = battleGui.SetPanelResultWin(earning, false);
 
                         SoundManager.GetBgmPlayer().PlayIntroLoop("BGM_WIN_INTRO", "BGM_WIN_LOOP", 1.0f);
 
@@ -690,7 +690,7 @@ public partial class BattleManager : MonoBehaviour
                         return;
                     }
 
-                    if (result != DP_RESULT.SUCCESS)
+                    if (result != DP_RESULT.OK)
                     {
                         DebugUtils.LogWarning("BattleResult提交失败:" + result.ToString());
                         ShowBattleErrorDialog(result);
@@ -825,7 +825,7 @@ public partial class BattleManager : MonoBehaviour
     }
 
     /// <summary>キャラを削除する</summary>
-    public void deleteCharaBehavior(CharaBehavior chr, bool forceDelete)
+    public void deleteCharaBehavior(CharaBehavior chr, bool forceDelete = false)
     {
         chr.OnDelete();
         // Enemies, and any character that is force-deleted, leave the list and are destroyed. A
@@ -947,7 +947,7 @@ public partial class BattleManager : MonoBehaviour
                     return;
                 }
 
-                if (result != DP_RESULT.SUCCESS)
+                if (result != DP_RESULT.OK)
                 {
                     DebugUtils.LogWarning("BattleResult提交失败:" + result.ToString());
                     ShowBattleErrorDialog(result);

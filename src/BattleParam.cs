@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MemShuffle;
+using static MemShuffle;
 
 
 public class BattleParam
@@ -318,7 +318,7 @@ public class BattleParam
 
 			// With no card skill list, the weapon skill is the only ability the unit gets.
 			skillParameter skillParam =  DataManager.skill.get( weaponskillid );
-			if( skillParam != null && skillParam.ability != ABILITY_TYPE.Null ){
+			if( skillParam != null && skillParam.ability != ABILITY_TYPE.NONE ){
 				_listSkill.Add( skillParam );
 			}
 		} else {
@@ -329,14 +329,14 @@ public class BattleParam
 			// therefore hold fewer entries than info.skillid.
 			foreach( int skillid in info.skillid ){
 				skillParameter skillParam =  DataManager.skill.get( skillid );
-				if( skillParam != null && skillParam.ability != ABILITY_TYPE.Null ){
+				if( skillParam != null && skillParam.ability != ABILITY_TYPE.NONE ){
 					_listSkill.Add( skillParam );
 				}
 			}
 
 			// 装備スキル
 			skillParameter weaponSkillParam = DataManager.skill.get( weaponskillid );
-			if( weaponSkillParam != null && weaponSkillParam.ability != ABILITY_TYPE.Null ){
+			if( weaponSkillParam != null && weaponSkillParam.ability != ABILITY_TYPE.NONE ){
 				_listSkill.Add( weaponSkillParam );
 			}
 		}
@@ -569,7 +569,7 @@ public class BattleParam
 			for(int i = 0; i < max; ++i)
 			{
 				skillParameter param = DataManager.skill.get( charaParam.skillid[i+1] );
-				if ( param != null && param.ability != ABILITY_TYPE.Null ) {
+				if ( param != null && param.ability != ABILITY_TYPE.NONE ) {
 					_listSkill.Add ( param );
 				}
 			}
@@ -604,7 +604,7 @@ public class BattleParam
 	/// <summary>
 	/// 指定特性の取得
 	/// </summary>
-	public skillParameter GetAbilityLast( ABILITY_TYPE type, CharaBehavior target )
+	public skillParameter GetAbilityLast( ABILITY_TYPE type, CharaBehavior target = null )
 	{
 		// 高速化用(配列アクセス)
 		if ( !_abilityHaveFlag.Get( (int)type ) ) {
@@ -666,7 +666,7 @@ public class BattleParam
 	/// <summary>
 	/// 指定特性の取得（param0で高いモノを取る）
 	/// </summary>
-	public skillParameter GetAbility_Param0( ABILITY_TYPE type, CharaBehavior target, bool bHigh )
+	public skillParameter GetAbility_Param0( ABILITY_TYPE type, CharaBehavior target = null, bool bHigh = true )
 	{
 		// 高速化用(配列アクセス)
 		if ( !_abilityHaveFlag.Get( (int)type ) ) {
@@ -722,7 +722,7 @@ public class BattleParam
 	/// <summary>
 	/// 指定特性の取得（param1で高いモノを取る）
 	/// </summary>
-	public skillParameter GetAbility_Param1( ABILITY_TYPE type, CharaBehavior target, bool bHigh )
+	public skillParameter GetAbility_Param1( ABILITY_TYPE type, CharaBehavior target = null, bool bHigh = true )
 	{
 		// 高速化用(配列アクセス)
 		if ( !_abilityHaveFlag.Get( (int)type ) ) {
@@ -772,7 +772,7 @@ public class BattleParam
 	/// <summary>
 	/// 指定特性の取得（param2で高いモノを取る）
 	/// </summary>
-	public skillParameter GetAbility_Param2( ABILITY_TYPE type, CharaBehavior target, bool bHigh )
+	public skillParameter GetAbility_Param2( ABILITY_TYPE type, CharaBehavior target = null, bool bHigh = true )
 	{
 		// 高速化用(配列アクセス)
 		if ( !_abilityHaveFlag.Get( (int)type ) ) {
@@ -822,7 +822,7 @@ public class BattleParam
 	/// <summary>
 	/// 指定特性の取得（param3で高いモノを取る）
 	/// </summary>
-	public skillParameter GetAbility_Param3( ABILITY_TYPE type, CharaBehavior target, bool bHigh )
+	public skillParameter GetAbility_Param3( ABILITY_TYPE type, CharaBehavior target = null, bool bHigh = true )
 	{
 		// 高速化用(配列アクセス)
 		if ( !_abilityHaveFlag.Get( (int)type ) ) {

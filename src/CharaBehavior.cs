@@ -771,7 +771,7 @@ public class CharaBehavior : MonoBehaviour {
 	// 移動要求
 	// ***************************************************************************
 	// パターン移動要求 ... MoveToTarget
-	public void RequestMoveTarget( Vector3 pos, bool force ) {
+	public void RequestMoveTarget( Vector3 pos, bool force = false ) {
 		_isMoveReq = true;
 		_moveTarget = pos;
 
@@ -823,7 +823,7 @@ public class CharaBehavior : MonoBehaviour {
 	}
 
 	// nearRateより内側にいる対象で指定の対象が無ければnullを返す（チェックしなければ指定の対象はなし）
-	public CharaBehavior GetNearEnemy(  CharaBehavior target, float nearRate ) {
+	public CharaBehavior GetNearEnemy(  CharaBehavior target, float nearRate = 1.0f ) {
 		// The list only holds fighters already within attack reach. nearRate narrows that further;
 		// SUB_RATE 0.6 with radius 5 accepts surface distances up to 3.
 		foreach( Pair<CharaBehavior,float> find in _nearEnemyList ) {
@@ -937,7 +937,7 @@ public class CharaBehavior : MonoBehaviour {
 				}
 			} else {
 				JOB_TYPE job = attacker._param.jobType;
-				if( (job == JOB_TYPE.LANCER) || (job == JOB_TYPE.SHIELD) ) {
+				if( (job == JOB_TYPE.WARRIOR) || (job == JOB_TYPE.SHIELD) ) {
 					seName = "SE_ZANGEKI_01";
 
 				} else if( !Constants.GetAttackFlag(attackFlag, ATTACK_FLAG.ISBULLET) ) {
@@ -1423,7 +1423,7 @@ public class CharaBehavior : MonoBehaviour {
 			dropPos.y++;
 
 			if(_enemyInfo != null) {
-				if( _enemyInfo.treasure != TressureType.NONE ) {
+				if( _enemyInfo.treasure != TreasureType.None ) {
 					_battleManager.ProduceTreasureBox( dropPos, _enemyInfo.treasure, _enemyInfo.enemyIdx, _param.isRaidBoss );
 				}
 			}

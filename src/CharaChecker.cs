@@ -248,7 +248,7 @@ public class CharaChecker : MonoBehaviour {
 			yield return new WaitForSeconds(0.0f);
 		}
 
-		if (wc == null || wc.getLastError() != global::EventErrorCode.kNone) {
+		if (wc == null || wc.getLastError() != DP_RESULT.OK) {
 			DebugUtils.LogWarning("卡片文字档案:" + info.path + "未找到");
 			yield break;
 		}

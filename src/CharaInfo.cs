@@ -354,7 +354,7 @@ public class CharaInfo : MonoBehaviour {
 
 					// ボイス再生
 					StopVoice();
-					_currentVoice = SoundManager.GetSePlayer().PlayVoice(_spSkillVoice);
+					_currentVoice = SoundManager.GetSePlayer().PlayVoice(_spSkillVoice, Vector3.zero, 1.0f);
 					_rotAngle = 0f;
 				}
 			}
@@ -370,7 +370,7 @@ public class CharaInfo : MonoBehaviour {
 		if( !_panelInfo.activeSelf || _cam2d == null ) return;
 
 		// 強化情報の場合なら終了
-		if( _cardInfo != null && _cardInfo.type != CardType.Character ) return;
+		if( _cardInfo != null && _cardInfo.type != CardType.Chara ) return;
 
 		// タップしたオブジェクトを取得
 		Ray ray = _cam2d.ScreenPointToRay( fingerPos );
@@ -550,7 +550,7 @@ public class CharaInfo : MonoBehaviour {
 				showAtOnce		= false;
 			}
 			// 3Dモデルを作成する(キャラクター入手のみ)
-			if( card.type == CardType.Character ) {
+			if( card.type == CardType.Chara ) {
 				// The model is rebuilt only when the character or the equipped weapon differs. A
 				// level-only change keeps the existing model.
 				if( _charaModel == null || _cardInfo == null ||
@@ -577,7 +577,7 @@ public class CharaInfo : MonoBehaviour {
 			_loadedTexHiRes = null;
 
 			// カードデータ取得・表示
-			if( card.type == CardType.Character ) {
+			if( card.type == CardType.Chara ) {
 				InitCharaInfo();
 			}else{
 				InitReinforceInfo();
@@ -590,7 +590,7 @@ public class CharaInfo : MonoBehaviour {
 		if( card.type == CardType.WeaponEvolve ) {
 			// 装備進化の場合は、装備情報を表示
 			_weaponInfo.Toggle();
-		}else if( card.type == CardType.Character ) {
+		}else if( card.type == CardType.Chara ) {
 			_meetVoice   = string.Format("VOICE_{0:D5}_1", card.ID);
 			_spSkillVoice = string.Format("VOICE_{0:D5}_2", card.ID);
 			AssetBundleManager.Get().LoadRequest( typeof(AudioClip), "Bundle/Voice", _spSkillVoice );
@@ -622,7 +622,7 @@ public class CharaInfo : MonoBehaviour {
 
 		if( _cardInfo == null || _cardInfo.idx != card.idx || _cardInfo.ID != card.ID ) {
 			// キャラクター入手の場合、3DMODELをセットアップ
-			if( card.type == CardType.Character ) {
+			if( card.type == CardType.Chara ) {
 				if( _charaModel == null || _cardInfo == null ||
 					card.ID != _cardInfo.ID || card.weaponid != _cardInfo.weaponid ) {
 					// 再生中のモデルがあれば削除
@@ -647,7 +647,7 @@ public class CharaInfo : MonoBehaviour {
 			_loadedTexHiRes = null;
 
 			// カードデータ取得・表示
-			if( card.type == CardType.Character ) {
+			if( card.type == CardType.Chara ) {
 				InitCharaInfo();
 			}else{
 				InitReinforceInfo();
@@ -660,7 +660,7 @@ public class CharaInfo : MonoBehaviour {
 		if( card.type == CardType.WeaponEvolve ) {
 			// 装備進化の場合は、装備情報を表示
 			_weaponInfo.Toggle();
-		}else if( card.type == CardType.Character ) {
+		}else if( card.type == CardType.Chara ) {
 			_meetVoice   = string.Format("VOICE_{0:D5}_1", card.ID);
 			_spSkillVoice = string.Format("VOICE_{0:D5}_2", card.ID);
 			AssetBundleManager.Get().LoadRequest( typeof(AudioClip), "Bundle/Voice", _spSkillVoice );
@@ -808,7 +808,7 @@ public class CharaInfo : MonoBehaviour {
 		while(!isLoaded) {
 			yield return new WaitForSeconds(0f);
 		}
-		if(wc == null || wc.getLastError() != CODE.eSVC_NONE) {
+		if(wc == null || wc.getLastError() != DP_RESULT.OK) {
 			DebugUtils.LogWarning("卡片文字档案:" + info.path + "未找到");
 			yield break;
 		}
@@ -1406,8 +1406,8 @@ public class CharaInfo : MonoBehaviour {
 						if( episodeDesc.id == _cardInfo.ID ) {
 							str		+= brk + "◆ " + episodeDesc.name + "\n";
 						}else{
-							charaParameter chara = DataManager.chara.get( episodeDesc.id );
-							str		+= brk + "◆ " + episodeDesc.name + " / " + chara.name + "\n";
+							charaParameter charaParam = DataManager.chara.get( episodeDesc.id );
+							str		+= brk + "◆ " + episodeDesc.name + " / " + charaParam.name + "\n";
 						}
 						str			+= " 　「" + digest.name + "」已经通关";
 					}else if( questCond.type == 1 ) {
@@ -1699,7 +1699,7 @@ public class CharaInfo : MonoBehaviour {
 	void PlayVoice()
 	{
 		StopVoice();
-		_currentVoice = SoundManager.GetSePlayer().PlayVoice(_meetVoice);
+		_currentVoice = SoundManager.GetSePlayer().PlayVoice(_meetVoice, Vector3.zero, 1.0f);
 	}
 
 	/// <summary>

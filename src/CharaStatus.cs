@@ -87,7 +87,7 @@ public class CharaStatus
 			// Push strength fades linearly with the remaining time: at pushedTime 0.5 of max 1.0,
 			// a power of 8 moves 4 units per second. Players move +x and all others -x.
 			float l = ( _pushedTime / _pushedTimeMax );
-			float m = ( _myBehavior._type == CharaBehavior.eType.Player ? 1.0f : -1.0f ) * ( _pushedPower ) * l * BattleManager.GetDeltaTime();
+			float m = ( _myBehavior._type == eCharaType.PLAYER ? 1.0f : -1.0f ) * ( _pushedPower ) * l * BattleManager.GetDeltaTime();
 			_myBehavior.MoveCore( new Vector3( m, 0, 0 ) );
 			
 			// With IgnoreWall the knockback timer is never counted down; the push lasts until wall
@@ -350,7 +350,7 @@ public class CharaStatus
 	{
 		// The bone state applies to players only; calls for other types are ignored, including the
 		// clearing calls.
-		if( CharaBehavior.eType.Player != _myBehavior._type )
+		if( eCharaType.PLAYER != _myBehavior._type )
 		{
 			return;
 		}

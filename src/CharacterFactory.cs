@@ -16,7 +16,7 @@ public class CharacterFactory : MonoBehaviour
   /// <summary>
   /// キャラクタのロード
   /// </summary>
-  public static List<string> LoadCharacter( int charaid, int weaponid, bool isCacheable, eCharaType motionType, bool isDownloadOnly )
+  public static List<string> LoadCharacter( int charaid, int weaponid, bool isCacheable = false, eCharaType motionType = eCharaType.PLAYER, bool isDownloadOnly = false )
   {
     // Returns the bundle paths requested, in request order; an unknown charaid yields an empty
     // list and requests nothing.
@@ -90,7 +90,7 @@ public class CharacterFactory : MonoBehaviour
         string bossPath = "Bundle/Motion/dragon" + ((motionType == eCharaType.PLAYER) ? "_r" : "_l");
         // Clip names come from the BOSS_ATK_TYPE member names, so renaming a member changes the
         // file that is requested.
-        for( int i = 0; i < (int)BOSS_ATK_TYPE.MAX; ++i )
+        for( int i = 0; i < (int)BOSS_ATK_TYPE.Max; ++i )
         {
           dataPathList.Add( LoadObject( typeof(AnimationClip), bossPath, perfix + ((BOSS_ATK_TYPE)i).ToString(), isCacheable, isDownloadOnly ) );
         }
@@ -268,7 +268,7 @@ public class CharacterFactory : MonoBehaviour
     if( cp.movetype == (int)MOVE_TYPE.BOSS )
     {
       string bossPath = "Bundle/Motion/dragon" + ((type == eCharaType.PLAYER) ? "_r" : "_l");
-      for( int i = 0; i < (int)BOSS_ATK_TYPE.MAX; ++i )
+      for( int i = 0; i < (int)BOSS_ATK_TYPE.Max; ++i )
       {
         string name = ((BOSS_ATK_TYPE)i).ToString();
         SetAnimation( anim, bossPath, perfix + name, name );
@@ -403,7 +403,7 @@ public class CharacterFactory : MonoBehaviour
     {
       DebugUtils.LogError( "[charaParameter(" + cp.cid + ":" + cp.name + ")] : JobType Error." );
       isValidate = false;
-      cp.jobtype = JOB_TYPE.WARRIOR;
+      cp.jobtype = (int)JOB_TYPE.WARRIOR;
     }
     if( cp.inihp <= 0 )
     {
@@ -411,13 +411,13 @@ public class CharacterFactory : MonoBehaviour
       isValidate = false;
       cp.inihp = 1;
     }
-    if( cp.skillid[0] >= (int)ATTACK_SKILL.MAX )
+    if( cp.skillid[0] >= (int)SKILL_TYPE.MAX )
     {
       DebugUtils.LogError( "[charaParameter(" + cp.cid + ":" + cp.name + ")] : SkillID Error." );
       isValidate = false;
       cp.skillid[0] = -1;
     }
-    // Index 0 is checked against ATTACK_SKILL; the other slots must exist in the skill table and
+    // Index 0 is checked against SKILL_TYPE; the other slots must exist in the skill table and
     // are reset to 0 when they do not.
     for( int i=1; i<cp.skillid.Length; ++i )
     {

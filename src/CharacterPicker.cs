@@ -25,15 +25,15 @@ public class CharacterPicker : MonoBehaviour
 					if (behavior) {
 						// Reclicking the same character still sends unpick and then pick.
 						if (_pickedObj && lastPickedBehaivor) {
-							lastPickedBehaivor.SendMessage("OnCharaUnpicked");
+							lastPickedBehaivor.SendMessage("SetMarkerBlink", false);
 						}
-						behavior.SendMessage("OnCharaPicked");
+						behavior.SendMessage("SetMarkerBlink", true);
 						_pickedObj = obj;
 					}
 				}
 			} else {
 				if (_pickedObj && lastPickedBehaivor) {
-					lastPickedBehaivor.SendMessage("OnCharaUnpicked");
+					lastPickedBehaivor.SendMessage("SetMarkerBlink", false);
 				}
 				_pickedObj = null;
 			}

@@ -1414,7 +1414,7 @@ public class DataAccessor : MonoBehaviour
      * @param hid		ヘルパーID
     */
     public void questEntry(Action<DP_RESULT> resultCallBack,
-            QuestType questType, int questID, int helperID, int partyIdx = 0)
+            QuestType questType, int questID, int helperID = -1, int partyIdx = 0)
     {
         const ErrorRetry retryMode = ErrorRetry.Infinite;
 

@@ -333,7 +333,7 @@ public class ItemDetail
 		get {
 			// Only character, character-reinforce, weapon-reinforce and weapon-evolve kinds count
 			// as cards; every other kind returns false.
-			if (type == TreasureKind.chara || type == TreasureKind.chara_rf || type == TreasureKind.weapon_rf || type == TreasureKind.weapon_ev) return true;
+			if (type == TreasureKind.card || type == TreasureKind.chara_rf || type == TreasureKind.weapon_rf || type == TreasureKind.weapon_ev) return true;
 			return false;
 		}
 	}

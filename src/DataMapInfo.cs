@@ -69,9 +69,9 @@ public class daRouteInfo
 	public int notifications
 	{
 		get {
-			// Only campaign and ordinary quests count as notifications.
+			// Only campaign and chara quests count as notifications.
 			return (_currentQuest >= 0 && 
-				(questType == QuestType.Campaign || questType == QuestType.Ordinary)) ? 1 : 0;
+				(questType == QuestType.Campaign || questType == QuestType.Chara)) ? 1 : 0;
 		}
 	}
 
@@ -127,7 +127,7 @@ public class daRouteInfo
 			int c = 0, tre = 0;
 			_stepType = new RouteStepType[ _steps ];
 			for( int i = 0; i < _steps; ++i ) {
-				_stepType[i] = qd.chapter_list[c] == 0 ? RouteStepType.Quest : RouteStepType.Drama;
+				_stepType[i] = qd.chapter_list[c] == 0 ? RouteStepType.Battle : RouteStepType.Chapter;
 				if( qd.route_treasure != null && qd.route_treasure.Length > tre && 
 					c == qd.route_treasure[tre].pre )
 				{
@@ -228,7 +228,7 @@ public class daPlaceInfo
 
 			foreach( int qid in _current ) {
 				QuestDigest q = DataManager.quest.findDigest(qid);
-				if( q.type == QuestType.Campaign || q.type == QuestType.Ordinary ) {
+				if( q.type == QuestType.Campaign || q.type == QuestType.Chara ) {
 					no++;
 				}
 			}

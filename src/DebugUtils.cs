@@ -14,7 +14,7 @@ public class DebugUtils
 	/// verbose messages are dropped even when it is defined.
 	/// </summary>
 	[Conditional("DISP_DEBUG_LOG")]
-	public static void Log( string log, eDebugLogLevel level ) {
+	public static void Log( string log, eDebugLogLevel level = eDebugLogLevel.Default ) {
 		if (level == eDebugLogLevel.Verbose)
 			return;
 

@@ -531,7 +531,7 @@ public class DragMarker : MonoBehaviour
 		if (lastx != x || lastz != z) {
 			_SoundSEPlayer.PlaySE("SE_CHARA_CURSOR", pos, 1.0f);
 			_targetCount = 0.0f;
-			_targetChara._marker.DispJobRange(pos, _objTargetSquare, _objTargetCircle, true);
+			_targetChara._marker.DispJobRange(pos, _objTargetSquare, _objTargetCircle, true, 0.0f);
 		}
 
 		// 選択用のマーカー

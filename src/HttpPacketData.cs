@@ -1,5 +1,4 @@
 using UnityEngine;
-using mjson;
 
 //=============================================================================
 public enum ABILITY_TYPE : int{

@@ -79,7 +79,7 @@ public class ItemComposeResource : MonoBehaviour
 
 		// 素材キャラの情報を更新
 		gameObject.SetActive(true);
-		if(cardInfo.type == CardType.Card){
+		if(cardInfo.type == CardType.Chara){
 			_txtLv.text	= "Lv. " + cardInfo.lv;
 			_txtHP.text	= cardInfo.HP.ToString();
 			_txtAtk.text	= cardInfo.ATK.ToString();

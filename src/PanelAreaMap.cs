@@ -363,10 +363,10 @@ public class PanelAreaMap : MonoBehaviour {
 
 		QuestDigest nextQuest = null;
 		// During the tutorial, the next-quest marker only appears after the
-		// none_reproductional_end step.
+		// RouteBattle_1 step.
 		if ( SequenceManager.IsTutorial() ) {
 			TutorialManager.TutorialStep step = TutorialManager.GetCurrentTutorialStep();
-			if ( step > TutorialManager.TutorialStep.none_reproductional_end  ) {
+			if ( step > TutorialManager.TutorialStep.RouteBattle_1  ) {
 				nextQuest = DataManager.quest.nextMainQuest;
 			}
 		} else {

@@ -769,7 +769,7 @@ public class PanelCardList : MonoBehaviour {
 				_listItems[idx].SetSelectState( CardSelectState.SelectState.NeedEncount );
 			}
 			// フィギュア以外
-			else if( cardInfo.type != CardType.Figure )
+			else if( cardInfo.type != CardType.Chara )
 			{
 				_listItems[idx].SetSelectState( CardSelectState.SelectState.InvalidCard );
 			}
@@ -827,7 +827,7 @@ public class PanelCardList : MonoBehaviour {
 				{
 					_listItems[idx].SetSelectState( CardSelectState.SelectState.InvalidCard );
 				}
-				else if( _listItems[idx].GetCardInfo().type != CardType.Figure )
+				else if( _listItems[idx].GetCardInfo().type != CardType.Chara )
 				{
 					_listItems[idx].SetSelectState( CardSelectState.SelectState.InvalidCard );
 				}

@@ -382,7 +382,7 @@ public class PanelCoinShop : MonoBehaviour
 		Snd_Core_Plugin.Init();
 		Snd_Core_Plugin.Buy(
 			(res) => {
-				if( res == DP_RESULT.DP_SUCCESS ){
+				if( res == DP_RESULT.OK ){
 					DataManager.user.player.soulStone += _items[_selectedIdx].addItemCount;
 					UpdateSoulStone();
 					_parent.SendMessage("UpdateStoneNum", SendMessageOptions.DontRequireReceiver);

@@ -131,7 +131,7 @@ public class PanelDownload : MonoBehaviour
             return;
         }
 
-        if( res == DP_RESULT.RES_SUCCESS || res == DP_RESULT.ERR_API_NOT_MODIFIED ){
+        if( res == DP_RESULT.OK || res == DP_RESULT.ERR_API_NOT_MODIFIED ){
             List<string> filePath = DataManager.file.getNonExistFileList( null, _ignorePath );
             if( filePath.Count == 0 ){
                 _opMode = OperationMode.Done;

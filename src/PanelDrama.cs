@@ -167,7 +167,7 @@ public class PanelDrama : MonoBehaviour
             
             this.gameObject.SetActive(true);
             
-            if(res != DP_RESULT.Success)
+            if(res != DP_RESULT.OK)
             {
                 DebugUtils.LogWarning( "DramaData id = " + eventID + " Download Error!! Skipping" );
                 string errMes = "[D61900]网络错误[-]\n无法获取战之年代记活动的信息。\n (Err:" + (int)res +")";
@@ -228,7 +228,7 @@ public class PanelDrama : MonoBehaviour
                 if(this == null)
 					return;
 
-                if (res != DP_RESULT.Success)
+                if (res != DP_RESULT.OK)
                 {
                     SequenceManager.SetErrorWindow((ret) => 
                     {

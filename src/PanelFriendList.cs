@@ -64,7 +64,7 @@ public class PanelFriendList : MonoBehaviour
 				{
 					return;
 				}
-				if (res == DP_RESULT.SUCCESSFUL || res == DP_RESULT.ERR_API_NOT_MODIFIED) {
+				if (res == DP_RESULT.OK || res == DP_RESULT.ERR_API_NOT_MODIFIED) {
 					SequenceManager.ShowProgressIcon(true);
 
 					DataManager.accessor.getFriendOfferedList(delegate(DP_RESULT res2){
@@ -74,7 +74,7 @@ public class PanelFriendList : MonoBehaviour
 						{
 							return;
 						}
-						if (res2 == DP_RESULT.SUCCESSFUL || res2 == DP_RESULT.ERR_API_NOT_MODIFIED) {
+						if (res2 == DP_RESULT.OK || res2 == DP_RESULT.ERR_API_NOT_MODIFIED) {
 							CreateList(type, DataManager.user.offeredList);
 						}
 						// The badge count is refreshed even when the offered list call fails, from
@@ -94,7 +94,7 @@ public class PanelFriendList : MonoBehaviour
 				{
 					return;
 				}
-				if (res == DP_RESULT.SUCCESSFUL || res == DP_RESULT.ERR_API_NOT_MODIFIED) {
+				if (res == DP_RESULT.OK || res == DP_RESULT.ERR_API_NOT_MODIFIED) {
 					CreateList(type, DataManager.user.friendList);
 				} else {
 					_listGrid.Initialize(true);

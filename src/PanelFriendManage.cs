@@ -103,7 +103,7 @@ public class PanelFriendManage : MonoBehaviour
 				{
 					return;
 				}
-				if (res == DP_RESULT.SUCCESSFUL)
+				if (res == DP_RESULT.OK)
 				{
 					// The item is removed only after the server confirms; on error the row stays.
 					_friendList.RemoveItem(_targetItem);

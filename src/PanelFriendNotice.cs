@@ -114,7 +114,7 @@ public class PanelFriendNotice : MonoBehaviour
 				{
 					return;
 				}
-				if (res == DP_RESULT.SUCCESSFUL)
+				if (res == DP_RESULT.OK)
 				{
 					_friendList.RemoveItem(_targetItem);
 					// Reads the uid from _targetItem after RemoveItem has destroyed its
@@ -153,7 +153,7 @@ public class PanelFriendNotice : MonoBehaviour
 				{
 					return;
 				}
-				if (res == DP_RESULT.SUCCESSFUL)
+				if (res == DP_RESULT.OK)
 				{
 					_friendList.RemoveItem(_targetItem);
 					DataManager.user.RemoveOfferedList(_targetItem.friendInfo.uid);

@@ -137,7 +137,7 @@ public class PanelFriendSearch : MonoBehaviour
 				return;
 			}
 
-			if (res == DP_RESULT.SUCCESSFUL)
+			if (res == DP_RESULT.OK)
 			{
 				DebugUtils.Assert(!(info == null), "好友信息异常");
 				_foundFriendInfo = info;
@@ -212,7 +212,7 @@ public class PanelFriendSearch : MonoBehaviour
 			DataManager.accessor.getIncentive(delegate(DP_RESULT res) {
 				SequenceManager.ShowProgressIconNonBlock(false);
 
-				if (res == DP_RESULT.SUCCESSFUL) {
+				if (res == DP_RESULT.OK) {
 					DataManager.accessor.updateUserFlag(delegate(DP_RESULT r) {
 					}, USER_FLAGS.GET_REVIEW_PRESENT);
 				}
@@ -251,7 +251,7 @@ public class PanelFriendSearch : MonoBehaviour
 				GameObject cmnDialogObj = NGUITools.AddChild(gameObject, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
 				_cmnDialog = cmnDialogObj.GetComponent<PanelCommonDialog>();
 				_cmnDialog.SetOKButtonTxt("OK");
-				if (result == DP_RESULT.SUCCESSFUL) {
+				if (result == DP_RESULT.OK) {
 					_cmnDialog.SetCommonDialog(delegate(bool res){
 						DebugUtils.Assert(this != null, "在Lambda演算中对象无效");
 						if (this == null)

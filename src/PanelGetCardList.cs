@@ -40,8 +40,8 @@ public class PanelGetCardList : MonoBehaviour
 		List<PartyManager.MemberData> list = new List<PartyManager.MemberData>(getList.Count);
 		foreach (CardInfo current in getList)
 		{
-			// smile cards get CharacterType.None and all other types get SP.
-			if (current.type == eCardType.smile)
+			// Chara cards get CharacterType.None and all other types get SP.
+			if (current.type == CardType.Chara)
 			{
 				list.Add(new PartyManager.MemberData(current, PartyManager.CharacterType.None));
 			}

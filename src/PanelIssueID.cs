@@ -42,7 +42,7 @@ public class PanelIssueID : MonoBehaviour
             SequenceManager.ShowProgressIcon( true );
             DataManager.accessor.getTransAccount((res) => {
                 SequenceManager.ShowProgressIcon( false );
-                if( res == DP_RESULT.RES_SUCCESS ) {
+                if( res == DP_RESULT.OK ) {
                     setInfo();
                     _onLoad = false;
                 }else{
@@ -211,7 +211,7 @@ public class PanelIssueID : MonoBehaviour
                     return;
                 }
 
-                if( res == DP_RESULT.RES_SUCCESS ) {
+                if( res == DP_RESULT.OK ) {
                     ShowIssueOK();
                 }else{
                     SetCommonDialog( "", "出现错误，密码无法设定。\n请再次输入。" );

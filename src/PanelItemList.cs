@@ -56,11 +56,6 @@ public class PanelItemList : MonoBehaviour {
 
         // アイテムをリストに追加
         for(int i = 1 ; i < items.Length ; i ++) {
-            // レイド用アイテムは飛ばす(表示させたくない)
-            if (i == (int)ItemCode.RAID_TICKET ||
-				i == (int)ItemCode.RAID_KEY ||
-				i == (int)ItemCode.RAID_AP) continue;
-
             // 神像アイテム・・・発動しているなら表示
             bool isStatueItem =
                 (i == (int)ItemCode.STATUE_01) && (DataManager.user.player.onStatueAffect);

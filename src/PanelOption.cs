@@ -1,9 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using Ionic.Zip;
-using DataProviderEnum;
 using System;
-using SndCoreApi;
 
 /// <summary>
 /// OptionのPanelを制御するクラス

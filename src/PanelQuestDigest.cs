@@ -91,7 +91,7 @@ public class PanelQuestDigest : MonoBehaviour
 				iconId	= MapTextureManager._iconIdSpQuest;
 				type	= 4;
 			}
-			else if( questInfo[i].type == QuestType.Normal ){
+			else if( questInfo[i].type == QuestType.Chara ){
 				EpisodeDesc ep	= DataManager.episode.getEpisodeDesc(questInfo[i].quest_id);
 				iconId	= ep.id;
 				isOwnedCard	= DataManager.user.player.IsOwnedCard(iconId);

@@ -35,15 +35,15 @@ public class PanelScenarioTop : MonoBehaviour {
 				if ( enabled ) {
 					// The frame sprite follows the enabled state so that locked entries look
 					// locked.
-					_menuSprite[i].spriteName = MainMenuItem._menuFrameName[(int)MainMenuItem.MenuState.Normal];
+					_menuSprite[i].spriteName = MainMenuItem._menuFrameName[(int)MainMenuItem.MenuState.Active];
 				}
 				else {
-					_menuSprite[i].spriteName = MainMenuItem._menuFrameName[(int)MainMenuItem.MenuState.Lock];
+					_menuSprite[i].spriteName = MainMenuItem._menuFrameName[(int)MainMenuItem.MenuState.Disable];
 				}
 			}
 			else {
 				_topMenu[i].isEnabled = true;
-				_menuSprite[i].spriteName = MainMenuItem._menuFrameName[(int)MainMenuItem.MenuState.Normal];
+				_menuSprite[i].spriteName = MainMenuItem._menuFrameName[(int)MainMenuItem.MenuState.Active];
 			}
 			_menuSprite[ i ].MakePixelPerfect();
 		}

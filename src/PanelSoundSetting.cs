@@ -1,7 +1,5 @@
 using UnityEngine;
-using DataProviderEnum;
 using System;
-using SndCoreApi;
 
 public class PanelSoundSetting : MonoBehaviour {
 

@@ -175,7 +175,7 @@ public class PanelTransAccount : MonoBehaviour
 
 			SequenceManager.ShowProgressIcon(false);
 
-			if(res == DP_RESULT.SUCCESS){
+			if(res == DP_RESULT.OK){
 				commonPanel.SetCommonDialog((bool ret) =>
 				                            {
 					// The dialog can outlive this panel; Unity's overloaded null check makes

@@ -1214,7 +1214,7 @@ public class PanelTutorialDialog : MonoBehaviour
 		
 		//	テクスチャが読み込まれていない場合は一つ飛ばす
 		if( _charaSprite[texPosId].mainTexture==null
-			&& command!=EventParser.Chara_CommandType.Null
+			&& command!=EventParser.Chara_CommandType.In
 			&& command!=EventParser.Chara_CommandType.Hide
 			&& command!=EventParser.Chara_CommandType.Show )
 		{

@@ -217,7 +217,7 @@ public class PlayerManager : MonoBehaviour
 			int[][] usedTable = defaultTable;
 			int posRoll = 0;
 
-			if( param.jobType == JOB_TYPE.SWORDMAN || param.jobType == JOB_TYPE.SHIELD ) {
+			if( param.jobType == JOB_TYPE.WARRIOR || param.jobType == JOB_TYPE.SHIELD ) {
 				usedTable = mainTable;
 			}
 			else if( param.jobType == JOB_TYPE.HEALER ) {

@@ -292,7 +292,7 @@ public class QuestListItem : MonoBehaviour {
 			_episodeNum.text = index + "-" + step;
 		}
 		//奇偶
-		else if(data.type == QuestType.Card) {
+		else if(data.type == QuestType.Chara) {
 			EpisodeDesc desc = DataManager.episode.getEpisodeDesc(data.quest_id);
 			int iconID = desc.id;
 			_baseSprite.spriteName = "main_gui_QuestPanel_01";
@@ -394,9 +394,9 @@ public class QuestListItem : MonoBehaviour {
 		}
 
 		//奖励箱的设定
-		if(data.reward_data == null || data.reward_data.box == TreasureType.Null || data.reward_data.box == TreasureType.Max) {
+		if(data.reward_data == null || data.reward_data.box == TreasureType.None || data.reward_data.box == TreasureType.Max) {
 			//奇偶任务的基础奖励都是a表中技能书
-			if(data.type == QuestType.Card) {
+			if(data.type == QuestType.Chara) {
 				_itemIcon.enabled = true;
 				_itemIcon.spriteName = "main_gui_icon_skill_01";
 				_itemIcon.color = _baseSprite.color;
@@ -634,7 +634,7 @@ public class QuestListItem : MonoBehaviour {
 	/// show no icon.
 	/// </summary>
 	void SetTreasureBoxType(TreasureBoxType boxType, TreasureType rarityType, bool isClosed) {
-		if(rarityType == TreasureType.Null || rarityType == TreasureType.Max ||
+		if(rarityType == TreasureType.None || rarityType == TreasureType.Max ||
 		  (rarityType == TreasureType.Normal && boxType == TreasureBoxType.card)) {
 			_itemIcon.enabled = false;
 			_bonusLogo.enabled = false;

@@ -1,6 +1,4 @@
 using UnityEngine;
-using SimpleJSON;
-using Toro.UI;
 
 public class RaidBossIcon : MonoBehaviour {
 

@@ -111,7 +111,7 @@ public class SePlayer : MonoBehaviour
     /// <summary>
     ///  Play the Specified Sound Effect.
     /// </summary>
-    public float PlaySE(string name, Vector3 position, float volume, bool loop)
+    public float PlaySE(string name, Vector3 position, float volume = 1.0f, bool loop = false)
     {
         AudioClip clip = GetSE(name);
         if (clip == null)

@@ -1086,7 +1086,7 @@ public class SeqCompose : MonoBehaviour
 				// 通信アイコン表示終了
 				SequenceManager.ShowProgressIcon(false);
 				
-				if(result == DP_RESULT.SUCCESS)
+				if(result == DP_RESULT.OK)
 				{
 					// On success the used materials are removed locally. A changed party is
 					// flagged, so ExitSeqCompose sends it to the server before leaving.
@@ -1225,7 +1225,7 @@ public class SeqCompose : MonoBehaviour
 					return;
 				}
 				
-				if(result == DP_RESULT.SUCCESS)
+				if(result == DP_RESULT.OK)
 				{
 					_curSellingVal = 0;
 					// The ring count is kept before the totals are zeroed, because the reward

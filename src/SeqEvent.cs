@@ -50,7 +50,7 @@ public class SeqEvent : MonoBehaviour
 	/// </summary>
 	private static DramaInfo _info;
 
-	public static void SetDramaInfo( int questID, int chapter, bool isBattleAfter, daDrama dramaData, string nextSeqName)
+	public static void SetDramaInfo( int questID, int chapter, bool isBattleAfter, daDrama dramaData, string nextSeqName = null)
 	{
 		_info.questID = questID;
 		_info.chapter = chapter;
@@ -120,7 +120,7 @@ public class SeqEvent : MonoBehaviour
 						{
 							if( _isTutorialEvent)
 							{
-								if( TutorialManager.GetCurrentTutorialStep() > TutorialStep.INTRODUCTION_BATTLE)
+								if( TutorialManager.GetCurrentTutorialStep() > TutorialManager.TutorialStep.TutorialQuest_2)
 								{
 									SetTitle();
 									_state = SeqState.Title;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GameDataEnum;
 using UnityEngine;
 
 
@@ -465,7 +464,7 @@ public class SeqIntro : MonoBehaviour
                             ( t1 ) => {
                                 SequenceManager.ShowProgressIcon(false);
 
-                                if ( t1 == DP_RESULT.DP_RESULT_OK ) {
+                                if ( t1 == DP_RESULT.OK ) {
                                     _state = SeqState.Comment;
 
                                     _step++;

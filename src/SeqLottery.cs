@@ -570,7 +570,7 @@ public class SeqLottery : MonoBehaviour
 				DebugUtils.Assert(this!=null, "在Lambda演算中对象无效");
 				if(this==null){return;}
 
-				if( res == DP_RESULT.NO_ERROR ) {
+				if( res == DP_RESULT.OK ) {
 					DebugUtils.LogWarning ( "GachaGetCard:" + SeqReward.GetCardListNum () );
 					// Zero cards means a token trade returned no card, shown below as an item
 					// exchange.

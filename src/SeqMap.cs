@@ -880,7 +880,7 @@ public class SeqMap : MonoBehaviour
 				}
 				else 
 				{
-					if (eNextSeq == PanelHelperSelect.eHelperSelectState.Exit || eNextSeq == PanelHelperSelect.eHelperSelectState.Max)
+					if (eNextSeq == PanelHelperSelect.eHelperSelectState.Exit || eNextSeq == PanelHelperSelect.eHelperSelectState.Disable)
 					{
 						// ヘルパー選択を閉じる
 						CloseHelperSelect();
@@ -2210,7 +2210,7 @@ public class SeqMap : MonoBehaviour
 				SequenceManager.ShowProgressIcon(true);
 
 				// チケットを取ってから終了
-				Obrator_Core_Plugin.GetTicket (
+				Snd_Core_Plugin.GetTicket (
 					delegate(DP_RESULT ret) {
 						if (ret == DP_RESULT.OK) 
 						{
@@ -2229,8 +2229,8 @@ public class SeqMap : MonoBehaviour
 								}, true);
 						} 
 					},
-					Obrator_Core_Plugin.GameID,
-					Obrator_Core_Plugin.AreaID
+					Snd_Core_Plugin.GameID,
+					Snd_Core_Plugin.AreaID
 				);
 			}
 		}

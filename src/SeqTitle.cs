@@ -115,7 +115,7 @@ public class SeqTitle : MonoBehaviour
 
 		_txtVersion.text = "ver " + AppInit.relVersion;
 
-		Obrator_Core_Plugin.Init();
+		Snd_Core_Plugin.Init();
 		// The upgrade callbacks are registered before Update first runs, since the first update
 		// check starts from Update.
 		glupgrade.getCallback()._onDownloadStart	= onDownloadStart;
@@ -163,7 +163,7 @@ public class SeqTitle : MonoBehaviour
 		// login or download in progress is not restarted.
 		if(!_checkUpdateDone) {
 			if(pause) {
-				Obrator_Core_Plugin.StopUpgrade();
+				Snd_Core_Plugin.StopUpgrade();
 
 				// エラーダイアログを消す
 				if(_commonDialog != null) {
@@ -464,14 +464,14 @@ public class SeqTitle : MonoBehaviour
 		case TitleSeq.OBRATOR_CheckUpgrade:
 			_mode = TitleSeq.OBRATOR_CheckUpgrade_Wait;
 
-			Obrator_Core_Plugin.CheckNetworkStatus(
+			Snd_Core_Plugin.CheckNetworkStatus(
 				(ret) => {
 					DebugUtils.Log("CheckNetworkStatus ret : " + ret, eDebugLogLevel.Default);
 
 					// When the network check returns false, nothing changes the mode, so the title
 					// stays waiting until a resume or ServerInReview sets it again.
 					if(ret) {
-						Obrator_Core_Plugin.InitUpgrade(
+						Snd_Core_Plugin.InitUpgrade(
 							(ret2)=> {
 								DebugUtils.Log("InitUpgrade  ret : " + ret2, eDebugLogLevel.Default);
 
@@ -486,7 +486,7 @@ public class SeqTitle : MonoBehaviour
 
 								case 1:	// MD5 Different.
 								case 2:	// Upgrade
-									Obrator_Core_Plugin.StartUpgrade();
+									Snd_Core_Plugin.StartUpgrade();
 									break;
 
 								case 3:	// msgがメッセージ
@@ -557,7 +557,7 @@ public class SeqTitle : MonoBehaviour
 
 			bool isWebTestFlag = false;
 
-			Obrator_Core_Plugin.Login(
+			Snd_Core_Plugin.Login(
 				(ret) => {
 					DebugUtils.Log("##### Login : " + ret, eDebugLogLevel.Default);
 
@@ -1014,8 +1014,8 @@ public class SeqTitle : MonoBehaviour
 	public void onWorldSelect()
 	{
 		_worldSelect.SetActive(false);
-		Obrator_Core_Plugin.AreaID								= _curInfo.area_code;
-		Obrator_Core_Plugin.SetGameArea( _curInfo.area_code );
+		Snd_Core_Plugin.AreaID								= _curInfo.area_code;
+		Snd_Core_Plugin.SetGameArea( _curInfo.area_code );
 		DataManager.accessor.provider.ServerHost			= _curInfo.server_addr;
 		DataManager.accessor.provider.SSLServerHost			= _curInfo.server_addr;
 
@@ -1042,7 +1042,7 @@ public class SeqTitle : MonoBehaviour
 	{
 		_worldVeiwState		= WorldViewState.view_selected;
 		// While in review, every list item selects the first world, whatever was tapped.
-		int index			= Obrator_Core_Plugin.InReview ? 0 : int.Parse( sender.name );
+		int index			= Snd_Core_Plugin.InReview ? 0 : int.Parse( sender.name );
 		_curInfo			= DataManager.worldArea._worldInfo[ index ];
 		UpdateWorldSelect();
 	}
@@ -1050,7 +1050,7 @@ public class SeqTitle : MonoBehaviour
 	public void ServerInReview( string res )
 	{
 		DebugUtils.Log("##### ServerInReview() Native -> : " + res, eDebugLogLevel.Default);
-		Obrator_Core_Plugin.InReview		= res.Equals( "true" ) ? true : false;
+		Snd_Core_Plugin.InReview		= res.Equals( "true" ) ? true : false;
 		_mode							= TitleSeq.OBRATOR_CheckUpgrade;
 	}
 
@@ -1125,8 +1125,8 @@ public class SeqTitle : MonoBehaviour
 		}
 		else {
 			// Call onDownloadStart .......
-			Obrator_Core_Plugin.StopUpgrade();
-			Obrator_Core_Plugin.StartUpgrade();
+			Snd_Core_Plugin.StopUpgrade();
+			Snd_Core_Plugin.StartUpgrade();
 		}
 	}
 

@@ -340,7 +340,7 @@ public static class SequenceManager {
 	/// <summary>
 	/// 共通ウインドウ用.
 	/// </summary>
-	public static void SetErrorWindow( System.Action<bool> callback, string message, string okMsg, string cancelMsg ) {
+	public static void SetErrorWindow( System.Action<bool> callback, string message, string okMsg, string cancelMsg = null ) {
 		SystemWindow.SetErrorWindow( callback, message, okMsg, cancelMsg );
 	}
 

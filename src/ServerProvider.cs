@@ -59,15 +59,15 @@ public class ServerProvider : MonoBehaviour
 			if (data == null) {
 				data = Json.Deserialize (
 					" { \"res\" : " + 
-					(int)DP_RESULT.ERR_API_FATAL + "} ");
+					(int)DP_RESULT.ERR_UNKNOWN + "} ");
 			}
 		} catch (System.Exception e) {
 			// 何らかの原因（NETERROR,JsonPasrseError）でデータが取得できないときには
-			// 直接 DP_RESULT.ERR_API_FATAL を返すことになる。
+			// 直接 DP_RESULT.ERR_UNKNOWN を返すことになる。
 			DebugUtils.LogError ("Webclient Exception >> RequestURL:"+wc.url+"\n" + e.ToString());
 			data = Json.Deserialize (
 				" { \"res\" : " + 
-				(int)DP_RESULT.ERR_API_FATAL + "} ");
+				(int)DP_RESULT.ERR_UNKNOWN + "} ");
 		}
 
 		return data;
@@ -111,13 +111,13 @@ public class ServerProvider : MonoBehaviour
 		dicInfoDevice["Processor"] = SystemInfo.processorType;
 		dicInfoDevice["Graphics"] = SystemInfo.graphicsDeviceName;
 		dicInfoDevice["OSVer"] = SystemInfo.operatingSystem;
-		dicInfoDevice["UUID"] = Obrator_Core_Plugin.UserID;
-		dicInfoDevice["Ticket"] = Obrator_Core_Plugin.Ticket;
+		dicInfoDevice["UUID"] = Snd_Core_Plugin.UserID;
+		dicInfoDevice["Ticket"] = Snd_Core_Plugin.Ticket;
 		dicInfoDevice["Market"] = ((int)MarketInfo.market_talrorix).ToString("d");
 		dicInfoDevice["RAM"] = SystemInfo.systemMemorySize;
 		dicInfoDevice["VRAM"] = SystemInfo.graphicsMemorySize;
 		// プッシュ用の固有ID
-		string regid = Obrator_Core_Plugin.GetPushID();
+		string regid = Snd_Core_Plugin.GetPushID();
 		// OSの選択
 		dicInfoDevice["OS"] = "2";
 		dicInfoDevice["Token"] = regid;
@@ -142,7 +142,7 @@ public class ServerProvider : MonoBehaviour
 		if(diff < 60 && !DataManager.file.needFilelistUpdate)
 		{
 			reentFlag--;
-			object jsonResult = Json.Deserialize (" { \"res\" : " + (int)DP_RESULT.NOTICE_API_NOT_MODIFIED + "} ");
+			object jsonResult = Json.Deserialize (" { \"res\" : " + (int)DP_RESULT.ERR_API_NOT_MODIFIED + "} ");
 			resultCB( jsonResult, string.Empty );	
 			yield break;
 		}
@@ -162,7 +162,7 @@ public class ServerProvider : MonoBehaviour
 			}
 			else
 			{
-				object jsonResult = Json.Deserialize (" { \"res\" : " + (int)DP_RESULT.ERR_API_FATAL + "} ");
+				object jsonResult = Json.Deserialize (" { \"res\" : " + (int)DP_RESULT.ERR_UNKNOWN + "} ");
 				resultCB( jsonResult, string.Empty );
 			}
 		}
@@ -362,7 +362,7 @@ public class ServerProvider : MonoBehaviour
 
 				DataManager.accessor.getMasterFileList(
 					(ret) => {
-						if (DataManager.file.checkSHA1 (di.info.dir, di.info.path, dataSHA1) == SHA1COMP.OK) {
+						if (DataManager.file.checkSHA1 (di.info.dir, di.info.path, dataSHA1) == SHA1COMP.SUM_OK) {
 							res = saveFile (dir, di.info.path, data);
 						}
 						
@@ -376,7 +376,7 @@ public class ServerProvider : MonoBehaviour
 				}
 			}
 
-			if (comp == SHA1COMP.OK || comp == SHA1COMP.NOT_INLIST) 
+			if (comp == SHA1COMP.SUM_OK || comp == SHA1COMP.NOT_INLIST) 
 			{
 				res = saveFile (dir, di.info.path, data);
 			}
@@ -486,7 +486,7 @@ public class ServerProvider : MonoBehaviour
 	{
 		if( !NativePlugin.IsConnectNetwork() )
 		{
-			object jsonResult = Json.Deserialize (" { \"res\" : " + (int)DP_RESULT.ERR_API_NO_ANSWER + "} ");
+			object jsonResult = Json.Deserialize (" { \"res\" : " + (int)DP_RESULT.ERR_NETWORK_OFFLINE + "} ");
 			resultCB( jsonResult );
 			yield break;
 		}
@@ -524,7 +524,7 @@ public class ServerProvider : MonoBehaviour
 		if (isNeedLogin)
 		{
 
-			Obrator_Core_Plugin.GetTicket (
+			Snd_Core_Plugin.GetTicket (
 				(ret) => 
 				{
 
@@ -536,7 +536,7 @@ public class ServerProvider : MonoBehaviour
 							isLoginDone = true;
 						}, true));
 					}
-				}, Obrator_Core_Plugin.GameID, Obrator_Core_Plugin.AreaID);
+				}, Snd_Core_Plugin.GameID, Snd_Core_Plugin.AreaID);
 
 
 			//loginComplete待ち
@@ -786,7 +786,7 @@ public class ServerProvider : MonoBehaviour
 	}
 	
 	public IEnumerator callAPI(string strCommand, Action<object> resultCB, WWWForm form, ErrorRetry mode, 
-							   string CustomError, bool useAESCryptography = false)
+							   string CustomError = null, bool useAESCryptography = false)
 	{
 		using(WebClient wc = WebClient.Post( ServerHost, strCommand + Xdebug, form, mode, useAESCryptography)) 
 		{
@@ -1020,7 +1020,7 @@ public class ServerProvider : MonoBehaviour
 	public IEnumerator serviceInfo(Action<object> resultCB)
 	{
 		DebugUtils.Log ("#### serviceInfo", eDebugLogLevel.Verbose);
-		using (WebClient wc = WebClient.CallApi(Obrator_Core_Plugin.ServiceInfoURL, Obrator_Core_Plugin.GameID, ErrorRetry.Never))
+		using (WebClient wc = WebClient.CallApi(Snd_Core_Plugin.ServiceInfoURL, Snd_Core_Plugin.GameID, ErrorRetry.Never))
 		{
 			// メンテナンスを取りに行く
 			yield return StartCoroutine(wc.ResponseApi());			
@@ -1031,7 +1031,7 @@ public class ServerProvider : MonoBehaviour
 	public IEnumerator worldAreaInfo (Action<object> resultCB)
 	{
 		Debug.Log ("#### worldAreaInfo");
-		using (WebClient wc = WebClient.CallApi (Obrator_Core_Plugin.WorldInfoURL, Obrator_Core_Plugin.GameID + Obrator_Core_Plugin.MID, ErrorRetry.Never)) {
+		using (WebClient wc = WebClient.CallApi (Snd_Core_Plugin.WorldInfoURL, Snd_Core_Plugin.GameID + Snd_Core_Plugin.MID, ErrorRetry.Never)) {
 			// メンテナンスを取りに行く
 			yield return StartCoroutine (wc.ResponseApi ());			
 			resultCB (wc.jsonData); 

@@ -271,7 +271,7 @@ public class SettingFiles
                     if (worker[i] == null) return _state;
                     if (worker[i].IsAlive) return _state;
 
-                    if (result[i] != DP_RESULT.SUCCESS)
+                    if (result[i] != DP_RESULT.OK)
                     {
                         DebugUtils.LogWarning("Error "+ i + ":" + result[i].ToString() );
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using DataProvider;
 
 //-------------------------------------------------------------
 //      チュートリアル管理クラス
@@ -184,7 +183,7 @@ static public class TutorialManager
 				DataManager.accessor.questEntry( (DP_RESULT result) => {
 					DebugUtils.Log("On BattleInfo / Res:"+result, eDebugLogLevel.Verbose);
 					SequenceManager.ShowProgressIcon( false);
-					if( result != DP_RESULT.SUCCESS ) {
+					if( result != DP_RESULT.OK ) {
 						// This message text is matched exactly in AppInit.HandleLog, which shows
 						// the error popup and returns to the title; renaming it breaks that
 						// recovery.
@@ -287,7 +286,7 @@ static public class TutorialManager
 			DataManager.accessor.questEntry( (DP_RESULT result) => {
 				DebugUtils.Log("On BattleInfo / Res:"+result, eDebugLogLevel.Verbose);
 				SequenceManager.ShowProgressIcon( false);
-				if( result != DP_RESULT.SUCCESS ) {
+				if( result != DP_RESULT.OK ) {
 					throw new Exception( "ReturnToTitle");
 				}
 				PanelTown._setQuestEffect = true;

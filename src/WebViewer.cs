@@ -2,7 +2,6 @@
 
 using UnityEngine;
 using System;
-using mjson;
 using MiniJSON;
 
 
@@ -122,7 +121,7 @@ public class WebViewer : MonoBehaviour
     
     private void Update()
     {
-        if( SequenceManager.GetTransitionState() == TransitionType.None )
+        if( SequenceManager.GetTransitionState() == LoadingTransition.TransitionState.Max )
         {
             if( GetComponent<WebViewObject>().GetVisibility() == true ) 
             {

@@ -187,7 +187,7 @@ public class baseBehavior {
 			_ctr += BattleManager.GetDeltaTime();
 			if(_ctr >= _chara._charaStatus._downTime){
 				_chara._isDownReq = false;
-				_chara.ResetActionTime();
+				_chara.ResetActionTime(1.0f);
 				return true;
 			}
 		}else{
@@ -322,7 +322,7 @@ public class baseBehavior {
 					_charaTransform.position = new Vector3(boss_position, _charaTransform.position.y, _charaTransform.position.z);
 					// Besides clamping the position, crossing the line costs the player 10 skill
 					// damage.
-					CharaBehavior.AttackOther(eDamageType.Skill,_chara, 10, 2.0f);
+					CharaBehavior.AttackOther(eDamageType.Skill,_chara, 10, 2.0f, 0);
 				}
 			}
 		}

@@ -23,7 +23,7 @@ public class bhAttackDragon : baseBehavior
 
     public bhAttackDragon(CharaBehavior chr) : base(chr)
     {
-        mode = CharaBehavior.eBehaviorMode.AttackDragon;
+        mode = eBehaviorMode.AttackDragon;
         _lotTime = _lotTimeMax;
     }
     

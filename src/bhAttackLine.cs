@@ -10,7 +10,7 @@ public class bhAttackLine : baseBehavior
     
     public bhAttackLine(CharaBehavior chr) : base(chr)
     {
-        mode = CharaBehavior.eBehaviorMode.AttackLine;
+        mode = eBehaviorMode.AttackLine;
     }
     
     /// <summary>

@@ -84,7 +84,7 @@ public class bhHeal : baseBehavior
 			memberList.ForEach( delegate( CharaBehavior target ) {
 				if( target._param.hp < target._param.hpMax ) {
 					if( ( target._transform.position - chara_pos ).sqrMagnitude <= heal_radius2 ) {
-						target.Heal( healVal, _healerParam._healFlag );
+						target.Heal( healVal, _healerParam._healFlag, false );
 					}
 				}
 			});

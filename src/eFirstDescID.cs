@@ -1,0 +1,25 @@
+/// <summary>
+/// 初回説明のID。FirstDesc._itemList の並びと同じ順番(値がそのまま添字になる)。
+/// </summary>
+public enum eFirstDescID
+{
+	MEET_QUEST = 0,
+	CHARA_QUEST,
+	LVUP_QUEST,
+	CHAIN_QUEST,
+	RAID_SYSTEM,
+	LIMIT_BREAK,
+	WEAPON_EVOLVE,
+	WEAPON_REINFORCE,
+	CHAIN_COMBO,
+	SHOP_GUIDE,
+	SCENARIO_GUIDE,
+	USER_LVUP,
+	NAKAMAP,
+	FORTUNE_RING,
+	DATA_DOWNLOAD,
+	WEAPON_REIN_OVER_100,
+	SUPER_GUTS,
+	MEET_EVENT,
+	REVIVAL_ITEM,
+}

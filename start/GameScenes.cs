@@ -1,0 +1,322 @@
+// The start: stands in for the scene and prefab files Unity would load: each scene and prefab is built here, and the Inspector fields are given objects of their types.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+public static class GameScenes
+{
+	public const string Boot = "Boot";
+
+	// Scene name, then its root objects (";" between them), each named after its first component (reference/flow.md §2).
+	static readonly string[] Scenes = {
+		"TitleTop:SeqTitle", "Intro:SeqIntro", "Map:SeqMap", "Event:SeqEvent",
+		"Battle:BattleManager;PlayerManager;EnemyManager;InterfaceManager,CharaTexManager;GroundManager",
+		"Reward:SeqReward", "Lottery:SeqLottery", "Party:SeqParty", "Compose:SeqCompose", "ComposeResult:SeqComposeResult",
+		"Friend:SeqFriend", "Shop:SeqShop", "Present:SeqPresent", "Option:SeqOption",
+	};
+
+	// Prefab path (reference/resources_load.txt) = components of its root; ";child/path=components" for children the code finds by name.
+	static readonly string[] Prefabs = {
+		"2D/Prefab/Common/LoadingTransition=LoadingTransition", "2D/Prefab/System/SystemWindow=SystemWindow",
+		"Sound/BGMPlayer=BgmPlayer", "Sound/SEPlayer=SePlayer",
+		"2D/Prefab/Common/Panel_Common=PanelCommonDialog", "2D/Prefab/Common/Panel_Web=PanelWebDialog",
+		"2D/Prefab/Common/Panel_TransAccount=PanelTransAccount", "2D/Prefab/Common/Panel_TreasureBox=ItemTreasureBox",
+		"2D/Prefab/Common/Panel_DrumRoll=DrumRoll,BoxCollider", "2D/Prefab/Common/DrumRollItem=DrumRollItem",
+		"2D/Prefab/Common/Panel_LvUpChara=PanelLvUpChara", "2D/Prefab/Common/Clear_Logo=Animation",
+		"2D/Prefab/Common/Panel_WeaponUpEffect=Animation", "2D/Prefab/FadeObject=FadeObject",
+		"2D/Prefab/Talrorix/SelectedWorldItem=selectedWorldItem", "2D/Prefab/Talrorix/WorldListItem=WorldListItem,UIButtonMessage{functionName=onChangedWorld}",
+		"2D/Prefab/Tutorial/Panel_Tutorial=PanelTutorialDialog",
+		"2D/Prefab/Map/Panel_WorldMap=PanelWorldMap", "2D/Prefab/Map/Panel_AreaMap=PanelAreaMap", "2D/Prefab/Map/Panel_Town=PanelTown",
+		"2D/Prefab/Map/Panel_HelperSelect=PanelHelperSelect", "2D/Prefab/Map/Panel_GetItem=PanelGetItem", "2D/Prefab/Map/Panel_GetItem_Info=",
+		"2D/Prefab/Map/LandmarkIcon=LandmarkIcon", "2D/Prefab/Map/MapPath=MapPath", "2D/Prefab/Map/MapPath_effect=;Null_Base/Base=",
+		"2D/Prefab/Map/TargetIcon=TargetIcon", "2D/Prefab/Map/QuestListItem=QuestListItem", "2D/Prefab/Map/Panel_QuestDigest=PanelQuestDigest",
+		"2D/Prefab/Map/QuestIcon=QuestDigestItem", "2D/Prefab/Map/PartySelItem=PartySelItem", "2D/Prefab/Map/HelperInfoItem=HelperInfoItem",
+		"2D/Prefab/Map/Panel_PartyCheck=PanelPartyCheck", "2D/Prefab/Map/Null_NextIcon=", "2D/Prefab/Map/Effect_RouteOpen=Animation",
+		"2D/Prefab/Map/QuestClearEffect=",
+		"2D/Prefab/Battle/Panel_WaveBonus=PanelWaveBonus", "2D/Prefab/Battle/Panel_WaveInfo=PanelWaveInfo", "2D/Prefab/Battle/StatusGage=StatusGage",
+		"2D/Prefab/Battle/Panel_PilicaHelp=PanelPilicaHelp", "2D/Prefab/Battle/TreasureIcon=TreasureIcon", "2D/Prefab/Battle/Panel_DefeatBonus=",
+		"2D/Prefab/Battle/jem_eff_1=;Effect=TweenAlpha", "2D/Prefab/Battle/jem_b_1=ManaIcon", "2D/Prefab/Battle/TxtDamage=TxtDamage",
+		"2D/Prefab/Battle/StatusMessage=StatusMessage", "2D/Prefab/Battle/StatusMessage_Invalid=", "2D/Prefab/Battle/GUI_Effect_01=",
+		"2D/Prefab/Battle/GUI_Effect_02_slot=", "2D/Prefab/Battle/Panel_PilicaMessage=;Message=UILabel",
+		"2D/Prefab/Party/CardListItem=CardListItem", "2D/Prefab/Party/UI_Root_CharaInfo=;Null_CharaInfo=CharaInfo",
+		"2D/Prefab/Party/Panel_DrumRoll_double=;DrumRoot01=DrumRoll;DrumRoot02=DrumRoll;DrumRoot03=DrumRoll;DrumRoot04=DrumRoll;DrumRoot05=DrumRoll;FadeBG=",
+		"2D/Prefab/Party/Panel_PlayDrama=PanelDramaSelect", "2D/Prefab/Party/DrumRollItem_Short=DrumRollItem",
+		"2D/Prefab/Scenario/Null_box_effect_01=", "2D/Prefab/Scenario/Null_box_effect_02=", "2D/Prefab/Scenario/CharaListItem=CharaListItem",
+		"2D/Prefab/Scenario/Panel_ScenarioDrum=DrumRoll", "2D/Prefab/Scenario/CampainMenuItem=CampMenuItem",
+		"2D/Prefab/Scenario/MainMenuItem=MainMenuItem", "2D/Prefab/Scenario/PanelScenarioTop=PanelScenarioTop",
+		"2D/Prefab/Scenario/PanelDramaViewer=PanelDrama", "2D/Prefab/Scenario/Scenario_Comp=Animation",
+		"2D/Prefab/Scenario/PanelMainStory=PanelMainStory", "2D/Prefab/Scenario/PanelChronicle=PanelChronicle",
+		"2D/Prefab/Scenario/PanelCampaign=PanelChronicle", "2D/Prefab/Scenario/PanelCharacter=PanelCharacter",
+		"2D/Prefab/Shop/CoinButton=ShopCoinItem", "2D/Prefab/Shop/CoinButton2=ShopCoinItem", "2D/Prefab/Shop/Null_CoinShop=PanelCoinShop",
+		"2D/Prefab/Shop/ShopListItem=ShopListItem",
+		"2D/Prefab/Compose/Null_Logo_LvUP=;Logo=UISprite", "2D/Prefab/Compose/ResourceListItem=ItemComposeResource",
+		"2D/Prefab/Compose/Null_WeaponUp=PanelWeaponEffect", "2D/Prefab/Compose/eff_square_add=",
+		"2D/Prefab/Event/Null_Event=EventPlayer", "2D/Prefab/Event/Null_reminiscene=", "2D/Prefab/Event/Panel_EventTitle=PanelEventTitle",
+		"2D/Prefab/Event/Panel_CharaClearEffect=PanelCharaQuestClear", "2D/Prefab/Event/ClearJem=ClearJemIcon", "2D/Prefab/Event/Effect_MagicCrc=",
+		"2D/Prefab/Event/Effect_music=;Particle=ParticleSystem", "2D/Prefab/Event/Effect_Rain=;Particle=ParticleSystem",
+		"2D/Prefab/Event/Effect_Snow=;Particle=ParticleSystem", "2D/Prefab/Event/Effect_DarkAura=;Particle=ParticleSystem",
+		"2D/Prefab/Friend/FriendlListItem=FriendListItem", "2D/Prefab/Present/PresentItem=PresentInfoItem",
+		"2D/Prefab/NetEvent/Button_BossIcon=RaidBossIcon", "2D/Prefab/NetEvent/Panel_Travel_Fever=PanelFeverEffect",
+		"2D/Prefab/NetEvent/Panel_Travel_Window=AreaCompState", "2D/Prefab/NetEvent/Panel_RaidBoss_start=PanelRaidBossEffect",
+		"2D/Prefab/NetEvent/Null_BossInfo=RaidEventState", "2D/Prefab/NetEvent/RaidListItem=RaidListItem",
+		"2D/Prefab/NetEvent/Panel_RaidBossWindow=PanelRaidBossWindow",
+		"2D/Prefab/Option/ItemListItem=ItemListItem", "2D/Prefab/Option/Panel_ItemList=PanelItemList",
+		"2D/Prefab/Option/PanelSoundSetting=PanelSoundSetting", "2D/Prefab/Option/Panel_WebPageList=PanelWebLinks",
+		"2D/Prefab/Option/PanelDownload=PanelDownload", "2D/Prefab/Option/PanelIssueID=PanelIssueID",
+		"2D/Prefab/Lottery/Null_tut_gacha=;Button=UIButtonMessage", "2D/Prefab/Reward/Panel_Rare=Animation",
+		"Effect/Prefab/eff_framemarker=Renderer", "Character/Model/char_skeleton_body=;Body=SkinnedMeshRenderer",
+		"Effect/Prefab/TestEffect_slash_01=", "Effect/Prefab/TestEffect_hit_01=",
+		"Effect/Prefab/BtEffect_SP_FireWall_fire=", "Effect/Prefab/BtEffect_SP_EarthWall_rock=",
+	};
+
+	// The battle effects the code names ("Effect/Prefab/<name>"): empty objects.
+	static readonly string[] Effects = {
+		"BtEffect_NM_Arrow_Nml", "BtEffect_EN_AtkPoison_a", "BtEffect_EN_AtkGreen_a", "BtEffect_EN_AtkPurple_a", "BtEffect_NM_Magic_Ice",
+		"BtEffect_NM_Magic_Fire", "BtEffect_NM_Magic_Nml", "BtEffect_SP_MgLance_Ene_a", "BtEffect_SP_MgLance_Ice_a", "BtEffect_SP_MgLance_Fire_a",
+		"BtEffect_SP_ArrowHardNml_b", "BtEffect_SP_ArrowHardIce_b", "BtEffect_SP_ArrowHardFire_b", "BtEffect_HT_StatusGuard", "BtEffect_SP_Heal",
+		"BtEffect_NM_Heal", "BtEffect_PostFlash", "BtEffect_HT_StatusParalysis", "BtEffect_HT_StatusPoison", "BtEffect_SP_PowerUp",
+		"BtEffect_SP_BarrierShield", "BtEffect_SP_FireWall", "BtEffect_SP_EarthWall", "BtEffect_NM_Down",
+	};
+
+	// Inspector settings beyond "an object of the field's type": "Class.field=components" for the child's
+	// components (a tween's ">Name" sends Name to the field's owner when it ends), "*N" or "*name|name" for an array's elements,
+	// "Class.field-" for fields the code fills itself.
+	static readonly string[] Fields = {
+		"AppInit._localization=Localization", "PanelDorbetorLogo._tweenLogo=TweenAlpha,UITexture",
+		"SeqTitle._worldGrid=UITable", "SeqMap._nullPlayerInfo=BoxCollider", "SeqParty._nullPartySelDrum=BoxCollider",
+		"SeqCompose._nullSelNumInfo=Animation", "SeqCompose._btnExecCompose=UIButton,Animation", "SeqLottery._townBgTex=UITexture,TweenColor",
+		"SystemWindow._tweenPanel=TweenAlpha>TweenEventReceiver", "SystemWindow._btnOK=UIButton,BoxCollider", "SystemWindow._btnCancel=UIButton,BoxCollider",
+		"PanelTutorialDialog._nullInfoTitle=Animation", "PanelTutorialDialog._charaSprite=UITexture,TweenColor>CharaEventReceiver*Chara_L|Chara_C|Chara_R",
+		"PanelTutorialDialog._itemTex=UITexture,TweenColor>ItemEventReceiver",
+		"EventPlayer._nullCharacter=Animation,TweenPosition>TweenPosReceiver*Null_Chara_L|Null_Chara_C|Null_Chara_R",
+		"EventPlayer._charaSprite=UITexture,TweenColor>CharaEventReceiver*CharacterLeft|CharacterCenter|CharacterRight",
+		"EventPlayer._itemTex=UITexture,TweenColor>ItemEventReceiver", "EventPlayer._effectTweener=TweenColor>EffectEventReceiver",
+		"PanelTransAccount._tweenPanel=TweenAlpha>TweenEventReceiver", "PanelPlayerInfo._tweenPanel=TweenAlpha>TweenEventReceiver",
+		"PanelAgreement._tweenPanel=TweenAlpha>TweenEventReceiver", "PanelCoinShop._panelTweener=TweenAlpha>TweenEventReceiver",
+		"PanelDramaSelect._panelTweener=TweenAlpha>TweenEventReceiver", "PanelHelperSelect._tweener=TweenAlpha>TweenEventReceiver",
+		"PanelPartyCheck._tweener=TweenAlpha>TweenEventReceiver", "CharaInfoSub._tweener=TweenAlpha>TweenEnd", "WeaponInfo._tweener=TweenAlpha>TweenEnd",
+		"DrumRoll.tween=TweenPosition>TweenReceiver",
+		"CharaIcon._charaIcon=UISprite,UISpriteAnimation", "CharaInfo._nullCharaCard=BoxCollider", "CharaInfo._goQuestBtn=UIButton,BoxCollider",
+		"CharaInfo._infoTable=UITable,BoxCollider", "CharaInfo._menuButtons=UIButton", "CharaInfo._hologram=UITexture,TweenColor>HoloTweenEnd",
+		"EnemyManager._warningObj=Animation", "GroundManager._bgBack=Renderer", "InterfaceManager._panelTips=Animation",
+		"ItemTreasureBox._getNumTxt=UISprite", "LandmarkIcon._sprite=UISprite,UIDragObject", "ManaIcon._objIcon=UISprite",
+		"NGUIGridClipping._targetPanel=UIPanel,UIDraggablePanel", "PanelAreaMap._mapTex=UITexture,UIDragObject",
+		"PanelAreaMap._mapDragRoot=SpringPosition", "PanelAreaMap._nullEffectEvent=Animation", "PanelCardList._listPanel=UIPanel,UIDraggablePanel",
+		"PanelCardList._tweenChara=TweenAlpha,BoxCollider", "PanelCardList._btnSort=BoxCollider", "PanelCardList._nullSortSelect=BoxCollider",
+		"PanelCharacter._nullSortDrum=BoxCollider", "PanelComposeEffect._nullCardEffect=Animation", "PanelComposeEffect._nullSuccessEffect=Animation",
+		"PanelComposeEffect._nullExpGage=Animation", "PanelDramaSelect._menuButton=UIButton,BoxCollider", "PanelGachaEffect._nullGachaTouch=Animation",
+		"PanelPageEffect._flipEffect=Animation", "PanelPartyList._tweenParty=TweenAlpha,BoxCollider", "PanelPartyList._emptyBox=UIButtonMessage",
+		"PanelPilicaHelp._rootObj=Animation", "PanelQuestDigest._listGrid=UIGrid,BoxCollider", "PanelSplashLogo._splashLogos=TweenAlpha",
+		"PanelTown._bgTex=UITexture,TweenColor", "PanelTown._listPanel=UIPanel,UIDraggablePanel", "PanelTown._raidBannerTex=UITexture,Animation",
+		"StatusGage._nullGageHP=UISlicedSprite",
+	};
+
+	const int MaxDepth = 4;
+	const int ArrayLength = 3;
+	static readonly Dictionary<string, string> fields = new Dictionary<string, string>();
+	static Assembly game;
+
+	// Registers every scene builder and prefab builder with the engine stand-in.
+	public static void RegisterAll()
+	{
+		game = typeof(AppInit).Assembly;
+		foreach (string f in Fields) {
+			int i = f.IndexOfAny(new[] { '=', '*', '-' });
+			fields[f.Substring(0, i)] = f.Substring(i);
+		}
+		FrameLoop.RegisterScene(Boot, () => BuildBoot());
+		foreach (string s in Scenes) {
+			string[] p = s.Split(':');
+			string[] roots = p[1].Split(';');
+			FrameLoop.RegisterScene(p[0], () => BuildScene(roots));
+		}
+		foreach (string p in Prefabs) {
+			int i = p.IndexOf('=');
+			string path = p.Substring(0, i), spec = p.Substring(i + 1);
+			FrameLoop.RegisterPrefab(path, () => BuildPrefab(path, spec));
+		}
+		foreach (string e in Effects) {
+			string path = "Effect/Prefab/" + e;
+			FrameLoop.RegisterPrefab(path, () => BuildPrefab(path, ""));
+		}
+	}
+
+	// The first scene: AppInit, and the logo panel that ends on a timer.
+	public static GameObject BuildBoot()
+	{
+		return BuildScene(new[] { "AppInit", "PanelDorbetorLogo" },
+			roots => roots[0].GetComponent<AppInit>().defalutLanguage = SystemLanguage.Chinese)[0];
+	}
+
+	// Root objects, inactive until all are wired so that Awake finds the Inspector fields set.
+	static List<GameObject> BuildScene(string[] components, Action<List<GameObject>> setup = null)
+	{
+		var roots = new List<GameObject>();
+		foreach (string c in components) {
+			var go = new GameObject(c.Split(',')[0]);
+			go.SetActive(false);
+			Add(go, c);
+			roots.Add(go);
+		}
+		foreach (GameObject go in roots)
+			foreach (Component c in go.GetComponents<Component>()) Wire(c, roots, 0);
+		if (setup != null) setup(roots);
+		foreach (GameObject go in roots) go.SetActive(true);
+		return roots;
+	}
+
+	static GameObject BuildPrefab(string path, string spec)
+	{
+		string[] parts = spec.Split(';');
+		var go = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+		Add(go, parts[0]);
+		for (int i = 1; i < parts.Length; i++) {
+			int e = parts[i].IndexOf('=');
+			Transform t = go.transform;
+			foreach (string name in parts[i].Substring(0, e).Split('/')) t = Child(t, name).transform;
+			Add(t.gameObject, parts[i].Substring(e + 1));
+		}
+		var scope = new List<GameObject> { go };
+		foreach (Component c in go.GetComponentsInChildren<Component>(true)) Wire(c, scope, 0);
+		return go;
+	}
+
+	// Gives each null Inspector field of a game component an object of its declared type.
+	public static void Wire(Component c)
+	{
+		Transform root = c.transform;
+		while (root.parent != null) root = root.parent;
+		Wire(c, new List<GameObject> { root.gameObject }, 0);
+	}
+
+	static void Wire(Component c, List<GameObject> scope, int depth)
+	{
+		if (c.GetType().Assembly != game) return;
+		for (Type t = c.GetType(); t != null && t.Assembly == game; t = t.BaseType) {
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+				if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || HasSerializeField(f)) || f.GetValue(c) != null) continue;
+				string key = t.Name + "." + f.Name, setting;
+				fields.TryGetValue(key, out setting);
+				if (setting == "-") continue;
+				object v = Make(f.FieldType, f.Name, setting, c, scope, depth);
+				if (v != null) f.SetValue(c, v);
+			}
+		}
+	}
+
+	static bool HasSerializeField(FieldInfo f)
+	{
+		foreach (object a in f.GetCustomAttributes(true)) if (a.GetType().Name == "SerializeField") return true;
+		return false;
+	}
+
+	static object Make(Type t, string name, string setting, Component owner, List<GameObject> scope, int depth)
+	{
+		string comps = null, call = null;
+		string[] names = null;
+		if (setting != null) {
+			int star = setting.IndexOf('*');
+			if (star >= 0) { names = setting.Substring(star + 1).Split('|'); setting = setting.Substring(0, star); }
+			int gt = setting.IndexOf('>');
+			if (gt >= 0) { call = setting.Substring(gt + 1); setting = setting.Substring(0, gt); }
+			if (setting.StartsWith("=")) comps = setting.Substring(1);
+		}
+		if (t == typeof(string)) return "";
+		if (t.IsArray) {
+			Type et = t.GetElementType();
+			int count = ArrayLength;
+			if (names != null && names.Length == 1 && int.TryParse(names[0], out count)) names = null;
+			else if (names != null) count = names.Length;
+			Array a = Array.CreateInstance(et, count);
+			for (int i = 0; i < count; i++) {
+				object e = et.IsValueType ? null : Make(et, names != null ? names[i] : name + i, comps == null ? null : "=" + comps + (call == null ? "" : ">" + call), owner, null, depth);
+				if (e != null) a.SetValue(e, i);
+			}
+			return a;
+		}
+		if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+		if (t == typeof(GameObject)) return Made(Child(owner.transform, name), comps, call, owner, scope, depth).gameObject;
+		if (typeof(Component).IsAssignableFrom(t)) {
+			if (t.Assembly == game && scope != null)
+				foreach (GameObject root in scope)
+					foreach (Component c in root.GetComponentsInChildren<Component>(true))
+						if (t.IsInstanceOfType(c)) return c;
+			GameObject go = Made(Child(owner.transform, name), comps, call, owner, scope, depth);
+			if (t == typeof(Transform)) return go.transform;
+			return Find(go, t) ?? Find(Made(go, Concrete(t).FullName, call, owner, scope, depth), t);
+		}
+		if (typeof(UnityEngine.Object).IsAssignableFrom(t) && !typeof(ScriptableObject).IsAssignableFrom(t) && !t.IsAbstract) {
+			var o = (UnityEngine.Object)Activator.CreateInstance(t, true);
+			o.name = name;
+			return o;
+		}
+		return null;
+	}
+
+	static GameObject Made(GameObject go, string comps, string call, Component owner, List<GameObject> scope, int depth)
+	{
+		if (comps != null) Add(go, comps);
+		foreach (Component c in go.GetComponents<Component>()) {
+			if (call != null && c is UITweener) {
+				((UITweener)c).eventReceiver = owner.gameObject;
+				((UITweener)c).callWhenFinished = call;
+			}
+			if (depth < MaxDepth) Wire(c, scope, depth + 1);
+		}
+		return go;
+	}
+
+	static Component Find(GameObject go, Type t)
+	{
+		foreach (Component c in go.GetComponents<Component>()) if (t.IsInstanceOfType(c)) return c;
+		return null;
+	}
+
+	// A field of an abstract type gets the first concrete type derived from it (by name); Collider a BoxCollider.
+	static Type Concrete(Type t)
+	{
+		if (t == typeof(Collider)) return typeof(BoxCollider);
+		if (!t.IsAbstract) return t;
+		Type best = null;
+		foreach (Type x in t.Assembly.GetTypes())
+			if (!x.IsAbstract && t.IsAssignableFrom(x) && (best == null || string.CompareOrdinal(x.Name, best.Name) < 0)) best = x;
+		return best;
+	}
+
+	static GameObject Child(Transform parent, string name)
+	{
+		var go = new GameObject(name);
+		go.transform.parent = parent;
+		return go;
+	}
+
+	// "A,B{field=value}": components by class name, with plain field values.
+	static void Add(GameObject go, string comps)
+	{
+		foreach (string spec in comps.Split(',')) {
+			if (spec.Length == 0) continue;
+			int b = spec.IndexOf('{');
+			string name = b < 0 ? spec : spec.Substring(0, b);
+			Component c = go.AddComponent(Concrete(TypeOf(name)).FullName);
+			if (c is Animation) ((Animation)c).clip = new AnimationClip();
+			if (b < 0) continue;
+			foreach (string kv in spec.Substring(b + 1, spec.Length - b - 2).Split('|')) {
+				string[] p = kv.Split('=');
+				c.GetType().GetField(p[0]).SetValue(c, p[1]);
+			}
+		}
+	}
+
+	static Type TypeOf(string name)
+	{
+		foreach (Assembly a in new[] { game, typeof(UIWidget).Assembly, typeof(GameObject).Assembly, typeof(FingerGestures).Assembly }) {
+			Type t = a.GetType(name);
+			if (t != null) return t;
+			t = a.GetType("UnityEngine." + name);
+			if (t != null) return t;
+		}
+		throw new ArgumentException("no class " + name);
+	}
+}

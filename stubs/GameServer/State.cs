@@ -1,0 +1,394 @@
+// Stand-in for the game's server (not the real game): the one player's state in memory, the master data
+// beside it (Data/*.json, embedded) and the data nodes the client's DataAccessor.processServerData reads.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	// RES_TYPE / RES_PROC values of the client's HttpPacketData.cs
+	static class T
+	{
+		public const int USER_DATA = 0, CARD_LIST = 1, ITEM_LIST = 2, FRIEND_LIST = 3, PLACE_LIST = 4,
+			MAIN_QUEST_LIST = 5, CHARA_QUEST_LIST = 6, OTHER_QUEST_LIST = 7, HELP_LIST = 8, FRIEND_OFFERED_LIST = 9,
+			RAID_BOSS_LIST = 10, GET_CARD_ID = 11, TMP_DATA = 12, PRESENT_LIST = 13, GAME_DATA = 14, STONE_CNT = 15,
+			EVENT_USER_DATA = 17, RAID_USER_DATA = 18, USER_PARAM = 19, USER_DECK = 20;
+		public const int REPLACE = 0, OVERRIDE = 1, APPEND = 2, REMOVE = 3;
+	}
+
+	sealed class Card
+	{
+		public long idx;
+		public int id, lv = 1, exp, dexp, limit_break;
+		public bool locked, is_new;
+	}
+
+	sealed class QuestCur
+	{
+		public int id, type, stepNow, treasure;
+		public bool isNew;
+	}
+
+	sealed class Present
+	{
+		public int idx;
+		public JsonObject info;	// title, text, name, data (ItemDetail)
+	}
+
+	sealed class State
+	{
+		// ---- master data (Data/*.json) ----
+		public static JsonObject Data(string name)
+		{
+			using Stream s = typeof(State).Assembly.GetManifestResourceStream("GameServer.Data." + name + ".json");
+			return (JsonObject)JsonNode.Parse(s);
+		}
+
+		public readonly JsonObject Const = Data("const"), Game = Data("game");
+		readonly Dictionary<int, JsonObject> _chara = new Dictionary<int, JsonObject>();
+		readonly Dictionary<int, JsonObject> _quest = new Dictionary<int, JsonObject>();
+		readonly Dictionary<int, int> _questType = new Dictionary<int, int>();
+
+		public State()
+		{
+			foreach (JsonNode c in Data("charainfo")["charainfo"].AsArray()) _chara[(int)c["cid"]] = (JsonObject)c;
+			JsonArray lists = Data("questdigest")["questdigest"].AsArray();
+			for (int t = 0; t < lists.Count; t++) {
+				foreach (JsonNode q in lists[t].AsArray()) { _quest[(int)q["quest_id"]] = (JsonObject)q; _questType[(int)q["quest_id"]] = t; }
+			}
+			Reset();
+		}
+
+		public JsonObject Chara(int cid) { return _chara.TryGetValue(cid, out JsonObject c) ? c : null; }
+		public JsonObject Quest(int qid) { return _quest.TryGetValue(qid, out JsonObject q) ? q : null; }
+		public int QuestType(int qid) { return _questType.TryGetValue(qid, out int t) ? t : -1; }
+		public IEnumerable<int> QuestsOf(int cid)
+		{
+			return _quest.Values.Where(q => q["relation_id"].AsArray().Any(x => (int)x == cid)).Select(q => (int)q["quest_id"]);
+		}
+		public JsonObject Battle(int qid) { return Game["battles"][qid.ToString()] as JsonObject; }
+		public JsonObject Other(int uid) { return Game["others"].AsArray().FirstOrDefault(o => (int)o["uid"] == uid) as JsonObject; }
+		public int ConstInt(string key) { return (int)Const[key]; }
+
+		public static int Now { get { return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
+
+		// ---- the player ----
+		public bool Exists;
+		public string Sid = "";
+		public int uid, lv, exp, dexp, staminaMax, stmRefillTime, powerMax, pwrRefillTime, costMax, cardMax, friendMax;
+		public int tutorial, soulStone, clientFlag, optionFlag, nowFormIdx, presentSeq, passValid;
+		public string open_id, name, heroName, account, password;
+		public long cardIdx;
+		public int[] item = new int[15];
+		public List<Card> cards = new List<Card>();
+		public long[][] forms;	// 5 parties: 4 main + 2 sub
+		public List<int> friends, offered, sent, ownedCard, finished;
+		public List<Present> presents;
+		public SortedDictionary<int, QuestCur> quests;
+		public SortedSet<int> places;
+		public HashSet<string> usedCodes;
+		public Dictionary<int, int> bought;
+		public int raidHp, raidSmash;
+		public Dictionary<int, int> raidAttackers;
+		public int entryQid, entryFid, entryPt;	// last /quest/entry (0 = none)
+		public bool entryRaid;
+
+		public void Reset()
+		{
+			JsonObject p = (JsonObject)Game["player"];
+			int now = Now;
+			Exists = false;
+			uid = (int)p["uid"]; open_id = (string)p["open_id"]; name = (string)p["name"]; heroName = name;
+			lv = 1; exp = 0; dexp = 0; tutorial = 0; clientFlag = 0; optionFlag = 0; nowFormIdx = 0;
+			staminaMax = (int)p["staminaMax"]; powerMax = (int)p["powerMax"]; costMax = (int)p["costMax"];
+			cardMax = (int)p["cardMax"]; friendMax = (int)p["friendMax"]; soulStone = (int)p["soulStone"];
+			stmRefillTime = now; pwrRefillTime = now;
+			item = p["item"].AsArray().Select(x => (int)x).ToArray();
+			cards = new List<Card>();
+			foreach (JsonNode c in p["card"].AsArray()) {
+				cards.Add(new Card { idx = (long)c["idx"], id = (int)c["id"], lv = (int)c["lv"] });
+			}
+			cardIdx = cards.Max(c => c.idx);
+			forms = new long[5][];
+			for (int i = 0; i < 5; i++) forms[i] = new long[] { -1, -1, -1, -1, -1, -1 };
+			long[] m = p["mainForm"].AsArray().Select(x => (long)x).ToArray(), s = p["subForm"].AsArray().Select(x => (long)x).ToArray();
+			Array.Copy(m, forms[0], 4); Array.Copy(s, 0, forms[0], 4, 2);
+			friends = p["friends"].AsArray().Select(x => (int)x).ToList();
+			offered = p["offered"].AsArray().Select(x => (int)x).ToList();
+			sent = new List<int>();
+			ownedCard = cards.Select(c => c.id).Distinct().ToList();
+			finished = new List<int>();
+			presents = new List<Present>();
+			presentSeq = 0;
+			foreach (JsonNode pr in p["presents"].AsArray()) AddPresent((JsonObject)pr.DeepClone());
+			quests = new SortedDictionary<int, QuestCur>();
+			AddQuest(210001);
+			AddQuest(110001);
+			places = new SortedSet<int> { 1 };
+			account = (string)p["account"]; password = (string)p["password"]; passValid = now + 7 * 86400;
+			usedCodes = new HashSet<string>();
+			bought = new Dictionary<int, int>();
+			JsonNode boss = Game["raid"]["boss"];
+			raidHp = (int)boss["hp"]; raidSmash = 0;
+			raidAttackers = new Dictionary<int, int>();
+			entryQid = 0;
+		}
+
+		public void AddQuest(int qid)
+		{
+			if (Quest(qid) == null || quests.ContainsKey(qid) || finished.Contains(qid)) return;
+			quests[qid] = new QuestCur { id = qid, type = QuestType(qid), isNew = true };
+		}
+
+		// a cleared quest leaves the current list and opens the next ones (Data/game.json battles)
+		public void FinishQuest(int qid)
+		{
+			if (!quests.Remove(qid)) return;
+			finished.Add(qid);
+			JsonObject b = Battle(qid);
+			if (b == null) return;
+			foreach (JsonNode n in b["next"].AsArray()) AddQuest((int)n);
+			if (b["open_place"] != null) places.Add((int)b["open_place"]);
+		}
+
+		public void AddPresent(JsonObject info)
+		{
+			presents.Add(new Present { idx = ++presentSeq, info = info });
+		}
+
+		// ---- stamina (AP) and power (souls): kept as the time they are full again ----
+		static int Now2(int refill, int max, int rec)
+		{
+			int t = refill - Now;
+			if (t <= 0) return max;
+			return max - (t + rec - 1) / rec;
+		}
+		public int StaminaNow { get { return Now2(stmRefillTime, staminaMax, ConstInt("stamina_recover")); } }
+		public int PowerNow { get { return Now2(pwrRefillTime, powerMax, ConstInt("power_recover")); } }
+		public void UseStamina(int n) { stmRefillTime = Math.Max(stmRefillTime, Now) + n * ConstInt("stamina_recover"); }
+		public void UsePower(int n) { pwrRefillTime = Math.Max(pwrRefillTime, Now) + n * ConstInt("power_recover"); }
+
+		// ---- levels: a level needs lv*100 exp (player) or lv*50 exp (card) ----
+		public void AddExp(int n)
+		{
+			exp += n; dexp += n;
+			while (dexp >= lv * 100) {
+				dexp -= lv * 100; lv++;
+				staminaMax++; costMax++;
+				stmRefillTime = Now;
+			}
+		}
+
+		public int MaxLv(Card c) { return (int)Chara(c.id)["maxlv"] + c.limit_break * 5; }
+
+		public void AddCardExp(Card c, int n)
+		{
+			c.exp += n; c.dexp += n;
+			while (c.dexp >= c.lv * 50 && c.lv < MaxLv(c)) { c.dexp -= c.lv * 50; c.lv++; }
+		}
+
+		public Card GetCard(long idx) { return cards.FirstOrDefault(c => c.idx == idx); }
+
+		public Card NewCard(int cid)
+		{
+			Card c = new Card { idx = ++cardIdx, id = cid, is_new = !ownedCard.Contains(cid) };
+			cards.Add(c);
+			if (!ownedCard.Contains(cid)) ownedCard.Add(cid);
+			return c;
+		}
+
+		public bool InParty(long idx) { return forms.Any(f => f.Contains(idx)); }
+
+		public int PartyCost(long[] f)
+		{
+			return f.Where(i => i > 0).Select(GetCard).Where(c => c != null).Sum(c => (int)Chara(c.id)["cost"]);
+		}
+
+		// ---- JSON of the client's classes ----
+		public static JsonArray Arr<X>(IEnumerable<X> xs) { return new JsonArray(xs.Select(x => JsonValue.Create(x)).ToArray<JsonNode>()); }
+
+		// a float as the client's float fields expect it ("1.0", not "1")
+		public static JsonNode F(double d) { return JsonNode.Parse(d.ToString("0.0##", System.Globalization.CultureInfo.InvariantCulture)); }
+
+		public static JsonObject Node(int type, int proc, JsonNode data)
+		{
+			return new JsonObject { ["type"] = type, ["proc"] = proc, ["data"] = data };
+		}
+
+		// CardInfo: the raw id/hp/atk are moved into the card by CardInfo.update()
+		public JsonObject CardJson(Card c)
+		{
+			JsonObject ch = Chara(c.id);
+			int hp = (int)ch["inihp"], atk = (int)ch["iniap"];
+			int[] skillid = ch["skillid"].AsArray().Select(x => (int)x).ToArray();
+			return new JsonObject {
+				["id"] = c.id, ["hp"] = hp + hp * (c.lv - 1) / 20, ["atk"] = atk + atk * (c.lv - 1) / 20,
+				["flag"] = 0, ["masterFlag"] = 0, ["type"] = 0, ["idx"] = c.idx, ["lv"] = c.lv, ["limit_break"] = c.limit_break,
+				["exp"] = c.exp, ["disp_exp"] = c.dexp, ["next_exp"] = c.lv * 50,
+				["skilllv"] = Arr(skillid.Select((s, i) => s < 0 ? -1 : 1)), ["skillid"] = Arr(skillid),
+				["weaponid"] = (int)ch["weaponid"], ["weaponlv"] = 1, ["weaponAttack"] = 0, ["weaponCritical"] = 0, ["weaponGuard"] = 0,
+				["sellPrice"] = SellPrice(c), ["is_new"] = c.is_new, ["locked"] = c.locked,
+			};
+		}
+
+		public int SellPrice(Card c) { return 100 * (int)Chara(c.id)["rarity"] * c.lv; }
+
+		public JsonArray CardsJson(IEnumerable<Card> cs) { return new JsonArray(cs.Select(c => (JsonNode)CardJson(c)).ToArray()); }
+
+		public JsonObject UserJson()
+		{
+			return new JsonObject {
+				["name"] = name, ["heroName"] = heroName, ["open_id"] = open_id, ["lv"] = lv, ["exp"] = exp,
+				["disp_exp"] = dexp, ["next_exp"] = lv * 100, ["friendCnt"] = friends.Count, ["friendMax"] = friendMax,
+				["staminaMax"] = staminaMax, ["stmRefillTime"] = stmRefillTime, ["powerMax"] = powerMax,
+				["pwrRefillTime"] = pwrRefillTime, ["costMax"] = costMax, ["cardMax"] = cardMax, ["tutorial"] = tutorial,
+				["mainForm"] = Arr(forms[0].Take(4)), ["subForm"] = Arr(forms[0].Skip(4)), ["nowFormIdx"] = nowFormIdx,
+				["cardIdx"] = cardIdx, ["item"] = Arr(item), ["soulStone"] = soulStone, ["ownedCard"] = Arr(ownedCard),
+				["campaign"] = 0, ["presentCnt"] = presents.Count, ["clientFlag"] = clientFlag, ["optionFlag"] = optionFlag,
+				["exp_up"] = new JsonObject { ["validtime"] = 0, ["rate"] = F(1.0) },
+			};
+		}
+
+		public JsonObject DeckJson()
+		{
+			JsonObject d = new JsonObject { ["nowFormIdx"] = nowFormIdx };
+			for (int i = 0; i < 5; i++) {
+				d["mainForm" + i] = Arr(forms[i].Take(4));
+				d["subForm" + i] = Arr(forms[i].Skip(4));
+			}
+			return d;
+		}
+
+		public JsonArray ItemsJson()
+		{
+			return new JsonArray(Enumerable.Range(1, 14).Select(i => (JsonNode)new JsonObject { ["item_id"] = i, ["cnt"] = item[i] }).ToArray());
+		}
+
+		// FriendInfo of one of the other (made-up) players
+		public JsonObject FriendJson(int fuid)
+		{
+			JsonObject o = Other(fuid);
+			JsonObject c = (JsonObject)o["card"];
+			JsonObject card = CardJson(new Card { idx = 900000 + fuid, id = (int)c["id"], lv = (int)c["lv"] });
+			return new JsonObject {
+				["uid"] = fuid, ["lv"] = (int)o["lv"], ["lasttime"] = Now - 600, ["name"] = (string)o["name"], ["card"] = card,
+				["friendNum"] = 5, ["friendMax"] = 20, ["isFriend"] = friends.Contains(fuid),
+			};
+		}
+
+		public JsonObject FriendListJson(IEnumerable<int> uids)
+		{
+			return new JsonObject { ["list"] = new JsonArray(uids.Select(u => (JsonNode)FriendJson(u)).ToArray()), ["validtime"] = Now + 3600 };
+		}
+
+		public JsonObject UserParamJson()
+		{
+			return new JsonObject { ["friend_offered"] = new JsonObject { ["cnt"] = offered.Count, ["validtime"] = Now + 3600 } };
+		}
+
+		public JsonObject PresentJson(Present p)
+		{
+			JsonObject o = (JsonObject)p.info.DeepClone();
+			o["idx"] = p.idx;
+			return o;
+		}
+
+		public JsonArray QuestListJson(Func<int, bool> ofType)
+		{
+			return new JsonArray(quests.Values.Where(q => ofType(q.type)).Select(q => (JsonNode)new JsonObject {
+				["id"] = q.id, ["type"] = q.type, ["stepNow"] = q.stepNow, ["treasure"] = q.treasure, ["isNew"] = q.isNew,
+				["treasure_idx"] = new JsonArray(), ["start"] = 0, ["end"] = 0,
+			}).ToArray());
+		}
+
+		// MAIN (Main, Sub), CHARA (Chara, Campaign), OTHER (the rest) quest lists and the open places
+		public IEnumerable<JsonNode> QuestNodes()
+		{
+			yield return Node(T.PLACE_LIST, T.REPLACE, new JsonArray(new JsonObject { ["area_id"] = 1, ["place_id"] = Arr(places) }));
+			yield return Node(T.MAIN_QUEST_LIST, T.REPLACE, QuestListJson(t => t == 2 || t == 5));
+			yield return Node(T.CHARA_QUEST_LIST, T.REPLACE, QuestListJson(t => t == 0 || t == 1));
+			yield return Node(T.OTHER_QUEST_LIST, T.REPLACE, QuestListJson(t => t != 0 && t != 1 && t != 2 && t != 5));
+		}
+
+		public JsonArray FinishedJson()
+		{
+			return new JsonArray(finished.Select(q => (JsonNode)new JsonObject { ["quest_id"] = q, ["type"] = QuestType(q) }).ToArray());
+		}
+
+		public JsonObject RaidJson()
+		{
+			JsonObject r = (JsonObject)Game["raid"], b = (JsonObject)r["boss"];
+			return new JsonObject {
+				["boss_id"] = (int)b["boss_id"], ["discoverer"] = uid, ["discoverer_name"] = name,
+				["boss_param"] = new JsonObject { ["name"] = "", ["lv"] = (int)b["lv"], ["hp"] = raidHp, ["hpMax"] = (int)b["hp"],
+					["boss_eneid"] = (int)b["boss_eneid"], ["strength"] = (int)b["strength"] },
+				["attacker"] = new JsonArray(raidAttackers.Select(a => (JsonNode)new JsonObject {
+					["uid"] = a.Key, ["name"] = a.Key == uid ? name : (string)Other(a.Key)["name"], ["damage"] = a.Value }).ToArray()),
+				["validtime"] = Now + 86400, ["own"] = true, ["smashed"] = raidHp <= 0,
+			};
+		}
+
+		public JsonObject GameDataJson()
+		{
+			int now = Now;
+			JsonObject r = (JsonObject)Game["raid"];
+			return new JsonObject {
+				["global"] = new JsonObject { ["tmp_interval"] = 60, ["purchase"] = true, ["review"] = false, ["compose_up"] = false, ["raid_item"] = 5 },
+				["raid"] = new JsonObject { ["raid_id"] = (int)r["raid_id"], ["bg"] = (int)r["bg"], ["event_start"] = now - 86400,
+					["event_end"] = now + 7 * 86400, ["close"] = now + 7 * 86400, ["name"] = (string)r["name"], ["banner"] = (string)r["banner"],
+					["full_time"] = 72000, ["part_time"] = 86400, ["atk_up"] = F((double)r["atk_up"]) },
+				["cover"] = new JsonObject { ["cover_id"] = 0, ["area_id"] = 0, ["dist_start"] = 0, ["dist_end"] = 0,
+					["event_start"] = 0, ["event_end"] = 0, ["name"] = "" },
+			};
+		}
+
+		public JsonObject TmpJson()
+		{
+			return new JsonObject { ["present_cnt"] = presents.Count, ["raid_flag"] = raidHp > 0, ["raid_cnt"] = raidHp > 0 ? 1 : 0 };
+		}
+
+		// everything the client holds about the player (/user/all_data and the like)
+		public JsonArray AllNodes()
+		{
+			JsonArray b = new JsonArray {
+				Node(T.USER_DATA, T.REPLACE, UserJson()),
+				Node(T.CARD_LIST, T.REPLACE, CardsJson(cards)),
+				Node(T.ITEM_LIST, T.REPLACE, ItemsJson()),
+				Node(T.STONE_CNT, T.REPLACE, soulStone),
+				Node(T.USER_DECK, T.REPLACE, DeckJson()),
+				Node(T.GET_CARD_ID, T.REPLACE, Arr(ownedCard)),
+				Node(T.FRIEND_LIST, T.REPLACE, FriendListJson(friends)),
+				Node(T.FRIEND_OFFERED_LIST, T.REPLACE, FriendListJson(offered)),
+				Node(T.USER_PARAM, T.REPLACE, UserParamJson()),
+			};
+			foreach (JsonNode n in QuestNodes()) b.Add(n);
+			b.Add(Node(T.PRESENT_LIST, T.REPLACE, new JsonArray(presents.Select(p => (JsonNode)PresentJson(p)).ToArray())));
+			b.Add(Node(T.GAME_DATA, T.REPLACE, GameDataJson()));
+			b.Add(Node(T.RAID_BOSS_LIST, T.REPLACE, new JsonArray(RaidJson())));
+			b.Add(Node(T.RAID_USER_DATA, T.REPLACE, new JsonObject { ["smash"] = raidSmash, ["next"] = Math.Max(raidHp, 0) }));
+			b.Add(Node(T.TMP_DATA, T.REPLACE, TmpJson()));
+			b.Add(Node(T.EVENT_USER_DATA, T.REPLACE, new JsonObject { ["cover_id"] = 0, ["point"] = 0 }));
+			return b;
+		}
+
+		// the player's state after a change of items, stones or status
+		public JsonNode[] StatusNodes()
+		{
+			return new JsonNode[] { Node(T.USER_DATA, T.OVERRIDE, UserJson()), Node(T.ITEM_LIST, T.REPLACE, ItemsJson()), Node(T.STONE_CNT, T.REPLACE, soulStone) };
+		}
+
+		// a present or reward (ItemDetail: type is TreasureKind, id, val); cards go to newCards
+		public void Give(JsonNode d, List<Card> newCards)
+		{
+			int kind = (int)d["type"], id = (int)d["id"], val = (int)d["val"];
+			switch (kind) {
+			case 0: for (int i = 0; i < Math.Max(val, 1); i++) newCards.Add(NewCard(id)); break;	// card
+			case 4: if (id > 0 && id < 15) item[id] += val; break;	// item
+			case 5: soulStone += val; break;	// stone
+			case 7: item[10] += val; break;	// gold
+			}
+		}
+	}
+}
