@@ -72,6 +72,16 @@ public class SeqReward : MonoBehaviour
 		_panelGetCardList.gameObject.SetActive(false);
 	}
 
+	void OnEnable()
+	{
+		FingerGestures.OnFingerTap += Reward_OnFingerTap;
+	}
+
+	void OnDisable()
+	{
+		FingerGestures.OnFingerTap -= Reward_OnFingerTap;
+	}
+
 	void Start()
 	{
 		_cards		= new List<CardInfo>(_newCardList);
@@ -177,6 +187,11 @@ public class SeqReward : MonoBehaviour
 
 	//----------------------------------------------------------
 	// ボタン / SendMessage
+
+	void Reward_OnFingerTap(int fingerIndex, Vector2 fingerPos)
+	{
+		OnTapScreen();
+	}
 
 	// 画面タップ
 	void OnTapScreen()

@@ -113,9 +113,23 @@ public static class GameScenes
 		"StatusGage._nullGageHP=UISlicedSprite",
 	};
 
+	// Components a class takes from its own object (GetComponent, animation, collider ...), added with it.
+	static readonly string[] Own = {
+		"InterfaceManager=CharaTexManager,BoxCollider", "PanelMainMenu=SpringPosition", "AreaCompState=Animation", "ClearJemIcon=Animation",
+		"PanelFeverEffect=Animation", "PanelGetItem=Animation", "PanelRaidBossEffect=Animation", "PanelTown=Animation",
+		"PanelWeaponEffect=Animation", "RaidBossIcon=UIButton,Animation", "CameraManager=Camera", "CameraSettings=Camera",
+		"GUICameraScript=Camera", "CampMenuItem=BoxCollider", "CardListItem=BoxCollider", "PanelChronicle=BoxCollider",
+		"TargetIcon=BoxCollider", "QuestListItem=NGUIColorInheritance,BoxCollider", "CharaListItem=UIButtonOffset",
+		"MainMenuItem=UIButtonOffset", "DrumRollItem=UIButtonMessage", "ShopCoinItem=UIButtonMessage", "NGUIRootCustom=UIRoot",
+		"NGUISpriteFader=UISprite", "SlotDrumItem=UISprite", "SampleGUIViewer=UITexture", "UVAnimation=Renderer",
+		"PanelCharacter=CardResourceManager", "PanelGetCardList=CardResourceManager", "SeqPresent=CardResourceManager",
+		"PanelFriendManage=TweenAlpha>TweenEventReceiver", "PanelFriendNotice=TweenAlpha>TweenEventReceiver",
+		"PanelFriendSearch=TweenAlpha>TweenEventReceiver", "WebViewer=WebViewObject",
+	};
+
 	const int MaxDepth = 4;
 	const int ArrayLength = 3;
-	static readonly Dictionary<string, string> fields = new Dictionary<string, string>();
+	static readonly Dictionary<string, string> fields = new Dictionary<string, string>(), own = new Dictionary<string, string>();
 	static Assembly game;
 
 	// Registers every scene builder and prefab builder with the engine stand-in.
@@ -126,6 +140,7 @@ public static class GameScenes
 			int i = f.IndexOfAny(new[] { '=', '*', '-' });
 			fields[f.Substring(0, i)] = f.Substring(i);
 		}
+		foreach (string o in Own) own[o.Substring(0, o.IndexOf('='))] = o.Substring(o.IndexOf('=') + 1);
 		FrameLoop.RegisterScene(Boot, () => BuildBoot());
 		foreach (string s in Scenes) {
 			string[] p = s.Split(':');
@@ -292,20 +307,28 @@ public static class GameScenes
 		return go;
 	}
 
-	// "A,B{field=value}": components by class name, with plain field values.
+	// "A,B{field=value},C>Name": components by class name, with plain field values; a tween's ">Name" is sent to its own object when it ends.
 	static void Add(GameObject go, string comps)
 	{
 		foreach (string spec in comps.Split(',')) {
 			if (spec.Length == 0) continue;
-			int b = spec.IndexOf('{');
-			string name = b < 0 ? spec : spec.Substring(0, b);
-			Component c = go.AddComponent(Concrete(TypeOf(name)).FullName);
+			int b = spec.IndexOf('{'), gt = spec.IndexOf('>');
+			string name = b >= 0 ? spec.Substring(0, b) : gt >= 0 ? spec.Substring(0, gt) : spec;
+			Type t = Concrete(TypeOf(name));
+			if (Find(go, t) != null) continue;
+			Component c = go.AddComponent(t.FullName);
 			if (c is Animation) ((Animation)c).clip = new AnimationClip();
-			if (b < 0) continue;
-			foreach (string kv in spec.Substring(b + 1, spec.Length - b - 2).Split('|')) {
-				string[] p = kv.Split('=');
-				c.GetType().GetField(p[0]).SetValue(c, p[1]);
+			if (gt >= 0) {
+				((UITweener)c).eventReceiver = go;
+				((UITweener)c).callWhenFinished = spec.Substring(gt + 1);
 			}
+			if (b >= 0)
+				foreach (string kv in spec.Substring(b + 1, spec.Length - b - 2).Split('|')) {
+					string[] p = kv.Split('=');
+					c.GetType().GetField(p[0]).SetValue(c, p[1]);
+				}
+			string more;
+			if (own.TryGetValue(t.Name, out more)) Add(go, more);
 		}
 	}
 
