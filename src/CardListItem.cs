@@ -105,6 +105,12 @@ public class CardListItem : MonoBehaviour
 		SetSelectState(CardSelectState.SelectState.None);
 		SetSelectArrow(false, SwitchArrowType.None);
 
+		RefreshCard();
+	}
+
+	// カードの表示(レベルとアイコン名)。パーティ入れ替えで MemberData のカードが差し替わることがある
+	void RefreshCard()
+	{
 		CardInfo card = GetCardInfo();
 		if (card == null) {
 			// 空きスロット
@@ -123,6 +129,7 @@ public class CardListItem : MonoBehaviour
 	/// </summary>
 	public void SetCardTex(bool show)
 	{
+		RefreshCard();
 		if (!show || GetCardInfo() == null) {
 			StopCoroutine("SetTexture");
 			_cardTex.enabled = false;

@@ -26,6 +26,10 @@ public class PanelWebLinks : MonoBehaviour
 		gameObject.SetActive(true);
 
 		for (int i = 0; i < _linkButtons.Length; i++) {
+			if (i >= (int)LinkType.Max) {
+				_linkButtons[i].SetActive(false);
+				continue;
+			}
 			string url = GetURL((LinkType)i);
 			_linkButtons[i].SetActive(!string.IsNullOrEmpty(url));
 			_linkNames[i].text = GetTitle((LinkType)i);
@@ -55,7 +59,7 @@ public class PanelWebLinks : MonoBehaviour
 	void OnClickLink(GameObject button)
 	{
 		int idx = System.Array.IndexOf(_linkButtons, button);
-		if (idx < 0 || _webDialog != null) {
+		if (idx < 0 || idx >= (int)LinkType.Max || _webDialog != null) {
 			return;
 		}
 

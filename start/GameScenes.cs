@@ -1,6 +1,5 @@
 // The start: stands in for the scene and prefab files Unity would load: each scene and prefab is built here, and the Inspector fields are given objects of their types.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -12,7 +11,7 @@ public static class GameScenes
 	// Scene name, then its root objects (";" between them), each named after its first component (reference/flow.md §2).
 	static readonly string[] Scenes = {
 		"TitleTop:SeqTitle", "Intro:SeqIntro", "Map:SeqMap", "Event:SeqEvent",
-		"Battle:BattleManager;PlayerManager;EnemyManager;InterfaceManager,CharaTexManager;GroundManager",
+		"Battle:BattleManager;PlayerManager;EnemyManager;InterfaceManager;GroundManager;CameraManager",
 		"Reward:SeqReward", "Lottery:SeqLottery", "Party:SeqParty", "Compose:SeqCompose", "ComposeResult:SeqComposeResult",
 		"Friend:SeqFriend", "Shop:SeqShop", "Present:SeqPresent", "Option:SeqOption",
 	};
@@ -38,8 +37,8 @@ public static class GameScenes
 		"2D/Prefab/Battle/Panel_WaveBonus=PanelWaveBonus", "2D/Prefab/Battle/Panel_WaveInfo=PanelWaveInfo", "2D/Prefab/Battle/StatusGage=StatusGage",
 		"2D/Prefab/Battle/Panel_PilicaHelp=PanelPilicaHelp", "2D/Prefab/Battle/TreasureIcon=TreasureIcon", "2D/Prefab/Battle/Panel_DefeatBonus=",
 		"2D/Prefab/Battle/jem_eff_1=;Effect=TweenAlpha", "2D/Prefab/Battle/jem_b_1=ManaIcon", "2D/Prefab/Battle/TxtDamage=TxtDamage",
-		"2D/Prefab/Battle/StatusMessage=StatusMessage", "2D/Prefab/Battle/StatusMessage_Invalid=", "2D/Prefab/Battle/GUI_Effect_01=",
-		"2D/Prefab/Battle/GUI_Effect_02_slot=", "2D/Prefab/Battle/Panel_PilicaMessage=;Message=UILabel",
+		"2D/Prefab/Battle/StatusMessage=StatusMessage", "2D/Prefab/Battle/StatusMessage_Invalid=", "2D/Prefab/Battle/GUI_Effect_01=ParticleSystem",
+		"2D/Prefab/Battle/GUI_Effect_02_slot=ParticleSystem", "2D/Prefab/Battle/Panel_PilicaMessage=;Message=UILabel",
 		"2D/Prefab/Party/CardListItem=CardListItem", "2D/Prefab/Party/UI_Root_CharaInfo=;Null_CharaInfo=CharaInfo",
 		"2D/Prefab/Party/Panel_DrumRoll_double=;DrumRoot01=DrumRoll;DrumRoot02=DrumRoll;DrumRoot03=DrumRoll;DrumRoot04=DrumRoll;DrumRoot05=DrumRoll;FadeBG=",
 		"2D/Prefab/Party/Panel_PlayDrama=PanelDramaSelect", "2D/Prefab/Party/DrumRollItem_Short=DrumRollItem",
@@ -71,20 +70,24 @@ public static class GameScenes
 		"Effect/Prefab/BtEffect_SP_FireWall_fire=", "Effect/Prefab/BtEffect_SP_EarthWall_rock=",
 	};
 
-	// The battle effects the code names ("Effect/Prefab/<name>"): empty objects.
-	static readonly string[] Effects = {
-		"BtEffect_NM_Arrow_Nml", "BtEffect_EN_AtkPoison_a", "BtEffect_EN_AtkGreen_a", "BtEffect_EN_AtkPurple_a", "BtEffect_NM_Magic_Ice",
-		"BtEffect_NM_Magic_Fire", "BtEffect_NM_Magic_Nml", "BtEffect_SP_MgLance_Ene_a", "BtEffect_SP_MgLance_Ice_a", "BtEffect_SP_MgLance_Fire_a",
-		"BtEffect_SP_ArrowHardNml_b", "BtEffect_SP_ArrowHardIce_b", "BtEffect_SP_ArrowHardFire_b", "BtEffect_HT_StatusGuard", "BtEffect_SP_Heal",
-		"BtEffect_NM_Heal", "BtEffect_PostFlash", "BtEffect_HT_StatusParalysis", "BtEffect_HT_StatusPoison", "BtEffect_SP_PowerUp",
-		"BtEffect_SP_BarrierShield", "BtEffect_SP_FireWall", "BtEffect_SP_EarthWall", "BtEffect_NM_Down",
-	};
+	// The battle effects the code names ("Effect/Prefab/<name>"): particle systems.
+	const string Effects =
+		"BtEffect_EN_AtkGreen_a BtEffect_EN_AtkPoison_a BtEffect_EN_AtkPurple_a BtEffect_EN_BreathDark_dd " +
+		"BtEffect_EN_BreathDark_wd BtEffect_EN_BreathFire_dd BtEffect_EN_BreathFire_wd BtEffect_EN_BreathIce_dd " +
+		"BtEffect_EN_BreathIce_wd BtEffect_HT_Normal_Fire BtEffect_HT_Normal_Ice BtEffect_HT_Normal_Nml BtEffect_HT_StatusGuard " +
+		"BtEffect_HT_StatusParalysis BtEffect_HT_StatusPoison BtEffect_NM_Arrow_Nml BtEffect_NM_Down BtEffect_NM_Heal " +
+		"BtEffect_NM_Magic_Fire BtEffect_NM_Magic_Ice BtEffect_NM_Magic_Nml BtEffect_PostFlash BtEffect_SP_ArrowHardFire_b " +
+		"BtEffect_SP_ArrowHardIce_b BtEffect_SP_ArrowHardNml_b BtEffect_SP_ArrowRainFire BtEffect_SP_ArrowRainIce " +
+		"BtEffect_SP_ArrowRainNml BtEffect_SP_BarrierShield BtEffect_SP_EarthWall BtEffect_SP_FireWall BtEffect_SP_Heal " +
+		"BtEffect_SP_MgLance_Ene_a BtEffect_SP_MgLance_Fire_a BtEffect_SP_MgLance_Ice_a BtEffect_SP_PowerUp";
 
 	// Inspector settings beyond "an object of the field's type": "Class.field=components" for the child's
 	// components (a tween's ">Name" sends Name to the field's owner when it ends), "*N" or "*name|name" for an array's elements,
-	// "Class.field-" for fields the code fills itself.
+	// "=@spec" for a prefab the code copies (an asset, built like the prefabs above).
 	static readonly string[] Fields = {
-		"AppInit._localization=Localization", "PanelDorbetorLogo._tweenLogo=TweenAlpha,UITexture",
+		"AppInit._localization=@Localization", "BattleManager._CharaPrefab=@;Status=;Scope=", "BotTest._botClient=@BotClient",
+		"PanelBattleGUI._panelResultWin=@PanelResultWin", "PanelBattleGUI._panelResultLose=@PanelResultLose",
+		"DragMarker._objTargetSquare=@", "DragMarker._objTargetCursor=@", "PanelDorbetorLogo._tweenLogo=TweenAlpha,UITexture",
 		"SeqTitle._worldGrid=UITable", "SeqMap._nullPlayerInfo=BoxCollider", "SeqParty._nullPartySelDrum=BoxCollider",
 		"SeqCompose._nullSelNumInfo=Animation", "SeqCompose._btnExecCompose=UIButton,Animation", "SeqLottery._townBgTex=UITexture,TweenColor",
 		"SystemWindow._tweenPanel=TweenAlpha>TweenEventReceiver", "SystemWindow._btnOK=UIButton,BoxCollider", "SystemWindow._btnCancel=UIButton,BoxCollider",
@@ -110,7 +113,7 @@ public static class GameScenes
 		"PanelPageEffect._flipEffect=Animation", "PanelPartyList._tweenParty=TweenAlpha,BoxCollider", "PanelPartyList._emptyBox=UIButtonMessage",
 		"PanelPilicaHelp._rootObj=Animation", "PanelQuestDigest._listGrid=UIGrid,BoxCollider", "PanelSplashLogo._splashLogos=TweenAlpha",
 		"PanelTown._bgTex=UITexture,TweenColor", "PanelTown._listPanel=UIPanel,UIDraggablePanel", "PanelTown._raidBannerTex=UITexture,Animation",
-		"StatusGage._nullGageHP=UISlicedSprite",
+		"StatusGage._nullGageHP=UISlicedSprite", "PanelWaveBonus._drumObject=UISprite",
 	};
 
 	// Components a class takes from its own object (GetComponent, animation, collider ...), added with it.
@@ -121,14 +124,15 @@ public static class GameScenes
 		"GUICameraScript=Camera", "CampMenuItem=BoxCollider", "CardListItem=BoxCollider", "PanelChronicle=BoxCollider",
 		"TargetIcon=BoxCollider", "QuestListItem=NGUIColorInheritance,BoxCollider", "CharaListItem=UIButtonOffset",
 		"MainMenuItem=UIButtonOffset", "DrumRollItem=UIButtonMessage", "ShopCoinItem=UIButtonMessage", "NGUIRootCustom=UIRoot",
-		"NGUISpriteFader=UISprite", "SlotDrumItem=UISprite", "SampleGUIViewer=UITexture", "UVAnimation=Renderer",
+		"NGUISpriteFader=UISprite", "PanelWaveInfo=Animation", "SampleGUIViewer=UITexture", "UVAnimation=Renderer",
 		"PanelCharacter=CardResourceManager", "PanelGetCardList=CardResourceManager", "SeqPresent=CardResourceManager",
 		"PanelFriendManage=TweenAlpha>TweenEventReceiver", "PanelFriendNotice=TweenAlpha>TweenEventReceiver",
 		"PanelFriendSearch=TweenAlpha>TweenEventReceiver", "WebViewer=WebViewObject",
+		"FadeObject=BoxCollider", "RewardedCard=Animation", "StatusMessage=Animation", "UIViewport=Camera",
 	};
 
 	const int MaxDepth = 4;
-	const int ArrayLength = 3;
+	const int ArrayLength = 16;
 	static readonly Dictionary<string, string> fields = new Dictionary<string, string>(), own = new Dictionary<string, string>();
 	static Assembly game;
 
@@ -137,7 +141,7 @@ public static class GameScenes
 	{
 		game = typeof(AppInit).Assembly;
 		foreach (string f in Fields) {
-			int i = f.IndexOfAny(new[] { '=', '*', '-' });
+			int i = f.IndexOfAny(new[] { '=', '*' });
 			fields[f.Substring(0, i)] = f.Substring(i);
 		}
 		foreach (string o in Own) own[o.Substring(0, o.IndexOf('='))] = o.Substring(o.IndexOf('=') + 1);
@@ -145,18 +149,36 @@ public static class GameScenes
 		foreach (string s in Scenes) {
 			string[] p = s.Split(':');
 			string[] roots = p[1].Split(';');
-			FrameLoop.RegisterScene(p[0], () => BuildScene(roots));
+			FrameLoop.RegisterScene(p[0], p[0] == "Battle" ? (Action)(() => { RegisterModels(); BuildScene(roots); }) : () => BuildScene(roots));
 		}
 		foreach (string p in Prefabs) {
 			int i = p.IndexOf('=');
 			string path = p.Substring(0, i), spec = p.Substring(i + 1);
 			FrameLoop.RegisterPrefab(path, () => BuildPrefab(path, spec));
 		}
-		foreach (string e in Effects) {
+		foreach (string e in Effects.Split(' ')) {
 			string path = "Effect/Prefab/" + e;
-			FrameLoop.RegisterPrefab(path, () => BuildPrefab(path, ""));
+			FrameLoop.RegisterPrefab(path, () => BuildPrefab(path, "ParticleSystem,Renderer"));
 		}
 	}
+
+	// The 3D models the asset bundles hold, by the names of the master data: each character (an Animation,
+	// the bones the weapons hang on, a skinned mesh) and each weapon.
+	public static void RegisterModels()
+	{
+		if (DataManager.chara.charainfo != null)
+			foreach (charaParameter cp in DataManager.chara.charainfo) {
+				string name = cp.model_name;
+				FrameLoop.RegisterPrefab(name, () => BuildPrefab(name, Model));
+			}
+		if (DataManager.weapon.weaponlist != null)
+			foreach (weaponParameter wp in DataManager.weapon.weaponlist) {
+				string name = wp.model;
+				FrameLoop.RegisterPrefab(name, () => BuildPrefab(name, ";Mesh=Renderer"));
+			}
+	}
+
+	const string Model = "Animation;human:root/human:spine/human:r_arm/human:r_weapon_pos=;human:root/human:spine/human:l_arm/human:l_weapon_pos=;Body=SkinnedMeshRenderer";
 
 	// The first scene: AppInit, and the logo panel that ends on a timer.
 	public static GameObject BuildBoot()
@@ -190,7 +212,7 @@ public static class GameScenes
 		for (int i = 1; i < parts.Length; i++) {
 			int e = parts[i].IndexOf('=');
 			Transform t = go.transform;
-			foreach (string name in parts[i].Substring(0, e).Split('/')) t = Child(t, name).transform;
+			foreach (string name in parts[i].Substring(0, e).Split('/')) t = t.Find(name) ?? Child(t, name).transform;
 			Add(t.gameObject, parts[i].Substring(e + 1));
 		}
 		var scope = new List<GameObject> { go };
@@ -211,14 +233,21 @@ public static class GameScenes
 		if (c.GetType().Assembly != game) return;
 		for (Type t = c.GetType(); t != null && t.Assembly == game; t = t.BaseType) {
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-				if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || HasSerializeField(f)) || f.GetValue(c) != null) continue;
+				if (f.IsInitOnly || !(f.IsPublic || HasSerializeField(f)) || f.GetValue(c) != null) continue;
 				string key = t.Name + "." + f.Name, setting;
 				fields.TryGetValue(key, out setting);
-				if (setting == "-") continue;
-				object v = Make(f.FieldType, f.Name, setting, c, scope, depth);
+				object v = setting != null && setting.StartsWith("=@") ? Prefab(key, setting.Substring(2)) : Make(f.FieldType, f.Name, setting, c, scope, depth);
 				if (v != null) f.SetValue(c, v);
 			}
 		}
+	}
+
+	// A prefab an Inspector field holds: registered as "Inspector/Class.field" and loaded as Unity loads it, an asset.
+	static UnityEngine.Object Prefab(string key, string spec)
+	{
+		string path = "Inspector/" + key;
+		FrameLoop.RegisterPrefab(path, () => BuildPrefab(key, spec));
+		return Resources.Load(path);
 	}
 
 	static bool HasSerializeField(FieldInfo f)

@@ -1,5 +1,6 @@
 // The start: stands in for the player's hand: a typed handler name is sent as the message a button would send.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using UnityEngine;
@@ -7,16 +8,16 @@ using UnityEngine;
 public static class Player
 {
 	// Sends handler (with arg, converted to the receiver's parameter type) to every active object that has it;
-	// returns how many had it.
-	public static int Send(string handler, string arg)
+	// returns the classes that received it.
+	public static List<string> Send(string handler, string arg)
 	{
-		int n = 0;
+		var n = new List<string>();
 		foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(GameObject))) {
 			var go = (GameObject)o;
 			if (go == null || !go.activeInHierarchy) continue;
 			MethodInfo m = Receiver(go, handler, arg != null);
 			if (m == null) continue;
-			n++;
+			n.Add(m.DeclaringType.Name);
 			if (arg == null) go.SendMessage(handler, SendMessageOptions.DontRequireReceiver);
 			else go.SendMessage(handler, Value(arg, m), SendMessageOptions.DontRequireReceiver);
 		}

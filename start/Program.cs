@@ -1,6 +1,7 @@
 // The start: stands in for the engine's part of running the game: the first scene, the frame loop, and the player's typed lines (README.md).
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Threading;
@@ -55,7 +56,10 @@ public static class Program
 		else if (p[0] == "tap") Player.Tap();
 		else if (p[0] == "skip_tutorial") DataManager.accessor.debugTutorialSkip(r => Console.WriteLine("[start] skip_tutorial: " + r), 21);
 		else if (p[0] == "title") SequenceManager.ChangeSequence("TitleTop");
-		else if (Player.Send(p[0], p.Length > 1 ? p[1] : null) == 0) Console.WriteLine("[start] nothing in the scene handles " + p[0]);
+		else {
+			List<string> to = Player.Send(p[0], p.Length > 1 ? p[1] : null);
+			Console.WriteLine(to.Count == 0 ? "[start] nothing in the scene handles " + p[0] : "[start] " + p[0] + " sent to " + string.Join(", ", to));
+		}
 		return true;
 	}
 

@@ -224,7 +224,7 @@ namespace UnityEngine
 		public Material[] materials
 		{
 			get {
-				if (_materials == null || _materials.Length == 0) _materials = new Material[] { new Material((Shader)null) };
+				if (_materials == null || _materials.Length == 0) _materials = new Material[] { new Material(Shader.Find("Diffuse")) };
 				return _materials;
 			}
 			set { _materials = value; }
