@@ -66,7 +66,7 @@ public class AppInit : MonoBehaviour
 		if ((DataManager.user != null) && (DataManager.user.player != null)) {
 			ClearRecoverNotification ();
 
-			int now = DataManager.getUnixTime ();
+			int now = DataManager.getServerTime ();
 			if (DataManager.user.player.CheckOptionFlag (OPTION_FLAGS.NOTIFY_FULL_RECOVER) == true) {
 				int stmTime = DataManager.user.player.stmRefillTime;
 				// A refill time that is already past means stamina is already full, so no alert is

@@ -1057,9 +1057,9 @@ public class CharaBehavior : MonoBehaviour {
 		// 火と氷無効にする効果
 		if( Constants.GetAttackFlag( attackFlag, ATTACK_FLAG.FIRE ) && Constants.GetAttackFlag( attackFlag, ATTACK_FLAG.ICE )) {
 			if( Constants.GetAttackFlag( _param.weaponFlag, ATTACK_FLAG.ICE ) ) {
-				attackFlag &= ~((int)ATTACK_FLAG.ICE);
+				attackFlag &= ~Constants.AddAttackFlag( 0, ATTACK_FLAG.ICE );
 			} else {
-				attackFlag &= ~((int)ATTACK_FLAG.FIRE);
+				attackFlag &= ~Constants.AddAttackFlag( 0, ATTACK_FLAG.FIRE );
 			}
 		}
 		// 武器属性

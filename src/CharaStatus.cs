@@ -682,7 +682,7 @@ public class CharaStatus
 		// Critical and poison-tick damage skip physical and magic defence.
 		if( ( eDamageType.Critical != damageType ) && ( false == Constants.GetAttackFlag( attackFlag, ATTACK_FLAG.ISPOISON ) ) )
 		{
-			if( 0 == ( attackFlag & (int)(ATTACK_FLAG.ISMAGIC) ) )
+			if( false == Constants.GetAttackFlag( attackFlag, ATTACK_FLAG.ISMAGIC ) )
 			{
 				dmgRate2 = dmgRate2 * _myBehavior._param.defphysics;
 				

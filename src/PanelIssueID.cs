@@ -194,8 +194,8 @@ public class PanelIssueID : MonoBehaviour
             Initialize();
         }else{
             SoundManager.GetSePlayer().PlaySE("SE_FIX");
-            // Inputs stay disabled until the request returns. A failure re-initializes the form,
-            // and success re-enables the first field only after the dialog closes.
+            // Inputs stay disabled until the request returns. A failure re-initializes the form
+            // with the first field enabled; success re-enables it only after the dialog closes.
             _firstPass.enabled = false;
             _secondPass.enabled = false;
             _btnDecide.isEnabled = false;
@@ -216,6 +216,7 @@ public class PanelIssueID : MonoBehaviour
                 }else{
                     SetCommonDialog( "", "出现错误，密码无法设定。\n请再次输入。" );
                     Initialize();
+                    _firstPass.enabled = true;
                 }
             }, _password1 );
         }

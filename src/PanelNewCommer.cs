@@ -506,12 +506,8 @@ public class PanelNewCommer : MonoBehaviour
 
         SetBG();
 
-        // Drama ID 40 marks the meet event. _isMeetEvent is never reset here, so it stays true on
-        // later reuse.
-        if (drama.dramaID == 40)
-        {
-            _isMeetEvent = true;
-        }
+        // Drama ID 40 marks the meet event.
+        _isMeetEvent = (drama.dramaID == 40);
 
         _state = SeqState.Max;
         return true;

@@ -590,6 +590,9 @@ public class PanelOption : MonoBehaviour
 		case OptionType.NameChange:		// ゲーム内名前
 			_nullPanels[(int)nextMenu].SetActive(true);
 			break;
+		case OptionType.WebLink:		// WEBリンク
+			SetWebLinkList();
+			break;
 		case OptionType.OfficialWeb:	// 公式WEB
 			// The browser options open a URL and go back to Top; _curType is not set to them
 			// below.

@@ -964,8 +964,8 @@ public class PartyManager
         List<MemberData> _list = new List<MemberData>();
         for (int i = 0; i < _memberList[_mainPartyIdx].Count; i++)
         {
-			// Any compose state counts here, including Base and Sell.
-			if(_memberList[_mainPartyIdx][i]._composeType != ComposeType.None)
+			// Every card but the base can be offered as material.
+			if(_memberList[_mainPartyIdx][i]._composeType != ComposeType.Base)
 			{
 				_list.Add(_memberList[_mainPartyIdx][i]);
 			}

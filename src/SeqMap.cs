@@ -1837,10 +1837,10 @@ public class SeqMap : MonoBehaviour
 	// さすがにシーケンス移動GET以外のタイミングで伏せ字情報を打つのもバランス悪すぎるので、地図選択時に伏せ字情報を取るように
 	private void checkRefreshTmpData()
 	{
-		// Example: with an interval of 600, 600/10*7 = 420; if the next refresh is less than 180 s
+		// Example: with an interval of 600, 600/10*3 = 180; if the next refresh is less than 180 s
 		// away (under 30% of the interval left), it is made due now. Integer division drops the
 		// remainder before multiplying.
-		int nextTIme = (_nextTmpUpdateTime - (DataManager.gameinfo.TmpDataRefreshInterval/10 * 7));
+		int nextTIme = (_nextTmpUpdateTime - (DataManager.gameinfo.TmpDataRefreshInterval/10 * 3));
 		if(nextTIme < DataManager.getServerTime()){
 			// 再取得時刻への残り時間が3割を切ったら即時データ再取得要求を発行する
 			_nextTmpUpdateTime = 0;

@@ -464,8 +464,8 @@ public class ServerProvider : MonoBehaviour
 		
 		DebugUtils.Log ("##### UserID : " + DataManager.session.uid, eDebugLogLevel.Verbose);
 		
-		_lastLoginTime = DataManager.getServerTime();
 		int diff = DataManager.setServerTime(DataManager.session.svrtime);
+		_lastLoginTime = DataManager.getServerTime();
 		DebugUtils.Log("ServerTime Diff " + diff + " sec.", eDebugLogLevel.Default);
 		// もしログインボーナスもらっていたら表示する文章を抜き出す
 		if(DataManager.session.login_bonus != null) {
@@ -663,7 +663,7 @@ public class ServerProvider : MonoBehaviour
 
 		//ログイン時刻を日替わり情報に変換
 		//ログインの時刻が可変になっても対応できる。
-		int lastLoginDayInfo = (_lastLoginTime + JTIME_NEXT_DAY_POINT) / SEC_IN_DAY;
+		int lastLoginDayInfo = (_lastLoginTime + JTIME_NEXT_DAY_POINT - svrOffsetTime) / SEC_IN_DAY;
 
 		//現在時刻を日替わり情報に変換
 		int nowLoginDayInfo = (DataManager.getServerTime() + JTIME_NEXT_DAY_POINT - svrOffsetTime) / SEC_IN_DAY;

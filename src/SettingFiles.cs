@@ -263,15 +263,17 @@ public class SettingFiles
                 n2();
                 break;
 
-            // Waits until all nine workers exist and have stopped. Only the first failed slot, in
-            // index order, is reported and decides which error window is shown.
+            // Waits until all nine requests have answered (a failed one leaves no worker) and their
+            // workers have stopped. Only the first failed slot, in index order, is reported and
+            // decides which error window is shown.
             case State.CheckError:                
+                if (stepNow < stepMax) return _state;
                 for (int i = 0; i < worker.Length; i++)
                 {
-                    if (worker[i] == null) return _state;
-                    if (worker[i].IsAlive) return _state;
+                    if (worker[i] != null && worker[i].IsAlive) return _state;
 
-                    if (result[i] != DP_RESULT.OK)
+                    // A file list not modified since the last fetch counts as got.
+                    if (result[i] != DP_RESULT.OK && result[i] != DP_RESULT.ERR_API_NOT_MODIFIED)
                     {
                         DebugUtils.LogWarning("Error "+ i + ":" + result[i].ToString() );
 

@@ -116,7 +116,7 @@ public class WeaponChecker : MonoBehaviour {
         }
 
         // 武器データ表示
-        _curWeaponID = _allWeaponEvo[0].id;
+        _curWeaponID = _allWeaponEvo[0].evol_dst;
         _curIndex = 0;
         _inputID.text = _curWeaponID.ToString();
 

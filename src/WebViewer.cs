@@ -121,7 +121,7 @@ public class WebViewer : MonoBehaviour
     
     private void Update()
     {
-        if( SequenceManager.GetTransitionState() == LoadingTransition.TransitionState.Max )
+        if( SequenceManager.GetTransitionState() != LoadingTransition.TransitionState.Max )
         {
             if( GetComponent<WebViewObject>().GetVisibility() == true ) 
             {

@@ -8,9 +8,9 @@ public static class GameScenes
 {
 	public const string Boot = "Boot";
 
-	// Scene name, then its root objects (";" between them), each named after its first component (reference/flow.md §2).
+	// Scene name, then its root objects (";" between them), each named after its first component or "Name=components" (reference/flow.md §2).
 	static readonly string[] Scenes = {
-		"TitleTop:SeqTitle", "Intro:SeqIntro", "Map:SeqMap", "Event:SeqEvent",
+		"TitleTop:SeqTitle", "Intro:SeqIntro", "Map:SeqMap;MapTextureManager;MapBase_Root=NGUIRootCustom", "Event:SeqEvent",
 		"Battle:BattleManager;PlayerManager;EnemyManager;InterfaceManager;GroundManager;CameraManager",
 		"Reward:SeqReward", "Lottery:SeqLottery", "Party:SeqParty", "Compose:SeqCompose", "ComposeResult:SeqComposeResult",
 		"Friend:SeqFriend", "Shop:SeqShop", "Present:SeqPresent", "Option:SeqOption",
@@ -29,7 +29,7 @@ public static class GameScenes
 		"2D/Prefab/Tutorial/Panel_Tutorial=PanelTutorialDialog",
 		"2D/Prefab/Map/Panel_WorldMap=PanelWorldMap", "2D/Prefab/Map/Panel_AreaMap=PanelAreaMap", "2D/Prefab/Map/Panel_Town=PanelTown",
 		"2D/Prefab/Map/Panel_HelperSelect=PanelHelperSelect", "2D/Prefab/Map/Panel_GetItem=PanelGetItem", "2D/Prefab/Map/Panel_GetItem_Info=",
-		"2D/Prefab/Map/LandmarkIcon=LandmarkIcon", "2D/Prefab/Map/MapPath=MapPath", "2D/Prefab/Map/MapPath_effect=;Null_Base/Base=",
+		"2D/Prefab/Map/LandmarkIcon=LandmarkIcon;Counter/_questNum=UILabel", "2D/Prefab/Map/MapPath=MapPath", "2D/Prefab/Map/MapPath_effect=Animation;Null_Base/Base=",
 		"2D/Prefab/Map/TargetIcon=TargetIcon", "2D/Prefab/Map/QuestListItem=QuestListItem", "2D/Prefab/Map/Panel_QuestDigest=PanelQuestDigest",
 		"2D/Prefab/Map/QuestIcon=QuestDigestItem", "2D/Prefab/Map/PartySelItem=PartySelItem", "2D/Prefab/Map/HelperInfoItem=HelperInfoItem",
 		"2D/Prefab/Map/Panel_PartyCheck=PanelPartyCheck", "2D/Prefab/Map/Null_NextIcon=", "2D/Prefab/Map/Effect_RouteOpen=Animation",
@@ -38,7 +38,7 @@ public static class GameScenes
 		"2D/Prefab/Battle/Panel_PilicaHelp=PanelPilicaHelp", "2D/Prefab/Battle/TreasureIcon=TreasureIcon", "2D/Prefab/Battle/Panel_DefeatBonus=",
 		"2D/Prefab/Battle/jem_eff_1=;Effect=TweenAlpha", "2D/Prefab/Battle/jem_b_1=ManaIcon", "2D/Prefab/Battle/TxtDamage=TxtDamage",
 		"2D/Prefab/Battle/StatusMessage=StatusMessage", "2D/Prefab/Battle/StatusMessage_Invalid=", "2D/Prefab/Battle/GUI_Effect_01=ParticleSystem",
-		"2D/Prefab/Battle/GUI_Effect_02_slot=ParticleSystem", "2D/Prefab/Battle/Panel_PilicaMessage=;Message=UILabel",
+		"2D/Prefab/Battle/GUI_Effect_02_slot=ParticleSystem", "2D/Prefab/Battle/Panel_PilicaMessage=Animation;Message=UILabel",
 		"2D/Prefab/Party/CardListItem=CardListItem", "2D/Prefab/Party/UI_Root_CharaInfo=;Null_CharaInfo=CharaInfo",
 		"2D/Prefab/Party/Panel_DrumRoll_double=;DrumRoot01=DrumRoll;DrumRoot02=DrumRoll;DrumRoot03=DrumRoll;DrumRoot04=DrumRoll;DrumRoot05=DrumRoll;FadeBG=",
 		"2D/Prefab/Party/Panel_PlayDrama=PanelDramaSelect", "2D/Prefab/Party/DrumRollItem_Short=DrumRollItem",
@@ -109,17 +109,20 @@ public static class GameScenes
 		"PanelAreaMap._mapDragRoot=SpringPosition", "PanelAreaMap._nullEffectEvent=Animation", "PanelCardList._listPanel=UIPanel,UIDraggablePanel",
 		"PanelCardList._tweenChara=TweenAlpha,BoxCollider", "PanelCardList._btnSort=BoxCollider", "PanelCardList._nullSortSelect=BoxCollider",
 		"PanelCharacter._nullSortDrum=BoxCollider", "PanelComposeEffect._nullCardEffect=Animation", "PanelComposeEffect._nullSuccessEffect=Animation",
-		"PanelComposeEffect._nullExpGage=Animation", "PanelDramaSelect._menuButton=UIButton,BoxCollider", "PanelGachaEffect._nullGachaTouch=Animation",
+		"PanelComposeEffect._nullExpGage=Animation", "PanelDramaSelect._menuButton=UIButton,BoxCollider", "PanelGachaEffect._nullGachaTouch=Animation", "PanelGachaEffect._animEffect=Animation{GachaAuthor01}",
 		"PanelPageEffect._flipEffect=Animation", "PanelPartyList._tweenParty=TweenAlpha,BoxCollider", "PanelPartyList._emptyBox=UIButtonMessage",
 		"PanelPilicaHelp._rootObj=Animation", "PanelQuestDigest._listGrid=UIGrid,BoxCollider", "PanelSplashLogo._splashLogos=TweenAlpha",
 		"PanelTown._bgTex=UITexture,TweenColor", "PanelTown._listPanel=UIPanel,UIDraggablePanel", "PanelTown._raidBannerTex=UITexture,Animation",
 		"StatusGage._nullGageHP=UISlicedSprite", "PanelWaveBonus._drumObject=UISprite",
+		"PanelIssueID._firstPass=UILabel,UIInput", "PanelIssueID._secondPass=UILabel,UIInput", "CharaChecker._charaTex*5",
+		"PanelFriendManage._friendList=PanelFriendList", "PanelFriendNotice._friendList=PanelFriendList", "PanelFriendSearch._friendList=PanelFriendList",
+		"PanelFriendList._listGrid=NGUIGridClipping",
 	};
 
 	// Components a class takes from its own object (GetComponent, animation, collider ...), added with it.
 	static readonly string[] Own = {
 		"InterfaceManager=CharaTexManager,BoxCollider", "PanelMainMenu=SpringPosition", "AreaCompState=Animation", "ClearJemIcon=Animation",
-		"PanelFeverEffect=Animation", "PanelGetItem=Animation", "PanelRaidBossEffect=Animation", "PanelTown=Animation",
+		"PanelFeverEffect=Animation", "PanelGetItem=Animation", "PanelRaidBossEffect=Animation", "PanelTown=Animation{Town_Panel_In_00}",
 		"PanelWeaponEffect=Animation", "RaidBossIcon=UIButton,Animation", "CameraManager=Camera", "CameraSettings=Camera",
 		"GUICameraScript=Camera", "CampMenuItem=BoxCollider", "CardListItem=BoxCollider", "PanelChronicle=BoxCollider",
 		"TargetIcon=BoxCollider", "QuestListItem=NGUIColorInheritance,BoxCollider", "CharaListItem=UIButtonOffset",
@@ -128,13 +131,14 @@ public static class GameScenes
 		"PanelCharacter=CardResourceManager", "PanelGetCardList=CardResourceManager", "SeqPresent=CardResourceManager",
 		"PanelFriendManage=TweenAlpha>TweenEventReceiver", "PanelFriendNotice=TweenAlpha>TweenEventReceiver",
 		"PanelFriendSearch=TweenAlpha>TweenEventReceiver", "WebViewer=WebViewObject",
-		"FadeObject=BoxCollider", "RewardedCard=Animation", "StatusMessage=Animation", "UIViewport=Camera",
+		"FadeObject=BoxCollider", "RewardedCard=Animation{CardGet01_In|CardGet01_Out}", "StatusMessage=Animation", "UIViewport=Camera",
 	};
 
 	const int MaxDepth = 4;
 	const int ArrayLength = 16;
 	static readonly Dictionary<string, string> fields = new Dictionary<string, string>(), own = new Dictionary<string, string>();
 	static Assembly game;
+	static readonly HashSet<GameObject> placed = new HashSet<GameObject>();
 
 	// Registers every scene builder and prefab builder with the engine stand-in.
 	public static void RegisterAll()
@@ -174,7 +178,7 @@ public static class GameScenes
 		if (DataManager.weapon.weaponlist != null)
 			foreach (weaponParameter wp in DataManager.weapon.weaponlist) {
 				string name = wp.model;
-				FrameLoop.RegisterPrefab(name, () => BuildPrefab(name, ";Mesh=Renderer"));
+				FrameLoop.RegisterPrefab(name, () => BuildPrefab(name, "Animation;Mesh=Renderer"));
 			}
 	}
 
@@ -192,9 +196,10 @@ public static class GameScenes
 	{
 		var roots = new List<GameObject>();
 		foreach (string c in components) {
-			var go = new GameObject(c.Split(',')[0]);
+			int e = c.IndexOf('=');
+			var go = new GameObject(e >= 0 ? c.Substring(0, e) : c.Split(',')[0]);
 			go.SetActive(false);
-			Add(go, c);
+			Add(go, c.Substring(e + 1));
 			roots.Add(go);
 		}
 		foreach (GameObject go in roots)
@@ -213,6 +218,7 @@ public static class GameScenes
 			int e = parts[i].IndexOf('=');
 			Transform t = go.transform;
 			foreach (string name in parts[i].Substring(0, e).Split('/')) t = t.Find(name) ?? Child(t, name).transform;
+			placed.Add(t.gameObject);
 			Add(t.gameObject, parts[i].Substring(e + 1));
 		}
 		var scope = new List<GameObject> { go };
@@ -283,7 +289,7 @@ public static class GameScenes
 		if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
 		if (t == typeof(GameObject)) return Made(Child(owner.transform, name), comps, call, owner, scope, depth).gameObject;
 		if (typeof(Component).IsAssignableFrom(t)) {
-			if (t.Assembly == game && scope != null)
+			if (t.Assembly == game && scope != null && comps == null)	// a game class with components given is the owner's own child
 				foreach (GameObject root in scope)
 					foreach (Component c in root.GetComponentsInChildren<Component>(true))
 						if (t.IsInstanceOfType(c)) return c;
@@ -331,12 +337,16 @@ public static class GameScenes
 
 	static GameObject Child(Transform parent, string name)
 	{
+		foreach (Transform c in parent) {	// a field's object that a prefab's spec placed one level down ("Badge/_field")
+			Transform f = c.Find(name);
+			if (f != null && placed.Contains(f.gameObject)) return f.gameObject;
+		}
 		var go = new GameObject(name);
 		go.transform.parent = parent;
 		return go;
 	}
 
-	// "A,B{field=value},C>Name": components by class name, with plain field values; a tween's ">Name" is sent to its own object when it ends.
+	// "A,B{field=value},C>Name": components by class name, with plain field values (an Animation's "{a|b}" are its clips' names); a tween's ">Name" is sent to its own object when it ends.
 	static void Add(GameObject go, string comps)
 	{
 		foreach (string spec in comps.Split(',')) {
@@ -353,6 +363,7 @@ public static class GameScenes
 			}
 			if (b >= 0)
 				foreach (string kv in spec.Substring(b + 1, spec.Length - b - 2).Split('|')) {
+					if (c is Animation) { ((Animation)c).AddClip(new AnimationClip(), kv); continue; }
 					string[] p = kv.Split('=');
 					c.GetType().GetField(p[0]).SetValue(c, p[1]);
 				}

@@ -91,7 +91,7 @@ namespace GameServer
 					Send(res, Platform(path).ToJsonString(), "application/json", true);
 				} else if (path.StartsWith("/cdn/")) {
 					Cdn(res, path.Substring(5));
-				} else if (path.StartsWith("/web/")) {
+				} else if (path.StartsWith("/web/") || path == "/") {
 					Send(res, WebPage(path, req), "text/html; charset=utf-8", true);
 				} else {
 					JsonObject answer;
@@ -184,9 +184,10 @@ namespace GameServer
 				Send(res, new JsonObject { ["res"] = 0, ["files"] = files }.ToJsonString(), "application/json", true);
 				return;
 			}
-			string[] parts = path.Split('/');
-			if (parts.Length == 3 && parts[0] == "Bdl_And" && _s.Game["files"][parts[1]] is JsonArray list
-				&& list.Any(f => (string)f + ".unity3d" == parts[2])) {
+			// Bdl_And/<dir>/<file>; a dir may be nested (Motion/Human_r)
+			int slash = path.LastIndexOf('/');
+			if (path.StartsWith("Bdl_And/") && slash > 8 && _s.Game["files"][path.Substring(8, slash - 8)] is JsonArray list
+				&& list.Any(f => (string)f + ".unity3d" == path.Substring(slash + 1))) {
 				Send(res, "", "application/octet-stream", false);
 				return;
 			}
@@ -385,7 +386,7 @@ namespace GameServer
 				o["earns"] = Earns(exp, charaExp, gold);
 				if (_s.quests.TryGetValue(qid, out QuestCur cur)) {
 					cur.stepNow++;
-					if (cur.stepNow >= (int)q["chapter_cnt"]) {
+					if (cur.stepNow >= (int)q["chapter_cnt"] && cur.treasure >= ((q["route_treasure"] as JsonArray)?.Count ?? 0)) {	// a route's boxes are steps too
 						_s.FinishQuest(qid);
 						_s.item[10] += 500;
 						o["quest_reward"] = new JsonObject { ["treasure"] = 1, ["type"] = 7, ["id"] = 0, ["val"] = 500 };
@@ -407,6 +408,7 @@ namespace GameServer
 			if (q == null || !_s.quests.TryGetValue(qid, out QuestCur cur) || !(q["route_treasure"] is JsonArray rt) || cur.treasure >= rt.Count) return Err(502);
 			cur.treasure++;
 			_s.item[10] += 300;
+			if (cur.stepNow >= (int)q["chapter_cnt"] && cur.treasure >= rt.Count) _s.FinishQuest(qid);
 			JsonObject o = Ok(Cat(_s.StatusNodes(), _s.QuestNodes()));
 			o["treasure"] = new JsonObject { ["treasure"] = 1, ["type"] = 7, ["id"] = 0, ["val"] = 300 };
 			return o;
@@ -452,8 +454,13 @@ namespace GameServer
 			if (!RaidBoss(r)) return Err(606);
 			if (_s.raidHp <= 0) return Err(603);
 			int use = Math.Max(1, r.Int("use", 1));
-			if (_s.PowerNow < use) return Err(104);
-			_s.UsePower(use);
+			if (r.Q("item") == "1") {	// the super fruit (item 5): ATK up, no souls spent
+				if (_s.item[5] < 1) return Err(703);
+				_s.item[5]--;
+			} else {
+				if (_s.PowerNow < use) return Err(104);
+				_s.UsePower(use);
+			}
 			JsonObject boss = (JsonObject)_s.Game["raid"]["boss"];
 			JsonArray waves = new JsonArray(new JsonObject { ["seq"] = 0, ["boss"] = true, ["enemy"] = new JsonArray(new JsonObject {
 				["eneid"] = (int)boss["boss_eneid"], ["wait"] = 0, ["px"] = 4, ["pz"] = 1, ["hp"] = 100, ["attack"] = 100,
@@ -491,7 +498,7 @@ namespace GameServer
 			JsonObject o = RaidNodes(Ok());
 			o["title"] = "讨伐报酬";
 			o["result"] = "造成的伤害: " + _s.raidSmash + "\n剩余HP: " + _s.raidHp;
-			if (_s.raidHp <= 0) o["text"] = "击败了古龙！";
+			if (_s.raidHp <= 0 && _s.raidAttackers.ContainsKey(_s.uid)) o["text"] = "击败了古龙！";	// a defeat bonus only for those who fought
 			return o;
 		}
 
@@ -714,8 +721,8 @@ namespace GameServer
 				if (_s.sent.Contains(fid)) return Err(402);
 				_s.sent.Add(fid);
 				return Ok();
-			default:	// remove_offer
-				if (!_s.sent.Remove(fid)) return Err(405);
+			default:	// remove_offer: the client sends it to turn down a request it received
+				if (!_s.offered.Remove(fid) && !_s.sent.Remove(fid)) return Err(405);
 				return Ok();
 			}
 		}

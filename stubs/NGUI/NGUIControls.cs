@@ -74,6 +74,8 @@ public class UIInput : MonoBehaviour {
 	string mDefaultText = "";
 	bool mDoInit = true;
 
+	void Awake() { Init(); }
+
 	public bool selected {
 		get { return mSelection != null && mSelection == this; }
 		set { if (value) mSelection = this; else if (mSelection == this) mSelection = null; }

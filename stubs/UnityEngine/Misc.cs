@@ -341,9 +341,19 @@ namespace UnityEngine
 
 		static T Result<T>() { return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject() : default(T); }
 
+		// The static calls made on any Java object (method name, then its arguments), oldest first: what the game passed.
+		public static readonly List<object[]> StaticCalls = new List<object[]>();
+		static void Keep(string methodName, object[] args)
+		{
+			var c = new object[args.Length + 1];
+			c[0] = methodName;
+			args.CopyTo(c, 1);
+			StaticCalls.Add(c);
+		}
+
 		public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Result<ReturnType>(); }
-		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Result<ReturnType>(); }
-		public void CallStatic(string methodName, params object[] args) { }
+		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { Keep(methodName, args); return Result<ReturnType>(); }
+		public void CallStatic(string methodName, params object[] args) { Keep(methodName, args); }
 		public FieldType GetStatic<FieldType>(string fieldName) { return Result<FieldType>(); }
 		public void Dispose() { }
 	}
