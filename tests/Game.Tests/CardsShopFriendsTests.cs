@@ -314,12 +314,6 @@ public class CardsShopFriendsTests
 	// A menu or setting button of the options, named "..._N" as the scene's buttons are.
 	static GameObject Button(string name) { return new GameObject(name); }
 
-	static void AllData()
-	{
-		bool done = false;
-		DataManager.accessor.updateAllData(r => done = true);
-		Game.Until(() => done);
-	}
 
 	[Fact]
 	public void Job27_SoundAndPushSettingsAreSavedLocallyAndOnTheServer()
@@ -340,7 +334,7 @@ public class CardsShopFriendsTests
 		Assert.Equal(new[] { 1, 0, 1 }, new[] { PlayerPrefs.GetInt("PushEnable"), PlayerPrefs.GetInt("PushRaid"), PlayerPrefs.GetInt("PushRecover") });
 		int flag = (int)(OPTION_FLAGS.USE_PUSH_NOTIFY | OPTION_FLAGS.NOTIFY_FULL_RECOVER);
 		for (int i = 0; ; i++) {	// the server's copy, once the save has reached it
-			AllData();
+			Game.Call(r => DataManager.accessor.updateAllData(r));
 			if (DataManager.user.player.optionFlag == flag) break;
 			Assert.True(i < 50, "option flags not saved");
 			System.Threading.Thread.Sleep(20);
@@ -367,7 +361,7 @@ public class CardsShopFriendsTests
 		Game.Send("OnClickOK");
 		Assert.Equal(hero, option._inputHeroName.text);
 		Assert.True(option._btnChangeName.isEnabled);
-		AllData();
+		Game.Call(r => DataManager.accessor.updateAllData(r));
 		Assert.Equal(user, DataManager.user.player.name);
 		Assert.Equal(hero, DataManager.user.player.heroName);
 		Game.Send("OnClickBack");

@@ -92,6 +92,23 @@ public static class Game
 		Settle("Map");
 	}
 
+	// Calls one of DataAccessor's requests and waits for its answer.
+	public static DP_RESULT Call(Action<Action<DP_RESULT>> api)
+	{
+		DP_RESULT? r = null;
+		api(x => r = x);
+		Until(() => r != null);
+		return r.Value;
+	}
+
+	// The common dialog that is up with the given words in its message, or null.
+	public static PanelCommonDialog OpenDialog(string words)
+	{
+		foreach (PanelCommonDialog d in UnityEngine.Object.FindObjectsOfType(typeof(PanelCommonDialog)))
+			if (d.gameObject.activeInHierarchy && d._messageText.Contains(words)) return d;
+		return null;
+	}
+
 	public static T T<T>() where T : UnityEngine.Object
 	{
 		UnityEngine.Object[] all = UnityEngine.Object.FindObjectsOfType(typeof(T));

@@ -156,10 +156,7 @@ public class MapBattleTests
 
 	static void Call(System.Action<System.Action<DP_RESULT>> call)
 	{
-		DP_RESULT? r = null;
-		call(x => r = x);
-		Game.Until(() => r != null);
-		Assert.Equal(DP_RESULT.OK, r);
+		Assert.Equal(DP_RESULT.OK, Game.Call(call));
 	}
 
 	// AP refilled (as SeqMap.RecoverAP does, a fruit before stones) when short of a quest's cost.
@@ -192,13 +189,12 @@ public class MapBattleTests
 	// The OK (or, with ok false, the cancel) button of the dialog that is up.
 	static void Press(bool ok)
 	{
-		PanelCommonDialog d = Object.FindObjectsOfType(typeof(PanelCommonDialog)).Cast<PanelCommonDialog>().First(x => x.gameObject.activeInHierarchy);
-		d.SendMessage(ok ? "OnClickOK" : "OnClickCancel");
+		Game.OpenDialog("").SendMessage(ok ? "OnClickOK" : "OnClickCancel");
 	}
 
 	static bool DialogUp()
 	{
-		return Object.FindObjectsOfType(typeof(PanelCommonDialog)).Cast<PanelCommonDialog>().Any(x => x.gameObject.activeInHierarchy);
+		return Game.OpenDialog("") != null;
 	}
 
 	[Fact]

@@ -33,12 +33,6 @@ public class OptionsWebMiscTests
 		input.SendMessage("OnInput", new string('\b', input.text.Length) + text + "\n");
 	}
 
-	static PanelCommonDialog Dialog(string part)
-	{
-		foreach (PanelCommonDialog d in Object.FindObjectsOfType(typeof(PanelCommonDialog)))
-			if (d.gameObject.activeInHierarchy && d._messageText.Contains(part)) return d;
-		return null;
-	}
 
 	// What the game writes to its log while act runs.
 	static string Logged(System.Action act)
@@ -75,7 +69,7 @@ public class OptionsWebMiscTests
 		int now = DataManager.getServerTime();
 		pi.SendMessage("Decide");
 		PanelCommonDialog done = null;
-		Game.Until(() => (done = Dialog("进行交接用密码的设定")) != null);
+		Game.Until(() => (done = Game.OpenDialog("进行交接用密码的设定")) != null);
 		Assert.InRange(DataManager.user.account.pass_validtime, now + 7 * 86400 - 5, now + 7 * 86400 + 5);
 		Assert.False(po.IsSettingPassword());
 		done.SendMessage("OnClickOK");
@@ -119,7 +113,7 @@ public class OptionsWebMiscTests
 		foreach (string bad in new[] { "abc12", "abcdefghijklm", "abc 12", "abc-12", "ａｂｃ１２３" }) {
 			Type(pi, pi._firstPass, bad, "SetFirstPassword");
 			Assert.False(pi._secondPass.enabled, bad);
-			PanelCommonDialog d = Dialog("6个字以上");
+			PanelCommonDialog d = Game.OpenDialog("6个字以上");
 			Assert.NotNull(d);
 			d.SendMessage("OnClickOK");
 		}
@@ -127,7 +121,7 @@ public class OptionsWebMiscTests
 		Assert.True(pi._secondPass.enabled);
 		Assert.True(po.IsSettingPassword());
 		Type(pi, pi._secondPass, "Abcdefghijk8", "SetSecondPassword");
-		Dialog("密码不一致").SendMessage("OnClickOK");
+		Game.OpenDialog("密码不一致").SendMessage("OnClickOK");
 		Game.Frames(1);
 		Assert.False(pi._btnDecide.isEnabled);
 		Type(pi, pi._secondPass, "Abcdefghijk9", "SetSecondPassword");
@@ -137,7 +131,7 @@ public class OptionsWebMiscTests
 		// The fields are read again on Decide: a changed one that no longer matches starts over.
 		pi._secondPass.text = "Abcdefghijk";
 		pi.SendMessage("Decide");
-		Dialog("密码不一致").SendMessage("OnClickOK");
+		Game.OpenDialog("密码不一致").SendMessage("OnClickOK");
 		Assert.False(pi._btnDecide.isEnabled);
 		Assert.False(pi._secondPass.enabled);
 
@@ -148,7 +142,7 @@ public class OptionsWebMiscTests
 		pi._secondPass.text = "abc";
 		pi.SendMessage("Decide");
 		PanelCommonDialog err = null;
-		Game.Until(() => (err = Dialog("出现错误")) != null);
+		Game.Until(() => (err = Game.OpenDialog("出现错误")) != null);
 		err.SendMessage("OnClickOK");
 		Assert.True(pi._firstPass.enabled);
 		Assert.False(pi._btnDecide.isEnabled);
@@ -157,7 +151,7 @@ public class OptionsWebMiscTests
 		Type(pi, pi._firstPass, "abcdef", "SetFirstPassword");
 		Game.T<SeqOption>().SendMessage("OnClickBack");
 		Assert.Equal("Option", Game.Scene);
-		Dialog("密码的设定尚未完成").SendMessage("OnClickOK");
+		Game.OpenDialog("密码的设定尚未完成").SendMessage("OnClickOK");
 		Game.Settle("Map");
 	}
 
@@ -434,7 +428,7 @@ public class OptionsWebMiscTests
 		PlayerInfo p = DataManager.user.player;
 		p.clientFlag &= ~(int)USER_FLAGS.READ_DATA_DOWNLOAD;
 		Menu(po, 8);
-		PanelCommonDialog d = Dialog("事先下载游戏数据");
+		PanelCommonDialog d = Game.OpenDialog("事先下载游戏数据");
 		Assert.Equal("■关于一键下载■", d._titleText);
 		Game.Until(() => (ServerFlags() & (int)USER_FLAGS.READ_DATA_DOWNLOAD) != 0);
 		Assert.True(p.CheckClientFlag(USER_FLAGS.READ_DATA_DOWNLOAD));
@@ -442,7 +436,7 @@ public class OptionsWebMiscTests
 		Game.Frames(1);
 		Menu(po, 3);
 		Menu(po, 8);
-		Assert.Null(Dialog("事先下载游戏数据"));
+		Assert.Null(Game.OpenDialog("事先下载游戏数据"));
 		BackToMap();
 	}
 
@@ -460,7 +454,7 @@ public class OptionsWebMiscTests
 		bool closed = false;
 		FirstDesc.ShowFirstDesc(() => closed = true, eFirstDescID.LIMIT_BREAK, Game.T<SeqMap>().gameObject, true);
 		Game.Until(() => ServerFlags() == (int)(USER_FLAGS.READ_SHOP_GUIDE | USER_FLAGS.READ_LIMIT_BREAK));
-		PanelCommonDialog d = Dialog("突破了界限的角色");
+		PanelCommonDialog d = Game.OpenDialog("突破了界限的角色");
 		Assert.Equal(PanelCommonDialog.TitleType.TextOnly, d._titleType);
 		Assert.False(closed);
 		d.SendMessage("OnClickOK");

@@ -28,7 +28,7 @@ public class RaidDramaTests
 	static SeqMap RaidTown(Action meanwhile = null)
 	{
 		SeqMap map = WorldMap();
-		Call(r => DataManager.accessor.refreshTmpData(r));	// the map's refresh: a raid is on, its list can open
+		Game.Call(r => DataManager.accessor.refreshTmpData(r));	// the map's refresh: a raid is on, its list can open
 		bool ended = meanwhile != null;
 		if (ended) meanwhile();
 		Game.Send("SelectArea", "_areaButtons0");
@@ -65,19 +65,11 @@ public class RaidDramaTests
 		lock (s) ((IDictionary)Game.Get(s, "raidAttackers")).Clear();
 	}
 
-	static void Call(Action<Action<DP_RESULT>> api)
-	{
-		bool done = false;
-		api(r => done = true);
-		Game.Until(() => done);
-	}
-
 	// The open common dialog whose text holds the given words.
 	static PanelCommonDialog Dialog(string words)
 	{
 		PanelCommonDialog d = null;
-		Game.Until(() => (d = UnityEngine.Object.FindObjectsOfType(typeof(PanelCommonDialog)).Cast<PanelCommonDialog>()
-			.FirstOrDefault(x => x.gameObject.activeInHierarchy && x._messageText.Contains(words))) != null);
+		Game.Until(() => (d = Game.OpenDialog(words)) != null);
 		return d;
 	}
 
@@ -173,7 +165,7 @@ public class RaidDramaTests
 		FreshBoss(50000);
 		ServerSet("pwrRefillTime", Now());	// souls full
 		RaidTown();
-		Call(r => DataManager.accessor.updateAllData(r));
+		Game.Call(r => DataManager.accessor.updateAllData(r));
 		RaidListItem item = RaidItem();
 		Assert.Equal("古龙", item._bossName.text);
 		Assert.Equal("50000/50000", item._txtHP.text.Replace(" ", ""));
@@ -211,7 +203,7 @@ public class RaidDramaTests
 		SeqMap map = RaidTown();
 		ServerItemAtLeast(2, 1);
 		ServerSet("pwrRefillTime", Now() + 4 * 600);	// one soul left
-		Call(r => DataManager.accessor.updateAllData(r));
+		Game.Call(r => DataManager.accessor.updateAllData(r));
 		Assert.Equal(1, DataManager.user.player.powerNow);
 		int fruits = DataManager.user.player.item[2];
 
@@ -235,7 +227,7 @@ public class RaidDramaTests
 		FreshBoss(50000);
 		ServerItemAtLeast(5, 1);
 		RaidTown();
-		Call(r => DataManager.accessor.updateAllData(r));
+		Game.Call(r => DataManager.accessor.updateAllData(r));
 		int power = DataManager.user.player.powerNow, fruits = DataManager.user.player.item[5];
 		AttackWith("OnClickSuperSoul");
 		Answer(Dialog("使用超气合之实，\n开始战斗吗？"), true);
@@ -274,7 +266,7 @@ public class RaidDramaTests
 		ServerSet("cardMax", 5);
 		try {
 			SeqMap map = WorldMap();
-			Call(r => DataManager.accessor.updateAllData(r));
+			Game.Call(r => DataManager.accessor.updateAllData(r));
 			Assert.True(DataManager.user.player.card.Length > 5);
 			int stones = DataManager.user.player.soulStone;
 			int place = DataManager.map.getAreaInfo(1).places.Where(p => p.enable).SelectMany(p => p.getQuests() ?? new QuestDigest[0])
@@ -294,7 +286,7 @@ public class RaidDramaTests
 			Assert.Equal(PanelTown.LandmarkState.Update, Game.T<PanelTown>().GetCurrentState());	// the quest was not started
 		} finally {
 			ServerSet("cardMax", places);
-			Call(r => DataManager.accessor.updateAllData(r));
+			Game.Call(r => DataManager.accessor.updateAllData(r));
 		}
 		WorldMap();
 	}
@@ -509,7 +501,7 @@ public class RaidDramaTests
 		FreshBoss(50000);
 		SeqMap map = RaidTown();
 		ServerSet("pwrRefillTime", Now());
-		Call(r => DataManager.accessor.updateAllData(r));
+		Game.Call(r => DataManager.accessor.updateAllData(r));
 		foreach (int code in new[] { 104, 603 }) {
 			if (code == 104) ServerSet("pwrRefillTime", Now() + 5 * 600);
 			else { ServerSet("pwrRefillTime", Now()); ServerSet("raidHp", 0); }
@@ -532,7 +524,7 @@ public class RaidDramaTests
 		FreshBoss(50000);
 		map = RaidTown();
 		ServerSet("pwrRefillTime", Now() + 4 * 600);
-		Call(r => DataManager.accessor.updateAllData(r));
+		Game.Call(r => DataManager.accessor.updateAllData(r));
 		ServerSet("pwrRefillTime", Now());
 		int fruits = DataManager.user.player.item[2], stones = DataManager.user.player.soulStone;
 		AttackWith("OnClickSoul3");
@@ -554,7 +546,7 @@ public class RaidDramaTests
 		ServerItemAtLeast(1, 2);
 		ServerItemAtLeast(4, 1);
 		ServerSet("stmRefillTime", Now() + 10 * 480);
-		Call(r => DataManager.accessor.updateAllData(r));
+		Game.Call(r => DataManager.accessor.updateAllData(r));
 		SequenceManager.ChangeSequence("Option");
 		Game.Settle("Option");
 		Game.T<PanelOption>().SelectMenu(new GameObject("Menu_2"));
@@ -572,14 +564,14 @@ public class RaidDramaTests
 		Assert.Equal((fruits - 1) + "个", row(1)._txtNum.text);
 
 		ServerSet("stmRefillTime", Now() + 5 * 480);
-		Call(r => DataManager.accessor.updateAllData(r));
+		Game.Call(r => DataManager.accessor.updateAllData(r));
 		row(4).SendMessage("OnTap");
 		Answer(Dialog("超耐力果实要使用"), true);	// /item/use?item=4
 		Game.Until(() => DataManager.user.player.item[4] == supers - 1);
 		Assert.Equal(max, DataManager.user.player.staminaNow);
 
 		ServerSet("stmRefillTime", Now() + 5 * 480);
-		Call(r => DataManager.accessor.updateAllData(r));
+		Game.Call(r => DataManager.accessor.updateAllData(r));
 		ServerSet("stmRefillTime", Now());	// refilled elsewhere meanwhile
 		row(1).SendMessage("OnTap");
 		Answer(Dialog("耐力果实要使用"), true);
