@@ -7,21 +7,41 @@ using UnityEngine;
 
 public static class Player
 {
-	// Sends handler (with arg, converted to the receiver's parameter type) to every active object that has it;
-	// returns the classes that received it.
-	public static List<string> Send(string handler, string arg)
+	// Sends handler (with arg, converted to the receiver's parameter type) to every object a tap could reach that has it,
+	// or, given only, to the first such object named only (or path "Parent/Name"); returns the classes that received it.
+	public static List<string> Send(string handler, string arg, string only = null)
 	{
 		var n = new List<string>();
-		foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(GameObject))) {
-			var go = (GameObject)o;
-			if (go == null || !go.activeInHierarchy) continue;
+		foreach (GameObject go in Reachable(only)) {
 			MethodInfo m = Receiver(go, handler, arg != null);
 			if (m == null) continue;
 			n.Add(m.DeclaringType.Name);
 			if (arg == null) go.SendMessage(handler, SendMessageOptions.DontRequireReceiver);
 			else go.SendMessage(handler, Value(arg, m), SendMessageOptions.DontRequireReceiver);
+			if (only != null) break;
 		}
 		return n;
+	}
+
+	// The active objects (named name, when given) that a finger could press: their own collider and button, if any, on.
+	static List<GameObject> Reachable(string name)
+	{
+		var l = new List<GameObject>();
+		foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(GameObject))) {
+			var go = (GameObject)o;
+			if (go == null || name != null && !Named(go.transform, name.Split('/'))) continue;
+			Collider c = go.GetComponent<Collider>();
+			UIButton b = go.GetComponent<UIButton>();
+			if ((c == null || c.enabled) && (b == null || b.enabled && b.isEnabled)) l.Add(go);
+		}
+		return l;
+	}
+
+	static bool Named(Transform t, string[] path)
+	{
+		for (int i = path.Length - 1; i >= 0; i--, t = t.parent)
+			if (t == null || t.name != path[i]) return false;
+		return true;
 	}
 
 	// A finger tap at the middle of the screen.
@@ -52,6 +72,11 @@ public static class Player
 		if (p.Length == 0) return arg;
 		Type t = p[0].ParameterType;
 		if (t == typeof(GameObject)) return GameObject.Find(arg);
+		if (typeof(Component).IsAssignableFrom(t)) {	// the named object's component of that type
+			foreach (GameObject go in Reachable(arg))
+				foreach (Component c in go.GetComponents<Component>()) if (t.IsInstanceOfType(c)) return c;
+			return null;
+		}
 		if (t.IsPrimitive) return Convert.ChangeType(arg, t, CultureInfo.InvariantCulture);
 		return arg;
 	}

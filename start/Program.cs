@@ -43,7 +43,8 @@ public static class Program
 		return 0;
 	}
 
-	// One typed line: "wait N" (seconds of frames), "tap", "quit", or a handler name with an optional argument.
+	// One typed line: "wait N" (seconds of frames), "tap", "quit", or a handler name with an optional argument,
+	// "@Name" first in it sending it to that one object.
 	// Two lines set up a returning player: "skip_tutorial" (the game's own debug call, which finishes the tutorial
 	// on the server) and "title" (the scene change the game's "back to title" makes).
 	static bool Do(string line)
@@ -57,7 +58,13 @@ public static class Program
 		else if (p[0] == "skip_tutorial") DataManager.accessor.debugTutorialSkip(r => Console.WriteLine("[start] skip_tutorial: " + r), 21);
 		else if (p[0] == "title") SequenceManager.ChangeSequence("TitleTop");
 		else {
-			List<string> to = Player.Send(p[0], p.Length > 1 ? p[1] : null);
+			string arg = p.Length > 1 ? p[1] : null, only = null;
+			if (arg != null && arg.StartsWith("@")) {
+				string[] a = arg.Substring(1).Split(new[] { ' ' }, 2);
+				only = a[0];
+				arg = a.Length > 1 ? a[1] : null;
+			}
+			List<string> to = Player.Send(p[0], arg, only);
 			Console.WriteLine(to.Count == 0 ? "[start] nothing in the scene handles " + p[0] : "[start] " + p[0] + " sent to " + string.Join(", ", to));
 		}
 		return true;
