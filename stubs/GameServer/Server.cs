@@ -85,6 +85,9 @@ namespace GameServer
 				string body;
 				using (StreamReader r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = r.ReadToEnd();
 				Request req = new Request { Path = path, Query = HttpUtility.ParseQueryString(ctx.Request.Url.Query), Form = HttpUtility.ParseQueryString(body) };
+				// the game appends its own cnt (WebClient.addTimeCount) after a web page's (Gacha?cnt=10): the last one is the game's
+				string[] cnt = req.Query.GetValues("cnt");
+				if (cnt != null && req.Query["timestamp"] != null) { req.Query.Remove("cnt"); if (cnt.Length > 1) req.Query["cnt"] = cnt[0]; }
 				if (req.Form["enc_body"] != null) req.Form = HttpUtility.ParseQueryString(Decrypt(req.Form["enc_body"]));
 
 				if (path.StartsWith("/merchant/")) {
@@ -255,8 +258,7 @@ namespace GameServer
 			string cdn = BaseUrl + "/cdn/";
 			return new JsonObject {
 				["res"] = 0,
-				["login"] = new JsonObject { ["sid"] = _s.Sid, ["uid"] = _s.uid, ["svrtime"] = State.Now, ["news"] = "欢迎来到本地服务器。",
-					["help_bonus"] = "", ["offset_sec"] = 0 },
+				["login"] = new JsonObject { ["sid"] = _s.Sid, ["uid"] = _s.uid, ["svrtime"] = State.Now, ["news"] = "欢迎来到本地服务器。", ["offset_sec"] = 0 },	// no help_bonus: no one has used the player's card
 				["ctroot"] = cdn, ["cdn_files_json"] = cdn + "files.json", ["cdn_sum_json"] = cdn + "sum.json",
 				["mVer"] = Versions(),
 				["environment"] = new JsonObject { ["official_web_url"] = BaseUrl + "/web/official", ["faq_url"] = BaseUrl + "/web/faq",
