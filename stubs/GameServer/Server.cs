@@ -293,12 +293,7 @@ namespace GameServer
 			if (tid == 12 && _s.tutorial <= 12) got.Add(_s.NewCard((int)_s.Game["tutorial_card"]));	// the tutorial's fortune teller
 			if (tid >= _s.tutorial && _s.tutorial <= 20) _s.tutorial = Math.Min(tid + 1, 21);
 			if (tid == 0) return AllData(r);
-			List<JsonNode> body = new List<JsonNode> { State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()) };
-			if (got.Count > 0) {
-				body.Add(State.Node(T.CARD_LIST, T.APPEND, _s.CardsJson(got)));
-				body.Add(State.Node(T.GET_CARD_ID, T.APPEND, State.Arr(got.Select(c => c.id))));
-			}
-			return Ok(body.ToArray());
+			return Ok(Cat(new JsonNode[] { State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()) }, _s.GotNodes(got)));
 		}
 
 		// battleInfo of a quest (eneset and chara are JSON text, as the client parses them again)
@@ -317,7 +312,8 @@ namespace GameServer
 		{
 			JsonObject b = _s.Battle(qid);
 			JsonArray waves = (JsonArray)b["waves"].DeepClone();
-			foreach (JsonNode w in waves) foreach (JsonNode e in w["enemy"].AsArray()) { e["mana"] = new JsonArray(); e["treasure"] = 0; }
+			int idx = 0;	// an enemy's box (TreasureType) shows when it falls; what is in it stays here until the win
+			foreach (JsonNode e in waves.SelectMany(w => w["enemy"].AsArray())) { e["mana"] = new JsonArray(); e["treasure"] = (int?)e["treasure"] ?? 0; e["enemyIdx"] = idx++; e.AsObject().Remove("drop"); }
 			JsonObject o = Ok(State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()));
 			o["battleInfo"] = BattleInfo(qid, waves, (int)b["bg"], (int)b["bgm"], (int)b["timelimit"], stamina, 1.0, pt);
 			o["stmRefillTime"] = _s.stmRefillTime;
@@ -380,12 +376,20 @@ namespace GameServer
 			_s.entryQid = 0;
 			int stamina = (int)q["stamina"];
 			JsonObject o;
-			List<Card> party = new List<Card>();
+			List<Card> party = new List<Card>(), got = new List<Card>();
 			if (r.Int("res") == 1) {
 				int exp = 10 + 5 * stamina, gold = 100 + 50 * stamina, charaExp = 20 + 10 * stamina;
 				party = Win(exp, charaExp, gold);
 				o = Ok();
 				o["earns"] = Earns(exp, charaExp, gold);
+				// a win beats every enemy: each box dropped is earned (Data/game.json battles: treasure, drop)
+				foreach (JsonNode e in _s.Battle(qid)["waves"].AsArray().SelectMany(w => w["enemy"].AsArray()).Where(e => e["drop"] != null)) {
+					JsonObject d = (JsonObject)e["drop"].DeepClone();
+					d["treasure"] = (int)e["treasure"];
+					_s.Give(d, got);
+					o["earns"]["treasure"].AsArray().Add(d);
+				}
+				o["earns"]["card"] = _s.GotJson(got);
 				if (_s.quests.TryGetValue(qid, out QuestCur cur)) {
 					cur.stepNow++;
 					if (cur.stepNow >= (int)q["chapter_cnt"] && cur.treasure >= ((q["route_treasure"] as JsonArray)?.Count ?? 0)) {	// a route's boxes are steps too
@@ -399,7 +403,7 @@ namespace GameServer
 				o = Ok();
 				o["earns"] = Earns(0, 0, 0);
 			}
-			o["body"] = new JsonArray(Cat(_s.StatusNodes(), new JsonNode[] { State.Node(T.CARD_LIST, T.OVERRIDE, _s.CardsJson(party)) }, _s.QuestNodes()));
+			o["body"] = new JsonArray(Cat(_s.StatusNodes(), new JsonNode[] { State.Node(T.CARD_LIST, T.OVERRIDE, _s.CardsJson(party)) }, _s.GotNodes(got), _s.QuestNodes()));
 			return o;
 		}
 
@@ -557,7 +561,7 @@ namespace GameServer
 			int[] pool = _s.Game["gacha"].AsArray().Select(x => (int)x).ToArray();
 			List<Card> got = new List<Card>();
 			for (int i = 0; i < cnt; i++) got.Add(_s.NewCard(pool[(int)(_s.cardIdx % pool.Length)]));	// in turn, not by chance
-			return Ok(Cat(new JsonNode[] { State.Node(T.CARD_LIST, T.APPEND, _s.CardsJson(got)), State.Node(T.GET_CARD_ID, T.APPEND, State.Arr(got.Select(c => c.id))) }, _s.StatusNodes()));
+			return Ok(Cat(_s.GotNodes(got), _s.StatusNodes(), _s.QuestNodes()));
 		}
 
 		JsonObject Token(Request r)
@@ -751,11 +755,8 @@ namespace GameServer
 			if (_s.cards.Count + newCards > _s.cardMax) return Err(108);
 			List<Card> got = new List<Card>();
 			foreach (Present p in ps) { _s.Give(p.info["data"], got); _s.presents.Remove(p); }
-			List<JsonNode> body = new List<JsonNode>();
-			if (got.Count > 0) {
-				body.Add(State.Node(T.CARD_LIST, T.APPEND, _s.CardsJson(got)));
-				body.Add(State.Node(T.GET_CARD_ID, T.APPEND, State.Arr(got.Select(c => c.id))));
-			}
+			List<JsonNode> body = new List<JsonNode>(_s.GotNodes(got));
+			body.AddRange(_s.QuestNodes());
 			body.Add(State.Node(T.PRESENT_LIST, T.REMOVE, new JsonArray(ps.Select(p => (JsonNode)new JsonObject { ["idx"] = p.idx }).ToArray())));
 			body.AddRange(_s.StatusNodes());
 			return Ok(body.ToArray());

@@ -195,7 +195,7 @@ namespace GameServer
 		{
 			Card c = new Card { idx = ++cardIdx, id = cid, is_new = !ownedCard.Contains(cid) };
 			cards.Add(c);
-			if (!ownedCard.Contains(cid)) ownedCard.Add(cid);
+			if (c.is_new) { ownedCard.Add(cid); foreach (int q in QuestsOf(cid).ToList()) AddQuest(q); }	// a character's first join opens its quests
 			return c;
 		}
 
@@ -236,6 +236,20 @@ namespace GameServer
 		public int SellPrice(Card c) { return 100 * (int)Chara(c.id)["rarity"] * c.lv; }
 
 		public JsonArray CardsJson(IEnumerable<Card> cs) { return new JsonArray(cs.Select(c => (JsonNode)CardJson(c)).ToArray()); }
+
+		// cards just given (to the reward screen): a character met for the first time brings its meeting drama (Data/game.json meet)
+		public JsonArray GotJson(IEnumerable<Card> got)
+		{
+			JsonArray a = CardsJson(got);
+			foreach (JsonNode c in a) if ((bool)c["is_new"] && Game["meet"][c["id"].ToString()] is JsonNode d) c["drama"] = d.DeepClone();
+			return a;
+		}
+
+		public IEnumerable<JsonNode> GotNodes(List<Card> got)
+		{
+			if (got.Count == 0) return new JsonNode[0];
+			return new JsonNode[] { Node(T.CARD_LIST, T.APPEND, GotJson(got)), Node(T.GET_CARD_ID, T.APPEND, Arr(got.Select(c => c.id))) };
+		}
 
 		public JsonObject UserJson()
 		{

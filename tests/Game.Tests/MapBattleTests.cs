@@ -213,6 +213,12 @@ public class MapBattleTests
 		Assert.Equal(revival > 0 ? revival - 1 : revival, DataManager.user.player.item[3]);
 		Assert.Equal(revival > 0 ? stones : stones - 1, DataManager.user.player.soulStone);
 		Assert.All(Charas(eCharaType.PLAYER), p => Assert.Equal(p._param.hpMax, p._param.hp));
+		// the hero (a mana hunter) fells an enemy: a mana gem drops where it fell
+		var mana = (System.Collections.Generic.List<ManaIcon>)Game.Get(InterfaceManager.Get().GetManaGagePanel(), "_manaList");
+		Game.Until(() => Charas(eCharaType.PLAYER).Any(c => c._param.cid == 7015) && Charas(eCharaType.ENEMY).Count > 0);
+		int gems = mana.Count;
+		Charas(eCharaType.PLAYER).First(c => c._param.cid == 7015).Attack(eDamageType.Normal, Charas(eCharaType.ENEMY).First(), 99999, 0f, 0);
+		Assert.Equal(gems + 1, mana.Count);
 
 		// the waves fought to the end: /quest/result, the result panel, then the next scene
 		int exp = DataManager.user.player.exp, money = DataManager.user.player.money;
@@ -222,9 +228,12 @@ public class MapBattleTests
 		daBattleEarning earning = DataManager.battle.earning;
 		Assert.Equal(exp + earning.exp, DataManager.user.player.exp);
 		Assert.True(DataManager.user.player.money >= money + earning.gold);
+		// each enemy's box that fell is earned; a card among them is shown on the Reward scene
+		Assert.NotEmpty(earning.treasure);
+		Assert.Equal(battle.GetTreasureNum(), earning.treasure.Length);
 		Press(true);
 		Game.Until(() => Game.Scene != "Battle");
-		Assert.Equal(DataManager.battle.hasEndingDrama ? "Event" : "Map", Game.Scene);
+		Assert.Equal(earning.card.Length > 0 ? "Reward" : DataManager.battle.hasEndingDrama ? "Event" : "Map", Game.Scene);
 		Assert.Equal(quest.quest_id, DataManager.quest.lastPlayedQuest.quest_id);
 		ToWorld();
 	}
