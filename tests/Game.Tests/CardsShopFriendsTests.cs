@@ -142,22 +142,30 @@ public class CardsShopFriendsTests
 		SeqLottery lot = Enter<SeqLottery>("Lottery");
 		// the fortune teller's first-visit story, tapped through
 		Game.Until(() => { Player.Tap(); return Game.Get(lot, "_currentState").ToString() == "ModeSelect"; });
-		Game.Send("WebViewGacha", "type=0&cnt=1&text=" + System.Uri.EscapeDataString("抽卡"));
+		// the page's count: ten draws cost more points than the player has, refused; two draws give two cards
+		Assert.True(pt < 10 * DataManager.config.normalgacha_rate);
+		Game.Send("WebViewGacha", "type=0&cnt=10&text=" + System.Uri.EscapeDataString("抽卡"));
+		Game.Send("OnClickOK");
+		Game.Until(() => Game.T<SystemWindow>() != null && Game.T<SystemWindow>()._message.text.EndsWith("(Err:" + (int)DP_RESULT.ERR_GACHA_NOT_ENOUGH_GACHA_P + ")"));
+		Game.T<SystemWindow>().SendMessage("Execute");
+		Game.Until(() => Game.Get(lot, "_currentState").ToString() == "ModeSelect");
+		Assert.Equal(pt, DataManager.user.player.gachaPt);
+		Game.Send("WebViewGacha", "type=0&cnt=2&text=" + System.Uri.EscapeDataString("抽卡"));
 		Game.Send("OnClickOK");
 		Game.Settle("Reward");
-		Assert.Equal(cards + 1, DataManager.user.player.card.Length);
-		Assert.Equal(pt - DataManager.config.normalgacha_rate, DataManager.user.player.gachaPt);
-		Assert.Equal(1, SeqReward.GetCardListNum());
+		Assert.Equal(cards + 2, DataManager.user.player.card.Length);
+		Assert.Equal(pt - 2 * DataManager.config.normalgacha_rate, DataManager.user.player.gachaPt);
+		Assert.Equal(2, SeqReward.GetCardListNum());
 		SequenceManager.ChangeSequence("Map");
 		Back();
 
 		int rings = DataManager.user.player.item[13], fruits = DataManager.user.player.item[1];
 		lot = Enter<SeqLottery>("Lottery");
 		Game.Until(() => Game.Get(lot, "_currentState").ToString() == "ModeSelect");
-		Game.Send("WebViewToken", "item=1&cnt=1&text=x");
+		Game.Send("WebViewToken", "item=1&cnt=2&text=x");
 		Game.Send("OnClickOK");
-		Game.Until(() => DataManager.user.player.item[13] == rings - 1);
-		Assert.Equal(fruits + 1, DataManager.user.player.item[1]);
+		Game.Until(() => DataManager.user.player.item[13] == rings - 2);
+		Assert.Equal(fruits + 2, DataManager.user.player.item[1]);
 		Game.Frames(5);
 		Game.Send("OnClickOK");
 		Game.Send("Back");

@@ -374,7 +374,7 @@ public class OptionsWebMiscTests
 	static List<string> Reward(params CardInfo[] cards)
 	{
 		var seen = new List<string>();
-		SeqReward.CreateNewCardList();
+		if (cards.Length > 0) SeqReward.CreateNewCardList();	// none: the list the server's answer made
 		foreach (CardInfo c in cards) SeqReward.AddCardList(c);
 		SequenceManager.ChangeSequence("Reward");
 		Game.Settle("Reward");
@@ -395,8 +395,24 @@ public class OptionsWebMiscTests
 	[Fact]
 	public void Job33_NewCharacterJoinsWithItsDramaAndTheQuestItOpens()
 	{
+		// a new player (the server's new game): the archer's trial won, its boss drops the lancer, not met yet
+		Game.ToMap();
+		Assert.Equal(DP_RESULT.OK, Game.Call(r => DataManager.accessor.proceedTutorial(r, 0)));
 		Game.ToMap();
 		PlayerInfo p = DataManager.user.player;
+		Assert.DoesNotContain(1005, p.ownedCard);
+		Assert.False(DataManager.quest.isPlayable(110002));
+		QuestDigest trial = DataManager.quest.getDigestProgress(110001);
+		Assert.Equal(DP_RESULT.OK, Game.Call(r => DataManager.accessor.questEntry(r, trial.type, trial.quest_id)));
+		daBattleEarning won = null;
+		DataManager.accessor.battleResult((r, e) => won = e, BattleResult.WIN);
+		Game.Until(() => won != null);
+		Assert.Contains(1005, p.ownedCard);
+		Assert.Equal(1005, won.card[0].drama.dramaID);	// his meeting drama comes with the card
+		List<string> joined = Reward();
+		Assert.StartsWith("com_gui_Caption_Quest由于有新伙伴加入", joined[0]);	// the quest it opens
+		Assert.True(DataManager.quest.isPlayable(110002));
+
 		p.clientFlag &= ~(int)USER_FLAGS.READ_MEET_QUEST;
 		List<string> seen = Reward(Met(1001, 1));
 		Assert.Equal(2, seen.Count);

@@ -226,6 +226,8 @@ public class TitleTutorialTests
 		Assert.Null(DataManager.session.news);
 		Game.Send("OnClickClose");
 		Game.Until(() => Game.T<PanelWebDialog>() == null);
+		Game.Frames(30);
+		Assert.Null(Game.OpenDialog(""));	// no helper bonus: no dialog after the news
 
 		SeqMap map = Game.T<SeqMap>();
 		Set(map, "_nextTmpUpdateTime", 0);
