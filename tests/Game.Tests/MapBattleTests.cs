@@ -151,7 +151,7 @@ public class MapBattleTests
 	// The open places' current quests, cheapest first.
 	static QuestDigest[] OpenQuests()
 	{
-		return DataManager.map.getAreaInfo(1).places.Where(p => p.enable).SelectMany(p => p.getQuests() ?? new QuestDigest[0]).OrderBy(q => q.stamina).ToArray();
+		return DataManager.map.getAreaInfo(1).places.Where(p => p.enable).SelectMany(p => p.getQuests() ?? new QuestDigest[0]).OrderBy(q => q.stamina).ThenBy(q => q.quest_id).ToArray();
 	}
 
 	static void Call(System.Action<System.Action<DP_RESULT>> call)
@@ -205,8 +205,10 @@ public class MapBattleTests
 		int revival = DataManager.user.player.item[3], stones = DataManager.user.player.soulStone;
 
 		// the party wiped out (as a trap's hit does): the lose panel offers the continue, a revival item before stones
-		foreach (CharaBehavior p in Charas(eCharaType.PLAYER)) CharaBehavior.AttackOther(eDamageType.Force, p, 99999, 0, 0);
-		Game.Until(() => battle.GetBattleSequence() == BattleManager.eBattleSeq.ResultLose && DialogUp());
+		Game.Until(() => {	// the reserve that steps in falls too
+			foreach (CharaBehavior p in Charas(eCharaType.PLAYER)) CharaBehavior.AttackOther(eDamageType.Force, p, 99999, 0, 0);
+			return battle.GetBattleSequence() == BattleManager.eBattleSeq.ResultLose && DialogUp();
+		});
 		Press(true);
 		Game.Until(() => battle.GetBattleSequence() == BattleManager.eBattleSeq.Battle);
 		Assert.Equal(1, battle.GetContinueCount());
