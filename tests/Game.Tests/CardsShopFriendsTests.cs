@@ -5,11 +5,14 @@ using Xunit;
 
 public class CardsShopFriendsTests
 {
-	// From the map into a menu scene, as the main menu's button changes the sequence.
+	// From the map into a menu scene through the main menu's button for it (Present is not on the menu).
 	static T Enter<T>(string scene) where T : Object
 	{
 		Game.ToMap();
-		SequenceManager.ChangeSequence(scene);
+		PanelMainMenu menu = Game.T<PanelMainMenu>();
+		int i = System.Array.IndexOf((string[])Game.Get(menu, "_menuSeqName"), scene);
+		if (i < 0) SequenceManager.ChangeSequence(scene);
+		else menu.SendMessage("SelectMenu", menu._menuButtons[i].gameObject);
 		Game.Settle(scene);
 		Game.Frames(30);
 		return Game.T<T>();
@@ -88,7 +91,7 @@ public class CardsShopFriendsTests
 	public void Job21_ComposeFusesTheMaterialIntoTheBase()
 	{
 		Game.ToMap();
-		long mat = FreeCards(1).Max();	// the newest: first in the material list
+		long[] mats = FreeCards(2).OrderByDescending(i => i).Take(2).ToArray();	// the newest: first in the material list
 		int gold = DataManager.user.player.money, lv = DataManager.user.player.GetCardInfoByIndex(1).lv;
 		SeqCompose seq = Enter<SeqCompose>("Compose");
 		var list = (PanelCardList)Game.Get(seq, "_panelCardList");
@@ -98,15 +101,21 @@ public class CardsShopFriendsTests
 		Game.Frames(30);
 		Game.Send("SelectResource");
 		Game.Frames(30);
-		Tap(Card(list, mat));
+		foreach (long mat in mats) Tap(Card(list, mat));
 		Game.Send("DecideResources");
-		Game.Frames(30);
+		Game.Until(() => SequenceManager.GetTransitionState() == LoadingTransition.TransitionState.Max, 10);	// the list's tween ends it
 		Game.Send("Execute");
+		Assert.Contains("消耗金币：" + NGUIFontColorTag.red + (lv * 200).ToString("#,0") + "G", Game.OpenDialog("进行合成。")._messageText);
 		Game.Send("OnClickOK");
 		Game.Settle("ComposeResult");
-		Assert.Null(DataManager.user.player.GetCardInfoByIndex(mat));
-		Assert.Equal(lv + 1, DataManager.user.player.GetCardInfoByIndex(1).lv);
-		Assert.Equal(gold - lv * 100, DataManager.user.player.money);	// base level x 100 per material
+		Assert.All(mats, mat => Assert.Null(DataManager.user.player.GetCardInfoByIndex(mat)));
+		Assert.Equal(lv + 2, DataManager.user.player.GetCardInfoByIndex(1).lv);
+		Assert.Equal(gold - lv * 200, DataManager.user.player.money);	// base level x 100 per material
+		SeqComposeResult result = Game.T<SeqComposeResult>();
+		Assert.DoesNotContain("Exception:", Game.Logged(() => {	// the gauge with its level-up logo, then taps on through the level-up panel
+			Game.Until(() => Game.Get(result, "_state").ToString() == "Wait");
+			Game.Until(() => { Player.Tap(); return Game.Scene == "Compose"; });
+		}));
 		SequenceManager.ChangeSequence("Map");
 		Back();
 	}
@@ -319,21 +328,18 @@ public class CardsShopFriendsTests
 		Back();
 	}
 
-	// A menu or setting button of the options, named "..._N" as the scene's buttons are.
-	static GameObject Button(string name) { return new GameObject(name); }
-
 
 	[Fact]
 	public void Job27_SoundAndPushSettingsAreSavedLocallyAndOnTheServer()
 	{
 		PanelOption option = ((SeqOption)Enter<SeqOption>("Option"))._panelOption;
-		option.SelectMenu(Button("Menu_3"));
+		option.SelectMenu(option._objMenus[3]);
 		Game.Frames(10);
 		var sound = (PanelSoundSetting)Game.Get(option, "_panelSoundSetting");
 		sound.OnBGMSliderChange(0.3f);
-		sound.gameObject.SendMessage("SelectPushInfo", Button("Push_1"));
-		sound.gameObject.SendMessage("SelectPushRaid", Button("Push_2"));
-		sound.gameObject.SendMessage("SelectPushAP", Button("Push_1"));	// kept on: the full-AP notice is another job's
+		sound.gameObject.SendMessage("SelectPushInfo", sound._btnPushInfo[0].gameObject);
+		sound.gameObject.SendMessage("SelectPushRaid", sound._btnPushRaid[1].gameObject);
+		sound.gameObject.SendMessage("SelectPushAP", sound._btnPushAp[0].gameObject);	// kept on: the full-AP notice is another job's
 		Assert.Equal("3", ((UILabel)Game.Get(sound, "_volBGMLabel")).text);
 		Game.Send("OnClickBack");	// leaving saves
 		Back();
@@ -353,7 +359,7 @@ public class CardsShopFriendsTests
 	public void Job28_RenameSetsPlayerAndHeroNamesAndRefusesTooLongOnes()
 	{
 		PanelOption option = ((SeqOption)Enter<SeqOption>("Option"))._panelOption;
-		option.SelectMenu(Button("Menu_4"));
+		option.SelectMenu(option._objMenus[4]);
 		string user = DataManager.user.player.name == "玩家甲" ? "玩家乙" : "玩家甲", hero = "勇者乙";
 		option.gameObject.SendMessage("OnSubmitUser", user);
 		option.gameObject.SendMessage("OnSubmitHero", hero);
@@ -383,7 +389,7 @@ public class CardsShopFriendsTests
 		System.IO.File.Delete(FileLoader.GetDocumentsPath() + "/Bundle/BGM/BGM_TITLE.unity3d");
 		var ignore = new List<string> { "Banner", "RaidBanner" };
 		Assert.Contains("BGM/BGM_TITLE.unity3d", DataManager.file.getNonExistFileList(null, ignore));
-		option.SelectMenu(Button("Menu_8"));
+		option.SelectMenu(option._objMenus[8]);
 		Game.Frames(5);
 		if (Game.T<PanelCommonDialog>() != null) Game.Send("OnClickOK");	// first-time explanation
 		var panel = (PanelDownload)Game.Get(option, "_panelDownload");

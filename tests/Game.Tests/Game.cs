@@ -109,6 +109,16 @@ public static class Game
 		return null;
 	}
 
+	// What the game writes to its log while act runs.
+	public static string Logged(Action act)
+	{
+		var log = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(log);
+		try { act(); } finally { Console.SetOut(console); }
+		return log.ToString();
+	}
+
 	public static T T<T>() where T : UnityEngine.Object
 	{
 		UnityEngine.Object[] all = UnityEngine.Object.FindObjectsOfType(typeof(T));

@@ -15,7 +15,7 @@ public class OptionsWebMiscTests
 	}
 
 	// A menu button of PanelOption: its name ends in the option's number.
-	static void Menu(PanelOption po, int option) { po.SelectMenu(new GameObject("Menu_" + option)); }
+	static void Menu(PanelOption po, int option) { po.SelectMenu(po._objMenus[option]); }
 
 	static void BackToMap()
 	{
@@ -33,16 +33,6 @@ public class OptionsWebMiscTests
 		input.SendMessage("OnInput", new string('\b', input.text.Length) + text + "\n");
 	}
 
-
-	// What the game writes to its log while act runs.
-	static string Logged(System.Action act)
-	{
-		var log = new System.IO.StringWriter();
-		System.IO.TextWriter console = System.Console.Out;
-		System.Console.SetOut(log);
-		try { act(); } finally { System.Console.SetOut(console); }
-		return log.ToString();
-	}
 
 	static PanelIssueID OpenIssueID(PanelOption po)
 	{
@@ -329,7 +319,7 @@ public class OptionsWebMiscTests
 		SeqTitle title = Game.T<SeqTitle>();
 		app.OnAndroidKeyDown("");
 		Assert.True(SequenceManager.IsAndroidBack());
-		Assert.Contains("要结束游戏吗？", Logged(() => Game.Frames(1)));
+		Assert.Contains("要结束游戏吗？", Game.Logged(() => Game.Frames(1)));
 		Assert.False(SequenceManager.IsAndroidBack());	// one frame only
 
 		var calls = AndroidJavaObject.StaticCalls;
@@ -579,7 +569,7 @@ public class OptionsWebMiscTests
 	{
 		PanelOption po = ToOption();
 		GameObject top = po._nullPanels[12];
-		Assert.Contains("OpenURL: " + DataManager.environment.official_web_url, Logged(() => Menu(po, 6)));
+		Assert.Contains("OpenURL: " + DataManager.environment.official_web_url, Game.Logged(() => Menu(po, 6)));
 		Assert.True(top.activeSelf && po._topTxt.activeSelf);
 		Menu(po, 5);	// the link list opens over the menu
 		Assert.True(po._nullPanels[5].activeSelf && top.activeSelf);
@@ -588,7 +578,7 @@ public class OptionsWebMiscTests
 		Menu(po, 11);	// a full panel replaces both
 		Assert.False(po._nullPanels[5].activeSelf || top.activeSelf);
 		Assert.True(po._nullPanels[11].activeSelf);
-		Assert.Contains("OpenURL: " + DataManager.environment.faq_url, Logged(() => Menu(po, 7)));
+		Assert.Contains("OpenURL: " + DataManager.environment.faq_url, Game.Logged(() => Menu(po, 7)));
 		Assert.False(po._nullPanels[11].activeSelf);
 		Assert.True(top.activeSelf && po._topTxt.activeSelf);
 		Game.Frames(1);

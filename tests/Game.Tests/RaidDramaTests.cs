@@ -149,7 +149,7 @@ public class RaidDramaTests
 		Game.Send("Next");
 	}
 
-	static void Choose(EventPlayer ep, int button) { ep.SendMessage("Select", new GameObject("Button_" + button)); }
+	static void Choose(EventPlayer ep, int button) { ep.SendMessage("Select", ep._buttonLabel[button].gameObject); }
 
 	static int Line(EventPlayer ep) { return (int)Game.Get(ep, "_currentDramaIdx"); }
 
@@ -369,7 +369,7 @@ public class RaidDramaTests
 		Game.ToMap();
 		SequenceManager.ChangeSequence("Option");
 		Game.Settle("Option");
-		Game.T<PanelOption>().SelectMenu(new GameObject("Menu_0"));
+		Game.T<PanelOption>().SelectMenu(Game.T<PanelOption>()._objMenus[0]);
 		Game.Until(() => Game.T<PanelScenarioTop>() != null && Game.T<PanelOption>().IsScenarioReady());
 		Game.Send("MainStory");
 		Game.Until(() => GameObject.Find("MainMenuItem_000") != null);
@@ -549,7 +549,7 @@ public class RaidDramaTests
 		Game.Call(r => DataManager.accessor.updateAllData(r));
 		SequenceManager.ChangeSequence("Option");
 		Game.Settle("Option");
-		Game.T<PanelOption>().SelectMenu(new GameObject("Menu_2"));
+		Game.T<PanelOption>().SelectMenu(Game.T<PanelOption>()._objMenus[2]);
 		Func<int, ItemListItem> row = id => UnityEngine.Object.FindObjectsOfType(typeof(ItemListItem)).Cast<ItemListItem>()
 			.FirstOrDefault(i => !i.IsSoulStone() && i.GetItemId() == id);
 		Game.Until(() => row(1) != null);
