@@ -39,7 +39,10 @@ public static class GameScenes
 		"2D/Prefab/Battle/jem_eff_1=;Effect=TweenAlpha", "2D/Prefab/Battle/jem_b_1=ManaIcon", "2D/Prefab/Battle/TxtDamage=TxtDamage",
 		"2D/Prefab/Battle/StatusMessage=StatusMessage", "2D/Prefab/Battle/StatusMessage_Invalid=", "2D/Prefab/Battle/GUI_Effect_01=ParticleSystem",
 		"2D/Prefab/Battle/GUI_Effect_02_slot=ParticleSystem", "2D/Prefab/Battle/Panel_PilicaMessage=Animation;Message=UILabel",
-		"2D/Prefab/Party/CardListItem=CardListItem", "2D/Prefab/Party/UI_Root_CharaInfo=;Null_CharaInfo=CharaInfo",
+		"2D/Prefab/Party/CardListItem=CardListItem",
+		"2D/Prefab/Party/UI_Root_CharaInfo=;Null_CharaInfo=CharaInfo;Null_CharaInfo/Ability_0=BoxCollider;Null_CharaInfo/Ability_0/_abilityIcon0=UISprite;" +
+			"Null_CharaInfo/Ability_1=BoxCollider;Null_CharaInfo/Ability_1/_abilityIcon1=UISprite;Null_CharaInfo/Ability_2=BoxCollider;" +
+			"Null_CharaInfo/Ability_2/_abilityIcon2=UISprite;Null_CharaInfo/Ability_3=BoxCollider;Null_CharaInfo/Ability_3/_weaponAbilityIcon=UISprite",
 		"2D/Prefab/Party/Panel_DrumRoll_double=;DrumRoot01=DrumRoll;DrumRoot02=DrumRoll;DrumRoot03=DrumRoll;DrumRoot04=DrumRoll;DrumRoot05=DrumRoll;FadeBG=",
 		"2D/Prefab/Party/Panel_PlayDrama=PanelDramaSelect", "2D/Prefab/Party/DrumRollItem_Short=DrumRollItem",
 		"2D/Prefab/Scenario/Null_box_effect_01=", "2D/Prefab/Scenario/Null_box_effect_02=", "2D/Prefab/Scenario/CharaListItem=CharaListItem",
@@ -102,7 +105,7 @@ public static class GameScenes
 		"PanelPartyCheck._tweener=TweenAlpha>TweenEventReceiver", "CharaInfoSub._tweener=TweenAlpha>TweenEnd", "WeaponInfo._tweener=TweenAlpha>TweenEnd",
 		"DrumRoll.tween=TweenPosition>TweenReceiver",
 		"CharaIcon._charaIcon=UISprite,UISpriteAnimation", "CharaInfo._nullCharaCard=BoxCollider", "CharaInfo._goQuestBtn=UIButton,BoxCollider",
-		"CharaInfo._infoTable=UITable,BoxCollider", "CharaInfo._menuButtons=UIButton", "CharaInfo._hologram=UITexture,TweenColor>HoloTweenEnd",
+		"CharaInfo._infoTable=UITable,BoxCollider", "CharaInfo._menuButtons=UIButton", "CharaInfo._abilityIcon*3", "CharaInfo._hologram=UITexture,TweenColor>HoloTweenEnd",
 		"EnemyManager._warningObj=Animation", "GroundManager._bgBack=Renderer", "InterfaceManager._panelTips=Animation",
 		"ItemTreasureBox._getNumTxt=UISprite", "LandmarkIcon._sprite=UISprite,UIDragObject", "ManaIcon._objIcon=UISprite",
 		"NGUIGridClipping._targetPanel=UIPanel,UIDraggablePanel", "PanelAreaMap._mapTex=UITexture,UIDragObject",
