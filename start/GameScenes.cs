@@ -113,7 +113,7 @@ public static class GameScenes
 		"PanelCardList._tweenChara=TweenAlpha,BoxCollider>TweenReceiverCardList", "PanelCardList._btnSort=BoxCollider", "PanelCardList._nullSortSelect=BoxCollider",
 		"PanelCharacter._nullSortDrum=BoxCollider", "PanelComposeEffect._nullCardEffect=Animation", "PanelComposeEffect._nullSuccessEffect=Animation",
 		"PanelComposeEffect._nullExpGage=Animation", "PanelDramaSelect._menuButton=UIButton,BoxCollider*Drama_0|Drama_1|Drama_2|Drama_3|Drama_4", "PanelGachaEffect._nullGachaTouch=Animation", "PanelGachaEffect._animEffect=Animation{GachaAuthor01}",
-		"PanelPageEffect._flipEffect=Animation", "PanelPartyList._tweenParty=TweenAlpha,BoxCollider", "PanelPartyList._emptyBox=UIButtonMessage",
+		"PanelPageEffect._flipEffect=Animation", "PanelPartyList._tweenParty=TweenAlpha,BoxCollider>TweenReceiverPartyList", "PanelPartyList._emptyBox=UIButtonMessage",
 		"PanelPilicaHelp._rootObj=Animation", "PanelQuestDigest._listGrid=UIGrid,BoxCollider", "PanelSplashLogo._splashLogos=TweenAlpha",
 		"PanelTown._bgTex=UITexture,TweenColor", "PanelTown._listPanel=UIPanel,UIDraggablePanel", "PanelTown._raidBannerTex=UITexture,Animation",
 		"StatusGage._nullGageHP=UISlicedSprite", "PanelWaveBonus._drumObject=UISprite",
