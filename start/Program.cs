@@ -58,16 +58,23 @@ public static class Program
 		else if (p[0] == "skip_tutorial") DataManager.accessor.debugTutorialSkip(r => Console.WriteLine("[start] skip_tutorial: " + r), 21);
 		else if (p[0] == "title") SequenceManager.ChangeSequence("TitleTop");
 		else {
-			string arg = p.Length > 1 ? p[1] : null, only = null;
-			if (arg != null && arg.StartsWith("@")) {
-				string[] a = arg.Substring(1).Split(new[] { ' ' }, 2);
-				only = a[0];
-				arg = a.Length > 1 ? a[1] : null;
-			}
+			string arg = p.Length > 1 ? p[1] : null, only = Name(ref arg);
 			List<string> to = Player.Send(p[0], arg, only);
 			Console.WriteLine(to.Count == 0 ? "[start] nothing in the scene handles " + p[0] : "[start] " + p[0] + " sent to " + string.Join(", ", to));
 		}
 		return true;
+	}
+
+	// The "@Name" (or "@\"Name with spaces\"") that rest starts with, taken off it; else null.
+	static string Name(ref string rest)
+	{
+		if (rest == null || !rest.StartsWith("@")) return null;
+		int e = rest.StartsWith("@\"") ? rest.IndexOf('"', 2) + 1 : rest.IndexOf(' ');
+		if (e <= 0) e = rest.Length;
+		string name = rest.Substring(1, e - 1).Trim('"');
+		rest = rest.Substring(e).Trim();
+		if (rest.Length == 0) rest = null;
+		return name;
 	}
 
 	// Frames at the engine's 30 per second of real time, so the server and the game's own clocks keep pace.
