@@ -14,7 +14,11 @@ public static class GameScenes
 		"Battle:BattleManager;PlayerManager;EnemyManager;InterfaceManager;GroundManager;CameraManager",
 		"Reward:SeqReward", "Lottery:SeqLottery", "Party:SeqParty", "Compose:SeqCompose", "ComposeResult:SeqComposeResult",
 		"Friend:SeqFriend", "Shop:SeqShop", "Present:SeqPresent", "Option:SeqOption",
+		"BotTest:BotTest", "CharaChecker:CharaChecker", "WeaponChecker:WeaponChecker",
 	};
+
+	// The scenes that show the characters' and weapons' models.
+	static readonly string[] ModelScenes = { "Battle", "CharaChecker", "WeaponChecker" };
 
 	// Prefab path (reference/resources_load.txt) = components of its root; ";child/path=components" for children the code finds by name.
 	static readonly string[] Prefabs = {
@@ -82,12 +86,12 @@ public static class GameScenes
 		"BtEffect_SP_MgLance_Ene_a BtEffect_SP_MgLance_Fire_a BtEffect_SP_MgLance_Ice_a BtEffect_SP_PowerUp";
 
 	// Inspector settings beyond "an object of the field's type": "Class.field=components" for the child's
-	// components (a tween's ">Name" sends Name to the field's owner when it ends), "*N" or "*name|name" for an array's elements,
+	// components (a tween's ">Name" sends Name to the field's owner when it ends, an input's when it is submitted), "*N" or "*name|name" for an array's elements,
 	// "=@spec" for a prefab the code copies (an asset, built like the prefabs above).
 	static readonly string[] Fields = {
 		"AppInit._localization=@Localization", "BattleManager._CharaPrefab=@;Status=;Scope=", "BotTest._botClient=@BotClient",
 		"PanelBattleGUI._panelResultWin=@PanelResultWin", "PanelBattleGUI._panelResultLose=@PanelResultLose",
-		"DragMarker._objTargetSquare=@", "DragMarker._objTargetCursor=@", "PanelDorbetorLogo._tweenLogo=TweenAlpha,UITexture",
+		"DragMarker._objTargetSquare=@Renderer", "DragMarker._objTargetCursor=@Animation{target_in|target_loop},Renderer", "PanelDorbetorLogo._tweenLogo=TweenAlpha,UITexture",
 		"SeqTitle._worldGrid=UITable", "SeqMap._nullPlayerInfo=BoxCollider", "SeqParty._nullPartySelDrum=BoxCollider",
 		"SeqCompose._nullSelNumInfo=Animation", "SeqCompose._btnExecCompose=UIButton,Animation", "SeqLottery._townBgTex=UITexture,TweenColor",
 		"SystemWindow._tweenPanel=TweenAlpha>TweenEventReceiver", "SystemWindow._btnOK=UIButton,BoxCollider", "SystemWindow._btnCancel=UIButton,BoxCollider",
@@ -114,7 +118,10 @@ public static class GameScenes
 		"PanelPilicaHelp._rootObj=Animation", "PanelQuestDigest._listGrid=UIGrid,BoxCollider", "PanelSplashLogo._splashLogos=TweenAlpha",
 		"PanelTown._bgTex=UITexture,TweenColor", "PanelTown._listPanel=UIPanel,UIDraggablePanel", "PanelTown._raidBannerTex=UITexture,Animation",
 		"StatusGage._nullGageHP=UISlicedSprite", "PanelWaveBonus._drumObject=UISprite",
-		"PanelIssueID._firstPass=UILabel,UIInput", "PanelIssueID._secondPass=UILabel,UIInput", "CharaChecker._charaTex*5",
+		"PanelIssueID._firstPass=UILabel,UIInput>SetFirstPassword", "PanelIssueID._secondPass=UILabel,UIInput>SetSecondPassword", "CharaChecker._charaTex*5",
+		"SeqIntro._inputName=UIInput>OnSubmitName", "PanelOption._inputUserName=UIInput>OnSubmitUser", "PanelOption._inputHeroName=UIInput>OnSubmitHero",
+		"PanelFriendSearch._inputID=UIInput>OnSubmit", "PanelTransAccount._inputID=UIInput>SetID", "PanelTransAccount._inputPassword=UIInput>SetPassword",
+		"CharaChecker._inputID=UIInput>SelectInput", "WeaponChecker._inputID=UIInput>SelectInput",
 		"PanelFriendManage._friendList=PanelFriendList", "PanelFriendNotice._friendList=PanelFriendList", "PanelFriendSearch._friendList=PanelFriendList",
 		"PanelFriendList._listGrid=NGUIGridClipping",
 		// Buttons whose handlers read their number after the name's last "_" (menus from 0; push settings _1 on, _2 off).
@@ -158,7 +165,7 @@ public static class GameScenes
 		foreach (string s in Scenes) {
 			string[] p = s.Split(':');
 			string[] roots = p[1].Split(';');
-			FrameLoop.RegisterScene(p[0], p[0] == "Battle" ? (Action)(() => { RegisterModels(); BuildScene(roots); }) : () => BuildScene(roots));
+			FrameLoop.RegisterScene(p[0], Array.IndexOf(ModelScenes, p[0]) >= 0 ? (Action)(() => { RegisterModels(); BuildScene(roots); }) : () => BuildScene(roots));
 		}
 		foreach (string p in Prefabs) {
 			int i = p.IndexOf('=');
@@ -178,13 +185,20 @@ public static class GameScenes
 		if (DataManager.chara.charainfo != null)
 			foreach (charaParameter cp in DataManager.chara.charainfo) {
 				string name = cp.model_name;
-				FrameLoop.RegisterPrefab(name, () => BuildPrefab(name, Model));
+				FrameLoop.RegisterPrefab(name, () => Sized(BuildPrefab(name, Model)));
 			}
 		if (DataManager.weapon.weaponlist != null)
 			foreach (weaponParameter wp in DataManager.weapon.weaponlist) {
 				string name = wp.model;
 				FrameLoop.RegisterPrefab(name, () => BuildPrefab(name, "Animation;Mesh=Renderer"));
 			}
+	}
+
+	// A body as tall as a person (the bundle's mesh), which the battle's hit sphere is sized from.
+	static GameObject Sized(GameObject model)
+	{
+		model.GetComponentInChildren<SkinnedMeshRenderer>().sharedMesh = new Mesh { bounds = new Bounds { size = new Vector3(1f, 1.6f, 1f) } };
+		return model;
 	}
 
 	const string Model = "Animation;human:root/human:spine/human:r_arm/human:r_weapon_pos=;human:root/human:spine/human:l_arm/human:l_weapon_pos=;Body=SkinnedMeshRenderer";
@@ -317,6 +331,10 @@ public static class GameScenes
 			if (call != null && c is UITweener) {
 				((UITweener)c).eventReceiver = owner.gameObject;
 				((UITweener)c).callWhenFinished = call;
+			}
+			if (call != null && c is UIInput) {
+				((UIInput)c).eventReceiver = owner.gameObject;
+				((UIInput)c).functionName = call;
 			}
 			if (depth < MaxDepth) Wire(c, scope, depth + 1);
 		}

@@ -50,6 +50,46 @@ public static class Player
 		FingerGestures.Tap(new Vector2(Screen.width / 2f, Screen.height / 2f));
 	}
 
+	// The first reachable input box named box selected, its text replaced by text and submitted, as the keyboard does.
+	public static bool Type(string box, string text)
+	{
+		foreach (GameObject go in Reachable(box)) {
+			UIInput input = go.GetComponent<UIInput>();
+			if (input == null) continue;
+			go.SendMessage("OnSelect", true);
+			go.SendMessage("OnInput", new string('\b', input.text.Length) + text + "\n");
+			return true;
+		}
+		return false;
+	}
+
+	// A finger pressed at from, dragged to to and lifted there; returns the names of what it pressed and where it let go.
+	public static string Drag(Vector2 from, Vector2 to)
+	{
+		FingerGestures.Drag(from, to);
+		return Under(from) + " -> " + Under(to);
+	}
+
+	static string Under(Vector2 p)
+	{
+		RaycastHit hit;
+		string at = string.Format(CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0})", p.x, p.y);
+		if (Eye() == null || !Physics.Raycast(Eye().ScreenPointToRay(p), out hit)) return at;
+		Transform t = hit.collider.transform;
+		return at + " " + (t.parent != null ? t.parent.name + "/" : "") + t.name;
+	}
+
+	// The screen point where the first reachable object named name is seen: the middle of its collider, else its position.
+	public static Vector2? Seen(string name)
+	{
+		List<GameObject> l = Reachable(name);
+		if (l.Count == 0) return null;
+		Vector3 p = l[0].collider != null ? l[0].collider.bounds.center : l[0].transform.position;
+		return Eye() == null ? p : (Vector2)Eye().WorldToScreenPoint(p);
+	}
+
+	static Camera Eye() { Camera[] c = Camera.allCameras; return Camera.main ?? (c.Length > 0 ? c[0] : null); }
+
 	static MethodInfo Receiver(GameObject go, string name, bool hasArg)
 	{
 		foreach (MonoBehaviour b in go.GetComponents<MonoBehaviour>()) {

@@ -31,7 +31,7 @@ public static class Program
 		while (true) {
 			string line;
 			if (lines.TryTake(out line)) {
-				if (!Do(line.Trim())) break;
+				try { if (!Do(line.Trim())) break; } catch (Exception e) { UnityEngine.Debug.LogException(e); }	// logged as the engine logs a handler's
 			} else if (lines.IsCompleted) {
 				Run(FramesAtEnd);
 				break;
@@ -44,7 +44,9 @@ public static class Program
 	}
 
 	// One typed line: "wait N" (seconds of frames), "tap", "quit", or a handler name with an optional argument,
-	// "@Name" first in it sending it to that one object.
+	// "@Name" first in it sending it to that one object; "drag FROM TO" (points "X,Y" or "@Name"), "type @Box text"
+	// (an input box typed into and submitted), "scene Name", "gui Label" (an OnGUI button pressed once) and
+	// "gui Shown=Text" (the OnGUI text field showing Shown given Text).
 	// Two lines set up a returning player: "skip_tutorial" (the game's own debug call, which finishes the tutorial
 	// on the server) and "title" (the scene change the game's "back to title" makes).
 	static bool Do(string line)
@@ -55,8 +57,16 @@ public static class Program
 		if (p[0] == "quit") return false;
 		if (p[0] == "wait") Run((int)(float.Parse(p[1], CultureInfo.InvariantCulture) * 30));
 		else if (p[0] == "tap") Player.Tap();
+		else if (p[0] == "drag") {
+			string rest = p[1];
+			Vector2? from = Point(ref rest), to = Point(ref rest);
+			Console.WriteLine(from == null || to == null ? "[start] nothing to drag in " + p[1] : "[start] drag " + Player.Drag(from.Value, to.Value));
+		}
 		else if (p[0] == "skip_tutorial") DataManager.accessor.debugTutorialSkip(r => Console.WriteLine("[start] skip_tutorial: " + r), 21);
 		else if (p[0] == "title") SequenceManager.ChangeSequence("TitleTop");
+		else if (p[0] == "scene") SequenceManager.ChangeSequence(p[1]);
+		else if (p[0] == "gui") { int e = p[1].IndexOf('='); if (e < 0) GUI.Press(p[1]); else GUI.Type(p[1].Substring(0, e), p[1].Substring(e + 1)); }
+		else if (p[0] == "type") { string text = p[1], box = Name(ref text); Console.WriteLine(Player.Type(box, text ?? "") ? "[start] typed into " + box : "[start] no input box " + box); }
 		else {
 			string arg = p.Length > 1 ? p[1] : null, only = Name(ref arg);
 			List<string> to = Player.Send(p[0], arg, only);
@@ -75,6 +85,16 @@ public static class Program
 		rest = rest.Substring(e).Trim();
 		if (rest.Length == 0) rest = null;
 		return name;
+	}
+
+	// A screen point that rest starts with, taken off it: "X,Y", or "@Name", where that object is seen (null if none is).
+	static Vector2? Point(ref string rest)
+	{
+		string name = Name(ref rest);
+		if (name != null) return Player.Seen(name);
+		string[] a = rest.Split(new[] { ' ' }, 2), xy = a[0].Split(',');
+		rest = a.Length > 1 ? a[1] : null;
+		return new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
 	}
 
 	// Frames at the engine's 30 per second of real time, so the server and the game's own clocks keep pace.

@@ -64,6 +64,7 @@ namespace UnityEngine
 		public static void Log(object message) { Write(message == null ? "Null" : message.ToString(), "", LogType.Log); }
 		public static void LogWarning(object message) { Write(message == null ? "Null" : message.ToString(), "", LogType.Warning); }
 		public static void LogError(object message) { Write(message == null ? "Null" : message.ToString(), "", LogType.Error); }
+		public static void LogException(Exception exception) { FrameLoop.LogException(exception); }
 
 		internal static void Write(string condition, string stackTrace, LogType type)
 		{

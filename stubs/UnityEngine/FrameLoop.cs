@@ -110,6 +110,7 @@ namespace UnityEngine
 			RunCoroutines(false);
 			Each("LateUpdate");
 			Each("OnGUI");
+			GUI.EndFrame();
 			RunCoroutines(true);
 			RunDestroys();
 			coroutines.RemoveAll(c => c.done);

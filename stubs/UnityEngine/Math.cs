@@ -194,6 +194,7 @@ namespace UnityEngine
 		internal Collider hitCollider;
 		public Collider collider { get { return hitCollider; } }
 		public Vector3 point { get; set; }
+		public float distance { get; set; }
 	}
 
 	public struct LayerMask

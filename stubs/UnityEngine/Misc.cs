@@ -183,26 +183,92 @@ namespace UnityEngine
 	{
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
-		public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance) { hitInfo = new RaycastHit(); return false; }
+
+		// The ray taken into the collider's own space (its object's position, rotation and scale), where its shape is met.
+		public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
+		{
+			hitInfo = new RaycastHit();
+			Transform t = transform;
+			Quaternion q = Quaternion.Inverse(t.rotation);
+			Vector3 s = t.lossyScale, o = Quaternion.Rotate(q, ray.origin - t.position), d = Quaternion.Rotate(q, ray.direction);
+			float k = enabled ? Enter(new Vector3(o.x / s.x, o.y / s.y, o.z / s.z), new Vector3(d.x / s.x, d.y / s.y, d.z / s.z)) : -1f;
+			if (!(k >= 0f && k <= distance)) return false;
+			hitInfo = new RaycastHit { hitCollider = this, point = ray.origin + ray.direction * k, distance = k };
+			return true;
+		}
+
+		// How far along the ray o + k d (in the collider's space) it enters the shape; -1 if it misses.
+		internal virtual float Enter(Vector3 o, Vector3 d) { return -1f; }
+		internal virtual Vector3 Center { get { return Vector3.zero; } }
+		internal virtual Vector3 Size { get { return Vector3.zero; } }
+
+		// The shape in the world, around its center, scaled as its object.
+		public Bounds bounds { get { return Place(transform, Center, Size); } }
+
+		internal static Bounds Place(Transform t, Vector3 c, Vector3 z)
+		{
+			Vector3 s = t.lossyScale;
+			return new Bounds {
+				center = t.position + Quaternion.Rotate(t.rotation, new Vector3(c.x * s.x, c.y * s.y, c.z * s.z)),
+				size = new Vector3(Math.Abs(z.x * s.x), Math.Abs(z.y * s.y), Math.Abs(z.z * s.z)) };
+		}
 	}
 
 	public sealed class BoxCollider : Collider
 	{
 		public Vector3 center { get; set; }
 		public Vector3 size { get; set; } = Vector3.one;
+		internal override Vector3 Center { get { return center; } }
+		internal override Vector3 Size { get { return size; } }
+
+		internal override float Enter(Vector3 o, Vector3 d)
+		{
+			float near = 0f, far = float.MaxValue;
+			float[] m = { o.x - center.x, o.y - center.y, o.z - center.z }, v = { d.x, d.y, d.z }, h = { size.x / 2f, size.y / 2f, size.z / 2f };
+			for (int i = 0; i < 3; i++) {
+				if (Math.Abs(v[i]) < 1e-9f) { if (Math.Abs(m[i]) > h[i]) return -1f; continue; }
+				float a = (-h[i] - m[i]) / v[i], b = (h[i] - m[i]) / v[i];
+				near = Math.Max(near, Math.Min(a, b));
+				far = Math.Min(far, Math.Max(a, b));
+			}
+			return near <= far ? near : -1f;
+		}
 	}
 
 	public sealed class SphereCollider : Collider
 	{
 		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
+		internal override Vector3 Center { get { return center; } }
+		internal override Vector3 Size { get { return Vector3.one * (2f * radius); } }
+
+		internal override float Enter(Vector3 o, Vector3 d)
+		{
+			Vector3 m = o - center;
+			float a = Vector3.Dot(d, d), b = Vector3.Dot(m, d), c = Vector3.Dot(m, m) - radius * radius, e = b * b - a * c;
+			if (a == 0f || e < 0f) return -1f;
+			float k = (-b - (float)Math.Sqrt(e)) / a;
+			return k >= 0f ? k : c <= 0f ? 0f : -1f;
+		}
 	}
 
+	// Rays meet the colliders of active objects on the mask's layers (by default all but "Ignore Raycast"), nearest first.
 	public sealed class Physics
 	{
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = new RaycastHit(); return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance) { hitInfo = new RaycastHit(); return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask) { hitInfo = new RaycastHit(); return false; }
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.MaxValue); }
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance) { return Raycast(ray, out hitInfo, distance, ~4); }
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask)
+		{
+			hitInfo = new RaycastHit();
+			foreach (GameObject go in FrameLoop.Objects().ToArray()) {
+				if (go.destroyed || !go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0) continue;
+				foreach (Component c in go.components) {
+					RaycastHit h;
+					if (c is Collider && !c.destroyed && ((Collider)c).Raycast(ray, out h, distance)) { hitInfo = h; distance = h.distance; }
+				}
+			}
+			return (object)hitInfo.collider != null;
+		}
 	}
 
 	public sealed class Rigidbody : Component
@@ -215,7 +281,15 @@ namespace UnityEngine
 		Material[] _materials;
 
 		public bool enabled { get; set; } = true;
-		public Bounds bounds { get { return new Bounds(); } }
+		// The mesh's bounds (a skinned mesh's, else its object's MeshFilter's) at the object's position and scale.
+		public Bounds bounds
+		{
+			get {
+				MeshFilter f = GetComponent<MeshFilter>();
+				Mesh m = this is SkinnedMeshRenderer ? ((SkinnedMeshRenderer)this).sharedMesh : (object)f != null ? f.mesh : null;
+				return (object)m == null ? new Bounds() : Collider.Place(transform, m.bounds.center, m.bounds.size);
+			}
+		}
 		public Material material
 		{
 			get { return materials[0]; }
@@ -288,11 +362,24 @@ namespace UnityEngine
 		public void Stop() { }
 	}
 
+	// The start's or a test's hand on the OnGUI controls, for the next frame: Press clicks the button of that label,
+	// Type gives the text field that shows one text another; else no button is pressed and no field changes.
 	public class GUI
 	{
-		public static bool Button(Rect position, string text) { return false; }
+		static readonly List<string> pressed = new List<string>();
+		static readonly Dictionary<string, string> typed = new Dictionary<string, string>();
+
+		public static void Press(string label) { pressed.Add(label); }
+		public static void Type(string shown, string text) { typed[shown] = text; }
+		internal static void EndFrame() { pressed.Clear(); typed.Clear(); }
+
+		public static bool Button(Rect position, string text) { return pressed.Remove(text); }
 		public static void Label(Rect position, string text) { }
-		public static string TextField(Rect position, string text) { return text; }
+		public static string TextField(Rect position, string text)
+		{
+			string t;
+			return text != null && typed.TryGetValue(text, out t) && typed.Remove(text) ? t : text;
+		}
 	}
 
 	public sealed class GUILayoutOption
@@ -351,10 +438,30 @@ namespace UnityEngine
 			StaticCalls.Add(c);
 		}
 
-		public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Result<ReturnType>(); }
+		// The current activity's launching intent is a VIEW of the link in the setting UNITY_ANDROID_INTENT_URI (a deep
+		// link), when set, until the game sets another action; other calls answer nothing.
+		string kind = "";
+		static string action;
+
+		public ReturnType Call<ReturnType>(string methodName, params object[] args)
+		{
+			string link = Environment.GetEnvironmentVariable("UNITY_ANDROID_INTENT_URI");
+			object r = null;
+			switch (kind + "." + methodName) {
+			case "activity.getIntent": r = new AndroidJavaObject { kind = "intent" }; break;
+			case "intent.getAction": r = action ?? (string.IsNullOrEmpty(link) ? null : "android.intent.action.VIEW"); break;
+			case "intent.setAction": action = (string)args[0]; r = this; break;
+			case "intent.getData": if (!string.IsNullOrEmpty(link)) r = new AndroidJavaObject { kind = "uri" }; break;
+			case "uri.toString": r = link; break;
+			}
+			return r != null ? (ReturnType)r : Result<ReturnType>();
+		}
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { Keep(methodName, args); return Result<ReturnType>(); }
 		public void CallStatic(string methodName, params object[] args) { Keep(methodName, args); }
-		public FieldType GetStatic<FieldType>(string fieldName) { return Result<FieldType>(); }
+		public FieldType GetStatic<FieldType>(string fieldName)
+		{
+			return fieldName == "currentActivity" ? (FieldType)(object)new AndroidJavaObject { kind = "activity" } : Result<FieldType>();
+		}
 		public void Dispose() { }
 	}
 
