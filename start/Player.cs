@@ -7,14 +7,23 @@ using UnityEngine;
 
 public static class Player
 {
-	// Sends handler (with arg, converted to the receiver's parameter type) to every object a tap could reach that has it,
-	// or, given only, to the first such object named only (or path "Parent/Name"); returns the classes that received it.
+	// Sends handler (with arg, converted to the receiver's parameter type) to every object a tap could reach that has it
+	// (those taking as many arguments as given, if any do), or, given only, to the first such object named only
+	// (or path "Parent/Name"); returns the classes that received it.
 	public static List<string> Send(string handler, string arg, string only = null)
 	{
 		var n = new List<string>();
+		var to = new List<KeyValuePair<GameObject, MethodInfo>>();
 		foreach (GameObject go in Reachable(only)) {
 			MethodInfo m = Receiver(go, handler, arg != null);
-			if (m == null) continue;
+			if (m != null) to.Add(new KeyValuePair<GameObject, MethodInfo>(go, m));
+		}
+		int args = arg != null ? 1 : 0;
+		bool exact = to.Exists(r => r.Value.GetParameters().Length == args);
+		foreach (KeyValuePair<GameObject, MethodInfo> r in to) {
+			GameObject go = r.Key;
+			MethodInfo m = r.Value;
+			if (exact && m.GetParameters().Length != args) continue;
 			n.Add(m.DeclaringType.Name);
 			if (arg == null) go.SendMessage(handler, SendMessageOptions.DontRequireReceiver);
 			else go.SendMessage(handler, Value(arg, m), SendMessageOptions.DontRequireReceiver);
@@ -61,6 +70,17 @@ public static class Player
 			return true;
 		}
 		return false;
+	}
+
+	// What the screen shows: the texts of the active labels on the first reachable object named name and under it,
+	// or of all active labels without a name.
+	public static List<string> Look(string name)
+	{
+		List<GameObject> at = Reachable(name);
+		var l = new List<string>();
+		foreach (UILabel u in name == null ? UnityEngine.Object.FindObjectsOfType(typeof(UILabel)) : at.Count > 0 ? at[0].GetComponentsInChildren<UILabel>() : new UILabel[0])
+			if (!string.IsNullOrEmpty(u.text)) l.Add(u.transform.parent.name + "/" + u.name + ": " + u.text.Replace("\n", " / "));
+		return l;
 	}
 
 	// A finger pressed at from, dragged to to and lifted there; returns the names of what it pressed and where it let go.

@@ -64,6 +64,7 @@ public static class Program
 		}
 		else if (p[0] == "skip_tutorial") DataManager.accessor.debugTutorialSkip(r => Console.WriteLine("[start] skip_tutorial: " + r), 21);
 		else if (p[0] == "title") SequenceManager.ChangeSequence("TitleTop");
+		else if (p[0] == "look") { string rest = p.Length > 1 ? p[1] : null; foreach (string t in Player.Look(Name(ref rest))) Console.WriteLine("[start] " + t); }
 		else if (p[0] == "scene") SequenceManager.ChangeSequence(p[1]);
 		else if (p[0] == "gui") { int e = p[1].IndexOf('='); if (e < 0) GUI.Press(p[1]); else GUI.Type(p[1].Substring(0, e), p[1].Substring(e + 1)); }
 		else if (p[0] == "type") { string text = p[1], box = Name(ref text); Console.WriteLine(Player.Type(box, text ?? "") ? "[start] typed into " + box : "[start] no input box " + box); }

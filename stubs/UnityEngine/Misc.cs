@@ -174,7 +174,8 @@ namespace UnityEngine
 			}
 		}
 
-		public Ray ScreenPointToRay(Vector3 position) { return new Ray { origin = position, direction = Vector3.forward }; }
+		// The camera sees the world head-on: a screen point is the line of the world's points with its x and y.
+		public Ray ScreenPointToRay(Vector3 position) { return new Ray { origin = new Vector3(position.x, position.y, -1e4f), direction = Vector3.forward }; }
 		public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
 		public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
 	}
@@ -245,10 +246,14 @@ namespace UnityEngine
 		internal override float Enter(Vector3 o, Vector3 d)
 		{
 			Vector3 m = o - center;
-			float a = Vector3.Dot(d, d), b = Vector3.Dot(m, d), c = Vector3.Dot(m, m) - radius * radius, e = b * b - a * c;
-			if (a == 0f || e < 0f) return -1f;
-			float k = (-b - (float)Math.Sqrt(e)) / a;
-			return k >= 0f ? k : c <= 0f ? 0f : -1f;
+			float a = Vector3.Dot(d, d);
+			if (a == 0f) return -1f;
+			float t = -Vector3.Dot(m, d) / a;	// the ray's point nearest the center, then back to the sphere
+			Vector3 n = m + d * t;
+			float e = radius * radius - Vector3.Dot(n, n);
+			if (e < 0f) return -1f;
+			float h = (float)Math.Sqrt(e / a);
+			return t - h >= 0f ? t - h : t + h >= 0f ? 0f : -1f;
 		}
 	}
 

@@ -202,6 +202,11 @@ public class MapBattleTests
 	{
 		QuestDigest quest = StartBattle();
 		BattleManager battle = Battle();
+		// the battle's own control: a player dragged onto an enemy is sent at it
+		CharaBehavior player = Charas(eCharaType.PLAYER)[0], enemy = Charas(eCharaType.ENEMY)[0];
+		Camera cam = CameraManager.Get().GetCamera();
+		FingerGestures.Drag(cam.WorldToScreenPoint(player._bodyTransform.collider.bounds.center), cam.WorldToScreenPoint(enemy._bodyTransform.collider.bounds.center));
+		Assert.Same(enemy, Game.Get(player, "_enemyTarget"));
 		int revival = DataManager.user.player.item[3], stones = DataManager.user.player.soulStone;
 
 		// the party wiped out (as a trap's hit does): the lose panel offers the continue, a revival item before stones

@@ -153,8 +153,9 @@ public class TitleTutorialTests
 	{
 		Game.ToMap();
 		string link = "com.dorbetor.chronicle.atom://?code=" + Guid.NewGuid().ToString("N");
+		Environment.SetEnvironmentVariable("UNITY_ANDROID_INTENT_URI", link);	// the intent that launched the game, read once
 		for (int i = 0; i < 2; i++) {
-			PlayerPrefs.SetString("AtomScheme", link);
+			if (i == 1) PlayerPrefs.SetString("AtomScheme", link);	// the same link again
 			Game.ToTitle();
 			SeqTitle title = Game.T<SeqTitle>();
 			Game.Send("OnTouchScreen");
