@@ -21,12 +21,10 @@ public static class Player
 		int args = arg != null ? 1 : 0;
 		bool exact = to.Exists(r => r.Value.GetParameters().Length == args);
 		foreach (KeyValuePair<GameObject, MethodInfo> r in to) {
-			GameObject go = r.Key;
-			MethodInfo m = r.Value;
-			if (exact && m.GetParameters().Length != args) continue;
-			n.Add(m.DeclaringType.Name);
-			if (arg == null) go.SendMessage(handler, SendMessageOptions.DontRequireReceiver);
-			else go.SendMessage(handler, Value(arg, m), SendMessageOptions.DontRequireReceiver);
+			if (exact && r.Value.GetParameters().Length != args) continue;
+			n.Add(r.Value.DeclaringType.Name);
+			if (arg == null) r.Key.SendMessage(handler, SendMessageOptions.DontRequireReceiver);
+			else r.Key.SendMessage(handler, Value(arg, r.Value), SendMessageOptions.DontRequireReceiver);
 			if (only != null) break;
 		}
 		return n;
@@ -79,7 +77,7 @@ public static class Player
 		List<GameObject> at = Reachable(name);
 		var l = new List<string>();
 		foreach (UILabel u in name == null ? UnityEngine.Object.FindObjectsOfType(typeof(UILabel)) : at.Count > 0 ? at[0].GetComponentsInChildren<UILabel>() : new UILabel[0])
-			if (!string.IsNullOrEmpty(u.text)) l.Add(u.transform.parent.name + "/" + u.name + ": " + u.text.Replace("\n", " / "));
+			if (!string.IsNullOrEmpty(u.text)) l.Add(Path(u.transform) + ": " + u.text.Replace("\n", " / "));
 		return l;
 	}
 
@@ -95,9 +93,10 @@ public static class Player
 		RaycastHit hit;
 		string at = string.Format(CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0})", p.x, p.y);
 		if (Eye() == null || !Physics.Raycast(Eye().ScreenPointToRay(p), out hit)) return at;
-		Transform t = hit.collider.transform;
-		return at + " " + (t.parent != null ? t.parent.name + "/" : "") + t.name;
+		return at + " " + Path(hit.collider.transform);
 	}
+
+	static string Path(Transform t) { return (t.parent != null ? t.parent.name + "/" : "") + t.name; }
 
 	// The screen point where the first reachable object named name is seen: the middle of its collider, else its position.
 	public static Vector2? Seen(string name)

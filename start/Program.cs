@@ -45,8 +45,8 @@ public static class Program
 
 	// One typed line: "wait N" (seconds of frames), "tap", "quit", or a handler name with an optional argument,
 	// "@Name" first in it sending it to that one object; "drag FROM TO" (points "X,Y" or "@Name"), "type @Box text"
-	// (an input box typed into and submitted), "scene Name", "gui Label" (an OnGUI button pressed once) and
-	// "gui Shown=Text" (the OnGUI text field showing Shown given Text).
+	// (an input box typed into and submitted), "look [@Name]" (the labels' texts), "scene Name", "gui Label" (an OnGUI
+	// button pressed once) and "gui Shown=Text" (the OnGUI text field showing Shown given Text).
 	// Two lines set up a returning player: "skip_tutorial" (the game's own debug call, which finishes the tutorial
 	// on the server) and "title" (the scene change the game's "back to title" makes).
 	static bool Do(string line)

@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine API (not Unity itself): devices, rendering, audio and animation, plain; they keep the values set on them.
+// Rays meet colliders; OnGUI answers the start's or a test's Press/Type; the Android intent carries the deep link of a setting.
 using System;
 using System.Collections;
 using System.Collections.Generic;
