@@ -7,17 +7,24 @@ using UnityEngine;
 
 public static class Player
 {
-	// Sends handler (with arg, converted to the receiver's parameter type) to every object a tap could reach that has it,
-	// or, given only, to the first such object named only (or path "Parent/Name"); returns the classes that received it.
+	// Sends handler (with arg, converted to the receiver's parameter type) to every object a tap could reach that has it
+	// (those taking as many arguments as given, if any do), or, given only, to the first such object named only
+	// (or path "Parent/Name"); returns the classes that received it.
 	public static List<string> Send(string handler, string arg, string only = null)
 	{
 		var n = new List<string>();
+		var to = new List<KeyValuePair<GameObject, MethodInfo>>();
 		foreach (GameObject go in Reachable(only)) {
 			MethodInfo m = Receiver(go, handler, arg != null);
-			if (m == null) continue;
-			n.Add(m.DeclaringType.Name);
-			if (arg == null) go.SendMessage(handler, SendMessageOptions.DontRequireReceiver);
-			else go.SendMessage(handler, Value(arg, m), SendMessageOptions.DontRequireReceiver);
+			if (m != null) to.Add(new KeyValuePair<GameObject, MethodInfo>(go, m));
+		}
+		int args = arg != null ? 1 : 0;
+		bool exact = to.Exists(r => r.Value.GetParameters().Length == args);
+		foreach (KeyValuePair<GameObject, MethodInfo> r in to) {
+			if (exact && r.Value.GetParameters().Length != args) continue;
+			n.Add(r.Value.DeclaringType.Name);
+			if (arg == null) r.Key.SendMessage(handler, SendMessageOptions.DontRequireReceiver);
+			else r.Key.SendMessage(handler, Value(arg, r.Value), SendMessageOptions.DontRequireReceiver);
 			if (only != null) break;
 		}
 		return n;
@@ -49,6 +56,58 @@ public static class Player
 	{
 		FingerGestures.Tap(new Vector2(Screen.width / 2f, Screen.height / 2f));
 	}
+
+	// The first reachable input box named box selected, its text replaced by text and submitted, as the keyboard does.
+	public static bool Type(string box, string text)
+	{
+		foreach (GameObject go in Reachable(box)) {
+			UIInput input = go.GetComponent<UIInput>();
+			if (input == null) continue;
+			go.SendMessage("OnSelect", true);
+			go.SendMessage("OnInput", new string('\b', input.text.Length) + text + "\n");
+			return true;
+		}
+		return false;
+	}
+
+	// What the screen shows: the texts of the active labels on the first reachable object named name and under it,
+	// or of all active labels without a name.
+	public static List<string> Look(string name)
+	{
+		List<GameObject> at = Reachable(name);
+		var l = new List<string>();
+		foreach (UILabel u in name == null ? UnityEngine.Object.FindObjectsOfType(typeof(UILabel)) : at.Count > 0 ? at[0].GetComponentsInChildren<UILabel>() : new UILabel[0])
+			if (!string.IsNullOrEmpty(u.text)) l.Add(Path(u.transform) + ": " + u.text.Replace("\n", " / "));
+		return l;
+	}
+
+	// A finger pressed at from, dragged to to and lifted there; returns the names of what it pressed and where it let go.
+	public static string Drag(Vector2 from, Vector2 to)
+	{
+		FingerGestures.Drag(from, to);
+		return Under(from) + " -> " + Under(to);
+	}
+
+	static string Under(Vector2 p)
+	{
+		RaycastHit hit;
+		string at = string.Format(CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0})", p.x, p.y);
+		if (Eye() == null || !Physics.Raycast(Eye().ScreenPointToRay(p), out hit)) return at;
+		return at + " " + Path(hit.collider.transform);
+	}
+
+	static string Path(Transform t) { return (t.parent != null ? t.parent.name + "/" : "") + t.name; }
+
+	// The screen point where the first reachable object named name is seen: the middle of its collider, else its position.
+	public static Vector2? Seen(string name)
+	{
+		List<GameObject> l = Reachable(name);
+		if (l.Count == 0) return null;
+		Vector3 p = l[0].collider != null ? l[0].collider.bounds.center : l[0].transform.position;
+		return Eye() == null ? p : (Vector2)Eye().WorldToScreenPoint(p);
+	}
+
+	static Camera Eye() { Camera[] c = Camera.allCameras; return Camera.main ?? (c.Length > 0 ? c[0] : null); }
 
 	static MethodInfo Receiver(GameObject go, string name, bool hasArg)
 	{
