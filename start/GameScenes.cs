@@ -111,7 +111,7 @@ public static class GameScenes
 		"CharaIcon._charaIcon=UISprite,UISpriteAnimation", "CharaInfo._nullCharaCard=BoxCollider", "CharaInfo._goQuestBtn=UIButton,BoxCollider",
 		"CharaInfo._infoTable=UITable,BoxCollider", "CharaInfo._menuButtons=UIButton", "CharaInfo._abilityIcon*3", "CharaInfo._hologram=UITexture,TweenColor>HoloTweenEnd",
 		"EnemyManager._warningObj=Animation", "GroundManager._bgBack=Renderer", "InterfaceManager._panelTips=Animation",
-		"ItemTreasureBox._getNumTxt=UISprite", "LandmarkIcon._sprite=UISprite,UIDragObject", "ManaIcon._objIcon=UISprite",
+		"ItemTreasureBox._getNumTxt=UISprite", "LandmarkIcon._sprite=UISprite,UIDragObject,BoxCollider", "ManaIcon._objIcon=UISprite",
 		"NGUIGridClipping._targetPanel=UIPanel,UIDraggablePanel", "PanelAreaMap._mapTex=UITexture,UIDragObject",
 		"PanelAreaMap._mapDragRoot=SpringPosition", "PanelAreaMap._nullEffectEvent=Animation", "PanelCardList._listPanel=UIPanel,UIDraggablePanel",
 		"PanelCardList._tweenChara=TweenAlpha,BoxCollider>TweenReceiverCardList", "PanelCardList._btnSort=BoxCollider", "PanelCardList._nullSortSelect=BoxCollider",

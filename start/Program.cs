@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 
@@ -98,6 +99,20 @@ public static class Program
 		return new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
 	}
 
+	// Each new line the tutorial's guide (PanelTutorialDialog) or a drama (EventPlayer) shows, as "[guide] ..." or "[drama] ...".
+	static readonly Type[] talkers = { typeof(PanelTutorialDialog), typeof(EventPlayer) };
+	static readonly string[] said = { "", "" };
+	static void Talk()
+	{
+		for (int i = 0; i < talkers.Length; i++)
+			foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(talkers[i])) {
+				string line = (string)talkers[i].GetField("_currentTxt", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+				if (string.IsNullOrEmpty(line) || line == said[i]) continue;
+				said[i] = line;
+				Console.WriteLine((i == 0 ? "[guide] " : "[drama] ") + line.Replace("\n", " ").Replace(Environment.NewLine, " "));
+			}
+	}
+
 	// Frames at the engine's 30 per second of real time, so the server and the game's own clocks keep pace.
 	static void Run(int n)
 	{
@@ -108,6 +123,7 @@ public static class Program
 				scene = Application.loadedLevelName;
 				Console.WriteLine("[start] scene " + scene);
 			}
+			Talk();
 			long ahead = frames * 1000 / 30 - clock.ElapsedMilliseconds;
 			if (ahead > 0) Thread.Sleep((int)ahead);
 			else if (ahead < -1000) frames = clock.ElapsedMilliseconds * 30 / 1000;

@@ -283,17 +283,31 @@ namespace GameServer
 		JsonObject Tutorial(Request r)
 		{
 			int tid = r.Int("tid", -1);
-			List<Card> got = new List<Card>();
+			List<Card> got = new List<Card>(), used = new List<Card>();
+			Card b = _s.GetCard(_s.forms[0][0]);
 			if (tid == 0 && _s.tutorial != 0) { _s.Reset(); _s.Exists = true; }	// a new game starts a new player
 			if (tid == 1 || r.Q("name") != null) {
 				if (!ValidName(r.Q("name")) || (r.Q("hero") != null && !ValidName(r.Q("hero")))) return Err(106);
 				_s.name = r.Q("name");
 				_s.heroName = r.Q("hero") ?? _s.name;
 			}
-			if (tid == 12 && _s.tutorial <= 12) got.Add(_s.NewCard((int)_s.Game["tutorial_card"]));	// the tutorial's fortune teller
-			if (tid >= _s.tutorial && _s.tutorial <= 20) _s.tutorial = Math.Min(tid + 1, 21);
+			// what the step done gives: the fortune teller's draw (11), the leader fused with the card the guide points at (19)
+			if (tid == 11 && _s.tutorial == 11) got.Add(_s.NewCard((int)_s.Game["tutorial"]["card"]));
+			if (tid == 19 && _s.tutorial == 19 && b != null && _s.FreeCard() is Card m) {
+				used.Add(m);
+				_s.Fuse(b, used);
+				_s.AddPresent((JsonObject)_s.Game["tutorial"]["present"].DeepClone());
+			}
+			if (tid >= _s.tutorial && _s.tutorial <= 20) _s.SetTutorial(Math.Min(tid + 1, 21));
 			if (tid == 0) return AllData(r);
-			return Ok(Cat(new JsonNode[] { State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()) }, _s.GotNodes(got)));
+			JsonObject o = Ok(Cat(new JsonNode[] { State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()), State.Node(T.USER_DECK, T.REPLACE, _s.DeckJson()) }, _s.GotNodes(got), _s.QuestNodes()));
+			if (used.Count > 0) {
+				o["body"].AsArray().Add(State.Node(T.CARD_LIST, T.REMOVE, Idxs(used)));
+				o["body"].AsArray().Add(State.Node(T.CARD_LIST, T.OVERRIDE, _s.CardsJson(new[] { b })));
+				o["body"].AsArray().Add(State.Node(T.TMP_DATA, T.REPLACE, _s.TmpJson()));
+				o["success"] = 0;
+			}
+			return o;
 		}
 
 		// battleInfo of a quest (eneset and chara are JSON text, as the client parses them again)
@@ -308,9 +322,9 @@ namespace GameServer
 			};
 		}
 
-		JsonObject QuestBattle(int qid, int stamina, int pt, bool withDrama)
+		JsonObject QuestBattle(int qid, int stamina, int pt, bool withDrama, string battle = null)
 		{
-			JsonObject b = _s.Battle(qid);
+			JsonObject b = (JsonObject)_s.Game["battles"][battle ?? qid.ToString()];
 			JsonArray waves = (JsonArray)b["waves"].DeepClone();
 			int idx = 0;	// an enemy's box (TreasureType) shows when it falls; what is in it stays here until the win
 			foreach (JsonNode e in waves.SelectMany(w => w["enemy"].AsArray())) { e["mana"] = new JsonArray(); e["treasure"] = (int?)e["treasure"] ?? 0; e["enemyIdx"] = idx++; e.AsObject().Remove("drop"); }
@@ -323,7 +337,7 @@ namespace GameServer
 				drama["chapter"] = 0;
 				o["drama"] = drama;
 			}
-			_s.entryQid = qid; _s.entryFid = 0; _s.entryPt = pt; _s.entryRaid = false;
+			_s.entryQid = qid; _s.entryFid = 0; _s.entryPt = pt; _s.entryRaid = false; _s.entryStep = -1; _s.entryBattle = b;
 			return o;
 		}
 
@@ -342,12 +356,23 @@ namespace GameServer
 			return o;
 		}
 
-		// the tutorial's battles are the current main quest
+		// a tutorial battle: the quest, battle and opening drama of the step (Data/game.json tutorial steps)
 		JsonObject TutorialEntry(Request r)
 		{
-			int qid = _s.quests.Values.Where(q => q.type == 2).Select(q => q.id).DefaultIfEmpty(210001).First();
-			if (!_s.quests.ContainsKey(qid)) _s.AddQuest(qid);
-			return QuestBattle(qid, 0, r.Int("pt"), false);
+			int step = r.Int("tid", -1);
+			JsonObject t = _s.TutorialStep(step);
+			if (t == null) return Err(501);
+			int qid = (int)t["quest"];
+			_s.quests.TryGetValue(qid, out QuestCur cur);
+			JsonObject o = QuestBattle(qid, 0, r.Int("pt"), false, (string)t["battle"]);
+			if (t["drama"] is JsonObject d) {	// no ending: the tutorial goes on from the battle
+				JsonObject drama = (JsonObject)d.DeepClone();
+				drama["dramaID"] = qid;
+				drama["chapter"] = (cur?.stepNow ?? 0) + 1;
+				o["drama"] = drama;
+			}
+			_s.entryStep = step;
+			return o;
 		}
 
 		JsonObject Earns(int exp, int charaExp, int gold)
@@ -383,7 +408,7 @@ namespace GameServer
 				o = Ok();
 				o["earns"] = Earns(exp, charaExp, gold);
 				// a win beats every enemy: each box dropped is earned (Data/game.json battles: treasure, drop)
-				foreach (JsonNode e in _s.Battle(qid)["waves"].AsArray().SelectMany(w => w["enemy"].AsArray()).Where(e => e["drop"] != null)) {
+				foreach (JsonNode e in _s.entryBattle["waves"].AsArray().SelectMany(w => w["enemy"].AsArray()).Where(e => e["drop"] != null)) {
 					JsonObject d = (JsonObject)e["drop"].DeepClone();
 					d["treasure"] = (int)e["treasure"];
 					_s.Give(d, got);
@@ -398,7 +423,7 @@ namespace GameServer
 						o["quest_reward"] = new JsonObject { ["treasure"] = 1, ["type"] = 7, ["id"] = 0, ["val"] = 500 };
 					}
 				}
-				if (_s.tutorial == 3 || _s.tutorial == 4) _s.tutorial++;	// the two tutorial quests end with their battle
+				if (_s.entryStep == _s.tutorial) _s.SetTutorial(_s.tutorial + 1);	// a tutorial battle won moves the tutorial on
 			} else {
 				o = Ok();
 				o["earns"] = Earns(0, 0, 0);
@@ -601,11 +626,7 @@ namespace GameServer
 			int cost = b.lv * 100 * mats.Count;
 			if (_s.item[10] < cost) return Err(302);
 			_s.item[10] -= cost;
-			foreach (Card m in mats) {
-				if (m.id == b.id && b.limit_break < (int)_s.Chara(b.id)["limit_break"]) b.limit_break++;
-				if (b.lv < _s.MaxLv(b)) { b.lv++; b.dexp = 0; }
-				_s.cards.Remove(m);
-			}
+			_s.Fuse(b, mats);
 			JsonObject o = Ok(Cat(new JsonNode[] { State.Node(T.CARD_LIST, T.REMOVE, Idxs(mats)), State.Node(T.CARD_LIST, T.OVERRIDE, _s.CardsJson(new[] { b })) }, _s.StatusNodes()));
 			o["success"] = 0;
 			return o;
@@ -871,8 +892,9 @@ namespace GameServer
 				["/user/incentive"] = r => { _s.clientFlag |= 131072; return Ok(State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson())); },
 				["/dev/debug_user/add_stone"] = r => { _s.soulStone += r.Int("add_cnt"); return Ok(State.Node(T.STONE_CNT, T.REPLACE, _s.soulStone)); },
 				["/dev/debug_user/skip_tutorial"] = r => {
-					_s.tutorial = Math.Clamp(r.Int("step", 21), 0, 21);
-					if (_s.tutorial > 4) _s.FinishQuest(210001);	// past the two tutorial quests
+					int step = Math.Clamp(r.Int("step", 21), 0, 21);
+					if (step > 4) _s.FinishQuest(210001);	// past the two tutorial quests
+					_s.SetTutorial(step);
 					return Ok(Cat(new JsonNode[] { State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()) }, _s.QuestNodes()));
 				},
 			};

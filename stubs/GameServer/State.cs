@@ -92,7 +92,8 @@ namespace GameServer
 		public Dictionary<int, int> bought;
 		public int raidHp, raidSmash;
 		public Dictionary<int, int> raidAttackers;
-		public int entryQid, entryFid, entryPt;	// last /quest/entry (0 = none)
+		public int entryQid, entryFid, entryPt, entryStep;	// last /quest/entry (0 = none), the tutorial step it played (-1 = none)
+		public JsonObject entryBattle;
 		public bool entryRaid;
 
 		public void Reset()
@@ -153,6 +154,22 @@ namespace GameServer
 			if (b["open_place"] != null) places.Add((int)b["open_place"]);
 		}
 
+		// ---- the tutorial (Data/game.json tutorial): the quest, drama and battle of each step that plays one ----
+		public JsonObject TutorialStep(int step) { return Game["tutorial"]["steps"][step.ToString()] as JsonObject; }
+
+		// the tutorial reaches a step: past the reserve's step the reserve is filled; its end opens the main story
+		public void SetTutorial(int step)
+		{
+			tutorial = step;
+			if (step > 14 && forms[0][4] < 0 && FreeCard() is Card c) forms[0][4] = c.idx;
+			if (step <= 20) return;
+			foreach (JsonNode t in Game["tutorial"]["steps"].AsObject().Select(kv => kv.Value)) quests.Remove((int)t["quest"]);	// none left after a played tutorial
+			foreach (JsonNode n in Game["tutorial"]["main"].AsArray()) AddQuest((int)n);
+		}
+
+		// the card the tutorial points at in a card list: the first (lowest idx) in no party
+		public Card FreeCard() { return cards.Where(c => !InParty(c.idx)).OrderBy(c => c.idx).FirstOrDefault(); }
+
 		public void AddPresent(JsonObject info)
 		{
 			presents.Add(new Present { idx = ++presentSeq, info = info });
@@ -187,6 +204,16 @@ namespace GameServer
 		{
 			c.exp += n; c.dexp += n;
 			while (c.dexp >= c.lv * 50 && c.lv < MaxLv(c)) { c.dexp -= c.lv * 50; c.lv++; }
+		}
+
+		// the materials fused into the base: a material of the same character breaks its limit, each one is a level
+		public void Fuse(Card b, IEnumerable<Card> mats)
+		{
+			foreach (Card m in mats.ToList()) {
+				if (m.id == b.id && b.limit_break < (int)Chara(b.id)["limit_break"]) b.limit_break++;
+				if (b.lv < MaxLv(b)) { b.lv++; b.dexp = 0; }
+				cards.Remove(m);
+			}
 		}
 
 		public Card GetCard(long idx) { return cards.FirstOrDefault(c => c.idx == idx); }
