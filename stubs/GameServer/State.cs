@@ -157,10 +157,11 @@ namespace GameServer
 		// ---- the tutorial (Data/game.json tutorial): the quest, drama and battle of each step that plays one ----
 		public JsonObject TutorialStep(int step) { return Game["tutorial"]["steps"][step.ToString()] as JsonObject; }
 
-		// the tutorial reaches a step: past the reserve's step the reserve is filled; its end opens the main story
+		// the tutorial reaches a step: the quest it plays opens; past the reserve's step the reserve is filled; its end opens the main story
 		public void SetTutorial(int step)
 		{
 			tutorial = step;
+			if (TutorialStep(step)?["quest"] is JsonNode q) AddQuest((int)q);
 			if (step > 14 && forms[0][4] < 0 && FreeCard() is Card c) forms[0][4] = c.idx;
 			if (step <= 20) return;
 			foreach (JsonNode t in Game["tutorial"]["steps"].AsObject().Select(kv => kv.Value)) quests.Remove((int)t["quest"]);	// none left after a played tutorial

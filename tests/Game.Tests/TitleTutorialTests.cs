@@ -189,15 +189,15 @@ public class TitleTutorialTests
 	{
 		Game.ToMap();
 		try {
-			// the prologue's end (as SeqIntro does it) leads to the tutorial quest, entered on the server
+			// the prologue's end (as SeqIntro does it) leads to the tutorial quest, entered on the server: its drama first
 			Wait(cb => DataManager.accessor.debugTutorialSkip(cb, (int)Step.IntroEnd));
 			Wait(cb => DataManager.accessor.proceedTutorial(cb, (int)Step.IntroEnd));
 			TutorialManager.StartTutorial(Step.IntroEnd, false);
 			TutorialManager.NextTutorialSequence(true);
-			Game.Until(() => Game.Scene == "Battle" || Game.Scene == "Event");
-			Game.Settle(Game.Scene);
+			Game.Settle("Event");
 			Assert.Equal(Step.TutorialQuest_1, TutorialManager.GetCurrentTutorialStep());
 			Assert.NotEmpty(DataManager.battle.eneset);
+			Assert.False(DataManager.battle.hasEndingDrama);	// the tutorial goes on from the battle
 
 			// a step on the map starts the map's guide at its part and chapter
 			Wait(cb => DataManager.accessor.debugTutorialSkip(cb, (int)Step.TownEvent_IntroToMainQuest));
@@ -267,10 +267,12 @@ public class TitleTutorialTests
 			// the step sent is the one done; the server's answer gives the next, and its drama chapter
 			Wait(cb => DataManager.accessor.debugTutorialSkip(cb, (int)Step.TownEvent_DirectToBar));
 			TutorialManager.UpdateTutorialStep();
+			int cards = DataManager.user.player.card.Length;
 			Assert.Equal("Lottery", TutorialManager.NextTutorialSequence(false));
 			Game.Until(() => TutorialManager.GetCurrentTutorialStep() == Step.FortuneTellerComment);
 			Assert.Equal((int)Step.FortuneTellerComment, DataManager.user.player.tutorial);
 			Assert.Equal(8, TutorialManager.GetCurrentChapterNo());
+			Assert.Equal(cards + 1, DataManager.user.player.card.Length);	// the fortune teller's draw
 
 			// choosing the route quest is no stop of its own: it goes on to the route battle
 			Wait(cb => DataManager.accessor.debugTutorialSkip(cb, (int)Step.SelectRouteQuest));
@@ -278,6 +280,8 @@ public class TitleTutorialTests
 			Game.Until(() => TutorialManager.GetCurrentTutorialStep() == Step.RouteBattle_1);
 			Assert.Equal(1, TutorialManager.GetCurrentChapterNo());
 			Assert.Equal(-1, TutorialManager._tutorialQuestID);
+			DataManager.quest.updateMap();
+			Assert.True(DataManager.quest.findDigest(DataManager.quest.findCurrent(210011).id).isRouteQuest);	// the route the guide points at
 		} finally { FinishTutorial(); }
 	}
 
