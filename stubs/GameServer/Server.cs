@@ -82,6 +82,10 @@ namespace GameServer
 			HttpListenerResponse res = ctx.Response;
 			try {
 				string path = ctx.Request.Url.AbsolutePath;
+				foreach (JsonNode w in _s.Game["worlds"].AsArray()) {	// each world's server_addr is this stand-in with its path
+					string wp = (string)w["path"];
+					if (wp.Length > 0 && path.StartsWith(wp + "/")) path = path.Substring(wp.Length);
+				}
 				string body;
 				using (StreamReader r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = r.ReadToEnd();
 				Request req = new Request { Path = path, Query = HttpUtility.ParseQueryString(ctx.Request.Url.Query), Form = HttpUtility.ParseQueryString(body) };
@@ -152,9 +156,10 @@ namespace GameServer
 		JsonObject Platform(string path)
 		{
 			if (path == "/merchant/queryServiceInfo") return new JsonObject { ["return_code"] = 0, ["return_message"] = "", ["data"] = new JsonObject() };
-			JsonObject world = new JsonObject { ["name"] = "本地服务器", ["server_addr"] = BaseUrl, ["status1"] = 1, ["status2"] = 1,
-				["default_addr"] = "1", ["server_order"] = "1", ["white_ips"] = "", ["area_code"] = "1" };
-			return new JsonObject { ["return_code"] = 0, ["return_message"] = "", ["data"] = new JsonObject { ["areaInfo"] = new JsonArray(world) } };
+			JsonArray worlds = new JsonArray(_s.Game["worlds"].AsArray().Select((w, i) => (JsonNode)new JsonObject { ["name"] = (string)w["name"],
+				["server_addr"] = BaseUrl + (string)w["path"], ["status1"] = 1, ["status2"] = 1, ["default_addr"] = i == 0 ? "1" : "0",
+				["server_order"] = (i + 1).ToString(), ["white_ips"] = "", ["area_code"] = (string)w["area_code"] }).ToArray());
+			return new JsonObject { ["return_code"] = 0, ["return_message"] = "", ["data"] = new JsonObject { ["areaInfo"] = worlds } };
 		}
 
 		// ---- CDN: file list, sum file, tutfiles.json (plain JSON) and empty bundle files ----
@@ -419,8 +424,14 @@ namespace GameServer
 					cur.stepNow++;
 					if (cur.stepNow >= (int)q["chapter_cnt"] && cur.treasure >= ((q["route_treasure"] as JsonArray)?.Count ?? 0)) {	// a route's boxes are steps too
 						_s.FinishQuest(qid);
-						_s.item[10] += 500;
-						o["quest_reward"] = new JsonObject { ["treasure"] = 1, ["type"] = 7, ["id"] = 0, ["val"] = 500 };
+						JsonNode reward = _s.Battle(qid)?["reward"] ?? new JsonObject { ["treasure"] = 1, ["type"] = 7, ["id"] = 0, ["val"] = 500 };
+						_s.Give(reward, got);
+						o["quest_reward"] = reward.DeepClone();
+						if (_s.QuestType(qid) == 1) {	// a campaign's clear present
+							_s.AddPresent(new JsonObject { ["title"] = "连锁故事通关奖励", ["text"] = "精灵石x3", ["name"] = "运营",
+								["data"] = new JsonObject { ["treasure"] = 2, ["type"] = 5, ["id"] = 0, ["val"] = 3 } });
+							o["campaign_present"] = 1;
+						}
 					}
 				}
 				if (_s.entryStep == _s.tutorial) _s.SetTutorial(_s.tutorial + 1);	// a tutorial battle won moves the tutorial on
@@ -457,13 +468,13 @@ namespace GameServer
 			return o;
 		}
 
-		JsonObject Drama(int id)
+		// the cover event's opening or ending drama (the first /event/opening joins the event)
+		JsonObject Drama(int id, string part)
 		{
-			JsonObject d = (JsonObject)_s.Battle(210002)["drama"].DeepClone();
-			d["dramaID"] = id;
-			d["chapter"] = 0;
-			JsonObject o = Ok();
-			o["drama"] = d;
+			JsonObject c = (JsonObject)_s.Game["cover"];
+			if (id != (int)c["cover_id"]) return Err(1101);
+			JsonObject o = Ok(State.Node(T.EVENT_USER_DATA, T.REPLACE, _s.CoverJson()));
+			o["drama"] = new JsonObject { ["dramaID"] = id, ["chapter"] = 0, ["charaList"] = c["drama"]["charaList"].DeepClone(), [part] = c["drama"][part].DeepClone() };
 			return o;
 		}
 
@@ -815,7 +826,9 @@ namespace GameServer
 		{
 			JsonObject o = Ok();
 			o["finished_quest"] = _s.FinishedJson();
-			o["cover_list"] = new JsonArray();
+			JsonObject cover = (JsonObject)_s.Game["cover"];	// the cover events the player joined
+			o["cover_list"] = _s.coverPoint < 0 ? new JsonArray() : new JsonArray(new JsonObject { ["cover_id"] = (int)cover["cover_id"],
+				["name"] = (string)cover["name"], ["text"] = (string)cover["text"], ["rank"] = 1 });
 			// per owned card: its quests (the id once cleared, else -1) and skills
 			o["card_list"] = new JsonArray(_s.ownedCard.Select(cid => (JsonNode)new JsonObject {
 				["cid"] = cid,
@@ -876,10 +889,10 @@ namespace GameServer
 				["/present/list"] = r => Ok(State.Node(T.PRESENT_LIST, T.REPLACE, new JsonArray(_s.presents.Select(p => (JsonNode)_s.PresentJson(p)).ToArray()))),
 				["/present/recv"] = PresentRecv,
 				["/tmp"] = r => Ok(State.Node(T.TMP_DATA, T.REPLACE, _s.TmpJson()), State.Node(T.USER_PARAM, T.REPLACE, _s.UserParamJson())),
-				["/event/data"] = r => Ok(State.Node(T.EVENT_USER_DATA, T.REPLACE, new JsonObject { ["cover_id"] = 0, ["point"] = 0 })),
-				["/event/opening"] = r => Drama(1),
-				["/event/opening_drama"] = r => Drama(r.Int("id")),
-				["/event/ending_drama"] = r => Drama(r.Int("id")),
+				["/event/data"] = r => Ok(State.Node(T.EVENT_USER_DATA, T.REPLACE, _s.CoverJson())),
+				["/event/opening"] = r => { _s.coverPoint = Math.Max(_s.coverPoint, 0); return Drama((int)_s.Game["cover"]["cover_id"], "opening"); },
+				["/event/opening_drama"] = r => Drama(r.Int("id"), "opening"),
+				["/event/ending_drama"] = r => Drama(r.Int("id"), "ending"),
 				["/user/book"] = Book,
 				["/user/get_account"] = r => With(With(Ok(), "account", _s.account), "pass_validtime", _s.passValid),
 				["/user/set_password"] = r => {

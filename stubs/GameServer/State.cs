@@ -72,7 +72,11 @@ namespace GameServer
 		public JsonObject Other(int uid) { return Game["others"].AsArray().FirstOrDefault(o => (int)o["uid"] == uid) as JsonObject; }
 		public int ConstInt(string key) { return (int)Const[key]; }
 
-		public static int Now { get { return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
+		// the clock runs from GAME_SERVER_CLOCK (a UTC time such as 14:59:00 or 2026-12-14T14:59:00Z) when that is set
+		static readonly long Shift = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER_CLOCK")) ? 0
+			: DateTimeOffset.Parse(Environment.GetEnvironmentVariable("GAME_SERVER_CLOCK"), System.Globalization.CultureInfo.InvariantCulture,
+				System.Globalization.DateTimeStyles.AssumeUniversal).ToUnixTimeSeconds() - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		public static int Now { get { return (int)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() + Shift); } }
 
 		// ---- the player ----
 		public bool Exists;
@@ -90,7 +94,7 @@ namespace GameServer
 		public SortedSet<int> places;
 		public HashSet<string> usedCodes;
 		public Dictionary<int, int> bought;
-		public int raidHp, raidSmash;
+		public int raidHp, raidSmash, coverPoint;	// coverPoint -1: the cover event not joined yet
 		public Dictionary<int, int> raidAttackers;
 		public int entryQid, entryFid, entryPt, entryStep;	// last /quest/entry (0 = none), the tutorial step it played (-1 = none)
 		public JsonObject entryBattle;
@@ -127,6 +131,7 @@ namespace GameServer
 			quests = new SortedDictionary<int, QuestCur>();
 			AddQuest(210001);
 			AddQuest(110001);
+			AddQuest((int)Game["cover"]["quest"]);
 			places = new SortedSet<int> { 1 };
 			account = (string)p["account"]; password = (string)p["password"]; passValid = now + 7 * 86400;
 			usedCodes = new HashSet<string>();
@@ -134,6 +139,7 @@ namespace GameServer
 			JsonNode boss = Game["raid"]["boss"];
 			raidHp = (int)boss["hp"]; raidSmash = 0;
 			raidAttackers = new Dictionary<int, int>();
+			coverPoint = -1;
 			entryQid = 0;
 		}
 
@@ -348,7 +354,9 @@ namespace GameServer
 		// MAIN (Main, Sub), CHARA (Chara, Campaign), OTHER (the rest) quest lists and the open places
 		public IEnumerable<JsonNode> QuestNodes()
 		{
-			yield return Node(T.PLACE_LIST, T.REPLACE, new JsonArray(new JsonObject { ["area_id"] = 1, ["place_id"] = Arr(places) }));
+			JsonObject cq = Quest((int)Game["cover"]["quest"]);
+			yield return Node(T.PLACE_LIST, T.REPLACE, new JsonArray(new JsonObject { ["area_id"] = 1, ["place_id"] = Arr(places) },
+				new JsonObject { ["area_id"] = (int)cq["area_id"], ["place_id"] = Arr(new[] { (int)cq["place_id"] }) }));
 			yield return Node(T.MAIN_QUEST_LIST, T.REPLACE, QuestListJson(t => t == 2 || t == 5));
 			yield return Node(T.CHARA_QUEST_LIST, T.REPLACE, QuestListJson(t => t == 0 || t == 1));
 			yield return Node(T.OTHER_QUEST_LIST, T.REPLACE, QuestListJson(t => t != 0 && t != 1 && t != 2 && t != 5));
@@ -375,15 +383,23 @@ namespace GameServer
 		public JsonObject GameDataJson()
 		{
 			int now = Now;
-			JsonObject r = (JsonObject)Game["raid"];
+			JsonObject r = (JsonObject)Game["raid"], c = (JsonObject)Game["cover"];
 			return new JsonObject {
 				["global"] = new JsonObject { ["tmp_interval"] = 60, ["purchase"] = true, ["review"] = false, ["compose_up"] = false, ["raid_item"] = 5 },
 				["raid"] = new JsonObject { ["raid_id"] = (int)r["raid_id"], ["bg"] = (int)r["bg"], ["event_start"] = now - 86400,
 					["event_end"] = now + 7 * 86400, ["close"] = now + 7 * 86400, ["name"] = (string)r["name"], ["banner"] = (string)r["banner"],
 					["full_time"] = 72000, ["part_time"] = 86400, ["atk_up"] = F((double)r["atk_up"]) },
-				["cover"] = new JsonObject { ["cover_id"] = 0, ["area_id"] = 0, ["dist_start"] = 0, ["dist_end"] = 0,
-					["event_start"] = 0, ["event_end"] = 0, ["name"] = "" },
+				["cover"] = new JsonObject { ["cover_id"] = (int)c["cover_id"], ["area_id"] = (int)c["area_id"], ["dist_start"] = now - 86400,
+					["dist_end"] = now + 8 * 86400, ["event_start"] = now - 86400, ["event_end"] = now + 7 * 86400, ["name"] = (string)c["name"] },
 			};
+		}
+
+		// the player's cover event: no point until its opening was seen
+		public JsonObject CoverJson()
+		{
+			JsonObject o = new JsonObject { ["cover_id"] = (int)Game["cover"]["cover_id"] };
+			if (coverPoint >= 0) o["point"] = coverPoint;
+			return o;
 		}
 
 		public JsonObject TmpJson()
@@ -411,7 +427,7 @@ namespace GameServer
 			b.Add(Node(T.RAID_BOSS_LIST, T.REPLACE, new JsonArray(RaidJson())));
 			b.Add(Node(T.RAID_USER_DATA, T.REPLACE, new JsonObject { ["smash"] = raidSmash, ["next"] = Math.Max(raidHp, 0) }));
 			b.Add(Node(T.TMP_DATA, T.REPLACE, TmpJson()));
-			b.Add(Node(T.EVENT_USER_DATA, T.REPLACE, new JsonObject { ["cover_id"] = 0, ["point"] = 0 }));
+			b.Add(Node(T.EVENT_USER_DATA, T.REPLACE, CoverJson()));
 			return b;
 		}
 

@@ -206,6 +206,35 @@ public class OptionsWebMiscTests
 		Game.Settle("Map");
 	}
 
+	// The world map's cover event: a player who has not joined gets /event/data and the opening
+	// (/event/opening), plays it, and lands in the event's area with the event's window.
+	[Fact]
+	public void Job32_CoverEventFromTheWorldMapPlaysItsOpeningThenShowsItsArea()
+	{
+		Game.ToMap();
+		object s = Game.Get(Game.Server, "_s");
+		lock (s) s.GetType().GetField("coverPoint").SetValue(s, -1);
+		Game.Call(r => DataManager.accessor.updateAllData(r));
+		SeqMap.ClearMapStaticValues();
+		SequenceManager.ChangeSequence("Map");
+		Game.Settle("Map");
+		PanelWorldMap world = null;
+		Game.Until(() => (world = Game.T<PanelWorldMap>()) != null && world._coverAreaIcon.activeSelf);
+		Assert.Equal(-1, DataManager.cover.point);
+		world.SendMessage("SelectCoverArea");
+		Game.Settle("Event");
+		Assert.Equal(0, DataManager.cover.point);
+		Game.Send("Skip");
+		Game.Settle("Map");
+		AreaCompState window = null;
+		Game.Until(() => (window = Game.T<AreaCompState>()) != null);
+		Assert.Equal(DataManager.gameinfo.cover.area_id, SeqMap._currentAreaID);
+		Assert.Equal(DataManager.gameinfo.cover.name, window._eventName.text);
+		SeqMap.ClearMapStaticValues();
+		SequenceManager.ChangeSequence("Map");
+		Game.Settle("Map");
+	}
+
 	[Fact]
 	public void Rules_PageCallbacksGoWhereThePageSays()
 	{

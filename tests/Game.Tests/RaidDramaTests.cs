@@ -363,14 +363,17 @@ public class RaidDramaTests
 
 	// Option, scenario, main story, episode 1, its cleared first quest: /user/book, /quest/drama,
 	// the opening and ending play in the book and the list comes back; the chapters are kept locally.
+	// The chronicle lists the cover event the player joined and replays its ending.
 	[Fact]
 	public void Job19_ScenarioLibraryReplaysAClearedQuest()
 	{
 		Game.ToMap();
+		Game.Call(r => DataManager.accessor.getCoverOpeninng((x, d) => r(x)));	// the event joined (its opening seen)
 		SequenceManager.ChangeSequence("Option");
 		Game.Settle("Option");
 		Game.T<PanelOption>().SelectMenu(Game.T<PanelOption>()._objMenus[0]);
 		Game.Until(() => Game.T<PanelScenarioTop>() != null && Game.T<PanelOption>().IsScenarioReady());
+		Assert.True(Game.T<PanelScenarioTop>()._topMenu[2].isEnabled);	// the chronicle
 		Game.Send("MainStory");
 		Game.Until(() => GameObject.Find("MainMenuItem_000") != null);
 		GameObject.Find("MainMenuItem_000").SendMessage("Select");	// episode 1
@@ -391,13 +394,17 @@ public class RaidDramaTests
 		Assert.False(drama.gameObject.activeSelf);
 		Assert.NotNull(new dramaDataBase().findDrama(210001));
 
-		// a chronicle event's drama goes the same way (PanelChronicle's ending button: /event/ending_drama)
-		Game.T<PanelScenario>().PlayEventDrama(1, 1);
-		Game.Until(() => !ep.IsDone() && ep._dialogTxt.text.Length > 0);
+		// the chronicle: the joined event listed (/user/book cover_list), its ending replayed (/event/ending_drama)
+		Game.T<PanelScenario>().ChangeScenario(PanelScenario.ScenarioType.Chronicle);
+		CampMenuItem ev = null;
+		Game.Until(() => (ev = GameObject.Find("EventMenuItem_000")?.GetComponent<CampMenuItem>()) != null && ev.gameObject.activeInHierarchy);
+		Assert.Null(GameObject.Find("EventMenuItem_001"));
+		ev.SendMessage("Select");
+		Game.Until(() => Game.Get(Game.T<PanelChronicle>(), "_result") != null);
+		Game.Send("PlayEndingDrama");
+		Game.Until(() => !ep.IsDone() && ep._dialogTxt.text.Length > 0 && ep.dramaName == "0E");
 		Game.Send("Next");
-		Assert.Equal("王都附近出现了哥布林。", ep._dialogTxt.text);
-		Game.Send("Skip");
-		Game.Until(() => !ep.IsDone() && ep.dramaName == "0E");
+		Assert.Equal("古龙退回了山里。", ep._dialogTxt.text);
 		Game.Send("Skip");
 		Game.Until(() => ((GameObject)Game.Get(Game.T<PanelScenario>(), "_nullScenariosPanels")).activeSelf);
 		SequenceManager.ChangeSequence("Map");

@@ -84,22 +84,30 @@ public class TitleTutorialTests
 		SeqTitle title = Game.T<SeqTitle>();
 		Game.Until(() => Game.Mode(title) == "OBRATOR_World_Select_Wait");
 		Assert.True((bool)Game.Get(title, "_checkUpdateDone"));
-		worldInfo w = Assert.Single(DataManager.worldArea._worldInfo);
-		Assert.Equal(Game.Server.BaseUrl, w.server_addr);
-		Assert.Equal(w.name, ((GameObject)Game.Get(title, "_curSelectedItem")).GetComponent<selectedWorldItem>()._nameLabel.text);
+		Assert.Equal(2, DataManager.worldArea._worldInfo.Length);
+		worldInfo w = DataManager.worldArea._worldInfo[1];
+		Assert.Equal(Game.Server.BaseUrl + "/2", w.server_addr);
+		Assert.Equal(((worldInfo)Game.Get(title, "_curInfo")).name, ((GameObject)Game.Get(title, "_curSelectedItem")).GetComponent<selectedWorldItem>()._nameLabel.text);
 
 		Game.Send("onChangeWorld");
-		GameObject item = Assert.Single((List<GameObject>)Game.Get(title, "_curWorldList"));
-		Game.Send("onChangedWorld", item.name);
+		List<GameObject> items = (List<GameObject>)Game.Get(title, "_curWorldList");
+		Assert.Equal(2, items.Count);
+		Game.Send("onChangedWorld", items[1].name);
 		Assert.Same(w, Game.Get(title, "_curInfo"));
 
 		DataManager.accessor.provider.ServerHost = "http://127.0.0.1:1";
 		File.WriteAllText(FileLoader.GetDocumentsPath() + "/old.data", "x");
 		Game.Send("onWorldSelect");
 		Game.Until(() => Game.Mode(title) == "WaitEntry");
-		Assert.Equal(Game.Server.BaseUrl, DataManager.accessor.provider.ServerHost);
-		Assert.Equal("1", PlayerPrefs.GetString("Prev_AreaID"));
+		Assert.Equal(w.server_addr, DataManager.accessor.provider.ServerHost);
+		Assert.Equal("2", PlayerPrefs.GetString("Prev_AreaID"));
 		Assert.False(File.Exists(FileLoader.GetDocumentsPath() + "/old.data"));
+
+		// the next title offers the world chosen last
+		SequenceManager.ChangeSequence("TitleTop");
+		Game.Settle("TitleTop");
+		Game.Until(() => Game.Mode(Game.T<SeqTitle>()) == "OBRATOR_World_Select_Wait");
+		Assert.Equal("2", ((worldInfo)Game.Get(Game.T<SeqTitle>(), "_curInfo")).area_code);
 	}
 
 	[Fact]
