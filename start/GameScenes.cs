@@ -13,7 +13,7 @@ public static class GameScenes
 		"TitleTop:SeqTitle", "Intro:SeqIntro", "Map:SeqMap;MapTextureManager;MapBase_Root=NGUIRootCustom", "Event:SeqEvent",
 		"Battle:BattleManager;PlayerManager;EnemyManager;InterfaceManager;GroundManager;CameraManager",
 		"Reward:SeqReward", "Lottery:SeqLottery", "Party:SeqParty", "Compose:SeqCompose", "ComposeResult:SeqComposeResult",
-		"Friend:SeqFriend", "Shop:SeqShop", "Present:SeqPresent", "Option:SeqOption",
+		"Friend:SeqFriend", "Shop:SeqShop", "Present:SeqPresent", "Option:SeqOption;UI_Root=",
 		"BotTest:BotTest", "CharaChecker:CharaChecker", "WeaponChecker:WeaponChecker",
 	};
 
