@@ -24,6 +24,8 @@ public static class Game
 		if (server != null) return;
 		FrameLoop.ResourcesPath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "../../Resources"));
 		server = GameHost.Start();
+		// the tests' player gets a roomy card box (the start's new player has a small one, for a run to fill)
+		((System.Text.Json.Nodes.JsonObject)Get(Get(server, "_s"), "Game"))["player"]["cardMax"] = 40;
 		GameScenes.RegisterAll();
 		Application.LoadLevelAsync(GameScenes.Boot);
 		Until(() => Scene == "TitleTop" && Mode(T<SeqTitle>()) == "OBRATOR_World_Select_Wait");
