@@ -321,7 +321,7 @@ public class OptionsWebMiscTests
 			Assert.Empty(pushed());
 
 			// Quitting sets them the same way.
-			p.stmRefillTime = now + 90;
+			p.stmRefillTime = (now = DataManager.getServerTime()) + 90;	// read again: a second may have passed
 			calls.Clear();
 			app.SendMessage("OnApplicationQuit");
 			Assert.Equal(new[] { "105:90000" }, pushed());
