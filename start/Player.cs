@@ -9,7 +9,8 @@ public static class Player
 {
 	// Sends handler (with arg, converted to the receiver's parameter type) to every object a tap could reach that has it
 	// (those taking as many arguments as given, if any do), or, given only, to the first such object named only
-	// (or path "Parent/Name"); returns the classes that received it.
+	// (or path "Parent/Name"); returns the classes that received it, or null when the argument names no object that
+	// those taking an object could be given (no tap can send a button that isn't there): then none receives it.
 	public static List<string> Send(string handler, string arg, string only = null)
 	{
 		var n = new List<string>();
@@ -19,15 +20,17 @@ public static class Player
 			if (m != null) to.Add(new KeyValuePair<GameObject, MethodInfo>(go, m));
 		}
 		int args = arg != null ? 1 : 0;
-		bool exact = to.Exists(r => r.Value.GetParameters().Length == args);
+		bool exact = to.Exists(r => r.Value.GetParameters().Length == args), unreached = false;
 		foreach (KeyValuePair<GameObject, MethodInfo> r in to) {
 			if (exact && r.Value.GetParameters().Length != args) continue;
+			object v = arg == null ? null : Value(arg, r.Value);
+			if (v == null && arg != null) { unreached = true; continue; }
 			n.Add(r.Value.DeclaringType.Name);
 			if (arg == null) r.Key.SendMessage(handler, SendMessageOptions.DontRequireReceiver);
-			else r.Key.SendMessage(handler, Value(arg, r.Value), SendMessageOptions.DontRequireReceiver);
+			else r.Key.SendMessage(handler, v, SendMessageOptions.DontRequireReceiver);
 			if (only != null) break;
 		}
-		return n;
+		return n.Count == 0 && unreached ? null : n;
 	}
 
 	// The active objects (named name, when given) that a finger could press: their own collider and button, if any, on.

@@ -72,7 +72,8 @@ public static class Program
 		else {
 			string arg = p.Length > 1 ? p[1] : null, only = Name(ref arg);
 			List<string> to = Player.Send(p[0], arg, only);
-			Console.WriteLine(to.Count == 0 ? "[start] nothing in the scene handles " + p[0] : "[start] " + p[0] + " sent to " + string.Join(", ", to));
+			Console.WriteLine(to == null ? "[start] " + p[0] + " not sent: nothing named " + arg + " can be reached"
+				: to.Count == 0 ? "[start] nothing in the scene handles " + p[0] : "[start] " + p[0] + " sent to " + string.Join(", ", to));
 		}
 		return true;
 	}
