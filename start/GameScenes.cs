@@ -35,7 +35,7 @@ public static class GameScenes
 		"2D/Prefab/Map/Panel_HelperSelect=PanelHelperSelect", "2D/Prefab/Map/Panel_GetItem=PanelGetItem", "2D/Prefab/Map/Panel_GetItem_Info=",
 		"2D/Prefab/Map/LandmarkIcon=LandmarkIcon;Counter/_questNum=UILabel", "2D/Prefab/Map/MapPath=MapPath", "2D/Prefab/Map/MapPath_effect=Animation;Null_Base/Base=",
 		"2D/Prefab/Map/TargetIcon=TargetIcon", "2D/Prefab/Map/QuestListItem=QuestListItem", "2D/Prefab/Map/Panel_QuestDigest=PanelQuestDigest",
-		"2D/Prefab/Map/QuestIcon=QuestDigestItem", "2D/Prefab/Map/PartySelItem=PartySelItem", "2D/Prefab/Map/HelperInfoItem=HelperInfoItem",
+		"2D/Prefab/Map/QuestIcon=QuestDigestItem", "2D/Prefab/Map/PartySelItem=PartySelItem;InfoPanel=BoxCollider", "2D/Prefab/Map/HelperInfoItem=HelperInfoItem",
 		"2D/Prefab/Map/Panel_PartyCheck=PanelPartyCheck", "2D/Prefab/Map/Null_NextIcon=", "2D/Prefab/Map/Effect_RouteOpen=Animation",
 		"2D/Prefab/Map/QuestClearEffect=Animation",
 		"2D/Prefab/Battle/Panel_WaveBonus=PanelWaveBonus", "2D/Prefab/Battle/Panel_WaveInfo=PanelWaveInfo", "2D/Prefab/Battle/StatusGage=StatusGage",

@@ -54,10 +54,12 @@ public static class Player
 		return true;
 	}
 
-	// A finger tap at the middle of the screen.
+	// A finger tap at the middle of the screen (the toolkit casting it first).
 	public static void Tap()
 	{
-		FingerGestures.Tap(new Vector2(Screen.width / 2f, Screen.height / 2f));
+		var p = new Vector2(Screen.width / 2f, Screen.height / 2f);
+		UICamera.Raycast(p, ref UICamera.lastHit);
+		FingerGestures.Tap(p);
 	}
 
 	// The first reachable input box named box selected, its text replaced by text and submitted, as the keyboard does.
@@ -84,9 +86,11 @@ public static class Player
 		return l;
 	}
 
-	// A finger pressed at from, dragged to to and lifted there; returns the names of what it pressed and where it let go.
+	// A finger pressed at from (the toolkit casting it first), dragged to to and lifted there; returns the names of what
+	// it pressed and where it let go.
 	public static string Drag(Vector2 from, Vector2 to)
 	{
+		UICamera.Raycast(from, ref UICamera.lastHit);
 		FingerGestures.Drag(from, to);
 		return Under(from) + " -> " + Under(to);
 	}

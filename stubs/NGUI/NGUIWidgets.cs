@@ -121,9 +121,16 @@ public class UIRoot : MonoBehaviour {
 }
 
 // Touches are the start's and the tests' part: they send OnClick/OnPress/OnInput/OnSelect with
-// SendMessage and may set lastHit first.
+// SendMessage, and cast each touch where it presses with Raycast(pos, ref lastHit), as the toolkit does.
 public class UICamera : MonoBehaviour {
 	public static RaycastHit lastHit;
+
+	// The nearest collider under the screen point, seen by the scene's camera (every camera sees head-on); none: an empty hit.
+	public static bool Raycast(Vector3 inPos, ref RaycastHit hit) {
+		Camera[] c = Camera.allCameras;
+		hit = new RaycastHit();
+		return c.Length > 0 && Physics.Raycast(c[0].ScreenPointToRay(inPos), out hit);
+	}
 }
 
 public class UISpriteAnimation : MonoBehaviour { }

@@ -115,6 +115,7 @@ public class MapBattleTests
 	public void Job12_QuestHelperAndPartyChosenStartTheQuest()
 	{
 		ToWorld();
+		Parties(1, DataManager.user.player.forms[0].mainForm[0]);	// party II gets a leader: the party check has two pages
 		ToTown(OpenQuests().First().place_id);
 		// the cheapest quest of the town
 		QuestListItem item = QuestItems().OrderBy(q => ((QuestDigest)Game.Get(q, "_questDigest")).stamina).First();
@@ -133,8 +134,11 @@ public class MapBattleTests
 		helpers[0].SendMessage("OnClickPanel");
 		Assert.Equal(PanelHelperSelect.eHelperSelectState.CheckParty, select.GetState());
 		PanelPartyCheck party = Game.T<PanelPartyCheck>();
+		// a leftward swipe that begins on the first page's info panel turns to party II
+		Vector2 info = Player.Seen("PartySelItem_0/InfoPanel").Value;
+		Player.Drag(info, new Vector2(info.x - 100f, info.y));
 		int form = (int)Game.Get(party, "_curPartyIdx");
-		Assert.NotNull(GameObject.Find("PartySelItem_" + form));
+		Assert.Equal(1, form);
 		party.SendMessage("OnClickDecide");
 
 		// /quest/entry: the AP paid, the helper and party kept, the battle's waves held
@@ -146,6 +150,16 @@ public class MapBattleTests
 		Assert.Equal(quest.quest_id, DataManager.quest.lastPlayedQuest.quest_id);
 		Assert.Equal(DataManager.battle.hasDrama ? "Event" : "Battle", Game.Scene);
 		ToWorld();
+		Parties(1, -1);
+		PlayerPrefs.SetInt("BattlePartyIdx", 0);
+	}
+
+	// The parties saved with party i's leader set to card idx (-1: none).
+	static void Parties(int i, long idx)
+	{
+		PartyForm[] forms = DataManager.user.player.forms.Select(f => f.DeepCopy()).ToArray();
+		forms[i].mainForm[0] = idx;
+		Call(r => DataManager.accessor.setParties(r, DataManager.user.player.nowFormIdx, forms, null, null));
 	}
 
 	// The open places' current quests, cheapest first.
