@@ -261,9 +261,9 @@ namespace GameServer
 			if (!_s.Exists) { _s.Reset(); _s.Exists = true; }
 			_s.Sid = Guid.NewGuid().ToString("N");
 			string cdn = BaseUrl + "/cdn/";
-			return new JsonObject {
+			JsonObject o = new JsonObject {
 				["res"] = 0,
-				["login"] = new JsonObject { ["sid"] = _s.Sid, ["uid"] = _s.uid, ["svrtime"] = State.Now, ["news"] = "欢迎来到本地服务器。", ["offset_sec"] = 0 },	// no help_bonus: no one has used the player's card
+				["login"] = new JsonObject { ["sid"] = _s.Sid, ["uid"] = _s.uid, ["svrtime"] = State.Now, ["news"] = "欢迎来到本地服务器。", ["offset_sec"] = 0 },
 				["ctroot"] = cdn, ["cdn_files_json"] = cdn + "files.json", ["cdn_sum_json"] = cdn + "sum.json",
 				["mVer"] = Versions(),
 				["environment"] = new JsonObject { ["official_web_url"] = BaseUrl + "/web/official", ["faq_url"] = BaseUrl + "/web/faq",
@@ -273,6 +273,40 @@ namespace GameServer
 					["mode_browser"] = 1, ["flag_bbs_button"] = 0, ["type_bbs_link_url"] = 0 },
 				["body"] = new JsonArray(State.Node(T.GAME_DATA, T.REPLACE, _s.GameDataJson())),
 			};
+			Bonuses(o);
+			return o;
+		}
+
+		// a finished tutorial's log-in: the first of a game day (from 15:00 UTC, as the client counts days) gives that day's bonus
+		// (Data/game.json login_bonus, one a day in a row, the first again after a day missed); each friend borrows the leader as a
+		// helper once each helper_recycle, each use paying the friends' friend points (battle_arcana). Neither is sent when none.
+		void Bonuses(JsonObject o)
+		{
+			if (_s.tutorial <= 20) return;
+			Card leader = _s.GetCard(_s.forms[0][0]);
+			int now = State.Now, day = (now + 9 * 3600) / 86400;
+			JsonObject login = (JsonObject)o["login"];
+			if (day != _s.bonusDay) {
+				JsonArray list = _s.Game["login_bonus"].AsArray();
+				_s.bonusDays = day == _s.bonusDay + 1 ? _s.bonusDays + 1 : 1;
+				_s.bonusDay = day;
+				int i = (_s.bonusDays - 1) % list.Count;
+				_s.Give(list[i], new List<Card>());
+				login["login_bonus"] = "连续登录第" + _s.bonusDays + "天\n[ffff00]" + State.GiftName(list[i]) + " 到手！[-]\n再连续登录1天［"
+					+ State.GiftName(list[(i + 1) % list.Count]) + "］到手、（本轮还剩" + (list.Count - 1 - i) + "天）";
+			}
+			List<string> by = new List<string>();
+			foreach (int f in _s.friends) {
+				if (leader == null || (_s.lent.TryGetValue(f, out int t) && now - t < _s.ConstInt("helper_recycle"))) continue;
+				_s.lent[f] = now;
+				by.Add((string)_s.Other(f)["name"]);
+			}
+			if (by.Count > 0) {
+				int pts = by.Count * (int)_s.Const["battle_arcana"][1];
+				_s.item[11] += pts;
+				login["help_bonus"] = string.Join("、", by) + " 借用了你的队长" + (string)_s.Chara(leader.id)["name"] + "。\n获得友情点数×" + pts + "。";
+			}
+			if (login["login_bonus"] != null || by.Count > 0) o["body"].AsArray().Add(State.Node(T.USER_DATA, T.REPLACE, _s.UserJson()));
 		}
 
 		JsonObject AllData(Request r)

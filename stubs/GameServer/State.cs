@@ -99,6 +99,8 @@ namespace GameServer
 		public int entryQid, entryFid, entryPt, entryStep;	// last /quest/entry (0 = none), the tutorial step it played (-1 = none)
 		public JsonObject entryBattle;
 		public bool entryRaid;
+		public int bonusDay, bonusDays;	// the game day of the last log-in bonus, the days in a row it was given
+		public Dictionary<int, int> lent;	// friend uid: when it last borrowed the player's leader
 
 		public void Reset()
 		{
@@ -141,6 +143,8 @@ namespace GameServer
 			raidAttackers = new Dictionary<int, int>();
 			coverPoint = -1;
 			entryQid = 0;
+			bonusDay = -1; bonusDays = 0;
+			lent = new Dictionary<int, int>();
 		}
 
 		public void AddQuest(int qid)
@@ -435,6 +439,14 @@ namespace GameServer
 		public JsonNode[] StatusNodes()
 		{
 			return new JsonNode[] { Node(T.USER_DATA, T.OVERRIDE, UserJson()), Node(T.ITEM_LIST, T.REPLACE, ItemsJson()), Node(T.STONE_CNT, T.REPLACE, soulStone) };
+		}
+
+		// what a reward other than a card gives, by name (Data/itemlist.json): 金币×1000
+		public static string GiftName(JsonNode d)
+		{
+			int kind = (int)d["type"], id = kind == 7 ? 10 : (int)d["id"];
+			string name = kind == 5 ? "精灵石" : (string)Data("itemlist")["itemlist"].AsArray().First(i => (int)i["item_id"] == id)["name"];
+			return name + "×" + (int)d["val"];
 		}
 
 		// a present or reward (ItemDetail: type is TreasureKind, id, val); cards go to newCards
