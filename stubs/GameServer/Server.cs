@@ -309,10 +309,10 @@ namespace GameServer
 			if (login["login_bonus"] != null || by.Count > 0) o["body"].AsArray().Add(State.Node(T.USER_DATA, T.REPLACE, _s.UserJson()));
 		}
 
-		JsonObject AllData(Request r)
+		JsonObject AllData(Request r, bool allQuests = true)
 		{
 			JsonObject o = Ok();
-			o["body"] = _s.AllNodes();
+			o["body"] = _s.AllNodes(allQuests);
 			o["finished_quest"] = _s.FinishedJson();
 			return o;
 		}
@@ -877,9 +877,9 @@ namespace GameServer
 		{
 			return new Dictionary<string, Func<Request, JsonObject>> {
 				["/session/login"] = Login,
-				["/user/all_data"] = AllData,
-				["/user/part_data"] = AllData,
-				["/user/half_data"] = r => Ok(_s.QuestNodes().ToArray()),
+				["/user/all_data"] = r => AllData(r),
+				["/user/part_data"] = r => AllData(r, false),	// the map's refresh on a new day: the client keeps its quest lists
+				["/user/half_data"] = r => Ok(_s.QuestNodes(true)),
 				["/tutorial"] = Tutorial,
 				["/tutorial/entry"] = TutorialEntry,
 				["/quest/entry"] = QuestEntry,

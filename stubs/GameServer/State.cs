@@ -101,6 +101,7 @@ namespace GameServer
 		public bool entryRaid;
 		public int bonusDay, bonusDays;	// the game day of the last log-in bonus, the days in a row it was given
 		public Dictionary<int, int> lent;	// friend uid: when it last borrowed the player's leader
+		Dictionary<int, string> _sentQuests = new Dictionary<int, string>();	// the quests the client holds, as last sent
 
 		public void Reset()
 		{
@@ -355,15 +356,26 @@ namespace GameServer
 			}).ToArray());
 		}
 
-		// MAIN (Main, Sub), CHARA (Chara, Campaign), OTHER (the rest) quest lists and the open places
-		public IEnumerable<JsonNode> QuestNodes()
+		// MAIN (Main, Sub), CHARA (Chara, Campaign), OTHER (the rest) quest lists and the open places: whole (REPLACE) when all,
+		// else what changed since last sent (new or changed ones OVERRIDE, gone ones REMOVE), as the client keeps its lists
+		public JsonNode[] QuestNodes(bool all = false)
 		{
 			JsonObject cq = Quest((int)Game["cover"]["quest"]);
-			yield return Node(T.PLACE_LIST, T.REPLACE, new JsonArray(new JsonObject { ["area_id"] = 1, ["place_id"] = Arr(places) },
-				new JsonObject { ["area_id"] = (int)cq["area_id"], ["place_id"] = Arr(new[] { (int)cq["place_id"] }) }));
-			yield return Node(T.MAIN_QUEST_LIST, T.REPLACE, QuestListJson(t => t == 2 || t == 5));
-			yield return Node(T.CHARA_QUEST_LIST, T.REPLACE, QuestListJson(t => t == 0 || t == 1));
-			yield return Node(T.OTHER_QUEST_LIST, T.REPLACE, QuestListJson(t => t != 0 && t != 1 && t != 2 && t != 5));
+			List<JsonNode> nodes = new List<JsonNode> { Node(T.PLACE_LIST, T.REPLACE, new JsonArray(new JsonObject { ["area_id"] = 1, ["place_id"] = Arr(places) },
+				new JsonObject { ["area_id"] = (int)cq["area_id"], ["place_id"] = Arr(new[] { (int)cq["place_id"] }) })) };
+			Dictionary<int, string> sent = new Dictionary<int, string>();
+			foreach ((int list, Func<int, bool> of) in new (int, Func<int, bool>)[] { (T.MAIN_QUEST_LIST, t => t == 2 || t == 5),
+				(T.CHARA_QUEST_LIST, t => t == 0 || t == 1), (T.OTHER_QUEST_LIST, t => t != 0 && t != 1 && t != 2 && t != 5) }) {
+				JsonArray now = QuestListJson(of);
+				foreach (JsonNode q in now) sent[(int)q["id"]] = q.ToJsonString();
+				if (all) { nodes.Add(Node(list, T.REPLACE, now)); continue; }
+				JsonNode[] changed = now.Where(q => !_sentQuests.TryGetValue((int)q["id"], out string s) || s != q.ToJsonString()).Select(q => q.DeepClone()).ToArray();
+				int[] gone = _sentQuests.Keys.Where(id => of(QuestType(id)) && !quests.ContainsKey(id)).ToArray();
+				if (changed.Length > 0) nodes.Add(Node(list, T.OVERRIDE, new JsonArray(changed)));
+				if (gone.Length > 0) nodes.Add(Node(list, T.REMOVE, new JsonArray(gone.Select(id => (JsonNode)new JsonObject { ["id"] = id }).ToArray())));
+			}
+			_sentQuests = sent;
+			return nodes.ToArray();
 		}
 
 		public JsonArray FinishedJson()
@@ -411,8 +423,8 @@ namespace GameServer
 			return new JsonObject { ["present_cnt"] = presents.Count, ["raid_flag"] = raidHp > 0, ["raid_cnt"] = raidHp > 0 ? 1 : 0 };
 		}
 
-		// everything the client holds about the player (/user/all_data and the like)
-		public JsonArray AllNodes()
+		// everything the client holds about the player (/user/all_data and the like; the quests whole unless allQuests is false)
+		public JsonArray AllNodes(bool allQuests = true)
 		{
 			JsonArray b = new JsonArray {
 				Node(T.USER_DATA, T.REPLACE, UserJson()),
@@ -425,7 +437,7 @@ namespace GameServer
 				Node(T.FRIEND_OFFERED_LIST, T.REPLACE, FriendListJson(offered)),
 				Node(T.USER_PARAM, T.REPLACE, UserParamJson()),
 			};
-			foreach (JsonNode n in QuestNodes()) b.Add(n);
+			foreach (JsonNode n in QuestNodes(allQuests)) b.Add(n);
 			b.Add(Node(T.PRESENT_LIST, T.REPLACE, new JsonArray(presents.Select(p => (JsonNode)PresentJson(p)).ToArray())));
 			b.Add(Node(T.GAME_DATA, T.REPLACE, GameDataJson()));
 			b.Add(Node(T.RAID_BOSS_LIST, T.REPLACE, new JsonArray(RaidJson())));
