@@ -108,6 +108,7 @@ public class MapBattleTests
 		Assert.Equal(money + 300, DataManager.user.player.money);
 		Assert.Null(DataManager.quest.findCurrent(210003));
 		Assert.Equal(LandmarkIcon.OpenState.Open, area.GetLandmarkIcon(2).GetState());
+		Assert.True(DataManager.quest.getNewCampaignQuestList().Count(id => id == 100001) <= 1);	// the campaign 210002 opened is new once
 		ToWorld();
 	}
 

@@ -225,18 +225,36 @@ public class TitleTutorialTests
 		Game.ToMap();
 		ServerProvider p = DataManager.accessor.provider;
 		string sid = DataManager.session.sid;
-		Set(p, "_lastLoginTime", DataManager.getServerTime() - 86400);
-		Assert.True(p.isNeedReLogin());
-		SequenceManager.ChangeSequence("Map");
-		Game.Settle("Map");
-		Game.Until(() => Game.T<PanelWebDialog>() != null);	// the log-in's news
-		Assert.NotEqual(sid, DataManager.session.sid);
-		Assert.False(p.isNeedReLogin());
-		Assert.Null(DataManager.session.news);
-		Game.Send("OnClickClose");
-		Game.Until(() => Game.T<PanelWebDialog>() == null);
-		Game.Frames(30);
-		Assert.Null(Game.OpenDialog(""));	// no helper bonus: no dialog after the news
+		// a new day on the server too (its last bonus long ago), and every friend may borrow the leader again
+		object s = Game.Get(Game.Server, "_s");
+		int points;
+		lock (s) { s.GetType().GetField("bonusDay").SetValue(s, -1); ((IDictionary)Game.Get(s, "lent")).Clear(); points = ((int[])Game.Get(s, "item"))[11]; }
+		for (int day = 0; day < 2; day++) {	// the first log-in of the day has its bonuses, the second none
+			Set(p, "_lastLoginTime", DataManager.getServerTime() - 86400);
+			Assert.True(p.isNeedReLogin());
+			SequenceManager.ChangeSequence("Map");
+			Game.Settle("Map");
+			Game.Until(() => Game.T<PanelWebDialog>() != null);	// the log-in's news
+			Assert.NotEqual(sid, DataManager.session.sid);
+			Assert.False(p.isNeedReLogin());
+			Assert.Null(DataManager.session.news);
+			Game.Send("OnClickClose");
+			Game.Until(() => Game.T<PanelWebDialog>() == null);
+			if (day == 0) {
+				Game.Until(() => Game.OpenDialog("到手！") != null);	// the log-in bonus, the next day's below
+				PanelCommonDialog bonus = Game.OpenDialog("到手！");
+				Assert.Contains("金币×1000", bonus._messageText);
+				Assert.StartsWith("再连续登录1天［友情点数×50］", bonus._banner._text);
+				bonus.SendMessage("OnClickOK");
+				Game.Until(() => Game.OpenDialog("借用了你的队长") != null);	// the helper bonus: its friend points credited
+				string help = Game.OpenDialog("借用了你的队长")._messageText;
+				Assert.Equal(points + int.Parse(help.Substring(help.IndexOf('×') + 1).TrimEnd('。')), DataManager.user.player.item[11]);
+				Game.OpenDialog("借用了你的队长").SendMessage("OnClickOK");
+			}
+			Game.Frames(30);
+			Assert.Null(Game.OpenDialog(""));	// nothing more after the news
+			sid = DataManager.session.sid;
+		}
 
 		SeqMap map = Game.T<SeqMap>();
 		Set(map, "_nextTmpUpdateTime", 0);
