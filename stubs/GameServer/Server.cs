@@ -277,12 +277,13 @@ namespace GameServer
 			return o;
 		}
 
-		// a finished tutorial's log-in: the first of a game day (from 15:00 UTC, as the client counts days) gives that day's bonus
-		// (Data/game.json login_bonus, one a day in a row, the first again after a day missed); each friend borrows the leader as a
-		// helper once each helper_recycle, each use paying the friends' friend points (battle_arcana). Neither is sent when none.
+		// a log-in from the tutorial's last step on (its end logs in to show them): the first of a game day (from 15:00 UTC, as the
+		// client counts days) gives that day's bonus (Data/game.json login_bonus, one a day in a row, the first again after a day
+		// missed); each friend borrows the leader as a helper once each helper_recycle, each use paying the friends' friend points
+		// (battle_arcana). Neither is sent when none.
 		void Bonuses(JsonObject o)
 		{
-			if (_s.tutorial <= 20) return;
+			if (_s.tutorial < 20) return;
 			Card leader = _s.GetCard(_s.forms[0][0]);
 			int now = State.Now, day = (now + 9 * 3600) / 86400;
 			JsonObject login = (JsonObject)o["login"];
