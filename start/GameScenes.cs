@@ -89,13 +89,13 @@ public static class GameScenes
 		"BtEffect_SP_MgLance_Ene_a BtEffect_SP_MgLance_Fire_a BtEffect_SP_MgLance_Ice_a BtEffect_SP_PowerUp";
 
 	// Inspector settings beyond "an object of the field's type": "Class.field=components" for the child's
-	// components (a tween's ">Name" sends Name to the field's owner when it ends, an input's when it is submitted), "*N" or "*name|name" for an array's elements,
+	// components (a tween's ">Name" sends Name to the field's owner when it ends, an input's when it is submitted), "*N" or "*name|name" for an array's elements ("*Name" a single field's object's name),
 	// "=@spec" for a prefab the code copies (an asset, built like the prefabs above).
 	static readonly string[] Fields = {
 		"AppInit._localization=@Localization", "BattleManager._CharaPrefab=@;Status=;Scope=", "BotTest._botClient=@BotClient",
 		"PanelBattleGUI._panelResultWin=@PanelResultWin", "PanelBattleGUI._panelResultLose=@PanelResultLose",
 		"DragMarker._objTargetSquare=@Renderer", "DragMarker._objTargetCursor=@Animation{target_in|target_loop},Renderer", "PanelDorbetorLogo._tweenLogo=TweenAlpha,UITexture",
-		"SeqTitle._worldGrid=UITable", "SeqMap._nullPlayerInfo=BoxCollider", "SeqParty._nullPartySelDrum=BoxCollider",
+		"SeqTitle._worldGrid=UITable", "SeqMap._nullPlayerInfo=BoxCollider", "SeqMap._btnExit=UIButton,BoxCollider*Button_Exit", "SeqParty._nullPartySelDrum=BoxCollider",
 		"SeqCompose._nullSelNumInfo=Animation", "SeqCompose._btnExecCompose=UIButton,Animation", "SeqLottery._townBgTex=UITexture,TweenColor",
 		"SystemWindow._tweenPanel=TweenAlpha>TweenEventReceiver", "SystemWindow._btnOK=UIButton,BoxCollider", "SystemWindow._btnCancel=UIButton,BoxCollider",
 		"PanelTutorialDialog._nullInfoTitle=Animation", "PanelTutorialDialog._charaSprite=UITexture,TweenColor>CharaEventReceiver*Chara_L|Chara_C|Chara_R",
@@ -296,6 +296,7 @@ public static class GameScenes
 			if (setting.StartsWith("=")) comps = setting.Substring(1);
 		}
 		if (t == typeof(string)) return "";
+		if (names != null && !t.IsArray) name = names[0];	// "*Name": a single field's object named so
 		if (t.IsArray) {
 			Type et = t.GetElementType();
 			int count = ArrayLength;
