@@ -14,8 +14,11 @@ public static class GameScenes
 		"Battle:BattleManager;PlayerManager;EnemyManager;InterfaceManager;GroundManager;CameraManager",
 		"Reward:SeqReward", "Lottery:SeqLottery", "Party:SeqParty", "Compose:SeqCompose", "ComposeResult:SeqComposeResult",
 		"Friend:SeqFriend", "Shop:SeqShop", "Present:SeqPresent", "Option:SeqOption;UI_Root=",
-		"BotTest:BotTest", "CharaChecker:CharaChecker", "WeaponChecker:WeaponChecker",
+		"BotTest:BotTest", "CharaChecker:CharaChecker;" + Arrows, "WeaponChecker:WeaponChecker;" + Arrows,
 	};
+
+	// The viewers' arrow buttons: each sends SelectArrow with itself to the scene's first root.
+	const string Arrows = "Button_L=UIButtonMessage{functionName=SelectArrow},BoxCollider;Button_R=UIButtonMessage{functionName=SelectArrow},BoxCollider";
 
 	// The scenes that show the characters' and weapons' models.
 	static readonly string[] ModelScenes = { "Battle", "CharaChecker", "WeaponChecker" };
@@ -226,6 +229,10 @@ public static class GameScenes
 		}
 		foreach (GameObject go in roots)
 			foreach (Component c in go.GetComponents<Component>()) Wire(c, roots, 0);
+		foreach (GameObject go in roots) {	// a root's button sends to the scene's first root
+			UIButtonMessage m = go.GetComponent<UIButtonMessage>();
+			if (m != null && m.target == null) m.target = roots[0];
+		}
 		if (setup != null) setup(roots);
 		foreach (GameObject go in roots) go.SetActive(true);
 		return roots;
