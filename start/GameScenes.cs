@@ -20,8 +20,8 @@ public static class GameScenes
 	// The viewers' arrow buttons: each sends SelectArrow with itself to the scene's first root.
 	const string Arrows = "Button_L=UIButtonMessage{functionName=SelectArrow},BoxCollider;Button_R=UIButtonMessage{functionName=SelectArrow},BoxCollider";
 
-	// The scenes that show the characters' and weapons' models.
-	static readonly string[] ModelScenes = { "Battle", "CharaChecker", "WeaponChecker" };
+	// The scenes that show the characters' and weapons' models (a character's info shows its model: Map's helper select, Event, Reward, Party, Compose, Friend, Option's book).
+	static readonly string[] ModelScenes = { "Map", "Event", "Battle", "Reward", "Party", "Compose", "ComposeResult", "Friend", "Option", "CharaChecker", "WeaponChecker" };
 
 	// Prefab path (reference/resources_load.txt) = components of its root; ";child/path=components" for children the code finds by name.
 	static readonly string[] Prefabs = {
