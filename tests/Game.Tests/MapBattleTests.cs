@@ -61,7 +61,9 @@ public class MapBattleTests
 		Game.Until(() => MapState() == "AreaMap");
 		Assert.Equal(-1, SeqMap._currentTownID);
 		Assert.Equal(place, PlayerPrefs.GetInt("LastFrom1"));
-		Game.Send("OnTapExit");
+		if (Game.T<PanelWebDialog>() != null) Game.T<PanelWebDialog>().SendMessage("OnClickClose");	// the log-in's news: back is for it first
+		Game.Until(() => Game.T<PanelWebDialog>() == null && !SequenceManager.GetBlockFlag() && SequenceManager.GetTransitionState() == LoadingTransition.TransitionState.Max);
+		Game.T<AppInit>().OnAndroidKeyDown("");	// the back key, through the exit button
 		Game.Until(() => MapState() == "WorldMap");
 		Assert.Equal(-1, SeqMap._currentAreaID);
 		Assert.Equal(SeqMap.MapType.World, SeqMap._currentMapType);

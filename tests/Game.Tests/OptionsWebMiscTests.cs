@@ -552,8 +552,7 @@ public class OptionsWebMiscTests
 	[Fact]
 	public void Job38_MasterDataViewersShowEachCharacterAndWeapon()
 	{
-		ToOption();
-		GameScenes.RegisterModels();	// the models the bundles hold
+		ToOption();	// the scene registers the models the bundles hold
 		CharaChecker cc = Host<CharaChecker>();
 		Game.Frames(1);
 		Assert.Equal("7015", cc._inputID.text);
@@ -589,6 +588,13 @@ public class OptionsWebMiscTests
 		wc.SendMessage("SelectInput", "6");	// the one shown: nothing to load
 		Assert.False((bool)Game.Get(wc, "_isCancelingLoad"));
 		wc.SendMessage("SelectBack");
+		Game.Settle("Option");
+
+		SequenceManager.ChangeSequence("CharaChecker");	// the viewer's own scene, with its arrow buttons
+		Game.Settle("CharaChecker");
+		Game.Send("SelectArrow", "Button_R");
+		Assert.Equal("1001", Game.T<CharaChecker>()._inputID.text);
+		Game.Send("SelectBack");
 		Game.Settle("Option");
 		BackToMap();
 	}
