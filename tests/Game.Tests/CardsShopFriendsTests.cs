@@ -198,6 +198,9 @@ public class CardsShopFriendsTests
 		int stones = DataManager.user.player.soulStone, feathers = DataManager.user.player.item[3];
 		ShopItemDesc desc = DataManager.shop.list.First(d => d.goods_id == 3);
 		int bought = desc.bought;
+		// the rows: no limit shows dashes, a limit its remainder
+		string[] remain = Object.FindObjectsOfType(typeof(ShopListItem)).Cast<ShopListItem>().OrderBy(i => i.name).Select(i => i._itemRemain.text).ToArray();
+		Assert.Equal(new[] { "----", "----", "剩余" + (desc.limit - bought) + "个" }, remain);
 		shop.gameObject.SendMessage("OnSelectItem", desc);
 		Game.Frames(10);
 		var drum = (DrumRoll)Game.Get(shop, "_drumRoll");
