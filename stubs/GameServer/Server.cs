@@ -408,7 +408,7 @@ namespace GameServer
 			if (t["drama"] is JsonObject d) {	// no ending: the tutorial goes on from the battle
 				JsonObject drama = (JsonObject)d.DeepClone();
 				drama["dramaID"] = qid;
-				drama["chapter"] = (cur?.stepNow ?? 0) + 1;
+				drama["chapter"] = cur?.stepNow ?? 0;	// from 0, as the client keeps /quest/drama's chapters
 				o["drama"] = drama;
 			}
 			_s.entryStep = step;
@@ -495,8 +495,11 @@ namespace GameServer
 		{
 			int qid = r.Int("qid");
 			JsonArray list = new JsonArray();
-			if (_s.Battle(qid)?["drama"] is JsonObject d && (_s.finished.Contains(qid) || (_s.quests.TryGetValue(qid, out QuestCur c) && c.stepNow > 0))) {
-				list.Add(new JsonObject { ["chapter"] = 1, ["drama"] = d.DeepClone() });
+			// a tutorial quest's dramas are its steps' (as the tutorial played them), another's its battle's; chapters from 1
+			JsonNode[] ds = _s.Game["tutorial"]["steps"].AsObject().Where(kv => (int)kv.Value["quest"] == qid).Select(kv => kv.Value["drama"]).Where(d => d != null).ToArray();
+			if (ds.Length == 0 && _s.Battle(qid)?["drama"] is JsonObject b) ds = new JsonNode[] { b };
+			if (_s.finished.Contains(qid) || (_s.quests.TryGetValue(qid, out QuestCur c) && c.stepNow > 0)) {
+				foreach (JsonNode d in ds) list.Add(new JsonObject { ["chapter"] = list.Count + 1, ["drama"] = d.DeepClone() });
 			}
 			JsonObject o = Ok();
 			o["drama_list"] = list;
@@ -941,7 +944,14 @@ namespace GameServer
 				["/dev/debug_user/add_stone"] = r => { _s.soulStone += r.Int("add_cnt"); return Ok(State.Node(T.STONE_CNT, T.REPLACE, _s.soulStone)); },
 				["/dev/debug_user/skip_tutorial"] = r => {
 					int step = Math.Clamp(r.Int("step", 21), 0, 21);
-					if (step > 4) _s.FinishQuest(210001);	// past the two tutorial quests
+					// the tutorial's quests as played up to the step: those wholly before it cleared, the next one open (the map's places stay)
+					int open = 0;
+					foreach (var g in _s.Game["tutorial"]["steps"].AsObject().GroupBy(kv => (int)kv.Value["quest"])) {
+						_s.finished.Remove(g.Key);
+						if (g.All(kv => int.Parse(kv.Key) < step)) { _s.quests.Remove(g.Key); _s.finished.Add(g.Key); }
+						else if (open++ == 0) _s.AddQuest(g.Key);
+						else _s.quests.Remove(g.Key);
+					}
 					_s.SetTutorial(step);
 					return Ok(Cat(new JsonNode[] { State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()) }, _s.QuestNodes()));
 				},

@@ -362,7 +362,8 @@ public class RaidDramaTests
 	}
 
 	// Option, scenario, main story, episode 1, its cleared first quest: /user/book, /quest/drama,
-	// the opening and ending play in the book and the list comes back; the chapters are kept locally.
+	// its two chapters (the tutorial's) play in the book and the list comes back; the chapters are kept locally.
+	// Each quest the book lists as cleared (the skipped tutorial's too) is cleared on the server and has its drama.
 	// The chronicle lists the cover event the player joined and replays its ending.
 	[Fact]
 	public void Job19_ScenarioLibraryReplaysAClearedQuest()
@@ -380,15 +381,22 @@ public class RaidDramaTests
 		MainMenuItem first = null;
 		Game.Until(() => (first = GameObject.Find("MainMenuItem_000")?.GetComponent<MainMenuItem>()) != null && first.GetQuestID() == 210001);
 		Assert.True(first.IsDramaPlayable());
+		foreach (MainMenuItem item in UnityEngine.Object.FindObjectsOfType(typeof(MainMenuItem)).Cast<MainMenuItem>().Where(i => i.gameObject.activeInHierarchy)) {
+			Assert.True(item.IsDramaPlayable() && DataManager.quest.isCleared(item.GetQuestID()));
+			System.Collections.Generic.List<daDrama> chapters = null;
+			Game.Call(r => DataManager.accessor.getDramaData((x, l) => { chapters = l; r(x); }, item.GetQuestID()));
+			Assert.NotEmpty(chapters);
+		}
+		System.IO.File.Delete(FileLoader.GetDocumentsPath() + "/drama.data");	// no chapter kept from another test's tutorial: the book asks the server
 		first.SendMessage("Select");
 		PanelDrama drama = null;
 		EventPlayer ep = null;
 		Game.Until(() => (drama = Game.T<PanelDrama>()) != null && (ep = Game.T<EventPlayer>()) != null && ep._dialogTxt.text.Length > 0);
 		Game.Send("Next");
-		Assert.Equal("旅途从这里开始。", ep._dialogTxt.text);
-		Game.Frames(10);
-		Game.Send("Next");	// the opening ends, the ending "0E" follows
-		Game.Until(() => ep._dialogTxt.text.Length > 0 && ep.dramaName == "0E");
+		Assert.Equal("前面有魔物！", ep._dialogTxt.text);
+		NextLine(ep);
+		NextLine(ep);	// the first chapter ends, the second "1" follows
+		Game.Until(() => ep._dialogTxt.text.Length > 0 && ep.dramaName == "1");
 		Game.Send("Skip");
 		Game.Until(() => ((GameObject)Game.Get(Game.T<PanelScenario>(), "_nullScenariosPanels")).activeSelf);
 		Assert.False(drama.gameObject.activeSelf);
