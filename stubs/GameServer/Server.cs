@@ -498,7 +498,7 @@ namespace GameServer
 			// a tutorial quest's dramas are its steps' (as the tutorial played them), another's its battle's; chapters from 1
 			JsonNode[] ds = _s.Game["tutorial"]["steps"].AsObject().Where(kv => (int)kv.Value["quest"] == qid).Select(kv => kv.Value["drama"]).Where(d => d != null).ToArray();
 			if (ds.Length == 0 && _s.Battle(qid)?["drama"] is JsonObject b) ds = new JsonNode[] { b };
-			if (_s.finished.Contains(qid) || (_s.quests.TryGetValue(qid, out QuestCur c) && c.stepNow > 0)) {
+			if (_s.finished.Contains(qid) || (_s.quests.TryGetValue(qid, out QuestCur c) && (c.stepNow > 0 || !c.isNew))) {	// once entered (the book lists a route quest then)
 				foreach (JsonNode d in ds) list.Add(new JsonObject { ["chapter"] = list.Count + 1, ["drama"] = d.DeepClone() });
 			}
 			JsonObject o = Ok();
