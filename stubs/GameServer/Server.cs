@@ -458,7 +458,8 @@ namespace GameServer
 				if (_s.quests.TryGetValue(qid, out QuestCur cur)) {
 					cur.stepNow++;
 					if (cur.stepNow >= (int)q["chapter_cnt"] && cur.treasure >= ((q["route_treasure"] as JsonArray)?.Count ?? 0)) {	// a route's boxes are steps too
-						_s.FinishQuest(qid);
+						if (qid == (int)_s.Game["cover"]["quest"]) cur.stepNow = 0;	// the cover event's quest stays, to be won again
+						else _s.FinishQuest(qid);
 						JsonNode reward = _s.Battle(qid)?["reward"] ?? new JsonObject { ["treasure"] = 1, ["type"] = 7, ["id"] = 0, ["val"] = 500 };
 						_s.Give(reward, got);
 						o["quest_reward"] = reward.DeepClone();
@@ -475,6 +476,10 @@ namespace GameServer
 				o["earns"] = Earns(0, 0, 0);
 			}
 			o["body"] = new JsonArray(Cat(_s.StatusNodes(), new JsonNode[] { State.Node(T.CARD_LIST, T.OVERRIDE, _s.CardsJson(party)) }, _s.GotNodes(got), _s.QuestNodes()));
+			if (r.Int("res") == 1 && qid == (int)_s.Game["cover"]["quest"]) {	// its event points, and the fever they start
+				if (_s.CoverWin(o["earns"]["treasure"].AsArray().Append(o["quest_reward"])) is string fever) o["fever"] = fever;
+				o["body"].AsArray().Add(State.Node(T.EVENT_USER_DATA, T.REPLACE, _s.CoverJson()));
+			}
 			return o;
 		}
 

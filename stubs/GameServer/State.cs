@@ -95,6 +95,7 @@ namespace GameServer
 		public HashSet<string> usedCodes;
 		public Dictionary<int, int> bought;
 		public int raidHp, raidSmash, coverPoint;	// coverPoint -1: the cover event not joined yet
+		public int feverLv, feverEnd;	// the cover event's fever: its level, running until feverEnd
 		public Dictionary<int, int> raidAttackers;
 		public int entryQid, entryFid, entryPt, entryStep;	// last /quest/entry (0 = none), the tutorial step it played (-1 = none)
 		public JsonObject entryBattle;
@@ -143,6 +144,7 @@ namespace GameServer
 			raidHp = (int)boss["hp"]; raidSmash = 0;
 			raidAttackers = new Dictionary<int, int>();
 			coverPoint = -1;
+			feverLv = 0; feverEnd = 0;
 			entryQid = 0;
 			bonusDay = -1; bonusDays = 0;
 			lent = new Dictionary<int, int>();
@@ -415,7 +417,23 @@ namespace GameServer
 		{
 			JsonObject o = new JsonObject { ["cover_id"] = (int)Game["cover"]["cover_id"] };
 			if (coverPoint >= 0) o["point"] = coverPoint;
+			o["fever"] = feverEnd > Now ? new JsonObject { ["type"] = feverLv > 3 ? 2 : 1, ["val"] = feverLv, ["validtime"] = feverEnd } : null;
 			return o;
+		}
+
+		// a won cover quest's event points (items of the answer): each fever.point of them raise the fever (a new one from 0 when
+		// none runs) and make it run fever.time from now; past level 3 it is a great fever, as the client's boxes read it.
+		// The boxes carry the level; the answer's message, or null when the points were too few.
+		public string CoverWin(IEnumerable<JsonNode> items)
+		{
+			JsonObject f = (JsonObject)Game["cover"]["fever"];
+			List<JsonNode> pts = items.Where(d => d != null && (int)d["type"] == 6).ToList();
+			int up = pts.Sum(d => (int)d["val"]) / (int)f["point"];
+			if (up == 0) return null;
+			feverLv = (feverEnd > Now ? feverLv : 0) + up;
+			feverEnd = Now + (int)f["time"];
+			foreach (JsonNode d in pts) d["fever"] = feverLv;
+			return (feverLv > 3 ? "超绝・进军机会发动！" : "进军机会发动！") + "\n" + (int)f["time"] / 60 + "分钟内有效！";
 		}
 
 		public JsonObject TmpJson()
@@ -469,6 +487,7 @@ namespace GameServer
 			case 0: for (int i = 0; i < Math.Max(val, 1); i++) newCards.Add(NewCard(id)); break;	// card
 			case 4: if (id > 0 && id < 15) item[id] += val; break;	// item
 			case 5: soulStone += val; break;	// stone
+			case 6: coverPoint = Math.Max(coverPoint, 0) + val; break;	// event points
 			case 7: item[10] += val; break;	// gold
 			}
 		}

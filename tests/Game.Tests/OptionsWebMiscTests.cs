@@ -230,6 +230,53 @@ public class OptionsWebMiscTests
 		Game.Until(() => (window = Game.T<AreaCompState>()) != null);
 		Assert.Equal(DataManager.gameinfo.cover.area_id, SeqMap._currentAreaID);
 		Assert.Equal(DataManager.gameinfo.cover.name, window._eventName.text);
+
+		// Too little AP in a fever (the server's): the town's quest offers the super fruit, and /item/use gives the AP back.
+		System.Func<int> now = () => (int)System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		System.Action<string, int> set = (f, v) => { lock (s) s.GetType().GetField(f).SetValue(s, v); };
+		set("feverLv", 1); set("feverEnd", now() + 300); set("stmRefillTime", now() + DataManager.user.player.staminaMax * 480);
+		lock (s) ((int[])Game.Get(s, "item"))[4] = 1;
+		Game.Call(r => DataManager.accessor.updateAllData(r));
+		GameObject.Find("Landmark_" + DataManager.quest.findDigest(160001).place_id).SendMessage("Tap");
+		Game.Until(() => Game.T<PanelTown>() != null && Game.T<PanelTown>().GetCurrentState() == PanelTown.LandmarkState.Update);
+		GameObject.Find("03_QuestListItem_160001").SendMessage("Execute");
+		PanelCommonDialog ap = null;
+		Game.Until(() => (ap = Game.OpenDialog("使用超耐力果实")) != null);
+		Assert.Contains("※进军机会中！", ap._messageText);
+		ap.SendMessage("OnClickOK");
+		Game.Until(() => DataManager.user.player.staminaNow == DataManager.user.player.staminaMax && DataManager.user.player.item[4] == 0);
+
+		// The event's quest won twice (as MapBattleTests.Win does): event points, a fever, then a great one (past level 3).
+		set("feverEnd", 0);
+		for (int i = 0; i < 2; i++) {
+			Assert.Equal(DP_RESULT.OK, Game.Call(r => DataManager.accessor.questEntry(r, QuestType.Event, 160001)));
+			DP_RESULT? won = null;
+			DataManager.accessor.battleResult((r, e) => won = r, BattleResult.WIN);
+			Game.Until(() => won != null);
+			Assert.Equal(i == 0 ? FeverType.Fever : FeverType.GreatFever, DataManager.cover.feverMode);
+		}
+		Assert.Equal(60, DataManager.cover.point);
+		Assert.All(DataManager.battle.earning.treasure, t => Assert.Equal(TreasureKind.event_point, t.type));
+		// back in the town as after a battle: the reward's box, the fever's message, the window's fever
+		PanelTown._setQuestEffect = true;
+		SequenceManager.ChangeSequence("Map");
+		ItemTreasureBox box = null;
+		Game.Until(() => (box = Game.T<ItemTreasureBox>()) != null);
+		Assert.Equal("10", box._getNum.text);
+		Assert.True(box._greatFever.activeSelf);
+		Game.Until(() => Game.T<PanelGetItem>() != null && Game.Get(Game.T<PanelGetItem>(), "_state").ToString() == "TapWait");
+		Game.T<PanelGetItem>().SendMessage("Tap");
+		PanelFeverEffect fever = null;
+		Game.Until(() => (fever = Game.T<PanelFeverEffect>()) != null && Game.Get(fever, "_animState").ToString() == "Loop");
+		Assert.StartsWith("超绝・进军机会发动！", fever._infoMsg.text);
+		fever.SendMessage("FinishEffect");
+		Game.Until(() => (window = Game.T<AreaCompState>()) != null && window._nullFeverInfo.activeSelf && window._spFever.activeSelf);
+
+		// its time run out by the game's clock, the fever is gone from the window
+		set("feverEnd", now() + 5);
+		Game.Call(r => DataManager.accessor.updateAllData(r));
+		Game.Until(() => !window._nullFeverInfo.activeSelf);
+		Assert.Equal(FeverType.None, DataManager.cover.feverMode);
 		SeqMap.ClearMapStaticValues();
 		SequenceManager.ChangeSequence("Map");
 		Game.Settle("Map");

@@ -579,12 +579,18 @@ public class RaidDramaTests
 		Assert.Equal((fruits - 1) + "个", row(1)._txtNum.text);
 
 		ServerSet("stmRefillTime", Now() + 5 * 480);
+		ServerSet("feverLv", 1);
+		ServerSet("feverEnd", Now() + 600);	// the cover event's fever on: the super fruit's dialog says so
 		Game.Call(r => DataManager.accessor.updateAllData(r));
 		row(4).SendMessage("OnTap");
-		Answer(Dialog("超耐力果实要使用"), true);	// /item/use?item=4
+		PanelCommonDialog sd = Dialog("超耐力果实要使用");
+		Assert.Contains("进军机会中！", sd._messageText);
+		Assert.DoesNotContain("未发生", sd._messageText);
+		Answer(sd, true);	// /item/use?item=4
 		Game.Until(() => DataManager.user.player.item[4] == supers - 1);
 		Assert.Equal(max, DataManager.user.player.staminaNow);
 
+		ServerSet("feverEnd", 0);
 		ServerSet("stmRefillTime", Now() + 5 * 480);
 		Game.Call(r => DataManager.accessor.updateAllData(r));
 		ServerSet("stmRefillTime", Now());	// refilled elsewhere meanwhile
