@@ -68,7 +68,7 @@ public static class GameScenes
 		"2D/Prefab/Event/Effect_Snow=;Particle=ParticleSystem", "2D/Prefab/Event/Effect_DarkAura=;Particle=ParticleSystem",
 		"2D/Prefab/Friend/FriendlListItem=FriendListItem", "2D/Prefab/Present/PresentItem=PresentInfoItem",
 		"2D/Prefab/NetEvent/Button_BossIcon=RaidBossIcon", "2D/Prefab/NetEvent/Panel_Travel_Fever=PanelFeverEffect",
-		"2D/Prefab/NetEvent/Panel_Travel_Window=AreaCompState", "2D/Prefab/NetEvent/Panel_RaidBoss_start=PanelRaidBossEffect",
+		"2D/Prefab/NetEvent/Panel_Travel_Window=AreaCompState;_nullFeverInfo=;_nullFeverInfo/_feverTimeLeft=UILabel", "2D/Prefab/NetEvent/Panel_RaidBoss_start=PanelRaidBossEffect",
 		"2D/Prefab/NetEvent/Null_BossInfo=RaidEventState", "2D/Prefab/NetEvent/RaidListItem=RaidListItem",
 		"2D/Prefab/NetEvent/Panel_RaidBossWindow=PanelRaidBossWindow",
 		"2D/Prefab/Option/ItemListItem=ItemListItem", "2D/Prefab/Option/Panel_ItemList=PanelItemList",
@@ -371,6 +371,8 @@ public static class GameScenes
 
 	static GameObject Child(Transform parent, string name)
 	{
+		Transform d = parent.Find(name);	// a field's object that a prefab's spec placed right there ("_field=;_field/_inner=...")
+		if (d != null && placed.Contains(d.gameObject)) return d.gameObject;
 		foreach (Transform c in parent) {	// a field's object that a prefab's spec placed one level down ("Badge/_field")
 			Transform f = c.Find(name);
 			if (f != null && placed.Contains(f.gameObject)) return f.gameObject;

@@ -276,6 +276,8 @@ public class OptionsWebMiscTests
 		set("feverEnd", now() + 5);
 		Game.Call(r => DataManager.accessor.updateAllData(r));
 		Game.Until(() => !window._nullFeverInfo.activeSelf);
+		Assert.False(window._feverTimeLeft.gameObject.activeInHierarchy);
+		set("coverPoint", 0);	// the points as the opening left them, for the other tests
 		Assert.Equal(FeverType.None, DataManager.cover.feverMode);
 		SeqMap.ClearMapStaticValues();
 		SequenceManager.ChangeSequence("Map");
