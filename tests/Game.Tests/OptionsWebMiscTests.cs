@@ -237,8 +237,11 @@ public class OptionsWebMiscTests
 		set("feverLv", 1); set("feverEnd", now() + 300); set("stmRefillTime", now() + DataManager.user.player.staminaMax * 480);
 		lock (s) ((int[])Game.Get(s, "item"))[4] = 1;
 		Game.Call(r => DataManager.accessor.updateAllData(r));
+		System.Func<string> state = () => Game.Get(Game.T<SeqMap>(), "_state").ToString();
+		Game.Until(() => state() == "AreaMap" && !Game.T<PanelAreaMap>().IsLoadingTexture());
+		PanelTown._setQuestEffect = false;	// no clear effect left from an earlier test's quest
 		GameObject.Find("Landmark_" + DataManager.quest.findDigest(160001).place_id).SendMessage("Tap");
-		Game.Until(() => Game.T<PanelTown>() != null && Game.T<PanelTown>().GetCurrentState() == PanelTown.LandmarkState.Update);
+		Game.Until(() => state() == "SelectQuest" && Game.T<PanelTown>().GetCurrentState() == PanelTown.LandmarkState.Update);
 		GameObject.Find("03_QuestListItem_160001").SendMessage("Execute");
 		PanelCommonDialog ap = null;
 		Game.Until(() => (ap = Game.OpenDialog("使用超耐力果实")) != null);
