@@ -232,8 +232,8 @@ public class OptionsWebMiscTests
 		Assert.Equal(DataManager.gameinfo.cover.name, window._eventName.text);
 
 		// Too little AP in a fever (the server's): the town's quest offers the super fruit, and /item/use gives the AP back.
-		System.Func<int> now = () => (int)System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-		System.Action<string, int> set = (f, v) => { lock (s) s.GetType().GetField(f).SetValue(s, v); };
+		System.Func<int> now = RaidDramaTests.Now;
+		System.Action<string, int> set = (f, v) => RaidDramaTests.ServerSet(f, v);
 		set("feverLv", 1); set("feverEnd", now() + 300); set("stmRefillTime", now() + DataManager.user.player.staminaMax * 480);
 		lock (s) ((int[])Game.Get(s, "item"))[4] = 1;
 		Game.Call(r => DataManager.accessor.updateAllData(r));

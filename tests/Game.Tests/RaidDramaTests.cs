@@ -42,13 +42,13 @@ public class RaidDramaTests
 	static RaidListItem RaidItem() { return Game.T<RaidListItem>(); }
 
 	// The server stand-in's player state (the test plays "another device" or resets the boss).
-	static void ServerSet(string field, object value)
+	internal static void ServerSet(string field, object value)
 	{
 		object s = Game.Get(Game.Server, "_s");
 		lock (s) s.GetType().GetField(field).SetValue(s, value);
 	}
 
-	static int Now() { return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+	internal static int Now() { return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
 
 	static object ServerGet(string field) { return Game.Get(Game.Get(Game.Server, "_s"), field); }
 
