@@ -10,10 +10,10 @@ public static class GameScenes
 
 	// Scene name, then its root objects (";" between them), each named after its first component or "Name=components" (reference/flow.md §2).
 	static readonly string[] Scenes = {
-		"TitleTop:SeqTitle", "Intro:SeqIntro", "Map:SeqMap;MapTextureManager;MapBase_Root=NGUIRootCustom", "Event:SeqEvent",
+		"TitleTop:SeqTitle", "Intro:SeqIntro", "Map:SeqMap;MapTextureManager;MapBase_Root=NGUIRootCustom;Camera=Camera", "Event:SeqEvent",
 		"Battle:BattleManager;PlayerManager;EnemyManager;InterfaceManager;GroundManager;CameraManager",
 		"Reward:SeqReward", "Lottery:SeqLottery", "Party:SeqParty", "Compose:SeqCompose", "ComposeResult:SeqComposeResult",
-		"Friend:SeqFriend", "Shop:SeqShop", "Present:SeqPresent", "Option:SeqOption;UI_Root=",
+		"Friend:SeqFriend;Camera=Camera", "Shop:SeqShop", "Present:SeqPresent", "Option:SeqOption;UI_Root=",
 		"BotTest:BotTest", "CharaChecker:CharaChecker;" + Arrows, "WeaponChecker:WeaponChecker;" + Arrows,
 	};
 
@@ -97,7 +97,7 @@ public static class GameScenes
 	static readonly string[] Fields = {
 		"AppInit._localization=@Localization", "BattleManager._CharaPrefab=@;Status=;Scope=", "BotTest._botClient=@BotClient",
 		"PanelBattleGUI._panelResultWin=@PanelResultWin", "PanelBattleGUI._panelResultLose=@PanelResultLose",
-		"DragMarker._objTargetSquare=@Renderer", "DragMarker._objTargetCursor=@Animation{target_in|target_loop},Renderer", "PanelDorbetorLogo._tweenLogo=TweenAlpha,UITexture",
+		"DragMarker._objTargetSquare=@Animation{grid_fadeout},Renderer", "DragMarker._objTargetCircle=@Animation{grid_fadeout},Renderer", "DragMarker._objTargetCursor=@Animation{target_in|target_loop},Renderer", "PanelDorbetorLogo._tweenLogo=TweenAlpha,UITexture",
 		"SeqTitle._worldGrid=UITable", "SeqMap._nullPlayerInfo=BoxCollider", "SeqMap._btnExit=UIButton,BoxCollider*Button_Exit", "SeqParty._nullPartySelDrum=BoxCollider",
 		"SeqCompose._nullSelNumInfo=Animation", "SeqCompose._btnExecCompose=UIButton,Animation", "SeqLottery._townBgTex=UITexture,TweenColor",
 		"SystemWindow._tweenPanel=TweenAlpha>TweenEventReceiver", "SystemWindow._btnOK=UIButton,BoxCollider", "SystemWindow._btnCancel=UIButton,BoxCollider",

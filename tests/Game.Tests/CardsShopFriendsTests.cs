@@ -276,6 +276,10 @@ public class CardsShopFriendsTests
 		Game.Send("OnClickFriendManage");
 		Game.Until(() => Row(manage, 20002) != null);
 		Assert.Equal(new[] { 20001, 20002 }, Rows(manage).Select(i => i.friendInfo.uid).OrderBy(u => u));
+		Row(manage, 20001).SendMessage("OnClickIcon");	// a friend's character info, closed by Back
+		Game.Until(() => GameObject.Find("UI_Root_CharaInfo") != null);
+		Game.Send("OnAndroidKeyDown");
+		Game.Until(() => GameObject.Find("UI_Root_CharaInfo") == null);
 		Row(manage, 20002).SendMessage("OnClickReject");
 		Game.Send("OnClickOK");
 		Game.Until(() => Row(manage, 20002) == null);

@@ -61,9 +61,7 @@ public class MapBattleTests
 		Game.Until(() => MapState() == "AreaMap");
 		Assert.Equal(-1, SeqMap._currentTownID);
 		Assert.Equal(place, PlayerPrefs.GetInt("LastFrom1"));
-		if (Game.T<PanelWebDialog>() != null) Game.T<PanelWebDialog>().SendMessage("OnClickClose");	// the log-in's news: back is for it first
-		Game.Until(() => Game.T<PanelWebDialog>() == null && !SequenceManager.GetBlockFlag() && SequenceManager.GetTransitionState() == LoadingTransition.TransitionState.Max);
-		Game.T<AppInit>().OnAndroidKeyDown("");	// the back key, through the exit button
+		BackKey();	// through the exit button
 		Game.Until(() => MapState() == "WorldMap");
 		Assert.Equal(-1, SeqMap._currentAreaID);
 		Assert.Equal(SeqMap.MapType.World, SeqMap._currentMapType);
@@ -80,6 +78,17 @@ public class MapBattleTests
 		Game.Until(() => result != null);
 		Assert.Equal(DP_RESULT.OK, result);
 		DataManager.quest.updateMap();
+	}
+
+	// The back key once nothing blocks it (the log-in's news and bonus dialogs, if still open, take it first).
+	static void BackKey()
+	{
+		if (Game.T<PanelWebDialog>() != null) Game.T<PanelWebDialog>().SendMessage("OnClickClose");
+		Game.Until(() => {
+			if (DialogUp()) Press(true);
+			return Game.T<PanelWebDialog>() == null && !DialogUp() && !SequenceManager.GetBlockFlag() && SequenceManager.GetTransitionState() == LoadingTransition.TransitionState.Max;
+		});
+		Game.T<AppInit>().OnAndroidKeyDown("");
 	}
 
 	[Fact]
@@ -134,6 +143,10 @@ public class MapBattleTests
 		Assert.Equal(DataManager.battle.helper.Length, helpers.Length);
 		Assert.Equal(helpers.Select(h => !h.GetHelperInfo().isFriend), helpers.Select(h => !h.GetHelperInfo().isFriend).OrderBy(b => b));
 		FriendInfo helper = helpers[0].GetHelperInfo();
+		helpers[0].SendMessage("OnClickIcon");	// the helper's character info, Back returns to the helpers
+		Game.Until(() => select.GetState() == PanelHelperSelect.eHelperSelectState.CheckChara);
+		BackKey();
+		Game.Until(() => select.GetState() == PanelHelperSelect.eHelperSelectState.SelectHelper);
 		helpers[0].SendMessage("OnClickPanel");
 		Assert.Equal(PanelHelperSelect.eHelperSelectState.CheckParty, select.GetState());
 		PanelPartyCheck party = Game.T<PanelPartyCheck>();
@@ -224,6 +237,10 @@ public class MapBattleTests
 		Camera cam = CameraManager.Get().GetCamera();
 		FingerGestures.Drag(cam.WorldToScreenPoint(player._bodyTransform.collider.bounds.center), cam.WorldToScreenPoint(enemy._bodyTransform.collider.bounds.center));
 		Assert.Same(enemy, Game.Get(player, "_enemyTarget"));
+		foreach (CharaBehavior p in Charas(eCharaType.PLAYER)) {	// a fighter dragged onto itself shows its range there
+			Vector3 at = cam.WorldToScreenPoint(p._bodyTransform.collider.bounds.center);
+			FingerGestures.Drag(at, at);
+		}
 		int revival = DataManager.user.player.item[3], stones = DataManager.user.player.soulStone;
 
 		// the party wiped out (as a trap's hit does): the lose panel offers the continue, a revival item before stones
