@@ -171,7 +171,8 @@ public static class GameScenes
 		foreach (string s in Scenes) {
 			string[] p = s.Split(':');
 			string[] roots = p[1].Split(';');
-			FrameLoop.RegisterScene(p[0], Array.IndexOf(ModelScenes, p[0]) >= 0 ? (Action)(() => { RegisterModels(); BuildScene(roots); }) : () => BuildScene(roots));
+			Action<List<GameObject>> setup = p[0] == "Battle" ? Ground : (Action<List<GameObject>>)null;
+			FrameLoop.RegisterScene(p[0], Array.IndexOf(ModelScenes, p[0]) >= 0 ? (Action)(() => { RegisterModels(); BuildScene(roots, setup); }) : () => BuildScene(roots, setup));
 		}
 		foreach (string p in Prefabs) {
 			int i = p.IndexOf('=');
@@ -214,6 +215,18 @@ public static class GameScenes
 	{
 		return BuildScene(new[] { "AppInit", "PanelDorbetorLogo" },
 			roots => roots[0].GetComponent<AppInit>().defalutLanguage = SystemLanguage.Chinese)[0];
+	}
+
+	// The battlefield's ground that a fighter is dragged onto: GroundManager's 6 by 3 cells of 1.5 (x 0 to 9, z 0 to 4.5),
+	// tilted toward the camera (which looks along +z) as the battle camera looking down shows it: a screen point's X is
+	// its column's x, and its Y from -4.5 (the front row, z 0) up to 0 (the back row, z 4.5) its row, below the fighters' bodies (y 2 up).
+	static void Ground(List<GameObject> roots)
+	{
+		var ground = (BoxCollider)roots[3].GetComponent<InterfaceManager>()._dragMarker._ground;
+		ground.tag = "Ground";
+		ground.transform.position = new Vector3(4.5f, -2.25f, 2.25f);
+		ground.transform.rotation = Quaternion.AngleAxis(-45f, new Vector3(1f, 0f, 0f));
+		ground.size = new Vector3(9f, 0f, 4.5f * (float)Math.Sqrt(2.0));
 	}
 
 	// Root objects, inactive until all are wired so that Awake finds the Inspector fields set.

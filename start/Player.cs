@@ -100,7 +100,10 @@ public static class Player
 		RaycastHit hit;
 		string at = string.Format(CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0})", p.x, p.y);
 		if (Eye() == null || !Physics.Raycast(Eye().ScreenPointToRay(p), out hit)) return at;
-		return at + " " + Path(hit.collider.transform);
+		// and where in the world: the ground's point that the finger meets, else where the object's owner stands (a body's fighter)
+		Transform owner = hit.collider.tag == "Ground" ? null : hit.collider.transform.parent;
+		Vector3 w = owner != null ? owner.position : hit.point;
+		return at + " " + Path(hit.collider.transform) + string.Format(CultureInfo.InvariantCulture, " at ({0:0.00}, {1:0.00}, {2:0.00})", w.x, w.y, w.z);
 	}
 
 	static string Path(Transform t) { return (t.parent != null ? t.parent.name + "/" : "") + t.name; }
