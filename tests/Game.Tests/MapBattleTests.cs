@@ -235,19 +235,17 @@ public class MapBattleTests
 		// the battle's own control: a player dragged onto an enemy is sent at it
 		CharaBehavior player = Charas(eCharaType.PLAYER)[0], enemy = Charas(eCharaType.ENEMY)[0];
 		Camera cam = CameraManager.Get().GetCamera();
-		FingerGestures.Drag(cam.WorldToScreenPoint(player._bodyTransform.collider.bounds.center), cam.WorldToScreenPoint(enemy._bodyTransform.collider.bounds.center));
+		System.Func<CharaBehavior, Vector3> body = c => cam.WorldToScreenPoint(c._bodyTransform.collider.bounds.center);
+		FingerGestures.Drag(body(player), body(enemy));
 		Assert.Same(enemy, Game.Get(player, "_enemyTarget"));
 		// one dragged onto the ground (seen below the field, a cell's point at height z - 4.5) walks to that cell; beside the field, to none
 		Vector3 cell = GroundManager.GetPos(GroundManager.GetGroundX(player._transform.position.x), player._transform.position.z < 1.5f ? 2 : 0);
-		FingerGestures.Drag(cam.WorldToScreenPoint(player._bodyTransform.collider.bounds.center), cam.WorldToScreenPoint(cell + new Vector3(0f, cell.z - 4.5f, 0f)));
+		FingerGestures.Drag(body(player), cam.WorldToScreenPoint(cell + new Vector3(0f, cell.z - 4.5f, 0f)));
 		Assert.Equal(cell, player._moveTarget);
 		Game.Until(() => Mathf.Abs(player._transform.position.x - cell.x) + Mathf.Abs(player._transform.position.z - cell.z) < 0.01f, 10);
-		FingerGestures.Drag(cam.WorldToScreenPoint(player._bodyTransform.collider.bounds.center), new Vector2(10f, -2f));
+		FingerGestures.Drag(body(player), new Vector2(10f, -2f));
 		Assert.Equal(cell, player._moveTarget);
-		foreach (CharaBehavior p in Charas(eCharaType.PLAYER)) {	// a fighter dragged onto itself shows its range there
-			Vector3 at = cam.WorldToScreenPoint(p._bodyTransform.collider.bounds.center);
-			FingerGestures.Drag(at, at);
-		}
+		foreach (CharaBehavior p in Charas(eCharaType.PLAYER)) FingerGestures.Drag(body(p), body(p));	// a fighter dragged onto itself shows its range there
 		int revival = DataManager.user.player.item[3], stones = DataManager.user.player.soulStone;
 
 		// the party wiped out (as a trap's hit does): the lose panel offers the continue, a revival item before stones
