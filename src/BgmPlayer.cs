@@ -65,6 +65,8 @@ public class BgmPlayer : MonoBehaviour
 
     private bool _fadeOut   = false;
 
+    private bool _loadLoop  = true;
+
     /// <summary>
     /// When true, SetVolume multiplies every volume by zero, so both sources stay silent whatever
     /// volume is requested.
@@ -134,6 +136,7 @@ public class BgmPlayer : MonoBehaviour
             Stop();
             // ロードのリクエスト
             RequestAssetBundle(null, fileName, volume);
+            _loadLoop = loop;
         }
 		else {
 			Play (null, clipTemp, volume, loop);
@@ -332,6 +335,7 @@ public class BgmPlayer : MonoBehaviour
         _fadeOut            = false;
         _stop               = false;
         _counter            = 0.0f;
+        _loadLoop           = true;
     }
 
     public void FadeOut(float sec)
@@ -491,7 +495,7 @@ public class BgmPlayer : MonoBehaviour
             }
             if (clip != null) { 
                 if (_currentIntroName == null || clipIntro != null) {
-                    Play(clipIntro, clip, _currentVolume, true);
+                    Play(clipIntro, clip, _currentVolume, _loadLoop);
                 }
             }
         }
