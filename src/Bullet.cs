@@ -155,6 +155,7 @@ public class Bullet : MonoBehaviour
                 // Without MULTIHIT only the nearest target is hit, since the list is sorted
                 // ascending, and the bullet is destroyed.
                 _parentChara.Attack(_dmgType, _tempTargetList[0].Chara, _damage, 0, _attackFlag);
+                _parentChara = null;
 
                 // エフェクトにおパーティクル停止命令を送ります
                 float particleMaxLifeTime = 0;
