@@ -88,6 +88,8 @@ public class CharaListItem : MonoBehaviour
             _selectable = false;
             _buttonOffset.enabled = false;
 
+            StopCoroutine("SetTexture");
+
             // Disable then re-enable around the texture swap, as in SetCharaIcon, so the depth
             // does not shift.
             _charaIcon.enabled = false;
