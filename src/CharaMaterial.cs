@@ -178,6 +178,9 @@ public class CharaMaterial : MonoBehaviour {
 		// 向き補間
 		if (Mathf.Abs(_DirectionCurrent-_DirectionTarget) > 0.1f ){
 			_DirectionCurrent += (_DirectionTarget-_DirectionCurrent) * 0.1f;
+			if (Mathf.Abs(_DirectionCurrent-_DirectionTarget) <= 0.1f ){
+				_DirectionCurrent = _DirectionTarget;
+			}
 			// The rotation is rebuilt from identity each step so the tilt and yaw never pile up.
 			// Yaw is 135 for 0 and 225 for 1 (player).
 			_myTransform.rotation = Quaternion.identity;
