@@ -196,9 +196,9 @@ public class Constants
   public static string getAttackFlagString( int attack_flag )
   {
     StringBuilder sb = new StringBuilder();
-    // Walks at least 32 bits even when the value is 0. Shifting an int right keeps its sign, so a
-    // negative input never reaches 0 and the loop carries on after i reaches 32.
-    for( int i=0; attack_flag!=0 || i<32; attack_flag >>= 1,++i )
+    // Walks at least 32 bits even when the value is 0. The shift is done unsigned, so a
+    // negative input also reaches 0 once i reaches 32.
+    for( int i=0; attack_flag!=0 || i<32; attack_flag = (int)((uint)attack_flag >> 1),++i )
     {
       if( (attack_flag & 0x01) != 0 ) 
       {
@@ -214,7 +214,7 @@ public class Constants
     StringBuilder sb = new StringBuilder();
     // Walks at least JOB_TYPE.MAX bits, and more if higher bits are set; those higher bits print
     // as bare numbers.
-    for( int i=0; job_flag!=0 || i<(int)JOB_TYPE.MAX; job_flag >>= 1,++i )
+    for( int i=0; job_flag!=0 || i<(int)JOB_TYPE.MAX; job_flag = (int)((uint)job_flag >> 1),++i )
     {
       if( (job_flag & 0x01) != 0 ) 
       {
@@ -228,7 +228,7 @@ public class Constants
   public static string getWeakFlagString( int weak_flag )
   {
     StringBuilder sb = new StringBuilder();
-    for( int i=0; weak_flag!=0 || i<32; weak_flag >>= 1,++i )
+    for( int i=0; weak_flag!=0 || i<32; weak_flag = (int)((uint)weak_flag >> 1),++i )
     {
       if( (weak_flag & 0x01) != 0 ) 
       {

@@ -178,9 +178,8 @@ public class skillParameter{
     {
         BitArray b = new BitArray((int)eSkillFilterType.kMax); 
 
-        // At least 32 bits are scanned; with a negative f the arithmetic shift keeps k at -1, so
-        // the loop would not end.
-        for( int k = (int)f, i = 0; (k != 0 )||( i < 32 ) ; k >>= 1, i++ ){
+        // At least 32 bits are scanned; the shift is unsigned, so a negative f also reaches 0.
+        for( int k = (int)f, i = 0; (k != 0 )||( i < 32 ) ; k = (int)((uint)k >> 1), i++ ){
             if( ( k & 1 ) != 0 ){
                 switch( (ATTACK_FLAG)i ){
                 case ATTACK_FLAG.MULTIHIT:     b.Set((int)eSkillFilterType.kFLAG_MULTIHIT,   true);      break;
