@@ -3958,6 +3958,9 @@ public class DataAccessor : MonoBehaviour
                         
                     }, rslt["return_message"].ToString(), "OK", null);
                 break;
+            default:
+                resultCB( result );
+                break;
             }
         }));
     }
