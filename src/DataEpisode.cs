@@ -151,12 +151,12 @@ public class daEpisode
 		foreach( object o in ll ) {
 			var ep = o as Dictionary<string, object>;
 			int type = (int) ep["type"];
-			if( min < type ) {
-				min = type;
+			if( min <= type ) {
+				min = type + 1;
 			}
 		}
 
-		// At least 7 slots, or the largest type value when that is bigger.
+		// At least 7 slots, or one more than the largest type value when that is bigger.
 		if( min < 7 ) {
 			min = 7;
 		}
