@@ -25,7 +25,7 @@ public class DrumRollItem : MonoBehaviour
 
         UIButtonMessage UIBtn = base.GetComponent<UIButtonMessage>();
         UIBtn.target = parent;
-        UIBtn.functionName = "OnClickSelect";
+        UIBtn.functionName = funcName;
     }
     public int GetIndex()
     {
