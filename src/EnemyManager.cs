@@ -485,6 +485,11 @@ public class EnemyManager : MonoBehaviour {
 		// wave replays from its first entry.
 		List<CharaBehavior> _memberList = _battleManager.GetMemberList( eCharaType.ENEMY, false, false, true, false );
 		_memberList.ForEach( cb => {
+			// A summoned enemy has no wave entry to bring it back, so it leaves the battle.
+			if( cb._enemyInfo == null ) {
+				_battleManager.deleteCharaBehavior( cb );
+				return;
+			}
 			cb._transform.position = GroundManager.GetPos( -1, cb._enemyInfo.pz );
 			cb.SetActive( false );
 			cb._charaStatus.ResetStatus();
