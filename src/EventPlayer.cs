@@ -1872,8 +1872,8 @@ public class EventPlayer : MonoBehaviour {
 
 			string text = eventItem._dialog;
 			// An empty value or "all" fades every slot. Otherwise, names joined by ':' pick slots,
-			// for example "L:R". Only visible slots are counted. If none are visible, nothing
-			// calls back, so the step waits.
+			// for example "L:R". Only visible slots are counted. If none are visible, the step
+			// moves on at once.
 			if( text.Length == 0 || text == "all" ) {
 				for( int i = 0; i < 3; ++i ) {
 					isTween[i] = true;
@@ -1905,7 +1905,7 @@ public class EventPlayer : MonoBehaviour {
 				}
 			}
 
-			next = false;
+			next = ( _mulOutNum == 0 );
 			break;
 
 		//フラッシュ

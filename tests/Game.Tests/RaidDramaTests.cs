@@ -291,12 +291,12 @@ public class RaidDramaTests
 		WorldMap();
 	}
 
-	// A drama with a choice: the lines type out, a tap shows the rest, the second button jumps to
+	// A drama opening on the exit of two slots no one stands in, then a choice: the lines type out, a tap shows the rest, the second button jumps to
 	// branch B, the back log holds what was said and chosen, and skip ends it.
 	[Fact]
 	public void Job18_DramaPlaysChoosesLogsAndSkips()
 	{
-		EventPlayer ep = PlayDrama("勇者,7015,第一句<br>第二行,L,0", "select,0,去<br>不去,C,0", "selectA,0,,C,0", "神官,1003,好的<c>走吧。,R,0",
+		EventPlayer ep = PlayDrama("MulCharaOut,0,L:R,C,0", "勇者,7015,第一句<br>第二行,L,0", "select,0,去<br>不去,C,0", "selectA,0,,C,0", "神官,1003,好的<c>走吧。,R,0",
 			"selectB,0,,C,0", "神官,1003,那就算了。,R,0", "selectEnd,0,,C,0", "勇者,7015,结束。,L,0");
 		Game.Frames(2);
 		Assert.True(ep._dialogTxt.text.Length > 0 && ep._dialogTxt.text.Length < 7);	// still typing
@@ -307,7 +307,7 @@ public class RaidDramaTests
 		Assert.True(ep._nullSelectButton.activeSelf);
 		Assert.Equal(new[] { "去", "不去" }, new[] { ep._buttonLabel[0].text, ep._buttonLabel[1].text });
 		NextLine(ep);	// a tap does not pass a choice
-		Assert.Equal(1, Line(ep));
+		Assert.Equal(2, Line(ep));
 		Choose(ep, 1);
 		Game.Send("Next");
 		Assert.Equal("那就算了。", ep._dialogTxt.text);
