@@ -125,6 +125,12 @@ public class MapTextureManager : MonoBehaviour
 			// below; otherwise the running enumeration would see the old list change.
 			StopCoroutine("LoadIconTexList");
 
+			// Names dropped before their bundle texture was read give back their wait count.
+			foreach (string oldName in _iconNameList) {
+				if (!tmpNameList.Contains(oldName) && !IsIconTextureExists(oldName) && !IsBuiltinIconName(oldName)) {
+					_loadWaitCount--;
+				}
+			}
 			_iconNameList.Clear();
 			_iconNameList = tmpNameList;
 
@@ -202,7 +208,10 @@ public class MapTextureManager : MonoBehaviour
 		}
 
 		AssetBundleManager.Get().LoadRequest(typeof(Texture2D), "Bundle/Map", texName);
-		_loadWaitCount++;
+		// A request still unread from an earlier call already holds its count.
+		if (_areaMapTex != null || string.IsNullOrEmpty(_areaMapTexName)) {
+			_loadWaitCount++;
+		}
 		// Cleared so the next GetAreaMapTex fetches the new texture from the bundle and decrements
 		// the wait count once.
 		_areaMapTex = null;
@@ -229,7 +238,9 @@ public class MapTextureManager : MonoBehaviour
 		}
 
 		AssetBundleManager.Get().LoadRequest(typeof(Texture2D), "Bundle/Town", texName);
-		_loadWaitCount++;
+		if (_townBGTex != null || string.IsNullOrEmpty(_townBGTexName)) {
+			_loadWaitCount++;
+		}
 		_townBGTex = null;
 		_townBGTexName = texName;
 	}
@@ -255,7 +266,10 @@ public class MapTextureManager : MonoBehaviour
         }
 
         AssetBundleManager.Get().LoadRequest(typeof(Texture2D), "Bundle/RaidBanner", texName);
-        _loadWaitCount++;
+        if (_raidBannerTex != null || string.IsNullOrEmpty(_raidBannerTexName))
+        {
+            _loadWaitCount++;
+        }
         _raidBannerTex = null;
         _raidBannerTexName = texName;
     }
@@ -285,7 +299,7 @@ public class MapTextureManager : MonoBehaviour
 
 	public void DestroyResouces() {
 		if (_iconNameList != null) {
-			_iconTexList = null;
+			_iconNameList.Clear();
 		}
 
 		if (_iconTexList != null) {
@@ -303,6 +317,11 @@ public class MapTextureManager : MonoBehaviour
 	//*************************************************************
 	//**	lccal method
 	//*************************************************************	
+
+	private bool IsBuiltinIconName(string name) {
+		return (name == GetIconTexName(_iconIdMain) || name == GetIconTexName(_iconIdFree) || name == GetIconTexName(_iconIdChain)
+			|| name == GetIconTexName(_iconIdEvent) || name == GetIconTexName(_iconIdSpQuest));
+	}
 
 	private void LoadIconTexture(string path, string name) {
 		AssetBundleManager.Get().LoadRequest(typeof(Texture2D), path, name);
