@@ -53,9 +53,9 @@ public class NGUIColorAnimation : MonoBehaviour
             {
                 if (inheritOnlyAlpha)
                 {
-                    // The child is only written when its value differs from last frame's colour,
-                    // so a child set to the same value by other code keeps it.
-                    if (!_lastColor.a.Equals(w.alpha))
+                    // The child is only written when its value differs from the current colour,
+                    // so a child already holding that value is left untouched.
+                    if (!color.a.Equals(w.alpha))
                     {
                         w.alpha = color.a;
                         w.MarkAsChangedLite();
@@ -63,7 +63,7 @@ public class NGUIColorAnimation : MonoBehaviour
                 }
                 else
                 {
-                    if (!_lastColor.Equals(w.color))
+                    if (!color.Equals(w.color))
                     {
                         w.color = color;
                         w.MarkAsChangedLite();
@@ -72,7 +72,6 @@ public class NGUIColorAnimation : MonoBehaviour
             }
         }
 
-        // Recorded after the loop so the next frame compares children against this frame's colour.
         _lastColor = color;
     }
 
