@@ -50,11 +50,15 @@ public class NGUIColorInheritance : MonoBehaviour
         }
         else
         {
-            // The list is reused and never cleared here, so each re-enable or ForceUpdateColor
-            // call appends the same widgets again as duplicates.
+            // The list is reused and cleared here, so each re-enable or ForceUpdateColor
+            // call collects the widgets afresh.
             if (_children == null)
             {
                 _children = new List<ChildWidget>(childNum);
+            }
+            else
+            {
+                _children.Clear();
             }
 
             for (var i=0; i<childNum; i++)
@@ -110,6 +114,7 @@ public class NGUIColorInheritance : MonoBehaviour
 
     public void ForceUpdateColor()
     {
+        OnDisable();
         OnEnable();
     }
 
