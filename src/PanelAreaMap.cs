@@ -1004,8 +1004,9 @@ public class PanelAreaMap : MonoBehaviour {
 		else
 		{
 			TargetIcon.TargetState newState = TargetIcon.TargetState.Disabled;
-			// Stop states are set by index 0..stepNum-1 in _targetList, which assumes this route's
-			// icons are the first entries of the list.
+			// Stop states are set by index 0..stepNum-1 from the first icon of this route in
+			// _targetList, since a route's icons are added to the list one after another.
+			int first = _targetList.FindIndex(t => t.GetPath() == _currentTarget.GetPath());
 			for (int i = 0; i < stepNum; ++i)
 			{
 				if (i < nowStep)
@@ -1020,7 +1021,7 @@ public class PanelAreaMap : MonoBehaviour {
 				{
 					newState = TargetIcon.TargetState.Waiting;
 				}
-				_targetList[i].SetState(newState);
+				_targetList[first + i].SetState(newState);
 			}
 			_setRouteOpenEffect = false;
 		}
