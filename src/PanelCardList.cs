@@ -1469,7 +1469,7 @@ public class PanelCardList : MonoBehaviour {
 			string str = selectedItem.GetText();
 			_txtFilterType.text = str;
 			
-			str = PartyManager.sortTextArray[tmpsort];
+			str = PartyManager.sortTextArray[tmpsort >= PartyManager.sortTextArray.Length ? 0 : tmpsort];
 			_txtSortType.text = str;
 		}
 		
