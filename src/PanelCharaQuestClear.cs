@@ -83,9 +83,9 @@ public class PanelCharaQuestClear : MonoBehaviour
 				}
 				break;
 			case ClearAnimState.Effect:
-				// _targetIdx always indexes into _jemIcons, because SetClearEffect only ever sets
-				// it to a position below idx.
-				if( _jemIcons[_targetIdx].isEffectDone() )
+				// _targetIdx indexes into _jemIcons whenever it has gems, because SetClearEffect only
+				// ever sets it to a position below idx. With no gems there is no fill to wait for.
+				if( _jemIcons.Length == 0 || _jemIcons[_targetIdx].isEffectDone() )
 				{
 					if( _counter <= 0.0f )
 					{
@@ -184,8 +184,7 @@ public class PanelCharaQuestClear : MonoBehaviour
 			}
 		}
 		
-		// If no quest was found, idx is 0. The else branch below still writes three icons into a
-		// zero-length array.
+		// If no quest was found, idx is 0 and no icons are created.
 		_jemIcons = new ClearJemIcon[ idx];
 
 		GameObject iconObj = null;
@@ -204,7 +203,7 @@ public class PanelCharaQuestClear : MonoBehaviour
 				_jemIcons[i] = iconObj.GetComponent<ClearJemIcon>();
 			}
 		}
-		else
+		else if( idx == 3)
 		{
 			for( int i=0; i<3; ++i)
 			{
@@ -330,7 +329,7 @@ public class PanelCharaQuestClear : MonoBehaviour
 	{
 		_effectAnim.gameObject.SetActive( true);
 		_effectAnim.Play("Clear_Chr01");
-		_jemIcons[_targetIdx].SetFillEffect();
+		if( _jemIcons.Length > 0) _jemIcons[_targetIdx].SetFillEffect();
 		_state = ClearAnimState.In;
 		SequenceManager.FinishTransition();
 	}
