@@ -257,6 +257,11 @@ public class PanelDrama : MonoBehaviour
                 
                 _curChapter = 0;
                 _isEnding = false;
+                if (_dramaData.Count == 0)
+                {
+                    _dramaState = DramaState.Done;
+                    return;
+                }
                 InitDramaData();
             },questID);
         }

@@ -387,6 +387,10 @@ public class RaidDramaTests
 			Game.Call(r => DataManager.accessor.getDramaData((x, l) => { chapters = l; r(x); }, item.GetQuestID()));
 			Assert.NotEmpty(chapters);
 		}
+		// a quest with no drama to show (/quest/drama answers an empty list): the book comes back
+		Game.T<PanelScenario>().PlayQuestDrama(110001);
+		Game.Until(() => !((GameObject)Game.Get(Game.T<PanelScenario>(), "_nullScenariosPanels")).activeSelf);
+		Game.Until(() => ((GameObject)Game.Get(Game.T<PanelScenario>(), "_nullScenariosPanels")).activeSelf && Game.T<PanelDrama>() == null);
 		System.IO.File.Delete(FileLoader.GetDocumentsPath() + "/drama.data");	// no chapter kept from another test's tutorial: the book asks the server
 		first.SendMessage("Select");
 		PanelDrama drama = null;
