@@ -929,6 +929,10 @@ public class EventPlayer : MonoBehaviour {
 			string ioTxt = _currentTxt.Substring( _currentOffset );
 			char[] linech = {'\r','\n'};
 			string[] lineSplit = ioTxt.Split( linech, System.StringSplitOptions.RemoveEmptyEntries );
+			if( lineSplit.Length == 0 ) {
+				_currentOffset = _currentTxt.Length;
+				return;
+			}
 			string add = string.Empty;
 
 			//２バイト文字対策

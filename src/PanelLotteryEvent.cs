@@ -77,6 +77,10 @@ public class PanelLotteryEvent : MonoBehaviour
 				// Splitting drops the newline characters, so a newline is re-added below when a
 				// segment is used up; _curOffset counts only the appended text.
 				string[] splitBuf = strBuf.Split( delimiterChars, System.StringSplitOptions.RemoveEmptyEntries );	// 改行で分割
+				if( splitBuf.Length == 0 ) {
+					_curOffset = _curDialogTxt.Length;
+					return;
+				}
 
 				string popTxt = string.Empty;
 				// A segment starting with "[" is treated as a markup tag and shown whole with no

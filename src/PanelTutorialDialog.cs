@@ -687,7 +687,7 @@ public class PanelTutorialDialog : MonoBehaviour
 			}
 			
 			// Split with RemoveEmptyEntries drops leading line breaks, so words[0] is the next
-			// printable run; text that is nothing but line breaks would leave words empty.
+			// printable run; text that is nothing but line breaks would leave words empty, which ends the line.
 			string tempM = _currentTxt.Substring( _currentOffset );
 			
 			char[] separator = new char[] { '\r', '\n' };
@@ -695,6 +695,11 @@ public class PanelTutorialDialog : MonoBehaviour
 			string[] words = tempM.Split(
 									separator,
 									System.StringSplitOptions.RemoveEmptyEntries );
+			if( words.Length == 0 )
+			{
+				_currentOffset = _currentTxt.Length;
+				return;
+			}
 			
 			string temp = string.Empty;
 			
