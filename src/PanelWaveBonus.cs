@@ -107,8 +107,8 @@ public class PanelWaveBonus : MonoBehaviour
 			_drum[i].Initialize( _flagList, _flagList[initFlag] );
 		}
 
-		// Starting true makes every scheduled stop snap straight to its target on the next loop.
-		_forceStop = true;
+		// Starting false lets scheduled stops slow down normally until the player taps stop.
+		_forceStop = false;
 	}
 
 	/// <summary>

@@ -120,7 +120,8 @@ public class RaidDramaTests
 	static void GiveUpTheBattle()
 	{
 		BattleManager battle = null;
-		Game.Until(() => (battle = Game.T<BattleManager>()) != null && battle.GetBattleSequence() == BattleManager.eBattleSeq.Battle);
+		Game.Until(() => (battle = Game.T<BattleManager>()) != null && battle.GetBattleSequence() == BattleManager.eBattleSeq.Battle
+			&& battle.GetMemberCount(eCharaType.ENEMY, false, false, false, false) > 0);
 		Game.Frames(150);
 		foreach (CharaBehavior p in ((System.Collections.Generic.List<CharaBehavior>)Game.Get(battle, "_aChara")).Where(c => c._type == eCharaType.PLAYER && c.IsAlive()).ToList())
 			CharaBehavior.AttackOther(eDamageType.Force, p, 99999, 0, 0);
