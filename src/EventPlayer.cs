@@ -1939,7 +1939,7 @@ public class EventPlayer : MonoBehaviour {
 				string str = eventItem._dialog;
 				// A float is tried first, then an int. Anything that is not a number falls back to
 				// 1 second.
-				bool ret = float.TryParse( str, out sec ) ;
+				bool ret = float.TryParse( str, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out sec ) ;
 				if( false == ret ) {
 					int sec2 = 0 ;
 					ret = int.TryParse( str, out sec2 ) ;
@@ -2002,7 +2002,7 @@ public class EventPlayer : MonoBehaviour {
 				bool ret = int.TryParse( eventItem._dialog, out num ) ;
 				if( false == ret ) {
 					float num2 = 0f ;
-					ret = float.TryParse( eventItem._dialog, out num2 ) ;
+					ret = float.TryParse( eventItem._dialog, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out num2 ) ;
 					if( ret ) {
 						num = (int)num2 ;
 					}

@@ -1422,7 +1422,7 @@ public class PanelTutorialDialog : MonoBehaviour
 				string sectxt = eventItem._dialog;
 				// This tries float first, then int; both failing gives 1 s. For example "2.5"
 				// waits 2.5 s.
-				bool ret = float.TryParse ( sectxt, out sec );
+				bool ret = float.TryParse ( sectxt, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out sec );
 				if( !ret )
 				{
 					int temp = 0;
@@ -1559,7 +1559,7 @@ public class PanelTutorialDialog : MonoBehaviour
 					{
 						float temp = 0f;
 						
-						bool ret = float.TryParse ( eventItem._dialog, out temp );
+						bool ret = float.TryParse ( eventItem._dialog, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out temp );
 						if( ret )
 						{
 							quakeNum = (int)temp;
@@ -1608,7 +1608,7 @@ public class PanelTutorialDialog : MonoBehaviour
 		case EventParser.Tutorial_CommandType.SetWindowPosition:
 			string preset = eventItem._dialog;
 			// float.Parse throws on a value that isn't a number.
-			_dialogTrans.localPosition = new Vector3( _dialogTrans.localPosition.x, float.Parse (preset), _dialogTrans.localPosition.z );
+			_dialogTrans.localPosition = new Vector3( _dialogTrans.localPosition.x, float.Parse (preset, System.Globalization.CultureInfo.InvariantCulture), _dialogTrans.localPosition.z );
 			break;
 		case EventParser.Tutorial_CommandType.ExecSeqCommand:
 			

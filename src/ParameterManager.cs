@@ -82,7 +82,7 @@ public class ParameterManager : ScriptableObject {
 				objdata[column] = tempInt;
 			}else if( CharaMotionList._dataType[column] == "FLOAT" ){
 				float tempInt = 0;
-				float.TryParse(sLineData,out tempInt);
+				float.TryParse(sLineData, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out tempInt);
 				objdata[column] = tempInt;
 			}else{
 				objdata[column] = sLineData;
