@@ -191,6 +191,7 @@ public class PlayerInfo
 
 		info.presentCnt = presentCnt;
 		info.clientFlag = clientFlag;
+		info.optionFlag = optionFlag;
 
 		// Shared reference, so changes to presents show in both copies.
 		info.presentList = presentList;
