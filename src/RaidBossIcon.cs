@@ -268,12 +268,13 @@ public class RaidBossIcon : MonoBehaviour {
 			soulPos.x = 0f;
 			// Follows the same rule as UpdateRaidSoulRecoveryTime: the soul is raised only while
 			// the timer is visible.
-			if ( this._nullTimer.activeSelf == true )
+			if ( this._nullTimer.activeSelf == true && DataManager.user.player.powerFillTime > 0 )
 			{
 				soulPos.y = this._soulPosY;
 			}
 			else
 			{
+				this._nullTimer.SetActive( false );
 				soulPos.y = 0f;
 			}
 
