@@ -483,7 +483,7 @@ public class SeqCompose : MonoBehaviour
 		_reqGoldVal = 0;
 		
 		CardInfo baseCard = null;
-		if(_baseCharaIdx > 0)
+		if(_baseCharaIdx >= 0)
 		{
 			baseCard = DataManager.user.player.GetCardInfoByIndex(_baseCharaIdx);
 			if(baseCard == null)
