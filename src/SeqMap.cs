@@ -2228,6 +2228,19 @@ public class SeqMap : MonoBehaviour
 									CheckNotification ();
 								}, true);
 						} 
+						else
+						{
+							SequenceManager.ShowProgressIcon (false);
+							SequenceManager.SetErrorWindow
+							(	delegate(bool res)
+								{
+									SequenceManager.ChangeSequence("TitleTop");
+								},
+								"[D61900]网络错误[-]\n (Err:" + (int)ret + ")",
+								"OK",
+								null
+							);
+						}
 					},
 					Snd_Core_Plugin.GameID,
 					Snd_Core_Plugin.AreaID
