@@ -298,7 +298,7 @@ public class SeqPresent : MonoBehaviour
 		PresentInfo[] presentList = DataManager.user.player.presentList;
 		for (int i = 0; i < SeqPresent._lastReceivedList.Count; i++)
 		{
-			for (int j = 0; j < presentList.Length; j++)
+			for (int j = 0; presentList != null && j < presentList.Length; j++)
 			{
 				if (SeqPresent._lastReceivedList[i] == presentList[j].idx)
 				{
@@ -345,7 +345,7 @@ public class SeqPresent : MonoBehaviour
 	/// </summary>
 	private void CreatePresentList()
 	{
-		List<PresentInfo> list = new List<PresentInfo>(DataManager.user.player.presentList);
+		List<PresentInfo> list = (DataManager.user.player.presentList != null) ? new List<PresentInfo>(DataManager.user.player.presentList) : new List<PresentInfo>();
 		// Subtraction comparer; assumes idx values are small enough that the difference cannot
 		// overflow.
 		list.Sort((PresentInfo a, PresentInfo b) => b.idx - a.idx);
