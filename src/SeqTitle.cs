@@ -468,8 +468,8 @@ public class SeqTitle : MonoBehaviour
 				(ret) => {
 					DebugUtils.Log("CheckNetworkStatus ret : " + ret, eDebugLogLevel.Default);
 
-					// When the network check returns false, nothing changes the mode, so the title
-					// stays waiting until a resume or ServerInReview sets it again.
+					// When the network check returns false, a dialog is shown and pressing OK
+					// retries the network check.
 					if(ret) {
 						Snd_Core_Plugin.InitUpgrade(
 							(ret2)=> {
@@ -525,6 +525,32 @@ public class SeqTitle : MonoBehaviour
 								}
 							}
 						);
+					}
+					else {
+						if(_commonDialog == null)
+						{
+							GameObject commonMain	= NGUITools.AddChild(_nullDialog, Resources.Load("2D/Prefab/Common/Panel_Common") as GameObject);
+							commonMain.name			= "Panel_Common";
+							_commonDialog			= commonMain.GetComponent<PanelCommonDialog>();
+						}
+						_commonDialog.SetCommonDialog(
+							(ret3) => {
+								DebugUtils.Assert(this != null, "在Lambda演算中对象无效");
+								if (this == null) return;
+								SoundManager.GetSePlayer().PlaySE("SE_FIX");
+								_commonDialog.Dismiss(true);
+								_commonDialog = null;
+								if(ret3) {
+									_mode = TitleSeq.OBRATOR_CheckUpgrade;
+								}
+							},
+							PanelCommonDialog.TitleType.None,
+							string.Empty,
+							"[D61900]通信失败[-]\n请在信号良好的地方\n重新尝试",
+							true,
+							false
+						);
+						_commonDialog.SetOKButtonTxt("确定");
 					}
 				}
 			);
