@@ -25,7 +25,7 @@ public static class SequenceManager {
 
 	private static bool _androidBackFlag = false;
 
-	private static bool _onLoadNextLevel = false;
+	private static bool _onLoadNextLevel = true;
 
 	private static System.Action _pendingAction;
 
