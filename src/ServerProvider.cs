@@ -536,6 +536,11 @@ public class ServerProvider : MonoBehaviour
 							isLoginDone = true;
 						}, true));
 					}
+					else
+					{
+						res = ret;
+						isLoginDone = true;
+					}
 				}, Snd_Core_Plugin.GameID, Snd_Core_Plugin.AreaID);
 
 

@@ -171,7 +171,7 @@ public class Snd_Core_Plugin : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The response is not checked for a result code; a reply without "data" throws before resultCB
+	/// A non-OK result code is passed to resultCB; an OK reply without "data" throws before resultCB
 	/// runs.
 	/// </summary>
 	public static void GetTicket(System.Action<DP_RESULT> resultCB, string appID, string areaID)
@@ -183,6 +183,12 @@ public class Snd_Core_Plugin : MonoBehaviour {
 				DebugUtils.Log("##### Ticket response received", eDebugLogLevel.Default);
 
 				IDictionary outer = Json.Deserialize(ticket) as IDictionary;
+				DP_RESULT resultCode = (DP_RESULT)int.Parse(outer["code"].ToString());
+				if(resultCode != DP_RESULT.OK)
+				{
+					resultCB(resultCode);
+					return;
+				}
 				IDictionary data = outer["data"] as IDictionary;
 				Ticket = data["ticket"].ToString();
 				DebugUtils.Log("#####Get Ticket ... OK", eDebugLogLevel.Default);
@@ -297,11 +303,10 @@ public class Snd_Core_Plugin : MonoBehaviour {
 	public static void InitUpgrade(System.Action<int> resultCB){
 		DebugUtils.Log("SND UPDATE SDK - INITUPGRADE", eDebugLogLevel.Default);
 		
-		// InitUpgrade is called twice, once for the log and once for the callback, so the value
-		// passed on may differ from the logged one.
+		// InitUpgrade is called once; the logged value is the one passed on.
 		int result = glupgrade.InitUpgrade();
 		DebugUtils.Log("SND InitUpgrade - "+result, eDebugLogLevel.Default);
-		resultCB(glupgrade.InitUpgrade());
+		resultCB(result);
 	}
 	
 	public static void StartUpgrade(){
