@@ -205,8 +205,8 @@ public class SystemWindow : MonoBehaviour
     {
         if (!_onShow)
         {
-            // Only the first window is made persistent across scene loads; windows created from
-            // the queue are not.
+            // Each window, including those created from the queue, is made persistent across
+            // scene loads.
             GameObject window = Instantiate(Resources.Load("2D/Prefab/System/SystemWindow")) as GameObject;
             window.name = "SystemWindow";
             DontDestroyOnLoad(window);
@@ -231,6 +231,7 @@ public class SystemWindow : MonoBehaviour
 
 			GameObject window = Instantiate(Resources.Load("2D/Prefab/System/SystemWindow")) as GameObject;
 			window.name = "SystemWindow";
+			DontDestroyOnLoad(window);
 			SystemWindow _this = window.GetComponent<SystemWindow>();
 			_this.ShowErrorWindow(we);
 		}
