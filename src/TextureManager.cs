@@ -72,16 +72,16 @@ public class TextureManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Textures are added in finishing order, which may differ from the order of the indexes
-	/// LoadTexture returned.
+	/// Takes the index LoadTexture returned; null while that texture is loading or if its load
+	/// failed.
 	/// </summary>
 	public Texture2D GetTexture( int index )
 	{
-		if(index < 0 || index >= _textureList.Count) {
+		if(index < 0 || index >= _loadingList.Count) {
 			return null;
 		}
 		
-		Texture2D tex = _textureList[index];
+		Texture2D tex = GetTexture(_loadingList[index]);
 		
 		return tex;
 	}
@@ -96,7 +96,7 @@ public class TextureManager : MonoBehaviour {
 		{
 			if(texture.name == texName)
 			{
-				return index;
+				return _loadingList.IndexOf(texName);
 			}
 			index++;
 		}
