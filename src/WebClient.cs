@@ -588,7 +588,9 @@ public class WebClient : IDisposable{
 					}
 					DebugUtils.Assert(this.zipWorker==null, "worker1 val MustBe null");
 					//通信完了後、別スレッドで圧縮の展開と復号を行う。
+					jsonData = null;
 					zipWorker = new System.Threading.Thread(delegate(){
+						try{
 						if( _decodedText == null){
 							byte[] unzipped = Ionic.Zlib.GZipStream.UncompressBuffer(www_byte);
 							if (unzipped != null){
@@ -599,6 +601,10 @@ public class WebClient : IDisposable{
 							_decodedText = DecryptData( _decodedText );
 						}
 						jsonData = MiniJSON.Json.Deserialize( _decodedText );
+						}catch(Exception ex){
+							DebugUtils.LogError("WebClient worker Exception: "+ex.ToString());
+							jsonData = null;
+						}
 					});
 					zipWorker.Start();
 					System.Threading.Thread.Sleep(0);// Yield
