@@ -117,6 +117,7 @@ public class QuestDigest
 		result.to			= this.to;
 		result.chapter_list	= this.chapter_list;
 		result.relation		= this.relation;
+		result.relation_id	= this.relation_id;
 		result.reward_data	= this.reward_data;
 		result.icon			= this.icon;
 
@@ -872,12 +873,13 @@ public class daQuest
 				questDigest.chapter_step = currentInfo.stepNow + currentInfo.treasure;
 				// Server time limits on progress replace the digest's own flags, on the copy only.
 				if (currentInfo.start > 0 || currentInfo.end > 0) {
-					if (questDigest.flag == null) {
-						questDigest.flag = new QuestDigestFlag();
+					QuestDigestFlag flag = new QuestDigestFlag();
+					if (questDigest.flag != null) {
+						flag.chara = questDigest.flag.chara;
+						flag.quest = questDigest.flag.quest;
 					}
-					if (questDigest.flag.time == null) {
-						questDigest.flag.time = new QDFlagTime();
-					}
+					flag.time = new QDFlagTime();
+					questDigest.flag = flag;
 					questDigest.flag.time.start = currentInfo.start;
 					questDigest.flag.time.end= currentInfo.end;
 				}
