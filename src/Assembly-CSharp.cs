@@ -130,8 +130,8 @@ public class SeqMapTutorial : MonoBehaviour
 		DebugUtils.Log("StartMapTutorial()", eDebugLogLevel.Verbose);
 		if (_panelTutorial == null)
 		{
-			GameObject gameObject = NGUITools.AddChild(base.gameObject, Resources.Load("2D/Prefab/Tutorial/Panel_Tutorial") as GameObject);
-			_panelTutorial = gameObject.GetComponent<PanelTutorialDialog>();
+			GameObject panelObj = NGUITools.AddChild(base.gameObject, Resources.Load("2D/Prefab/Tutorial/Panel_Tutorial") as GameObject);
+			_panelTutorial = panelObj.GetComponent<PanelTutorialDialog>();
 		}
 		_partName = TutorialManager.GetCurrentPartName();
 		int currentChapterNo = TutorialManager.GetCurrentChapterNo();
@@ -578,17 +578,17 @@ public class SeqMapTutorial : MonoBehaviour
 		// collider raised. A later restore then leaves the previous target alone.
 		_activeCollider = null;
 		_colliderDepth = 0f;
-		GameObject gameObject = null;
+		GameObject pointed = null;
 		switch (pointCommand)
 		{
 		case PointCommand.TargetIcon:
 		{
-			gameObject = _seqMap.GetCurrentTargetIcon();
-			if (!gameObject)
+			pointed = _seqMap.GetCurrentTargetIcon();
+			if (!pointed)
 			{
 				break;
 			}
-			BoxCollider[] componentsInChildren = gameObject.transform.GetComponentsInChildren<BoxCollider>(true);
+			BoxCollider[] componentsInChildren = pointed.transform.GetComponentsInChildren<BoxCollider>(true);
 			if (componentsInChildren != null)
 			{
 				// Takes the first BoxCollider found among the icon's children, inactive ones
@@ -606,12 +606,12 @@ public class SeqMapTutorial : MonoBehaviour
 			{
 				placeId = nextMainQuest.place_id;
 			}
-			gameObject = _seqMap.GetLandmarkIcon(placeId);
-			if (!gameObject)
+			pointed = _seqMap.GetLandmarkIcon(placeId);
+			if (!pointed)
 			{
 				break;
 			}
-			BoxCollider[] componentsInChildren2 = gameObject.transform.GetComponentsInChildren<BoxCollider>(true);
+			BoxCollider[] componentsInChildren2 = pointed.transform.GetComponentsInChildren<BoxCollider>(true);
 			if (componentsInChildren2 != null)
 			{
 				_activeCollider = componentsInChildren2[0];
@@ -619,42 +619,42 @@ public class SeqMapTutorial : MonoBehaviour
 			break;
 		}
 		case PointCommand.MainQuest:
-			gameObject = _seqMap.GetMainQuestItem();
-			if ((bool)gameObject)
+			pointed = _seqMap.GetMainQuestItem();
+			if ((bool)pointed)
 			{
-				_activeCollider = gameObject.GetComponent<BoxCollider>();
+				_activeCollider = pointed.GetComponent<BoxCollider>();
 			}
 			break;
 		case PointCommand.BarButton:
-			gameObject = _seqMap.GetBarButton();
-			if ((bool)gameObject)
+			pointed = _seqMap.GetBarButton();
+			if ((bool)pointed)
 			{
-				_activeCollider = gameObject.GetComponent<BoxCollider>();
-				UIButton component3 = gameObject.GetComponent<UIButton>();
+				_activeCollider = pointed.GetComponent<BoxCollider>();
+				UIButton component3 = pointed.GetComponent<UIButton>();
 				component3.isEnabled = true;
 			}
 			break;
 		case PointCommand.ExitButton:
-			gameObject = _seqMap.GetExitButton();
-			_activeCollider = gameObject.GetComponent<BoxCollider>();
-			UIButton component2 = gameObject.GetComponent<UIButton>();
+			pointed = _seqMap.GetExitButton();
+			_activeCollider = pointed.GetComponent<BoxCollider>();
+			UIButton component2 = pointed.GetComponent<UIButton>();
 			component2.isEnabled = true;
 			break;
 		case PointCommand.PartyMenu:
-			gameObject = _seqMap.GetMenuBtnObj(PanelMainMenu.MainMenuType.Party);
-			_activeCollider = gameObject.GetComponent<BoxCollider>();
-			UIButton component5 = gameObject.GetComponent<UIButton>();
+			pointed = _seqMap.GetMenuBtnObj(PanelMainMenu.MainMenuType.Party);
+			_activeCollider = pointed.GetComponent<BoxCollider>();
+			UIButton component5 = pointed.GetComponent<UIButton>();
 			component5.isEnabled = true;
 			break;
 		case PointCommand.ComposeMenu:
-			gameObject = _seqMap.GetMenuBtnObj(PanelMainMenu.MainMenuType.Compose);
-			_activeCollider = gameObject.GetComponent<BoxCollider>();
-			UIButton component4 = gameObject.GetComponent<UIButton>();
+			pointed = _seqMap.GetMenuBtnObj(PanelMainMenu.MainMenuType.Compose);
+			_activeCollider = pointed.GetComponent<BoxCollider>();
+			UIButton component4 = pointed.GetComponent<UIButton>();
 			component4.isEnabled = true;
 			break;
 		case PointCommand.PresentIcon:
-			gameObject = _seqMap.GetPresentIcon();
-			_activeCollider = gameObject.GetComponent<BoxCollider>();
+			pointed = _seqMap.GetPresentIcon();
+			_activeCollider = pointed.GetComponent<BoxCollider>();
 			break;
 		}
 		if ((bool)_activeCollider)
@@ -817,8 +817,8 @@ public class SeqPartyTutorial : MonoBehaviour
 		DebugUtils.Log("StartPartyTutorial()", eDebugLogLevel.Verbose);
 		if (_panelTutorial == null)
 		{
-			GameObject gameObject = NGUITools.AddChild(base.gameObject, Resources.Load("2D/Prefab/Tutorial/Panel_Tutorial") as GameObject);
-			_panelTutorial = gameObject.GetComponent<PanelTutorialDialog>();
+			GameObject panelObj = NGUITools.AddChild(base.gameObject, Resources.Load("2D/Prefab/Tutorial/Panel_Tutorial") as GameObject);
+			_panelTutorial = panelObj.GetComponent<PanelTutorialDialog>();
 		}
 		string path = "Data/Drama/main0-Dv01";
 		TextAsset textAsset = Resources.Load(path) as TextAsset;
@@ -917,21 +917,21 @@ public class SeqPartyTutorial : MonoBehaviour
 		}
 		_activeCollider = null;
 		_colliderDepth = 0f;
-		GameObject gameObject = null;
+		GameObject pointed = null;
 		switch (pointCommand)
 		{
 		case PointCommand.SubFrame:
-			gameObject = _panelPartyList.GetSubCardItem(0);
-			if ((bool)gameObject)
+			pointed = _panelPartyList.GetSubCardItem(0);
+			if ((bool)pointed)
 			{
-				_activeCollider = gameObject.GetComponent<BoxCollider>();
+				_activeCollider = pointed.GetComponent<BoxCollider>();
 			}
 			break;
 		case PointCommand.ExtraCard:
-			gameObject = _panelCardList.GetCardItem(4);
-			if ((bool)gameObject)
+			pointed = _panelCardList.GetCardItem(4);
+			if ((bool)pointed)
 			{
-				_activeCollider = gameObject.GetComponent<BoxCollider>();
+				_activeCollider = pointed.GetComponent<BoxCollider>();
 			}
 			break;
 		}
