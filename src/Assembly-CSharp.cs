@@ -463,10 +463,10 @@ public class SeqMapTutorial : MonoBehaviour
 	private void SetPointerIcon(string keyword)
 	{
 		DebugUtils.Log("SetPointerIcon: " + keyword, eDebugLogLevel.Verbose);
-		Vector2 zero = Vector2.zero;
+		Vector2 pointerPos = Vector2.zero;
 		// Divides by the UI root's y scale to turn world positions into UI-root units. For
 		// example, a scale of 0.0025 gives a factor of 400.
-		float num = 1f / _uiRoot.localScale.y;
+		float invRootScale = 1f / _uiRoot.localScale.y;
 		PointCommand pointCommand;
 		try
 		{
@@ -488,11 +488,11 @@ public class SeqMapTutorial : MonoBehaviour
 				break;
 			}
 			Vector3 pos = currentTargetIcon.transform.position;
-			pos *= num;
+			pos *= invRootScale;
 			// Offsets place the pointer just above and left of the target: x - 40 and y + 120 for
 			// the target icon, and x - 30 and y + 30 for a landmark.
-			zero.x = pos.x - 40f;
-			zero.y = pos.y + 120f;
+			pointerPos.x = pos.x - 40f;
+			pointerPos.y = pos.y + 120f;
 			break;
 		}
 		case PointCommand.LandmarkIcon:
@@ -511,56 +511,56 @@ public class SeqMapTutorial : MonoBehaviour
 				break;
 			}
 			Vector3 pos2 = landmarkIcon.transform.position;
-			pos2 *= num;
-			zero.x = pos2.x - 30f;
-			zero.y = pos2.y + 30f;
+			pos2 *= invRootScale;
+			pointerPos.x = pos2.x - 30f;
+			pointerPos.y = pos2.y + 30f;
 			break;
 		}
 		// Fixed UI-root coordinates for widgets that do not move, so they do not depend on the UI
 		// root scale.
 		case PointCommand.MainQuest:
-			zero.x = -51f;
-			zero.y = 113f;
+			pointerPos.x = -51f;
+			pointerPos.y = 113f;
 			break;
 		case PointCommand.QuestStep:
-			zero.x = 210f;
-			zero.y = 112f;
+			pointerPos.x = 210f;
+			pointerPos.y = 112f;
 			break;
 		case PointCommand.QuestBonus:
-			zero.x = 382f;
-			zero.y = 99f;
+			pointerPos.x = 382f;
+			pointerPos.y = 99f;
 			break;
 		case PointCommand.BarButton:
-			zero.x = -310f;
-			zero.y = -13f;
+			pointerPos.x = -310f;
+			pointerPos.y = -13f;
 			buttonIcon = true;
 			break;
 		case PointCommand.ExitButton:
-			zero.x = 380f;
-			zero.y = 267f;
+			pointerPos.x = 380f;
+			pointerPos.y = 267f;
 			isBack = true;
 			break;
 		case PointCommand.PartyMenu:
 		{
 			Vector3 menuBtnPos2 = _seqMap.GetMenuBtnPos(PanelMainMenu.MainMenuType.Party);
-			zero.x = menuBtnPos2.x;
-			zero.y = menuBtnPos2.y + 30f;
+			pointerPos.x = menuBtnPos2.x;
+			pointerPos.y = menuBtnPos2.y + 30f;
 			break;
 		}
 		case PointCommand.ComposeMenu:
 		{
 			Vector3 menuBtnPos = _seqMap.GetMenuBtnPos(PanelMainMenu.MainMenuType.Compose);
-			zero.x = menuBtnPos.x;
-			zero.y = menuBtnPos.y + 30f;
+			pointerPos.x = menuBtnPos.x;
+			pointerPos.y = menuBtnPos.y + 30f;
 			break;
 		}
 		case PointCommand.PresentIcon:
-			zero.x = -190f;
-			zero.y = -200f;
+			pointerPos.x = -190f;
+			pointerPos.y = -200f;
 			break;
 		}
 		// An unknown keyword still calls SetPointer, at (0, 0).
-		_panelTutorial.SetPointer(zero, buttonIcon, isBack, false);
+		_panelTutorial.SetPointer(pointerPos, buttonIcon, isBack, false);
 	}
 
 	private void DisableInputExcept(string keyword)
@@ -880,7 +880,7 @@ public class SeqPartyTutorial : MonoBehaviour
 	private void SetPointerIcon(string keyword)
 	{
 		DebugUtils.Log("SetPointerIcon: " + keyword, eDebugLogLevel.Verbose);
-		Vector2 zero = Vector2.zero;
+		Vector2 pointerPos = Vector2.zero;
 		PointCommand pointCommand;
 		try
 		{
@@ -893,15 +893,15 @@ public class SeqPartyTutorial : MonoBehaviour
 		switch (pointCommand)
 		{
 		case PointCommand.SubFrame:
-			zero.x = 70f;
-			zero.y = 60f;
+			pointerPos.x = 70f;
+			pointerPos.y = 60f;
 			break;
 		case PointCommand.ExtraCard:
-			zero.x = 40f;
-			zero.y = 50f;
+			pointerPos.x = 40f;
+			pointerPos.y = 50f;
 			break;
 		}
-		_panelTutorial.SetPointer(zero, false, false, false);
+		_panelTutorial.SetPointer(pointerPos, false, false, false);
 	}
 
 	private void DisableInputExcept(string keyword)
