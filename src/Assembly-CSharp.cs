@@ -269,8 +269,8 @@ public class SeqMapTutorial : MonoBehaviour
 		{
 			if (SeqMap._currentMapType == SeqMap.MapType.Area && _holdCommand == "OpenRouteEffect")
 			{
-				PanelAreaMap.AreaMapState areaMapState2 = _seqMap.GetAreaMapState();
-				if (areaMapState2 == PanelAreaMap.AreaMapState.Update)
+				PanelAreaMap.AreaMapState areaMapState = _seqMap.GetAreaMapState();
+				if (areaMapState == PanelAreaMap.AreaMapState.Update)
 				{
 					_isHolding = false;
 					_holdCommand = string.Empty;
@@ -292,8 +292,8 @@ public class SeqMapTutorial : MonoBehaviour
 		{
 			if (_holdCommand == "TutorialStep")
 			{
-				TutorialManager.TutorialStep currentTutorialStep2 = TutorialManager.GetCurrentTutorialStep();
-				if ((currentChapterNo == 3 && currentTutorialStep2 == TutorialManager.TutorialStep.MainQuest_1_1) || (currentChapterNo == 5 && currentTutorialStep2 == TutorialManager.TutorialStep.MainQuest_1_2))
+				TutorialManager.TutorialStep currentTutorialStep = TutorialManager.GetCurrentTutorialStep();
+				if ((currentChapterNo == 3 && currentTutorialStep == TutorialManager.TutorialStep.MainQuest_1_1) || (currentChapterNo == 5 && currentTutorialStep == TutorialManager.TutorialStep.MainQuest_1_2))
 				{
 					_isHolding = false;
 					_holdCommand = string.Empty;
@@ -303,8 +303,8 @@ public class SeqMapTutorial : MonoBehaviour
 		}
 		else if ((currentChapterNo == 4 || currentChapterNo == 6) && _holdCommand == "OpenTownPanel")
 		{
-			PanelTown.LandmarkState townState2 = _seqMap.GetTownState();
-			if (townState2 == PanelTown.LandmarkState.Update)
+			PanelTown.LandmarkState townState = _seqMap.GetTownState();
+			if (townState == PanelTown.LandmarkState.Update)
 			{
 				_isHolding = false;
 				_holdCommand = string.Empty;
@@ -335,10 +335,10 @@ public class SeqMapTutorial : MonoBehaviour
 		}
 		else if (_holdCommand == "DismissTownPanel")
 		{
-			PanelTown.LandmarkState townState2 = _seqMap.GetTownState();
+			PanelTown.LandmarkState townState = _seqMap.GetTownState();
 			// The script waits until the town panel reports LandmarkState.Max, which this code
 			// treats as the panel having been dismissed.
-			if (townState2 == PanelTown.LandmarkState.Max)
+			if (townState == PanelTown.LandmarkState.Max)
 			{
 				_isHolding = false;
 				_holdCommand = string.Empty;
@@ -510,10 +510,10 @@ public class SeqMapTutorial : MonoBehaviour
 			{
 				break;
 			}
-			Vector3 pos2 = landmarkIcon.transform.position;
-			pos2 *= invRootScale;
-			pointerPos.x = pos2.x - 30f;
-			pointerPos.y = pos2.y + 30f;
+			Vector3 pos = landmarkIcon.transform.position;
+			pos *= invRootScale;
+			pointerPos.x = pos.x - 30f;
+			pointerPos.y = pos.y + 30f;
 			break;
 		}
 		// Fixed UI-root coordinates for widgets that do not move, so they do not depend on the UI
@@ -542,9 +542,9 @@ public class SeqMapTutorial : MonoBehaviour
 			break;
 		case PointCommand.PartyMenu:
 		{
-			Vector3 menuBtnPos2 = _seqMap.GetMenuBtnPos(PanelMainMenu.MainMenuType.Party);
-			pointerPos.x = menuBtnPos2.x;
-			pointerPos.y = menuBtnPos2.y + 30f;
+			Vector3 menuBtnPos = _seqMap.GetMenuBtnPos(PanelMainMenu.MainMenuType.Party);
+			pointerPos.x = menuBtnPos.x;
+			pointerPos.y = menuBtnPos.y + 30f;
 			break;
 		}
 		case PointCommand.ComposeMenu:
@@ -611,10 +611,10 @@ public class SeqMapTutorial : MonoBehaviour
 			{
 				break;
 			}
-			BoxCollider[] componentsInChildren2 = pointed.transform.GetComponentsInChildren<BoxCollider>(true);
-			if (componentsInChildren2 != null)
+			BoxCollider[] componentsInChildren = pointed.transform.GetComponentsInChildren<BoxCollider>(true);
+			if (componentsInChildren != null)
 			{
-				_activeCollider = componentsInChildren2[0];
+				_activeCollider = componentsInChildren[0];
 			}
 			break;
 		}
