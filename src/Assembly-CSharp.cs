@@ -146,7 +146,7 @@ public class SeqMapTutorial : MonoBehaviour
 		// The quest list stays hidden for steps 0–7 and 11–13 and is shown otherwise. For example,
 		// step 9 shows it and step 12 hides it. The numbers are compared against the TutorialStep
 		// enum values.
-		if ((int)currentTutorialStep <= 7 || ((int)currentTutorialStep > 10 && (int)currentTutorialStep < 14))
+		if (currentTutorialStep <= TutorialManager.TutorialStep.TownEvent_IntroToMainQuest || (currentTutorialStep > TutorialManager.TutorialStep.MainQuest_1_2 && currentTutorialStep < TutorialManager.TutorialStep.TownEvnet_PartyInfo))
 		{
 			_showQuestList = false;
 		}
@@ -381,7 +381,7 @@ public class SeqMapTutorial : MonoBehaviour
 			int currentChapterNo = TutorialManager.GetCurrentChapterNo();
 			// Any step above 20 releases the hold, whatever the chapter. Below that, chapter 4
 			// needs MainQuest_2_2 and chapter 6 needs RouteBattle_2.
-			if ((int)currentTutorialStep > 20 || (currentChapterNo == 4 && currentTutorialStep == TutorialManager.TutorialStep.MainQuest_2_2) || (currentChapterNo == 6 && currentTutorialStep == TutorialManager.TutorialStep.RouteBattle_2))
+			if (currentTutorialStep > TutorialManager.TutorialStep.DirectToPresent || (currentChapterNo == 4 && currentTutorialStep == TutorialManager.TutorialStep.MainQuest_2_2) || (currentChapterNo == 6 && currentTutorialStep == TutorialManager.TutorialStep.RouteBattle_2))
 			{
 				_isHolding = false;
 				_holdCommand = string.Empty;
