@@ -166,7 +166,7 @@ public class SeqMapTutorial : MonoBehaviour
 	public void DismissPointer(bool restoreCollider)
 	{
 		_panelTutorial.HidePointer();
-		if (restoreCollider && (bool)_activeCollider)
+		if (restoreCollider && _activeCollider)
 		{
 			// Puts back the z saved by DisableInputExcept. Passing false leaves the target raised,
 			// and EnableCurrentCollider can raise it again later.
@@ -197,7 +197,7 @@ public class SeqMapTutorial : MonoBehaviour
 	public void EndMapTutorial()
 	{
 		_state = TutorialSeqState.None;
-		if ((bool)_panelTutorial)
+		if (_panelTutorial)
 		{
 			// The panel is deactivated before it is destroyed, so it disappears this frame even if
 			// NGUI defers the destroy.
@@ -215,7 +215,7 @@ public class SeqMapTutorial : MonoBehaviour
 		}
 		DebugUtils.Log("SeqMapTutorial.OnTapGUI()", eDebugLogLevel.Verbose);
 		_panelTutorial.HidePanel();
-		if ((bool)_activeCollider)
+		if (_activeCollider)
 		{
 			Vector3 center = _activeCollider.center;
 			center.z = _colliderDepth;
@@ -368,7 +368,7 @@ public class SeqMapTutorial : MonoBehaviour
 		else if (_holdCommand == "LoadWorld")
 		{
 			// "LoadWorld" waits until the present icon exists; no other world state is checked.
-			if ((bool)_seqMap.GetPresentIcon())
+			if (_seqMap.GetPresentIcon())
 			{
 				_isHolding = false;
 				_holdCommand = string.Empty;
@@ -620,14 +620,14 @@ public class SeqMapTutorial : MonoBehaviour
 		}
 		case PointCommand.MainQuest:
 			pointed = _seqMap.GetMainQuestItem();
-			if ((bool)pointed)
+			if (pointed)
 			{
 				_activeCollider = pointed.GetComponent<BoxCollider>();
 			}
 			break;
 		case PointCommand.BarButton:
 			pointed = _seqMap.GetBarButton();
-			if ((bool)pointed)
+			if (pointed)
 			{
 				_activeCollider = pointed.GetComponent<BoxCollider>();
 				UIButton component3 = pointed.GetComponent<UIButton>();
@@ -657,7 +657,7 @@ public class SeqMapTutorial : MonoBehaviour
 			_activeCollider = pointed.GetComponent<BoxCollider>();
 			break;
 		}
-		if ((bool)_activeCollider)
+		if (_activeCollider)
 		{
 			Vector3 center = _activeCollider.center;
 			_colliderDepth = center.z;
@@ -869,7 +869,7 @@ public class SeqPartyTutorial : MonoBehaviour
 		}
 		DebugUtils.Log("SeqPartyTutorial.OnTapGUI()", eDebugLogLevel.Verbose);
 		_panelTutorial.HidePanel();
-		if ((bool)_activeCollider)
+		if (_activeCollider)
 		{
 			Vector3 center = _activeCollider.center;
 			center.z = _colliderDepth;
@@ -922,20 +922,20 @@ public class SeqPartyTutorial : MonoBehaviour
 		{
 		case PointCommand.SubFrame:
 			pointed = _panelPartyList.GetSubCardItem(0);
-			if ((bool)pointed)
+			if (pointed)
 			{
 				_activeCollider = pointed.GetComponent<BoxCollider>();
 			}
 			break;
 		case PointCommand.ExtraCard:
 			pointed = _panelCardList.GetCardItem(4);
-			if ((bool)pointed)
+			if (pointed)
 			{
 				_activeCollider = pointed.GetComponent<BoxCollider>();
 			}
 			break;
 		}
-		if ((bool)_activeCollider)
+		if (_activeCollider)
 		{
 			Vector3 center = _activeCollider.center;
 			_colliderDepth = center.z;
