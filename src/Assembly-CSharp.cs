@@ -630,27 +630,23 @@ public class SeqMapTutorial : MonoBehaviour
 			if (pointed)
 			{
 				_activeCollider = pointed.GetComponent<BoxCollider>();
-				UIButton component3 = pointed.GetComponent<UIButton>();
-				component3.isEnabled = true;
+				pointed.GetComponent<UIButton>().isEnabled = true;
 			}
 			break;
 		case PointCommand.ExitButton:
 			pointed = _seqMap.GetExitButton();
 			_activeCollider = pointed.GetComponent<BoxCollider>();
-			UIButton component2 = pointed.GetComponent<UIButton>();
-			component2.isEnabled = true;
+			pointed.GetComponent<UIButton>().isEnabled = true;
 			break;
 		case PointCommand.PartyMenu:
 			pointed = _seqMap.GetMenuBtnObj(PanelMainMenu.MainMenuType.Party);
 			_activeCollider = pointed.GetComponent<BoxCollider>();
-			UIButton component5 = pointed.GetComponent<UIButton>();
-			component5.isEnabled = true;
+			pointed.GetComponent<UIButton>().isEnabled = true;
 			break;
 		case PointCommand.ComposeMenu:
 			pointed = _seqMap.GetMenuBtnObj(PanelMainMenu.MainMenuType.Compose);
 			_activeCollider = pointed.GetComponent<BoxCollider>();
-			UIButton component4 = pointed.GetComponent<UIButton>();
-			component4.isEnabled = true;
+			pointed.GetComponent<UIButton>().isEnabled = true;
 			break;
 		case PointCommand.PresentIcon:
 			pointed = _seqMap.GetPresentIcon();
