@@ -443,7 +443,7 @@ public class PanelAreaMap : MonoBehaviour {
 		_state = AreaMapState.Update;
 
 		MapPath newPath;
-		float petjamOpenPathRatio = 0.0f;
+		float openPathRatio = 0.0f;
 		bool routeIsOpen = false;
 		foreach (daRouteInfo route in _areaInfo.routes)
 		{
@@ -459,7 +459,7 @@ public class PanelAreaMap : MonoBehaviour {
 			newPath = obj.GetComponent<MapPath>();
 			newPath.Initialize(route, p1, p2, dist);
 
-			petjamOpenPathRatio = 0.0f;
+			openPathRatio = 0.0f;
 			if (route.enable)  // 開放済
 			{
 				// Only the first matching route in the loop can start the opening effect, because
@@ -473,7 +473,7 @@ public class PanelAreaMap : MonoBehaviour {
 						int num = DataManager.quest.lastPlayedQuest.stepMax;
 						// CreateOpenTargets also sets _currentTarget, which the debug log below
 						// and WalkToGoalPt rely on.
-						petjamOpenPathRatio = CreateOpenTargets(newPath, num);
+						openPathRatio = CreateOpenTargets(newPath, num);
 
 						DebugUtils.Log("RouteOpen! from = " + route.from + ", to = " + route.to + ", tgtNum = " + num, eDebugLogLevel.Verbose);
 						DebugUtils.Log("CurrentTarget = " + _currentTarget.name + ", CurrentPath = " + _currentTarget.GetPath().name, eDebugLogLevel.Verbose);
@@ -482,12 +482,12 @@ public class PanelAreaMap : MonoBehaviour {
 					}
 					else
 					{
-						petjamOpenPathRatio = 1.0f;
+						openPathRatio = 1.0f;
 					}
 				}
 				else
 				{
-					petjamOpenPathRatio = 1.0f;
+					openPathRatio = 1.0f;
 					if (route.events > 0)
 					{
 						// イベントは表示だけ
@@ -497,10 +497,10 @@ public class PanelAreaMap : MonoBehaviour {
 			}
 			else if (route.events > 0)
 			{
-				petjamOpenPathRatio = CreateTarget(route, newPath);
+				openPathRatio = CreateTarget(route, newPath);
 			}
 
-			newPath.SetOpenPathRatio(petjamOpenPathRatio, false);
+			newPath.SetOpenPathRatio(openPathRatio, false);
 			_pathList.Add(newPath);
 		}
 
