@@ -121,33 +121,33 @@ public class CharaMarker : MonoBehaviour {
 		case JOB_TYPE.WARRIOR:
 		case JOB_TYPE.SHIELD:
 			float targetRadius = Constants.WARRIOR_RADIUS;
-			GameObject sumarerRangeCircle = Instantiate (ResourceCircle) as GameObject;
-			Transform transCircle = sumarerRangeCircle.transform;
+			GameObject rangeCircle = Instantiate (ResourceCircle) as GameObject;
+			Transform transCircle = rangeCircle.transform;
 			transCircle.parent = parentTransform;
 			transCircle.localPosition = wpos;
 			// The circle's scale is the diameter, so it is twice the radius.
 			transCircle.localScale = new Vector3(targetRadius * 2, 0, targetRadius * 2);
-			sumarerRangeCircle.renderer.material.color = new Color(0.54f,0.08f,0.08f, 0.8f);
-			sumarerRangeCircle.tag = "RangeMark";
+			rangeCircle.renderer.material.color = new Color(0.54f,0.08f,0.08f, 0.8f);
+			rangeCircle.tag = "RangeMark";
 			if(time > 0){
-				sumarerRangeCircle.animation.Play ("grid_fadeout");
-				Destroy (sumarerRangeCircle, time);
+				rangeCircle.animation.Play ("grid_fadeout");
+				Destroy (rangeCircle, time);
 			}
 			break;
 		case JOB_TYPE.ARCHERY:
 		case JOB_TYPE.WIZARD:
-			GameObject sumarerRangeBox = Instantiate (ResourceSquare) as GameObject;
-			Transform transBox = sumarerRangeBox.transform;
+			GameObject rangeBox = Instantiate (ResourceSquare) as GameObject;
+			Transform transBox = rangeBox.transform;
 			transBox.parent = parentTransform;
 			// The centre is shifted 3.75 along -x on a 9-long box, so the box covers x from -8.25
 			// to +0.75 relative to the centre.
 			transBox.localPosition = new Vector3(wpos.x - 3.75f, wpos.y, wpos.z);
 			transBox.localScale = new Vector3(9.0f, 0, 1.5f);
-			sumarerRangeBox.renderer.material.color = new Color(0.54f,0.08f,0.08f, 0.8f);
-			sumarerRangeBox.tag = "RangeMark";
+			rangeBox.renderer.material.color = new Color(0.54f,0.08f,0.08f, 0.8f);
+			rangeBox.tag = "RangeMark";
 			if(time > 0){
-				sumarerRangeBox.animation.Play ("grid_fadeout");
-				Destroy (sumarerRangeBox, time);
+				rangeBox.animation.Play ("grid_fadeout");
+				Destroy (rangeBox, time);
 			}
 			break;
 		case JOB_TYPE.HEALER:
