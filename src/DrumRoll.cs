@@ -179,10 +179,10 @@ public class DrumRoll : MonoBehaviour
                 }
             }
 
-            float tanokuSnapY = snapY * cellSizeY + offsetY;
+            float snapPosY = snapY * cellSizeY + offsetY;
             // Moves 20% of the remaining distance each frame. For example, 100 away moves 20, then
             // 16, then 12.8.
-            float moveY = (tanokuSnapY - targetPos.y) * 0.2f;
+            float moveY = (snapPosY - targetPos.y) * 0.2f;
 
             moveAbsY = Mathf.Abs(moveY);
             targetPanel.MoveRelative(new Vector3(0f, moveY, 0f));
