@@ -1396,10 +1396,10 @@ public class bhSkill : baseBehavior
                 // 耐性処理
                 int resist = cst.GetSupportRegist();
                 // An ExtraGuard ability adds its flag bits to the target's resistances.
-                skillParameter dondenEffect = chr._param.GetAbility( ABILITY_TYPE.ExtraGuard, null );
-                if( dondenEffect != null )
+                skillParameter extraGuard = chr._param.GetAbility( ABILITY_TYPE.ExtraGuard, null );
+                if( extraGuard != null )
                 {
-                    resist |= (int)(dondenEffect.flag);
+                    resist |= (int)(extraGuard.flag);
                 }
 
                 // 全部解けない
