@@ -325,9 +325,9 @@ public class EnemyManager : MonoBehaviour {
 		
 		{
 			EnesetList wave = enelist[ _nNowWave ];
-			int nNower = wave.enemy.Length;
+			int nEnemyNum = wave.enemy.Length;
 
-			if( _nNowEnemy >= nNower )
+			if( _nNowEnemy >= nEnemyNum )
 			{
 				// 該当enemyIDのエネミーを使い終わったので、
 				// 次のwaveへ移行.
@@ -341,7 +341,7 @@ public class EnemyManager : MonoBehaviour {
 				
 				// Waits are cumulative from _lastEmitTime, e.g. waits 1, 3, 2 put later enemies at
 				// +1, +4, +6 seconds.
-				for( int idx = _nNowEnemy ; idx < nNower ; idx++ )
+				for( int idx = _nNowEnemy ; idx < nEnemyNum ; idx++ )
 				{
 					// 次の出現時間を積算.
 					EnemyInfo wk_info = wave.enemy[ idx ];
