@@ -271,14 +271,14 @@ public class baseBehavior {
 				Vector3 my_pos = _charaTransform.position - member._transform.position;
 				// This is the average of the two radii, so two radius-1 fighters overlap when
 				// their centres are closer than 1.0.
-				float angleke = (_charaBattleParam.bodyRadius + member._param.bodyRadius) * 0.5f;
+				float contactDist = (_charaBattleParam.bodyRadius + member._param.bodyRadius) * 0.5f;
 				// A cheap box test runs first, and only pairs that pass it pay for the magnitude.
-				if(Mathf.Abs(my_pos.x) < angleke && Mathf.Abs(my_pos.z) < angleke){
+				if(Mathf.Abs(my_pos.x) < contactDist && Mathf.Abs(my_pos.z) < contactDist){
 					//円
 					float distance = my_pos.magnitude;
-					if(distance < angleke){
+					if(distance < contactDist){
 						//重なってるので押し出す
-						float moveLength = Mathf.Min(0.5f * BattleManager.GetDeltaTime(), angleke - distance);
+						float moveLength = Mathf.Min(0.5f * BattleManager.GetDeltaTime(), contactDist - distance);
 						bool moveTypeFrontPos = true;
 						if(_chara._isMoveReq){
 							Vector3 dis = _chara._moveTarget - _charaTransform.position;
