@@ -155,28 +155,28 @@ public class PanelCoinShop : MonoBehaviour
 				_pleaseWaitTimer = 0f;
 				
 				List<StoneShopInfo> tmpList = new List<StoneShopInfo>();
-				foreach (var itemspu in DataManager.shop.purchase.list) {
+				foreach (var stoneInfo in DataManager.shop.purchase.list) {
 					
-					DebugUtils.Log("[Shop id] : " + itemspu.id, eDebugLogLevel.Verbose);
-					DebugUtils.Log("[Shop price] : " + itemspu.price, eDebugLogLevel.Verbose);
-					DebugUtils.Log("[Shop name] : " + itemspu.name, eDebugLogLevel.Verbose);
-					DebugUtils.Log("[Shop stone] : " + itemspu.stone, eDebugLogLevel.Verbose);
-					DebugUtils.Log("[Shop order_id] : " + itemspu.order_id, eDebugLogLevel.Verbose);
-					DebugUtils.Log("[Shop product_type] : " + itemspu.product_type, eDebugLogLevel.Verbose);
-					DebugUtils.Log("[Shop type_sort] : " + itemspu.type_sort, eDebugLogLevel.Verbose);
-					DebugUtils.Log("[Shop stone] : " + itemspu.stone, eDebugLogLevel.Verbose);
+					DebugUtils.Log("[Shop id] : " + stoneInfo.id, eDebugLogLevel.Verbose);
+					DebugUtils.Log("[Shop price] : " + stoneInfo.price, eDebugLogLevel.Verbose);
+					DebugUtils.Log("[Shop name] : " + stoneInfo.name, eDebugLogLevel.Verbose);
+					DebugUtils.Log("[Shop stone] : " + stoneInfo.stone, eDebugLogLevel.Verbose);
+					DebugUtils.Log("[Shop order_id] : " + stoneInfo.order_id, eDebugLogLevel.Verbose);
+					DebugUtils.Log("[Shop product_type] : " + stoneInfo.product_type, eDebugLogLevel.Verbose);
+					DebugUtils.Log("[Shop type_sort] : " + stoneInfo.type_sort, eDebugLogLevel.Verbose);
+					DebugUtils.Log("[Shop stone] : " + stoneInfo.stone, eDebugLogLevel.Verbose);
 					
 					StoneShopInfo shopInfo = new StoneShopInfo();
-					shopInfo.itemid = itemspu.id;
-					shopInfo.price = itemspu.price.ToString("￥#,0");
-					shopInfo.name = itemspu.name;
-					shopInfo.addItemCount = itemspu.stone;
-					shopInfo.orderId = itemspu.order_id;
-					shopInfo.product_type = itemspu.product_type;
-					shopInfo.type_sort = itemspu.type_sort;
+					shopInfo.itemid = stoneInfo.id;
+					shopInfo.price = stoneInfo.price.ToString("￥#,0");
+					shopInfo.name = stoneInfo.name;
+					shopInfo.addItemCount = stoneInfo.stone;
+					shopInfo.orderId = stoneInfo.order_id;
+					shopInfo.product_type = stoneInfo.product_type;
+					shopInfo.type_sort = stoneInfo.type_sort;
 					shopInfo.itemnum = 1;
-					shopInfo.foxid = itemspu.fox;
-					shopInfo.sale = itemspu.sale;
+					shopInfo.foxid = stoneInfo.fox;
+					shopInfo.sale = stoneInfo.sale;
 					
 					tmpList.Add(shopInfo);
 				}
