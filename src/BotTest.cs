@@ -32,12 +32,12 @@ public class BotTest : MonoBehaviour {
     /// </summary>
     IEnumerator Run()
     {
-        WWW Wopen = new WWW(serverIPName);
+        WWW probe = new WWW(serverIPName);
         while (true)
         {
-            if (Wopen.isDone == true)
+            if (probe.isDone == true)
             {
-                if (Wopen.text == null || Wopen.text == string.Empty)
+                if (probe.text == null || probe.text == string.Empty)
                 {
                     connectionLogString = "IP주소 형식이 잘못됐거나 해당서버에 접속이 안되요.";
                     yield break;
