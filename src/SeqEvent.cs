@@ -103,8 +103,8 @@ public class SeqEvent : MonoBehaviour
 				_eventPlayer.LoadDramaData( _info.dramaData);
 				_isBattleAfter = _info.isBattleAfter;
 				_dramaDB.add( _info.dramaData, true);
-				bool inituOk = InitEvent();
-				if( ! inituOk)
+				bool initOk = InitEvent();
+				if( ! initOk)
 				{
 					_state = ExitEvent(TransitionType.None);
 				}
