@@ -126,14 +126,14 @@ public class SettingFiles
         _state = State.ShowError;        
 	}
 
-    private void n1() { }
+    private void OnRequestAnswered() { }
     /// <summary>
     /// Skips the matching Wait state by adding 2 to the enum value. For example, GetConfig (2)
     /// moves to GetFileList (4), and GetQuestData (18) moves to CheckError (20). This relies on
     /// each request being followed by its Wait value and CheckError coming right after
     /// GetQuestData.
     /// </summary>
-    private void n2() { _state += 2; }
+    private void SkipToNextRequest() { _state += 2; }
 
     Thread[] worker;
     DP_RESULT[] result;
@@ -163,9 +163,9 @@ public class SettingFiles
                         stepNow++;
                         result[0] = res;
                         worker[0] = wk;
-                        n1();
+                        OnRequestAnswered();
                     });
-                n2();
+                SkipToNextRequest();
                 break;
             case State.GetCharaInfo:
                 // Character info goes in slot 1 even though it runs after the file list, which
@@ -176,9 +176,9 @@ public class SettingFiles
                         stepNow++;
                         result[1] = res;
                         worker[1] = wk;
-                        n1();
+                        OnRequestAnswered();
                     });
-                n2();
+                SkipToNextRequest();
                 break;
             case State.GetFileList:
                 DataManager.accessor.getMasterFileList2(
@@ -187,9 +187,9 @@ public class SettingFiles
                         stepNow++;
                         result[2] = res;
                         worker[2] = wk;
-                        n1();
+                        OnRequestAnswered();
                     });
-                n2();
+                SkipToNextRequest();
                 break;
             case State.GetWeaponList:
                 DataManager.accessor.getMasterWeaponList(
@@ -198,9 +198,9 @@ public class SettingFiles
                         stepNow++;
                         result[3] = res;
                         worker[3] = wk;
-                        n1();
+                        OnRequestAnswered();
                     });
-                n2();
+                SkipToNextRequest();
                 break;
             //--------------------------------------
 		    case State.GetSkillList:
@@ -210,9 +210,9 @@ public class SettingFiles
                         stepNow++;
                         result[4] = res;
                         worker[4] = wk;
-                        n1();
+                        OnRequestAnswered();
                     });
-			    n2();
+			    SkipToNextRequest();
 			    break;
             case State.GetItemList:
                 DataManager.accessor.getMasterItemList(
@@ -221,9 +221,9 @@ public class SettingFiles
                         stepNow++;
                         result[5] = res;
                         worker[5] = wk;
-                        n1();
+                        OnRequestAnswered();
                     });
-                n2();
+                SkipToNextRequest();
                 break;
             case State.GetPlaceInfo:
                 DataManager.accessor.getMasterPlaceInfo(
@@ -232,9 +232,9 @@ public class SettingFiles
                         stepNow++;
                         result[6] = res;
                         worker[6] = wk;
-                        n1();
+                        OnRequestAnswered();
                     });
-                n2();
+                SkipToNextRequest();
 			    break;
             case State.GetEpisodeData:
                 DataManager.accessor.getMasterEpisodeData(
@@ -243,9 +243,9 @@ public class SettingFiles
                         stepNow++;
                         result[7] = res;
                         worker[7] = wk;
-                        n1();
+                        OnRequestAnswered();
                     });
-                n2();
+                SkipToNextRequest();
                 break;
             case State.GetQuestData:
                 // Quest data is requested only after the character info and episode workers exist
@@ -258,9 +258,9 @@ public class SettingFiles
                         stepNow++;
                         result[8] = res;
                         worker[8] = wk;
-                        n1();
+                        OnRequestAnswered();
                     });
-                n2();
+                SkipToNextRequest();
                 break;
 
             // Waits until all nine requests have answered (a failed one leaves no worker) and their
