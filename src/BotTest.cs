@@ -59,20 +59,20 @@ public class BotTest : MonoBehaviour {
                 var bot = Instantiate(_botClient) as GameObject;
                 bot.GetComponent<BotClient>().Work(index, serverIPName);
                 index++;
-                yield return StartCoroutine(Example());
+                yield return StartCoroutine(WaitBetweenBots());
             }
             logString = string.Empty;
             connectionLogString = "성공";
-            yield return StartCoroutine(Example2());
+            yield return StartCoroutine(WaitBetweenBatches());
         }
     }
 
-    IEnumerator Example()
+    IEnumerator WaitBetweenBots()
     {
         yield return new WaitForSeconds(delayTime);
     }
 
-    IEnumerator Example2()
+    IEnumerator WaitBetweenBatches()
     {
         yield return new WaitForSeconds(5);
     }
