@@ -3,7 +3,6 @@ using UnityEngine;
 
 public class FirstDesc
 {
-	private static Action<DP_RESULT> po;
 
 	/// <summary>
 	/// Indexed by the integer value of eFirstDescID, so entry order must match that enum; inserting

@@ -24,7 +24,6 @@ public class PanelIssueID : MonoBehaviour
     /// 1行目のデフォルトメッセージ用文字列
     private string firstPassDefault = "使用6个字符以上、12个字符以内的半角英文和数字";
 
-    static System.Action<bool> ui;
 
     // Use this for initialization
     void Start()

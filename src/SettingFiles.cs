@@ -138,7 +138,6 @@ public class SettingFiles
     Thread[] worker;
     DP_RESULT[] result;
 
-    static System.Action<bool> zt;
 
     /// <summary>
     /// 更新
