@@ -1156,9 +1156,9 @@ public class SeqMap : MonoBehaviour
 			if (SequenceManager.IsTutorial())
 			{
 				TutorialManager.TutorialStep tutorial_step = TutorialManager.GetCurrentTutorialStep();
-				// Before tutorial step 16 the quest starts at once with no helper; the town path
-				// below uses 17.
-				if ((int)tutorial_step < 16)
+				// Before TownEvent_HelperActive (16) the quest starts at once with no helper; the town
+				// path below uses RouteBattle_2 (17).
+				if (tutorial_step < TutorialManager.TutorialStep.TownEvent_HelperActive)
 				{
 					isStartTutorial = false;
 				}
@@ -1250,7 +1250,7 @@ public class SeqMap : MonoBehaviour
 			if (SequenceManager.IsTutorial())
 			{
 				TutorialManager.TutorialStep tutorial_step = TutorialManager.GetCurrentTutorialStep();
-				if ((int)tutorial_step < 17)
+				if (tutorial_step < TutorialManager.TutorialStep.RouteBattle_2)
 				{
 					isStartTutorial = false;
 				}

@@ -230,9 +230,9 @@ static public class TutorialManager
 
 		int tutorial = DataManager.user.player.tutorial;
 		// Steps 0 to 20 count as tutorial, that is IntroDrama through DirectToPresent; Max (21)
-		// and None (-1) do not. This bound must track the enum.
+		// and None (-1) do not. DirectToPresent must stay the last step before Max.
 		if (tutorial < 0 ||
-			tutorial > 20)
+			tutorial > (int)TutorialStep.DirectToPresent)
 		{
 			return false;
 		}
