@@ -126,8 +126,8 @@ public class PanelDownload : MonoBehaviour
     {
         // The callback can arrive after the panel was destroyed by a scene change. Unity's
         // overloaded == on Object reports a destroyed component as null, so the cast matters here.
-        DebugUtils.Assert((UnityEngine.Object)this != (UnityEngine.Object)null, "已移至其他序列");
-        if ((UnityEngine.Object)this == (UnityEngine.Object)null) {
+        DebugUtils.Assert(this != null, "已移至其他序列");
+        if (this == null) {
             return;
         }
 
@@ -156,8 +156,8 @@ public class PanelDownload : MonoBehaviour
     {
         SequenceManager.SetErrorWindow(
             (dialog) => {
-                DebugUtils.Assert((UnityEngine.Object)this != (UnityEngine.Object)null, "已移至其他序列");
-                if ((UnityEngine.Object)this == (UnityEngine.Object)null) {
+                DebugUtils.Assert(this != null, "已移至其他序列");
+                if (this == null) {
                     return;
                 }
 
@@ -184,8 +184,8 @@ public class PanelDownload : MonoBehaviour
 
         panel.SetCommonDialog(
             delegate(bool ret) {
-                DebugUtils.Assert((UnityEngine.Object)this != (UnityEngine.Object)null, "在Lambda演算中对象无效");
-                if ((UnityEngine.Object)this == (UnityEngine.Object)null) {
+                DebugUtils.Assert(this != null, "在Lambda演算中对象无效");
+                if (this == null) {
                     return;
                 }
 

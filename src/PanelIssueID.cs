@@ -205,8 +205,8 @@ public class PanelIssueID : MonoBehaviour
                 SequenceManager.ShowProgressIcon( false );
                 // The server reply can arrive after this panel is destroyed, so skip the UI work
                 // in that case.
-                DebugUtils.Assert((UnityEngine.Object)this != (UnityEngine.Object)null, "在Lambda演算中对象无效");
-                if ((UnityEngine.Object)this == (UnityEngine.Object)null) {
+                DebugUtils.Assert(this != null, "在Lambda演算中对象无效");
+                if (this == null) {
                     return;
                 }
 
@@ -249,8 +249,8 @@ public class PanelIssueID : MonoBehaviour
 
         panel.SetCommonDialog(
             delegate(bool ret) {
-                DebugUtils.Assert((UnityEngine.Object)this != (UnityEngine.Object)null, "在Lambda演算中对象无效");
-                if ((UnityEngine.Object)this == (UnityEngine.Object)null) {
+                DebugUtils.Assert(this != null, "在Lambda演算中对象无效");
+                if (this == null) {
                     return;
                 }
 
@@ -279,8 +279,8 @@ public class PanelIssueID : MonoBehaviour
 
         panel.SetCommonDialog(
             delegate(bool ret) {
-                DebugUtils.Assert((UnityEngine.Object)this != (UnityEngine.Object)null, "在Lambda演算中对象无效");
-                if ((UnityEngine.Object)this == (UnityEngine.Object)null) {
+                DebugUtils.Assert(this != null, "在Lambda演算中对象无效");
+                if (this == null) {
                     return;
                 }
 
