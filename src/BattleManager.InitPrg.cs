@@ -516,7 +516,7 @@ public partial class BattleManager : MonoBehaviour
             // タイムカウンタ
             _counter = 3.0f;
 
-            GameObject CmnDlg = (GameObject)NGUITools.AddChild(
+            GameObject CmnDlg = NGUITools.AddChild(
                 _interfaceManager._panelBattleGUI._parentResult, (GameObject)Resources.Load("2D/Prefab/Common/Panel_Common"));
             CmnDlg.transform.localPosition = new Vector3(0, 0, -600);
 
@@ -870,7 +870,7 @@ public partial class BattleManager : MonoBehaviour
     /// <summary>共通ダイアログ:バトルキャンセル</summary>
     private void ShowBattleCancelDialog()
     {
-        GameObject CmnDlg = (GameObject)NGUITools.AddChild(
+        GameObject CmnDlg = NGUITools.AddChild(
             _interfaceManager._panelBattleGUI._parentResult, (GameObject)Resources.Load("2D/Prefab/Common/Panel_Common"));
         CmnDlg.transform.localPosition = new Vector3(0, 0, -600);
 

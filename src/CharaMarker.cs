@@ -117,7 +117,7 @@ public class CharaMarker : MonoBehaviour {
 			parentTransform = null;
 		}
 
-		switch((JOB_TYPE)_myBehavior._param.jobType){
+		switch(_myBehavior._param.jobType){
 		case JOB_TYPE.WARRIOR:
 		case JOB_TYPE.SHIELD:
 			float targetRadius = Constants.WARRIOR_RADIUS;

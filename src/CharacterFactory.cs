@@ -399,7 +399,7 @@ public class CharacterFactory : MonoBehaviour
   public static bool CheckValidate( charaParameter cp )
   {
     bool isValidate = true;
-    if( (int)cp.jobtype >= (int)JOB_TYPE.MAX )
+    if( cp.jobtype >= (int)JOB_TYPE.MAX )
     {
       DebugUtils.LogError( "[charaParameter(" + cp.cid + ":" + cp.name + ")] : JobType Error." );
       isValidate = false;

@@ -130,7 +130,7 @@ public class FriendListItem : MonoBehaviour
 			_buttonLabel[0].text = "返回";
 			_buttonLabel[1].text = "申请";
 			// Search rows turn off drag handling so the rows don't scroll the list.
-			UIDragPanelContents[] contents = GetComponentsInChildren<UIDragPanelContents>() as UIDragPanelContents[];
+			UIDragPanelContents[] contents = GetComponentsInChildren<UIDragPanelContents>();
 			foreach( UIDragPanelContents content in contents )
 			{
 				content.enabled = false;

@@ -494,7 +494,7 @@ public class PanelNewCommer : MonoBehaviour
         if (_eventPlayer == null)
         {
             GameObject prefab = Resources.Load("2D/Prefab/Event/Null_Event") as GameObject;
-            GameObject prefabGo = NGUITools.AddChild(this.transform.parent.gameObject, prefab) as GameObject;
+            GameObject prefabGo = NGUITools.AddChild(this.transform.parent.gameObject, prefab);
             _eventPlayer = prefabGo.GetComponent<EventPlayer>();
         }
 

@@ -129,7 +129,7 @@ public class PanelPartyCheck : MonoBehaviour
 				_listIdx[i]	= - 1;
 				continue;
 			}
-			go		= (GameObject)NGUITools.AddChild(_gridPartyItems.gameObject, Resources.Load("2D/Prefab/Map/PartySelItem") as GameObject);
+			go		= NGUITools.AddChild(_gridPartyItems.gameObject, Resources.Load("2D/Prefab/Map/PartySelItem") as GameObject);
 			go.name	= "PartySelItem_" + i;
 			item	= go.GetComponent<PartySelItem>();
 			item.Initialize (_texManager, i, helper);

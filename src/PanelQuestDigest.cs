@@ -61,7 +61,7 @@ public class PanelQuestDigest : MonoBehaviour
 			// Existing icon items are reused and new ones are created only beyond the current
 			// count, so reopening a place rebuilds little.
 			if( i >= iconTexNum ){
-				go		= (GameObject)NGUITools.AddChild(_listGrid.gameObject, Resources.Load("2D/Prefab/Map/QuestIcon") as GameObject);
+				go		= NGUITools.AddChild(_listGrid.gameObject, Resources.Load("2D/Prefab/Map/QuestIcon") as GameObject);
 				item	= go.GetComponent<QuestDigestItem>();
 				_questIcons.Add(item);
 			}

@@ -311,7 +311,7 @@ public class RaidBossIcon : MonoBehaviour {
 		else
 		{
 			//非アクティブな場合はレイドボスの情報ページを開く
-			GameObject webDialogObj = (GameObject)GameObject.Instantiate(Resources.Load("2D/Prefab/Common/Panel_Web")) as GameObject;
+			GameObject webDialogObj = (GameObject)GameObject.Instantiate(Resources.Load("2D/Prefab/Common/Panel_Web"));
 			webDialogObj.name = "Panel_Web";
 			PanelWebDialog webDialog = webDialogObj.GetComponent<PanelWebDialog>();
 			webDialog.SetWebViewDialog( ( sel ) =>

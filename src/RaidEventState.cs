@@ -77,7 +77,7 @@ public class RaidEventState : MonoBehaviour {
 	{
 		SoundManager.GetSePlayer().PlaySE( "SE_FIX" );
 
-		GameObject webDialogObj = (GameObject)GameObject.Instantiate(Resources.Load("2D/Prefab/Common/Panel_Web")) as GameObject;
+		GameObject webDialogObj = (GameObject)GameObject.Instantiate(Resources.Load("2D/Prefab/Common/Panel_Web"));
 		webDialogObj.name = "Panel_Web";
 		PanelWebDialog webDialog = webDialogObj.GetComponent<PanelWebDialog>();
 		webDialog.SetWebViewDialog( ( sel ) =>

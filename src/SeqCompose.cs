@@ -522,7 +522,7 @@ public class SeqCompose : MonoBehaviour
 					
 					// evoParam keeps the target of the last evolve card in the list. Each evolve
 					// card still adds its own cost.
-					evoParam = (weaponParameter)DataManager.weapon.get(evolution.evol_dst);
+					evoParam = DataManager.weapon.get(evolution.evol_dst);
 					_reqGoldVal += GetWeaponEvoReqGold(baseCard.rarity, evoParam);
 				}
 				else if(card.type == CardType.WeaponReinforce)
@@ -530,7 +530,7 @@ public class SeqCompose : MonoBehaviour
 					weaponReinforce reinforce = DataManager.weapon.getReinforce(card.ID);
 					if(reinforce != null)
 					{
-						weaponParameter wepPara = (weaponParameter)DataManager.weapon.get(baseCard.weaponid);
+						weaponParameter wepPara = DataManager.weapon.get(baseCard.weaponid);
 						
 						float rate = reinforce.success_rate;
 						if(reinforce.type != wepPara.type)
@@ -890,8 +890,8 @@ public class SeqCompose : MonoBehaviour
 					{
 						weaponEvolve evolution = DataManager.weapon.getEvolve(item.GetCardID());
 					
-						evoParam = (weaponParameter)DataManager.weapon.get(evolution.evol_dst);
-						currentParam = (weaponParameter)DataManager.weapon.get(baseCard.weaponid);
+						evoParam = DataManager.weapon.get(evolution.evol_dst);
+						currentParam = DataManager.weapon.get(baseCard.weaponid);
 						if(currentParam.rank > evoParam.rank)
 						{
 							isLowerLevEvo = true;
@@ -935,7 +935,7 @@ public class SeqCompose : MonoBehaviour
 			// weapon. A weapon already at every cap blocks compose.
 			if(evoParam == null || weaponEvoNum == 0)
 			{
-				evoParam = (weaponParameter)DataManager.weapon.get(baseCard.weaponid);
+				evoParam = DataManager.weapon.get(baseCard.weaponid);
 			}
 			
 			if(baseCard.weaponAttack >= evoParam.attackMax &&

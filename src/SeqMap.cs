@@ -3978,7 +3978,7 @@ public class SeqMap : MonoBehaviour
 
 		case NotifyMode.ReviewRequestInfo:
 			if(DataManager.gameinfo.settings.review == true &&
-			   DataManager.user.player.CheckClientFlag((USER_FLAGS)(USER_FLAGS.READ_REVIEW_OFFER | USER_FLAGS.GET_REVIEW_PRESENT)) == false )
+			   DataManager.user.player.CheckClientFlag(USER_FLAGS.READ_REVIEW_OFFER | USER_FLAGS.GET_REVIEW_PRESENT) == false )
 			{
 				int lastClearedQuestID = DataManager.quest.lastClearedQuestID;
 				if(DataManager.episode.isLastEpisode(lastClearedQuestID))

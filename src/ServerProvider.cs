@@ -152,7 +152,7 @@ public class ServerProvider : MonoBehaviour
 			yield return StartCoroutine (wc.WaitAPIResponse(false, false));
 			reentFlag--;
 		
-			if( (int)wc.getLastError() == (int)DP_RESULT.OK )
+			if( wc.getLastError() == DP_RESULT.OK )
 			{
 				byte[] files = Encoding.ASCII.GetBytes (wc.text);
 

@@ -119,7 +119,7 @@ public class SideCharaItem : MonoBehaviour
 		}
 
 		// キャラアイコン.
-		_charaIcon.mainTexture = (Texture)InterfaceManager.Get().GetCharaTexManager().GetIconTexture( chara._param.cid );
+		_charaIcon.mainTexture = InterfaceManager.Get().GetCharaTexManager().GetIconTexture( chara._param.cid );
 
 		// マナアイコン、ラベル.
 		_manaIcon.spriteName = _manaIconName[ (int)Constants.GetJobMana( chara._param.jobType ) ];

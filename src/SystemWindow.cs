@@ -324,7 +324,7 @@ public class SystemWindow : MonoBehaviour
             DebugUtils.Log("=========Camera :" + _cameras.Length, eDebugLogLevel.Verbose);
             foreach (Camera camera in _cameras)
             {
-                UICamera uICamera = (UICamera)camera.GetComponent<UICamera>();
+                UICamera uICamera = camera.GetComponent<UICamera>();
                 if (uICamera != null)
                 {
                     if (uICamera.gameObject.layer != layer)
