@@ -1476,7 +1476,6 @@ public class SeqCompose : MonoBehaviour
 		{
 			SequenceManager.ShowProgressIcon(true);
 			
-			int targeetPartyIdx = _partyManager.MainPartyIdx;
 			DataManager.accessor.setParties(
 				delegate(DP_RESULT result)
 				{
