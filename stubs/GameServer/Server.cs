@@ -271,7 +271,7 @@ namespace GameServer
 					["world_list_url"] = BaseUrl + "/merchant/queryAreaInfo", ["review_world_list_url"] = BaseUrl + "/merchant/queryAreaInfo",
 					["service_state"] = "0", ["market_name"] = "应用商店", ["market_url"] = BaseUrl + "/web/market",
 					["mode_browser"] = 1, ["flag_bbs_button"] = 0, ["type_bbs_link_url"] = 0 },
-				["body"] = new JsonArray(State.Node(T.GAME_DATA, T.REPLACE, _s.GameDataJson())),
+				["body"] = new JsonArray(State.Node(Res.GAME_DATA, Res.REPLACE, _s.GameDataJson())),
 			};
 			Bonuses(o);
 			return o;
@@ -307,7 +307,7 @@ namespace GameServer
 				_s.item[11] += pts;
 				login["help_bonus"] = string.Join("、", by) + " 借用了你的队长" + (string)_s.Chara(leader.id)["name"] + "。\n获得友情点数×" + pts + "。";
 			}
-			if (login["login_bonus"] != null || by.Count > 0) o["body"].AsArray().Add(State.Node(T.USER_DATA, T.REPLACE, _s.UserJson()));
+			if (login["login_bonus"] != null || by.Count > 0) o["body"].AsArray().Add(State.Node(Res.USER_DATA, Res.REPLACE, _s.UserJson()));
 		}
 
 		JsonObject AllData(Request r, bool allQuests = true)
@@ -340,11 +340,11 @@ namespace GameServer
 			}
 			if (tid >= _s.tutorial && _s.tutorial <= 20) _s.SetTutorial(Math.Min(tid + 1, 21));
 			if (tid == 0) return AllData(r);
-			JsonObject o = Ok(Cat(new JsonNode[] { State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()), State.Node(T.USER_DECK, T.REPLACE, _s.DeckJson()) }, _s.GotNodes(got), _s.QuestNodes()));
+			JsonObject o = Ok(Cat(new JsonNode[] { State.Node(Res.USER_DATA, Res.OVERRIDE, _s.UserJson()), State.Node(Res.USER_DECK, Res.REPLACE, _s.DeckJson()) }, _s.GotNodes(got), _s.QuestNodes()));
 			if (used.Count > 0) {
-				o["body"].AsArray().Add(State.Node(T.CARD_LIST, T.REMOVE, Idxs(used)));
-				o["body"].AsArray().Add(State.Node(T.CARD_LIST, T.OVERRIDE, _s.CardsJson(new[] { b })));
-				o["body"].AsArray().Add(State.Node(T.TMP_DATA, T.REPLACE, _s.TmpJson()));
+				o["body"].AsArray().Add(State.Node(Res.CARD_LIST, Res.REMOVE, Idxs(used)));
+				o["body"].AsArray().Add(State.Node(Res.CARD_LIST, Res.OVERRIDE, _s.CardsJson(new[] { b })));
+				o["body"].AsArray().Add(State.Node(Res.TMP_DATA, Res.REPLACE, _s.TmpJson()));
 				o["success"] = 0;
 			}
 			return o;
@@ -354,7 +354,7 @@ namespace GameServer
 		JsonObject BattleInfo(int id, JsonArray waves, int bg, int bgm, int timelimit, int stamina, double atkUp, int pt)
 		{
 			long[] party = _s.forms[Math.Clamp(pt, 0, 4)];
-			JsonArray chara = new JsonArray(State.Node(T.CARD_LIST, T.OVERRIDE, _s.CardsJson(party.Where(i => i > 0).Select(_s.GetCard).Where(c => c != null))));
+			JsonArray chara = new JsonArray(State.Node(Res.CARD_LIST, Res.OVERRIDE, _s.CardsJson(party.Where(i => i > 0).Select(_s.GetCard).Where(c => c != null))));
 			return new JsonObject {
 				["eneset"] = waves.ToJsonString(), ["chara"] = chara.ToJsonString(), ["timestamp"] = State.Now,
 				["stamina"] = stamina, ["id"] = id, ["bg"] = bg, ["bgm"] = bgm,
@@ -368,7 +368,7 @@ namespace GameServer
 			JsonArray waves = (JsonArray)b["waves"].DeepClone();
 			int idx = 0;	// an enemy's box (TreasureType) shows when it falls; what is in it stays here until the win
 			foreach (JsonNode e in waves.SelectMany(w => w["enemy"].AsArray())) { e["mana"] = new JsonArray(); e["treasure"] = (int?)e["treasure"] ?? 0; e["enemyIdx"] = idx++; e.AsObject().Remove("drop"); }
-			JsonObject o = Ok(State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()));
+			JsonObject o = Ok(State.Node(Res.USER_DATA, Res.OVERRIDE, _s.UserJson()));
 			o["battleInfo"] = BattleInfo(qid, waves, (int)b["bg"], (int)b["bgm"], (int)b["timelimit"], stamina, 1.0, pt);
 			o["stmRefillTime"] = _s.stmRefillTime;
 			if (withDrama && b["drama"] is JsonObject d && _s.quests[qid].stepNow == 0) {
@@ -392,7 +392,7 @@ namespace GameServer
 			_s.quests[qid].isNew = false;
 			JsonObject o = QuestBattle(qid, cost, r.Int("pt"), true);
 			_s.entryFid = r.Int("fid", -1);
-			if (r.Q("oc") != null) o["body"].AsArray().Add(State.Node(T.USER_PARAM, T.REPLACE, _s.UserParamJson()));
+			if (r.Q("oc") != null) o["body"].AsArray().Add(State.Node(Res.USER_PARAM, Res.REPLACE, _s.UserParamJson()));
 			return o;
 		}
 
@@ -475,10 +475,10 @@ namespace GameServer
 				o = Ok();
 				o["earns"] = Earns(0, 0, 0);
 			}
-			o["body"] = new JsonArray(Cat(_s.StatusNodes(), new JsonNode[] { State.Node(T.CARD_LIST, T.OVERRIDE, _s.CardsJson(party)) }, _s.GotNodes(got), _s.QuestNodes()));
+			o["body"] = new JsonArray(Cat(_s.StatusNodes(), new JsonNode[] { State.Node(Res.CARD_LIST, Res.OVERRIDE, _s.CardsJson(party)) }, _s.GotNodes(got), _s.QuestNodes()));
 			if (r.Int("res") == 1 && qid == (int)_s.Game["cover"]["quest"]) {	// its event points, and the fever they start
 				if (_s.CoverWin(o["earns"]["treasure"].AsArray().Append(o["quest_reward"])) is string fever) o["fever"] = fever;
-				o["body"].AsArray().Add(State.Node(T.EVENT_USER_DATA, T.REPLACE, _s.CoverJson()));
+				o["body"].AsArray().Add(State.Node(Res.EVENT_USER_DATA, Res.REPLACE, _s.CoverJson()));
 			}
 			return o;
 		}
@@ -516,7 +516,7 @@ namespace GameServer
 		{
 			JsonObject c = (JsonObject)_s.Game["cover"];
 			if (id != (int)c["cover_id"]) return Err(1101);
-			JsonObject o = Ok(State.Node(T.EVENT_USER_DATA, T.REPLACE, _s.CoverJson()));
+			JsonObject o = Ok(State.Node(Res.EVENT_USER_DATA, Res.REPLACE, _s.CoverJson()));
 			o["drama"] = new JsonObject { ["dramaID"] = id, ["chapter"] = 0, ["charaList"] = c["drama"]["charaList"].DeepClone(), [part] = c["drama"][part].DeepClone() };
 			return o;
 		}
@@ -525,9 +525,9 @@ namespace GameServer
 		JsonObject RaidNodes(JsonObject o)
 		{
 			JsonArray b = o["body"] as JsonArray ?? new JsonArray();
-			b.Add(State.Node(T.RAID_BOSS_LIST, T.REPLACE, new JsonArray(_s.RaidJson())));
-			b.Add(State.Node(T.RAID_USER_DATA, T.REPLACE, new JsonObject { ["smash"] = _s.raidSmash, ["next"] = Math.Max(_s.raidHp, 0) }));
-			b.Add(State.Node(T.TMP_DATA, T.REPLACE, _s.TmpJson()));
+			b.Add(State.Node(Res.RAID_BOSS_LIST, Res.REPLACE, new JsonArray(_s.RaidJson())));
+			b.Add(State.Node(Res.RAID_USER_DATA, Res.REPLACE, new JsonObject { ["smash"] = _s.raidSmash, ["next"] = Math.Max(_s.raidHp, 0) }));
+			b.Add(State.Node(Res.TMP_DATA, Res.REPLACE, _s.TmpJson()));
 			o["body"] = b;
 			return o;
 		}
@@ -550,7 +550,7 @@ namespace GameServer
 			JsonArray waves = new JsonArray(new JsonObject { ["seq"] = 0, ["boss"] = true, ["enemy"] = new JsonArray(new JsonObject {
 				["eneid"] = (int)boss["boss_eneid"], ["wait"] = 0, ["px"] = 4, ["pz"] = 1, ["hp"] = 100, ["attack"] = 100,
 				["hpCrnt"] = _s.raidHp, ["hpMax"] = (int)boss["hp"], ["mana"] = new JsonArray(), ["treasure"] = 0 }) });
-			JsonObject o = Ok(State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()));
+			JsonObject o = Ok(State.Node(Res.USER_DATA, Res.OVERRIDE, _s.UserJson()));
 			double atkUp = r.Q("item") == "1" ? (double)_s.Game["raid"]["atk_up"] : 1.0;
 			o["battleInfo"] = BattleInfo((int)boss["boss_id"], waves, (int)_s.Game["raid"]["bg"], 3, 180, 0, atkUp, r.Int("pt"));
 			_s.entryQid = -1; _s.entryRaid = true; _s.entryFid = r.Int("fid", -1); _s.entryPt = r.Int("pt");
@@ -573,7 +573,7 @@ namespace GameServer
 			} else {
 				o["earns"] = Earns(0, 0, 0);
 			}
-			o["body"] = new JsonArray(Cat(_s.StatusNodes(), new JsonNode[] { State.Node(T.CARD_LIST, T.OVERRIDE, _s.CardsJson(party)) }));
+			o["body"] = new JsonArray(Cat(_s.StatusNodes(), new JsonNode[] { State.Node(Res.CARD_LIST, Res.OVERRIDE, _s.CardsJson(party)) }));
 			return RaidNodes(o);
 		}
 
@@ -681,7 +681,7 @@ namespace GameServer
 			if (_s.item[10] < cost) return Err(302);
 			_s.item[10] -= cost;
 			_s.Fuse(b, mats);
-			JsonObject o = Ok(Cat(new JsonNode[] { State.Node(T.CARD_LIST, T.REMOVE, Idxs(mats)), State.Node(T.CARD_LIST, T.OVERRIDE, _s.CardsJson(new[] { b })) }, _s.StatusNodes()));
+			JsonObject o = Ok(Cat(new JsonNode[] { State.Node(Res.CARD_LIST, Res.REMOVE, Idxs(mats)), State.Node(Res.CARD_LIST, Res.OVERRIDE, _s.CardsJson(new[] { b })) }, _s.StatusNodes()));
 			o["success"] = 0;
 			return o;
 		}
@@ -697,7 +697,7 @@ namespace GameServer
 				_s.item[13] += rarity < rings.Count ? (int)rings[rarity] : 0;
 				_s.cards.Remove(c);
 			}
-			return Ok(Cat(new JsonNode[] { State.Node(T.CARD_LIST, T.REMOVE, Idxs(cs)) }, _s.StatusNodes()));
+			return Ok(Cat(new JsonNode[] { State.Node(Res.CARD_LIST, Res.REMOVE, Idxs(cs)) }, _s.StatusNodes()));
 		}
 
 		JsonObject Extend(Request r)
@@ -732,7 +732,7 @@ namespace GameServer
 			List<Card> changed = new List<Card>();
 			foreach (long i in r.Longs(r.Form, "lk")) { Card c = _s.GetCard(i); if (c != null) { c.locked = true; changed.Add(c); } }
 			foreach (long i in r.Longs(r.Form, "ul")) { Card c = _s.GetCard(i); if (c != null) { c.locked = false; changed.Add(c); } }
-			return Ok(State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()), State.Node(T.USER_DECK, T.REPLACE, _s.DeckJson()), State.Node(T.CARD_LIST, T.OVERRIDE, _s.CardsJson(changed)));
+			return Ok(State.Node(Res.USER_DATA, Res.OVERRIDE, _s.UserJson()), State.Node(Res.USER_DECK, Res.REPLACE, _s.DeckJson()), State.Node(Res.CARD_LIST, Res.OVERRIDE, _s.CardsJson(changed)));
 		}
 
 		// ---- shop and stones ----
@@ -778,7 +778,7 @@ namespace GameServer
 			if (p == null || order == null) return Err(1406);
 			if (!_s.usedCodes.Add("order:" + order)) return Err(1405);
 			_s.soulStone += (int)p["stone"];
-			return Ok(State.Node(T.STONE_CNT, T.REPLACE, _s.soulStone));
+			return Ok(State.Node(Res.STONE_CNT, Res.REPLACE, _s.soulStone));
 		}
 
 		// ---- friends ----
@@ -792,11 +792,11 @@ namespace GameServer
 			case "accept":
 				if (!_s.offered.Remove(fid)) return Err(405);
 				if (!_s.friends.Contains(fid)) _s.friends.Add(fid);
-				return Ok(State.Node(T.FRIEND_LIST, T.APPEND, _s.FriendListJson(new[] { fid })), State.Node(T.FRIEND_OFFERED_LIST, T.REPLACE, _s.FriendListJson(_s.offered)),
-					State.Node(T.USER_PARAM, T.REPLACE, _s.UserParamJson()), State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()));
+				return Ok(State.Node(Res.FRIEND_LIST, Res.APPEND, _s.FriendListJson(new[] { fid })), State.Node(Res.FRIEND_OFFERED_LIST, Res.REPLACE, _s.FriendListJson(_s.offered)),
+					State.Node(Res.USER_PARAM, Res.REPLACE, _s.UserParamJson()), State.Node(Res.USER_DATA, Res.OVERRIDE, _s.UserJson()));
 			case "release":
 				if (!_s.friends.Remove(fid)) return Err(401);
-				return Ok(State.Node(T.FRIEND_LIST, T.REMOVE, one), State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()));
+				return Ok(State.Node(Res.FRIEND_LIST, Res.REMOVE, one), State.Node(Res.USER_DATA, Res.OVERRIDE, _s.UserJson()));
 			case "offer":
 				if (_s.friends.Contains(fid)) return Err(404);
 				if (_s.sent.Contains(fid)) return Err(402);
@@ -832,7 +832,7 @@ namespace GameServer
 			foreach (Present p in ps) { _s.Give(p.info["data"], got); _s.presents.Remove(p); }
 			List<JsonNode> body = new List<JsonNode>(_s.GotNodes(got));
 			body.AddRange(_s.QuestNodes());
-			body.Add(State.Node(T.PRESENT_LIST, T.REMOVE, new JsonArray(ps.Select(p => (JsonNode)new JsonObject { ["idx"] = p.idx }).ToArray())));
+			body.Add(State.Node(Res.PRESENT_LIST, Res.REMOVE, new JsonArray(ps.Select(p => (JsonNode)new JsonObject { ["idx"] = p.idx }).ToArray())));
 			body.AddRange(_s.StatusNodes());
 			return Ok(body.ToArray());
 		}
@@ -844,7 +844,7 @@ namespace GameServer
 			if (!_s.usedCodes.Add("atom:" + code)) return Err(1502);
 			_s.AddPresent(new JsonObject { ["title"] = "活动奖励", ["text"] = "精灵石x5", ["name"] = "运营",
 				["data"] = new JsonObject { ["treasure"] = 2, ["type"] = 5, ["id"] = 0, ["val"] = 5 } });
-			JsonObject o = Ok(State.Node(T.TMP_DATA, T.REPLACE, _s.TmpJson()));
+			JsonObject o = Ok(State.Node(Res.TMP_DATA, Res.REPLACE, _s.TmpJson()));
 			o["msg"] = "获得了活动奖励。\n请在礼物箱中确认";
 			return o;
 		}
@@ -854,7 +854,7 @@ namespace GameServer
 		{
 			if (r.Q("name") != null) { if (!ValidName(r.Q("name"))) return Err(106); _s.name = r.Q("name"); }
 			if (r.Q("hero") != null) { if (!ValidName(r.Q("hero"))) return Err(106); _s.heroName = r.Q("hero"); }
-			return Ok(State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()));
+			return Ok(State.Node(Res.USER_DATA, Res.OVERRIDE, _s.UserJson()));
 		}
 
 		JsonObject Takeover(Request r)
@@ -902,9 +902,9 @@ namespace GameServer
 				["/raid/result"] = RaidResult,
 				["/raid/call"] = r => RaidBoss(r) ? RaidNodes(Ok()) : Err(606),
 				["/raid/record"] = RaidRecord,
-				["/user/help"] = r => Ok(State.Node(T.HELP_LIST, T.REPLACE, _s.FriendListJson(_s.Game["others"].AsArray().Select(o => (int)o["uid"])))),
-				["/user/set_flag"] = r => { _s.clientFlag = r.Int("flag", _s.clientFlag); return Ok(State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson())); },
-				["/user/set_option"] = r => { _s.optionFlag = r.Int("flag", _s.optionFlag); return Ok(State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson())); },
+				["/user/help"] = r => Ok(State.Node(Res.HELP_LIST, Res.REPLACE, _s.FriendListJson(_s.Game["others"].AsArray().Select(o => (int)o["uid"])))),
+				["/user/set_flag"] = r => { _s.clientFlag = r.Int("flag", _s.clientFlag); return Ok(State.Node(Res.USER_DATA, Res.OVERRIDE, _s.UserJson())); },
+				["/user/set_option"] = r => { _s.optionFlag = r.Int("flag", _s.optionFlag); return Ok(State.Node(Res.USER_DATA, Res.OVERRIDE, _s.UserJson())); },
 				["/user/rename"] = Rename,
 				["/user/recover_ap"] = r => RecoverAP(r.Int("type"), 1),
 				["/user/recover_bp"] = r => RecoverBP(r.Int("type"), 2),
@@ -925,14 +925,14 @@ namespace GameServer
 				["/friend/release"] = r => Friend("release", r),
 				["/friend/offer"] = r => Friend("offer", r),
 				["/friend/remove_offer"] = r => Friend("remove_offer", r),
-				["/friend/list"] = r => Ok(State.Node(T.FRIEND_LIST, T.REPLACE, _s.FriendListJson(_s.friends))),
-				["/friend/offered"] = r => Ok(State.Node(T.FRIEND_OFFERED_LIST, T.REPLACE, _s.FriendListJson(_s.offered)), State.Node(T.USER_PARAM, T.REPLACE, _s.UserParamJson())),
-				["/friend/offered_cnt"] = r => Ok(State.Node(T.USER_PARAM, T.REPLACE, _s.UserParamJson())),
+				["/friend/list"] = r => Ok(State.Node(Res.FRIEND_LIST, Res.REPLACE, _s.FriendListJson(_s.friends))),
+				["/friend/offered"] = r => Ok(State.Node(Res.FRIEND_OFFERED_LIST, Res.REPLACE, _s.FriendListJson(_s.offered)), State.Node(Res.USER_PARAM, Res.REPLACE, _s.UserParamJson())),
+				["/friend/offered_cnt"] = r => Ok(State.Node(Res.USER_PARAM, Res.REPLACE, _s.UserParamJson())),
 				["/friend/search"] = FriendSearch,
-				["/present/list"] = r => Ok(State.Node(T.PRESENT_LIST, T.REPLACE, new JsonArray(_s.presents.Select(p => (JsonNode)_s.PresentJson(p)).ToArray()))),
+				["/present/list"] = r => Ok(State.Node(Res.PRESENT_LIST, Res.REPLACE, new JsonArray(_s.presents.Select(p => (JsonNode)_s.PresentJson(p)).ToArray()))),
 				["/present/recv"] = PresentRecv,
-				["/tmp"] = r => Ok(State.Node(T.TMP_DATA, T.REPLACE, _s.TmpJson()), State.Node(T.USER_PARAM, T.REPLACE, _s.UserParamJson())),
-				["/event/data"] = r => Ok(State.Node(T.EVENT_USER_DATA, T.REPLACE, _s.CoverJson())),
+				["/tmp"] = r => Ok(State.Node(Res.TMP_DATA, Res.REPLACE, _s.TmpJson()), State.Node(Res.USER_PARAM, Res.REPLACE, _s.UserParamJson())),
+				["/event/data"] = r => Ok(State.Node(Res.EVENT_USER_DATA, Res.REPLACE, _s.CoverJson())),
 				["/event/opening"] = r => { _s.coverPoint = Math.Max(_s.coverPoint, 0); return Drama((int)_s.Game["cover"]["cover_id"], "opening"); },
 				["/event/opening_drama"] = r => Drama(r.Int("id"), "opening"),
 				["/event/ending_drama"] = r => Drama(r.Int("id"), "ending"),
@@ -945,8 +945,8 @@ namespace GameServer
 					return With(Ok(), "pass_validtime", _s.passValid);
 				},
 				["/user/takeover"] = Takeover,
-				["/user/incentive"] = r => { _s.clientFlag |= 131072; return Ok(State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson())); },
-				["/dev/debug_user/add_stone"] = r => { _s.soulStone += r.Int("add_cnt"); return Ok(State.Node(T.STONE_CNT, T.REPLACE, _s.soulStone)); },
+				["/user/incentive"] = r => { _s.clientFlag |= 131072; return Ok(State.Node(Res.USER_DATA, Res.OVERRIDE, _s.UserJson())); },
+				["/dev/debug_user/add_stone"] = r => { _s.soulStone += r.Int("add_cnt"); return Ok(State.Node(Res.STONE_CNT, Res.REPLACE, _s.soulStone)); },
 				["/dev/debug_user/skip_tutorial"] = r => {
 					int step = Math.Clamp(r.Int("step", 21), 0, 21);
 					// the tutorial's quests as played up to the step: those wholly before it cleared, the next one open (the map's places stay)
@@ -958,7 +958,7 @@ namespace GameServer
 						else _s.quests.Remove(g.Key);
 					}
 					_s.SetTutorial(step);
-					return Ok(Cat(new JsonNode[] { State.Node(T.USER_DATA, T.OVERRIDE, _s.UserJson()) }, _s.QuestNodes()));
+					return Ok(Cat(new JsonNode[] { State.Node(Res.USER_DATA, Res.OVERRIDE, _s.UserJson()) }, _s.QuestNodes()));
 				},
 			};
 		}

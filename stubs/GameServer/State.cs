@@ -9,7 +9,7 @@ using System.Text.Json.Nodes;
 namespace GameServer
 {
 	// RES_TYPE / RES_PROC values of the client's HttpPacketData.cs
-	static class T
+	static class Res
 	{
 		public const int USER_DATA = 0, CARD_LIST = 1, ITEM_LIST = 2, FRIEND_LIST = 3, PLACE_LIST = 4,
 			MAIN_QUEST_LIST = 5, CHARA_QUEST_LIST = 6, OTHER_QUEST_LIST = 7, HELP_LIST = 8, FRIEND_OFFERED_LIST = 9,
@@ -289,7 +289,7 @@ namespace GameServer
 		public IEnumerable<JsonNode> GotNodes(List<Card> got)
 		{
 			if (got.Count == 0) return new JsonNode[0];
-			return new JsonNode[] { Node(T.CARD_LIST, T.APPEND, GotJson(got)), Node(T.GET_CARD_ID, T.APPEND, Arr(got.Select(c => c.id))) };
+			return new JsonNode[] { Node(Res.CARD_LIST, Res.APPEND, GotJson(got)), Node(Res.GET_CARD_ID, Res.APPEND, Arr(got.Select(c => c.id))) };
 		}
 
 		public JsonObject UserJson()
@@ -363,18 +363,18 @@ namespace GameServer
 		public JsonNode[] QuestNodes(bool all = false)
 		{
 			JsonObject cq = Quest((int)Game["cover"]["quest"]);
-			List<JsonNode> nodes = new List<JsonNode> { Node(T.PLACE_LIST, T.REPLACE, new JsonArray(new JsonObject { ["area_id"] = 1, ["place_id"] = Arr(places) },
+			List<JsonNode> nodes = new List<JsonNode> { Node(Res.PLACE_LIST, Res.REPLACE, new JsonArray(new JsonObject { ["area_id"] = 1, ["place_id"] = Arr(places) },
 				new JsonObject { ["area_id"] = (int)cq["area_id"], ["place_id"] = Arr(new[] { (int)cq["place_id"] }) })) };
 			Dictionary<int, string> sent = new Dictionary<int, string>();
-			foreach ((int list, Func<int, bool> of) in new (int, Func<int, bool>)[] { (T.MAIN_QUEST_LIST, t => t == 2 || t == 5),
-				(T.CHARA_QUEST_LIST, t => t == 0 || t == 1), (T.OTHER_QUEST_LIST, t => t != 0 && t != 1 && t != 2 && t != 5) }) {
+			foreach ((int list, Func<int, bool> of) in new (int, Func<int, bool>)[] { (Res.MAIN_QUEST_LIST, t => t == 2 || t == 5),
+				(Res.CHARA_QUEST_LIST, t => t == 0 || t == 1), (Res.OTHER_QUEST_LIST, t => t != 0 && t != 1 && t != 2 && t != 5) }) {
 				JsonArray now = QuestListJson(of);
 				foreach (JsonNode q in now) sent[(int)q["id"]] = q.ToJsonString();
-				if (all) { nodes.Add(Node(list, T.REPLACE, now)); continue; }
+				if (all) { nodes.Add(Node(list, Res.REPLACE, now)); continue; }
 				JsonNode[] changed = now.Where(q => !_sentQuests.TryGetValue((int)q["id"], out string s) || s != q.ToJsonString()).Select(q => q.DeepClone()).ToArray();
 				int[] gone = _sentQuests.Keys.Where(id => of(QuestType(id)) && !quests.ContainsKey(id)).ToArray();
-				if (changed.Length > 0) nodes.Add(Node(list, T.OVERRIDE, new JsonArray(changed)));
-				if (gone.Length > 0) nodes.Add(Node(list, T.REMOVE, new JsonArray(gone.Select(id => (JsonNode)new JsonObject { ["id"] = id }).ToArray())));
+				if (changed.Length > 0) nodes.Add(Node(list, Res.OVERRIDE, new JsonArray(changed)));
+				if (gone.Length > 0) nodes.Add(Node(list, Res.REMOVE, new JsonArray(gone.Select(id => (JsonNode)new JsonObject { ["id"] = id }).ToArray())));
 			}
 			_sentQuests = sent;
 			return nodes.ToArray();
@@ -445,30 +445,30 @@ namespace GameServer
 		public JsonArray AllNodes(bool allQuests = true)
 		{
 			JsonArray b = new JsonArray {
-				Node(T.USER_DATA, T.REPLACE, UserJson()),
-				Node(T.CARD_LIST, T.REPLACE, CardsJson(cards)),
-				Node(T.ITEM_LIST, T.REPLACE, ItemsJson()),
-				Node(T.STONE_CNT, T.REPLACE, soulStone),
-				Node(T.USER_DECK, T.REPLACE, DeckJson()),
-				Node(T.GET_CARD_ID, T.REPLACE, Arr(ownedCard)),
-				Node(T.FRIEND_LIST, T.REPLACE, FriendListJson(friends)),
-				Node(T.FRIEND_OFFERED_LIST, T.REPLACE, FriendListJson(offered)),
-				Node(T.USER_PARAM, T.REPLACE, UserParamJson()),
+				Node(Res.USER_DATA, Res.REPLACE, UserJson()),
+				Node(Res.CARD_LIST, Res.REPLACE, CardsJson(cards)),
+				Node(Res.ITEM_LIST, Res.REPLACE, ItemsJson()),
+				Node(Res.STONE_CNT, Res.REPLACE, soulStone),
+				Node(Res.USER_DECK, Res.REPLACE, DeckJson()),
+				Node(Res.GET_CARD_ID, Res.REPLACE, Arr(ownedCard)),
+				Node(Res.FRIEND_LIST, Res.REPLACE, FriendListJson(friends)),
+				Node(Res.FRIEND_OFFERED_LIST, Res.REPLACE, FriendListJson(offered)),
+				Node(Res.USER_PARAM, Res.REPLACE, UserParamJson()),
 			};
 			foreach (JsonNode n in QuestNodes(allQuests)) b.Add(n);
-			b.Add(Node(T.PRESENT_LIST, T.REPLACE, new JsonArray(presents.Select(p => (JsonNode)PresentJson(p)).ToArray())));
-			b.Add(Node(T.GAME_DATA, T.REPLACE, GameDataJson()));
-			b.Add(Node(T.RAID_BOSS_LIST, T.REPLACE, new JsonArray(RaidJson())));
-			b.Add(Node(T.RAID_USER_DATA, T.REPLACE, new JsonObject { ["smash"] = raidSmash, ["next"] = Math.Max(raidHp, 0) }));
-			b.Add(Node(T.TMP_DATA, T.REPLACE, TmpJson()));
-			b.Add(Node(T.EVENT_USER_DATA, T.REPLACE, CoverJson()));
+			b.Add(Node(Res.PRESENT_LIST, Res.REPLACE, new JsonArray(presents.Select(p => (JsonNode)PresentJson(p)).ToArray())));
+			b.Add(Node(Res.GAME_DATA, Res.REPLACE, GameDataJson()));
+			b.Add(Node(Res.RAID_BOSS_LIST, Res.REPLACE, new JsonArray(RaidJson())));
+			b.Add(Node(Res.RAID_USER_DATA, Res.REPLACE, new JsonObject { ["smash"] = raidSmash, ["next"] = Math.Max(raidHp, 0) }));
+			b.Add(Node(Res.TMP_DATA, Res.REPLACE, TmpJson()));
+			b.Add(Node(Res.EVENT_USER_DATA, Res.REPLACE, CoverJson()));
 			return b;
 		}
 
 		// the player's state after a change of items, stones or status
 		public JsonNode[] StatusNodes()
 		{
-			return new JsonNode[] { Node(T.USER_DATA, T.OVERRIDE, UserJson()), Node(T.ITEM_LIST, T.REPLACE, ItemsJson()), Node(T.STONE_CNT, T.REPLACE, soulStone) };
+			return new JsonNode[] { Node(Res.USER_DATA, Res.OVERRIDE, UserJson()), Node(Res.ITEM_LIST, Res.REPLACE, ItemsJson()), Node(Res.STONE_CNT, Res.REPLACE, soulStone) };
 		}
 
 		// what a reward other than a card gives, by name (Data/itemlist.json): 金币×1000
