@@ -9,13 +9,13 @@ public class CardsShopFriendsTests
 	static T Enter<T>(string scene) where T : Object
 	{
 		Game.ToMap();
-		PanelMainMenu menu = Game.T<PanelMainMenu>();
+		PanelMainMenu menu = Game.Find<PanelMainMenu>();
 		int i = System.Array.IndexOf((string[])Game.Get(menu, "_menuSeqName"), scene);
 		if (i < 0) SequenceManager.ChangeSequence(scene);
 		else menu.SendMessage("SelectMenu", menu._menuButtons[i].gameObject);
 		Game.Settle(scene);
 		Game.Frames(30);
-		return Game.T<T>();
+		return Game.Find<T>();
 	}
 
 	static void Back()
@@ -111,7 +111,7 @@ public class CardsShopFriendsTests
 		Assert.All(mats, mat => Assert.Null(DataManager.user.player.GetCardInfoByIndex(mat)));
 		Assert.Equal(lv + 2, DataManager.user.player.GetCardInfoByIndex(1).lv);
 		Assert.Equal(gold - lv * 200, DataManager.user.player.money);	// base level x 100 per material
-		SeqComposeResult result = Game.T<SeqComposeResult>();
+		SeqComposeResult result = Game.Find<SeqComposeResult>();
 		Assert.DoesNotContain("Exception:", Game.Logged(() => {	// the gauge with its level-up logo, then taps on through the level-up panel
 			Game.Until(() => Game.Get(result, "_state").ToString() == "Wait");
 			Game.Until(() => { Player.Tap(); return Game.Scene == "Compose"; });
@@ -155,8 +155,8 @@ public class CardsShopFriendsTests
 		Assert.True(pt < 10 * DataManager.config.normalgacha_rate);
 		Game.Send("WebViewGacha", "type=0&cnt=10&text=" + System.Uri.EscapeDataString("抽卡"));
 		Game.Send("OnClickOK");
-		Game.Until(() => Game.T<SystemWindow>() != null && Game.T<SystemWindow>()._message.text.EndsWith("(Err:" + (int)DP_RESULT.ERR_GACHA_NOT_ENOUGH_GACHA_P + ")"));
-		Game.T<SystemWindow>().SendMessage("Execute");
+		Game.Until(() => Game.Find<SystemWindow>() != null && Game.Find<SystemWindow>()._message.text.EndsWith("(Err:" + (int)DP_RESULT.ERR_GACHA_NOT_ENOUGH_GACHA_P + ")"));
+		Game.Find<SystemWindow>().SendMessage("Execute");
 		Game.Until(() => Game.Get(lot, "_currentState").ToString() == "ModeSelect");
 		Assert.Equal(pt, DataManager.user.player.gachaPt);
 		Game.Send("WebViewGacha", "type=0&cnt=2&text=" + System.Uri.EscapeDataString("抽卡"));
@@ -185,7 +185,7 @@ public class CardsShopFriendsTests
 	static SeqShop Shop()
 	{
 		SeqShop shop = Enter<SeqShop>("Shop");
-		Game.Until(() => Game.Get(shop, "_state").ToString() == "Select" || Game.T<PanelCommonDialog>() != null);
+		Game.Until(() => Game.Get(shop, "_state").ToString() == "Select" || Game.Find<PanelCommonDialog>() != null);
 		if (Game.Get(shop, "_state").ToString() != "Select") Game.Send("OnClickOK");
 		Game.Until(() => Game.Get(shop, "_state").ToString() == "Select");
 		return shop;
@@ -228,7 +228,7 @@ public class CardsShopFriendsTests
 		coin.gameObject.SendMessage("Select", GameObject.Find("ShopItem_0"));
 		Game.Until(() => coin.GetPanelState() == PanelCoinShop.PanelState.Max);
 		Assert.Equal(stones, DataManager.user.player.soulStone);
-		Assert.Equal("购买失败", Game.T<PanelCommonDialog>()._messageText);
+		Assert.Equal("购买失败", Game.Find<PanelCommonDialog>()._messageText);
 		Game.Send("OnClickOK");
 		Game.Until(() => Game.Get(shop, "_state").ToString() == "Select");
 
@@ -371,7 +371,7 @@ public class CardsShopFriendsTests
 		option.gameObject.SendMessage("OnSubmitUser", user);
 		option.gameObject.SendMessage("OnSubmitHero", hero);
 		option.ReqNameChange();
-		Game.Until(() => Game.T<PanelCommonDialog>() != null && DataManager.user.player.name == user);
+		Game.Until(() => Game.Find<PanelCommonDialog>() != null && DataManager.user.player.name == user);
 		Assert.Equal(hero, DataManager.user.player.heroName);
 		Game.Send("OnClickOK");
 		Game.Frames(10);
@@ -398,7 +398,7 @@ public class CardsShopFriendsTests
 		Assert.Contains("BGM/BGM_TITLE.unity3d", DataManager.file.getNonExistFileList(null, ignore));
 		option.SelectMenu(option._objMenus[8]);
 		Game.Frames(5);
-		if (Game.T<PanelCommonDialog>() != null) Game.Send("OnClickOK");	// first-time explanation
+		if (Game.Find<PanelCommonDialog>() != null) Game.Send("OnClickOK");	// first-time explanation
 		var panel = (PanelDownload)Game.Get(option, "_panelDownload");
 		panel.Download();
 		Game.Until(() => Game.Get(panel, "_opMode").ToString() == "Done");

@@ -28,7 +28,7 @@ public static class Game
 		((System.Text.Json.Nodes.JsonObject)Get(Get(server, "_s"), "Game"))["player"]["cardMax"] = 40;
 		GameScenes.RegisterAll();
 		Application.LoadLevelAsync(GameScenes.Boot);
-		Until(() => Scene == "TitleTop" && Mode(T<SeqTitle>()) == "OBRATOR_World_Select_Wait");
+		Until(() => Scene == "TitleTop" && Mode(Find<SeqTitle>()) == "OBRATOR_World_Select_Wait");
 	}
 
 	// Runs frames until done() holds; fails the test after the given seconds of real time (some of the
@@ -71,8 +71,8 @@ public static class Game
 	{
 		Boot();
 		if (Scene != "TitleTop") { SequenceManager.ChangeSequence("TitleTop"); Settle("TitleTop"); }
-		Until(() => Mode(T<SeqTitle>()) == "OBRATOR_World_Select_Wait" || Mode(T<SeqTitle>()) == "WaitEntry");
-		if (Mode(T<SeqTitle>()) != "WaitEntry") { Send("onWorldSelect"); Until(() => Mode(T<SeqTitle>()) == "WaitEntry"); }
+		Until(() => Mode(Find<SeqTitle>()) == "OBRATOR_World_Select_Wait" || Mode(Find<SeqTitle>()) == "WaitEntry");
+		if (Mode(Find<SeqTitle>()) != "WaitEntry") { Send("onWorldSelect"); Until(() => Mode(Find<SeqTitle>()) == "WaitEntry"); }
 	}
 
 	// A returning player on the map: log-in from the title; a player still in the tutorial has it finished
@@ -86,7 +86,7 @@ public static class Game
 			Send("OnTouchScreen");
 			Until(() => Scene != "TitleTop" && SequenceManager.GetTransitionState() == LoadingTransition.TransitionState.Max);
 			if (DataManager.user.player.tutorial > 20) break;
-			Until(() => Get(T<SeqIntro>(), "_state").ToString() == "NameEntry");
+			Until(() => Get(Find<SeqIntro>(), "_state").ToString() == "NameEntry");
 			bool skipped = false;
 			DataManager.accessor.debugTutorialSkip(r => skipped = true, 21);
 			Until(() => skipped);
@@ -121,7 +121,7 @@ public static class Game
 		return log.ToString();
 	}
 
-	public static T T<T>() where T : UnityEngine.Object
+	public static T Find<T>() where T : UnityEngine.Object
 	{
 		UnityEngine.Object[] all = UnityEngine.Object.FindObjectsOfType(typeof(T));
 		return all.Length == 0 ? null : (T)all[0];

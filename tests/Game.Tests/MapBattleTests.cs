@@ -5,17 +5,17 @@ using Xunit;
 // Jobs 10-14 (map navigation, route treasure, quest start, battle, reward) and the battle's rules.
 public class MapBattleTests
 {
-	static string MapState() { return Game.Get(Game.T<SeqMap>(), "_state").ToString(); }
+	static string MapState() { return Game.Get(Game.Find<SeqMap>(), "_state").ToString(); }
 
 	// The Map scene freshly built at the world map.
 	static void ToWorld()
 	{
 		Game.ToMap();
 		if (SeqMap._currentMapType != SeqMap.MapType.World) {
-			SeqMap old = Game.T<SeqMap>();
+			SeqMap old = Game.Find<SeqMap>();
 			SeqMap.ClearMapStaticValues();
 			SequenceManager.ChangeSequence("Map");
-			Game.Until(() => Game.T<SeqMap>() != null && Game.T<SeqMap>() != old);
+			Game.Until(() => Game.Find<SeqMap>() != null && Game.Find<SeqMap>() != old);
 			Game.Settle("Map");
 		}
 		Game.Until(() => MapState() == "WorldMap");
@@ -26,10 +26,10 @@ public class MapBattleTests
 	{
 		ToWorld();
 		Game.Send("SelectArea", "_areaButtons0");
-		Game.Until(() => MapState() == "AreaMap" && !Game.T<PanelAreaMap>().IsLoadingTexture());
+		Game.Until(() => MapState() == "AreaMap" && !Game.Find<PanelAreaMap>().IsLoadingTexture());
 		GameObject.Find("Landmark_" + place).SendMessage("Tap");
-		Game.Until(() => MapState() == "SelectQuest" && Game.T<PanelTown>().GetCurrentState() == PanelTown.LandmarkState.Update);
-		return Game.T<PanelTown>();
+		Game.Until(() => MapState() == "SelectQuest" && Game.Find<PanelTown>().GetCurrentState() == PanelTown.LandmarkState.Update);
+		return Game.Find<PanelTown>();
 	}
 
 	static QuestListItem[] QuestItems()
@@ -48,7 +48,7 @@ public class MapBattleTests
 		Assert.Equal(1, SeqMap._currentAreaID);
 		Assert.Equal(place, SeqMap._currentTownID);
 		Assert.Equal(SeqMap.MapType.Town, SeqMap._currentMapType);
-		PanelAreaMap area = Game.T<PanelAreaMap>();
+		PanelAreaMap area = Game.Find<PanelAreaMap>();
 		Assert.Equal("起始平原", area._areaName.text);
 		Assert.Equal(new[] { 1, 2, 3 }, new[] { 1, 2, 3 }.Where(p => area.GetLandmarkIcon(p) != null));
 		Assert.Equal(LandmarkIcon.OpenState.Open, area.GetLandmarkIcon(place).GetState());
@@ -83,12 +83,12 @@ public class MapBattleTests
 	// The back key once nothing blocks it (the log-in's news and bonus dialogs, if still open, take it first).
 	static void BackKey()
 	{
-		if (Game.T<PanelWebDialog>() != null) Game.T<PanelWebDialog>().SendMessage("OnClickClose");
+		if (Game.Find<PanelWebDialog>() != null) Game.Find<PanelWebDialog>().SendMessage("OnClickClose");
 		Game.Until(() => {
 			if (DialogUp()) Press(true);
-			return Game.T<PanelWebDialog>() == null && !DialogUp() && !SequenceManager.GetBlockFlag() && SequenceManager.GetTransitionState() == LoadingTransition.TransitionState.Max;
+			return Game.Find<PanelWebDialog>() == null && !DialogUp() && !SequenceManager.GetBlockFlag() && SequenceManager.GetTransitionState() == LoadingTransition.TransitionState.Max;
 		});
-		Game.T<AppInit>().OnAndroidKeyDown("");
+		Game.Find<AppInit>().OnAndroidKeyDown("");
 	}
 
 	[Fact]
@@ -102,16 +102,16 @@ public class MapBattleTests
 		ToWorld();
 		int money = DataManager.user.player.money;
 		Game.Send("SelectArea", "_areaButtons0");
-		Game.Until(() => MapState() == "AreaMap" && !Game.T<PanelAreaMap>().IsLoadingTexture());
-		PanelAreaMap area = Game.T<PanelAreaMap>();
+		Game.Until(() => MapState() == "AreaMap" && !Game.Find<PanelAreaMap>().IsLoadingTexture());
+		PanelAreaMap area = Game.Find<PanelAreaMap>();
 		Assert.Equal(LandmarkIcon.OpenState.InfoOnly, area.GetLandmarkIcon(2).GetState());
 		TargetIcon box = GameObject.Find("TargetIcon_1_2_1").GetComponent<TargetIcon>();
 		Assert.Equal(RouteStepType.Treasure, box.GetTargetType());
 		Assert.Equal(TargetIcon.TargetState.Active, box.GetState());
 		box.SendMessage("OnTap");
 		// the box opens, its item is shown until the player taps
-		Game.Until(() => MapState() == "ItemGetEffect" && Game.Get(Game.T<PanelGetItem>(), "_state").ToString() == "TapWait");
-		Game.T<PanelGetItem>().SendMessage("Tap");
+		Game.Until(() => MapState() == "ItemGetEffect" && Game.Get(Game.Find<PanelGetItem>(), "_state").ToString() == "TapWait");
+		Game.Find<PanelGetItem>().SendMessage("Tap");
 
 		// /quest/treasure: the box's gold, the route's last step done, the next place open
 		Game.Until(() => MapState() == "AreaMap" && area.GetCurrentState() == PanelAreaMap.AreaMapState.Update);
@@ -138,7 +138,7 @@ public class MapBattleTests
 		Game.Until(() => MapState() == "SelectHelper" && GameObject.Find("HelperInfoItem 00") != null);
 
 		// /user/help: friends first, then the others
-		PanelHelperSelect select = Game.T<PanelHelperSelect>();
+		PanelHelperSelect select = Game.Find<PanelHelperSelect>();
 		HelperInfoItem[] helpers = Object.FindObjectsOfType(typeof(HelperInfoItem)).Cast<HelperInfoItem>().OrderBy(h => h.name).ToArray();
 		Assert.Equal(DataManager.battle.helper.Length, helpers.Length);
 		Assert.Equal(helpers.Select(h => !h.GetHelperInfo().isFriend), helpers.Select(h => !h.GetHelperInfo().isFriend).OrderBy(b => b));
@@ -149,7 +149,7 @@ public class MapBattleTests
 		Game.Until(() => select.GetState() == PanelHelperSelect.eHelperSelectState.SelectHelper);
 		helpers[0].SendMessage("OnClickPanel");
 		Assert.Equal(PanelHelperSelect.eHelperSelectState.CheckParty, select.GetState());
-		PanelPartyCheck party = Game.T<PanelPartyCheck>();
+		PanelPartyCheck party = Game.Find<PanelPartyCheck>();
 		// a leftward swipe that begins on the first page's info panel turns to party II
 		Vector2 info = Player.Seen("PartySelItem_0/InfoPanel").Value;
 		Player.Drag(info, new Vector2(info.x - 100f, info.y));
@@ -196,7 +196,7 @@ public class MapBattleTests
 			Call(r => DataManager.accessor.recoverAP(r, DataManager.user.player.item[1] > 0 ? ITEMUSE_TYPE.USE_ITEM : ITEMUSE_TYPE.USE_STONE));
 	}
 
-	static BattleManager Battle() { return Game.T<BattleManager>(); }
+	static BattleManager Battle() { return Game.Find<BattleManager>(); }
 
 	static System.Collections.Generic.List<CharaBehavior> Charas(eCharaType type)
 	{
@@ -293,16 +293,16 @@ public class MapBattleTests
 		SeqReward.CreateNewCardList();
 		SeqReward.AddCardList(card);
 		SequenceManager.ChangeSequence("Reward");
-		Game.Until(() => Game.Scene == "Reward" && Game.T<SeqReward>() != null);
-		SeqReward reward = Game.T<SeqReward>();
+		Game.Until(() => Game.Scene == "Reward" && Game.Find<SeqReward>() != null);
+		SeqReward reward = Game.Find<SeqReward>();
 		RewardedCard shown = reward._rewardedCard;
 		Game.Until(() => Game.Get(reward, "_state").ToString() == "CardWait");
 		Assert.Equal(card.ID, shown.GetCharaID());
 		Assert.NotNull(shown.GetCardTexture());
 		Player.Tap();
 		Game.Until(() => Game.Get(reward, "_state").ToString() == "List");
-		Assert.True(Game.T<PanelGetCardList>().gameObject.activeSelf);
-		Game.T<PanelGetCardList>().SendMessage("OnTapOK");
+		Assert.True(Game.Find<PanelGetCardList>().gameObject.activeSelf);
+		Game.Find<PanelGetCardList>().SendMessage("OnTapOK");
 		Game.Until(() => Game.Scene == "Map");
 		Assert.Equal(0, SeqReward.GetCardListNum());
 		Game.Settle("Map");

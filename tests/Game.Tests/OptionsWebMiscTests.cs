@@ -11,7 +11,7 @@ public class OptionsWebMiscTests
 		Game.ToMap();
 		SequenceManager.ChangeSequence("Option");
 		Game.Settle("Option");
-		return Game.T<PanelOption>();
+		return Game.Find<PanelOption>();
 	}
 
 	// A menu button of PanelOption: its name ends in the option's number.
@@ -20,7 +20,7 @@ public class OptionsWebMiscTests
 	static void BackToMap()
 	{
 		Game.Until(() => !SequenceManager.GetBlockFlag());
-		Game.T<SeqOption>().SendMessage("OnClickBack");
+		Game.Find<SeqOption>().SendMessage("OnClickBack");
 		Game.Settle("Map");
 	}
 
@@ -38,7 +38,7 @@ public class OptionsWebMiscTests
 	{
 		Menu(po, 11);
 		PanelIssueID pi = null;
-		Game.Until(() => (pi = Game.T<PanelIssueID>()) != null && !(bool)Game.Get(pi, "_onLoad") && DataManager.user.account != null);
+		Game.Until(() => (pi = Game.Find<PanelIssueID>()) != null && !(bool)Game.Get(pi, "_onLoad") && DataManager.user.account != null);
 		Game.Frames(1);
 		return pi;
 	}
@@ -74,19 +74,19 @@ public class OptionsWebMiscTests
 	{
 		PanelOption po = ToOption();
 		Menu(po, 5);
-		PanelWebLinks links = Game.T<PanelWebLinks>();
+		PanelWebLinks links = Game.Find<PanelWebLinks>();
 		Assert.NotNull(links);
 		Assert.Equal(new[] { true, true, true, false }, System.Array.ConvertAll(links._linkButtons, b => b.activeSelf)[0..4]);
 		Assert.Equal(new[] { "联系我们", "公告板", "应用商店" }, new[] { links._linkNames[0].text, links._linkNames[1].text, links._linkNames[2].text });
 		links.SendMessage("OnClickLink", links._linkButtons[1]);
-		PanelWebDialog web = Game.T<PanelWebDialog>();
-		WebViewObject page = Game.T<WebViewObject>();
+		PanelWebDialog web = Game.Find<PanelWebDialog>();
+		WebViewObject page = Game.Find<WebViewObject>();
 		Assert.Equal(DataManager.environment.bbs_link_url, page.Url);
 		Assert.Equal("公告板", web._txtTitle.text);
 		web.SendMessage("OnClickClose");
 		Game.Frames(1);
-		Assert.Null(Game.T<PanelWebDialog>());
-		Assert.Null(Game.T<WebViewObject>());
+		Assert.Null(Game.Find<PanelWebDialog>());
+		Assert.Null(Game.Find<WebViewObject>());
 
 		Menu(po, 9);
 		Game.Settle("TitleTop");
@@ -139,7 +139,7 @@ public class OptionsWebMiscTests
 
 		// Leaving mid-way asks first; "yes" drops the unfinished password.
 		Type(pi, pi._firstPass, "abcdef", "SetFirstPassword");
-		Game.T<SeqOption>().SendMessage("OnClickBack");
+		Game.Find<SeqOption>().SendMessage("OnClickBack");
 		Assert.Equal("Option", Game.Scene);
 		Game.OpenDialog("密码的设定尚未完成").SendMessage("OnClickOK");
 		Game.Settle("Map");
@@ -148,7 +148,7 @@ public class OptionsWebMiscTests
 	// The event-window page of the map's cover event (AreaCompState's info button).
 	static WebViewObject OpenCoverPage()
 	{
-		GameObject window = NGUITools.AddChild(Game.T<SeqMap>().gameObject, Resources.Load("2D/Prefab/NetEvent/Panel_Travel_Window") as GameObject);
+		GameObject window = NGUITools.AddChild(Game.Find<SeqMap>().gameObject, Resources.Load("2D/Prefab/NetEvent/Panel_Travel_Window") as GameObject);
 		AreaCompState state = window.GetComponent<AreaCompState>();
 		state.Initialize(null);
 		state.SendMessage("OnTapInfo");
@@ -170,7 +170,7 @@ public class OptionsWebMiscTests
 
 	static void CloseSystemWindow()
 	{
-		Game.T<SystemWindow>().SendMessage("Execute");
+		Game.Find<SystemWindow>().SendMessage("Execute");
 		Game.Until(() => !SystemWindow.isWindowExist);
 	}
 
@@ -197,7 +197,7 @@ public class OptionsWebMiscTests
 		Game.Until(() => Game.Scene == "Event");
 		CoverEvent(0);
 		Assert.Equal(0, DataManager.cover.point);
-		object info = Game.Get(Game.T<SeqEvent>(), "_info");
+		object info = Game.Get(Game.Find<SeqEvent>(), "_info");
 		Assert.Equal(1, ((daDrama)Game.Get(info, "dramaData")).dramaID);
 		Assert.Equal("Map", Game.Get(info, "nextSequence"));
 		Assert.Equal(SeqMap.MapType.Area, SeqMap._currentMapType);
@@ -219,7 +219,7 @@ public class OptionsWebMiscTests
 		SequenceManager.ChangeSequence("Map");
 		Game.Settle("Map");
 		PanelWorldMap world = null;
-		Game.Until(() => (world = Game.T<PanelWorldMap>()) != null && world._coverAreaIcon.activeSelf);
+		Game.Until(() => (world = Game.Find<PanelWorldMap>()) != null && world._coverAreaIcon.activeSelf);
 		Assert.Equal(-1, DataManager.cover.point);
 		world.SendMessage("SelectCoverArea");
 		Game.Settle("Event");
@@ -227,7 +227,7 @@ public class OptionsWebMiscTests
 		Game.Send("Skip");
 		Game.Settle("Map");
 		AreaCompState window = null;
-		Game.Until(() => (window = Game.T<AreaCompState>()) != null);
+		Game.Until(() => (window = Game.Find<AreaCompState>()) != null);
 		Assert.Equal(DataManager.gameinfo.cover.area_id, SeqMap._currentAreaID);
 		Assert.Equal(DataManager.gameinfo.cover.name, window._eventName.text);
 
@@ -237,11 +237,11 @@ public class OptionsWebMiscTests
 		set("feverLv", 1); set("feverEnd", now() + 300); set("stmRefillTime", now() + DataManager.user.player.staminaMax * 480);
 		lock (s) ((int[])Game.Get(s, "item"))[4] = 1;
 		Game.Call(r => DataManager.accessor.updateAllData(r));
-		System.Func<string> state = () => Game.Get(Game.T<SeqMap>(), "_state").ToString();
-		Game.Until(() => state() == "AreaMap" && !Game.T<PanelAreaMap>().IsLoadingTexture());
+		System.Func<string> state = () => Game.Get(Game.Find<SeqMap>(), "_state").ToString();
+		Game.Until(() => state() == "AreaMap" && !Game.Find<PanelAreaMap>().IsLoadingTexture());
 		PanelTown._setQuestEffect = false;	// no clear effect left from an earlier test's quest
 		GameObject.Find("Landmark_" + DataManager.quest.findDigest(160001).place_id).SendMessage("Tap");
-		Game.Until(() => state() == "SelectQuest" && Game.T<PanelTown>().GetCurrentState() == PanelTown.LandmarkState.Update);
+		Game.Until(() => state() == "SelectQuest" && Game.Find<PanelTown>().GetCurrentState() == PanelTown.LandmarkState.Update);
 		GameObject.Find("03_QuestListItem_160001").SendMessage("Execute");
 		PanelCommonDialog ap = null;
 		Game.Until(() => (ap = Game.OpenDialog("使用超耐力果实")) != null);
@@ -264,16 +264,16 @@ public class OptionsWebMiscTests
 		PanelTown._setQuestEffect = true;
 		SequenceManager.ChangeSequence("Map");
 		ItemTreasureBox box = null;
-		Game.Until(() => (box = Game.T<ItemTreasureBox>()) != null);
+		Game.Until(() => (box = Game.Find<ItemTreasureBox>()) != null);
 		Assert.Equal("10", box._getNum.text);
 		Assert.True(box._greatFever.activeSelf);
-		Game.Until(() => Game.T<PanelGetItem>() != null && Game.Get(Game.T<PanelGetItem>(), "_state").ToString() == "TapWait");
-		Game.T<PanelGetItem>().SendMessage("Tap");
+		Game.Until(() => Game.Find<PanelGetItem>() != null && Game.Get(Game.Find<PanelGetItem>(), "_state").ToString() == "TapWait");
+		Game.Find<PanelGetItem>().SendMessage("Tap");
 		PanelFeverEffect fever = null;
-		Game.Until(() => (fever = Game.T<PanelFeverEffect>()) != null && Game.Get(fever, "_animState").ToString() == "Loop");
+		Game.Until(() => (fever = Game.Find<PanelFeverEffect>()) != null && Game.Get(fever, "_animState").ToString() == "Loop");
 		Assert.StartsWith("超绝・进军机会发动！", fever._infoMsg.text);
 		fever.SendMessage("FinishEffect");
-		Game.Until(() => (window = Game.T<AreaCompState>()) != null && window._nullFeverInfo.activeSelf && window._spFever.activeSelf);
+		Game.Until(() => (window = Game.Find<AreaCompState>()) != null && window._nullFeverInfo.activeSelf && window._spFever.activeSelf);
 
 		// its time run out by the game's clock, the fever is gone from the window
 		set("feverEnd", now() + 5);
@@ -322,7 +322,7 @@ public class OptionsWebMiscTests
 	public void Job35_GoingToTheBackgroundSchedulesFullApAndSoulAlerts()
 	{
 		Game.ToMap();
-		AppInit app = Game.T<AppInit>();
+		AppInit app = Game.Find<AppInit>();
 		PlayerInfo p = DataManager.user.player;
 		int flag = p.optionFlag, stm = p.stmRefillTime, pwr = p.pwrRefillTime, now = DataManager.getServerTime();
 		try {
@@ -349,7 +349,7 @@ public class OptionsWebMiscTests
 	public void Rules_RecoveryAlertsOnlyForWhatIsNotFullYet()
 	{
 		Game.ToMap();
-		AppInit app = Game.T<AppInit>();
+		AppInit app = Game.Find<AppInit>();
 		PlayerInfo p = DataManager.user.player;
 		int flag = p.optionFlag, stm = p.stmRefillTime, pwr = p.pwrRefillTime, diff = DataManager.getServerTimeDiff();
 		var calls = AndroidJavaObject.StaticCalls;
@@ -396,8 +396,8 @@ public class OptionsWebMiscTests
 	public void Job36_BackKeyOnTheTitleAsksToQuitAndYesQuits()
 	{
 		Game.ToTitle();
-		AppInit app = Game.T<AppInit>();
-		SeqTitle title = Game.T<SeqTitle>();
+		AppInit app = Game.Find<AppInit>();
+		SeqTitle title = Game.Find<SeqTitle>();
 		app.OnAndroidKeyDown("");
 		Assert.True(SequenceManager.IsAndroidBack());
 		Assert.Contains("要结束游戏吗？", Game.Logged(() => Game.Frames(1)));
@@ -418,7 +418,7 @@ public class OptionsWebMiscTests
 	static T Host<T>() where T : MonoBehaviour
 	{
 		var parent = new GameObject(typeof(T).Name + "Root");
-		parent.transform.parent = Game.T<SeqOption>().transform;
+		parent.transform.parent = Game.Find<SeqOption>().transform;
 		var go = new GameObject(typeof(T).Name);
 		go.SetActive(false);
 		go.transform.parent = parent.transform;
@@ -449,16 +449,16 @@ public class OptionsWebMiscTests
 		foreach (CardInfo c in cards) SeqReward.AddCardList(c);
 		SequenceManager.ChangeSequence("Reward");
 		Game.Settle("Reward");
-		SeqReward reward = Game.T<SeqReward>();
+		SeqReward reward = Game.Find<SeqReward>();
 		Game.Until(() => {
 			string state = Game.Get(reward, "_state").ToString();
 			if (state == "CardWait" || state == "NewComer") Player.Tap();
-			if (reward._panelNewCommer.IsPlayingEvent()) Game.T<EventPlayer>().SendMessage("Next");
+			if (reward._panelNewCommer.IsPlayingEvent()) Game.Find<EventPlayer>().SendMessage("Next");
 			foreach (PanelCommonDialog d in Object.FindObjectsOfType(typeof(PanelCommonDialog)))
 				if (d.gameObject.activeInHierarchy && !(bool)Game.Get(d, "_decided")) { seen.Add(d._titleText + d._messageText); d.SendMessage("OnClickOK"); }
 			return state == "List";
 		});
-		Game.T<PanelGetCardList>().SendMessage("OnTapOK");
+		Game.Find<PanelGetCardList>().SendMessage("OnTapOK");
 		Game.Settle("Map");
 		return seen;
 	}
@@ -539,7 +539,7 @@ public class OptionsWebMiscTests
 		int old = p.clientFlag;
 		p.clientFlag = (int)USER_FLAGS.READ_SHOP_GUIDE;
 		bool closed = false;
-		FirstDesc.ShowFirstDesc(() => closed = true, eFirstDescID.LIMIT_BREAK, Game.T<SeqMap>().gameObject, true);
+		FirstDesc.ShowFirstDesc(() => closed = true, eFirstDescID.LIMIT_BREAK, Game.Find<SeqMap>().gameObject, true);
 		Game.Until(() => ServerFlags() == (int)(USER_FLAGS.READ_SHOP_GUIDE | USER_FLAGS.READ_LIMIT_BREAK));
 		PanelCommonDialog d = Game.OpenDialog("突破了界限的角色");
 		Assert.Equal(PanelCommonDialog.TitleType.TextOnly, d._titleType);
@@ -645,7 +645,7 @@ public class OptionsWebMiscTests
 		SequenceManager.ChangeSequence("CharaChecker");	// the viewer's own scene, with its arrow buttons
 		Game.Settle("CharaChecker");
 		Game.Send("SelectArrow", "Button_R");
-		Assert.Equal("1001", Game.T<CharaChecker>()._inputID.text);
+		Assert.Equal("1001", Game.Find<CharaChecker>()._inputID.text);
 		Game.Send("SelectBack");
 		Game.Settle("Option");
 		BackToMap();

@@ -18,7 +18,7 @@ public class RaidDramaTests
 		SeqMap.ClearMapStaticValues();
 		SequenceManager.ChangeSequence("Map");
 		Game.Settle("Map");
-		SeqMap map = Game.T<SeqMap>();
+		SeqMap map = Game.Find<SeqMap>();
 		Game.Until(() => State(map) == "WorldMap");
 		return map;
 	}
@@ -32,14 +32,14 @@ public class RaidDramaTests
 		bool ended = meanwhile != null;
 		if (ended) meanwhile();
 		Game.Send("SelectArea", "_areaButtons0");
-		Game.Until(() => State(map) == "AreaMap" && !Game.T<PanelAreaMap>().IsLoadingTexture() && Game.Get(map, "_raidBossIcon") != null);
+		Game.Until(() => State(map) == "AreaMap" && !Game.Find<PanelAreaMap>().IsLoadingTexture() && Game.Get(map, "_raidBossIcon") != null);
 		((RaidBossIcon)Game.Get(map, "_raidBossIcon")).SendMessage("Select");
 		Game.Until(() => State(map) == "SelectQuest" && RaidItem() != null
-			&& Game.T<PanelTown>().GetCurrentState() == (ended ? PanelTown.LandmarkState.RaidResult : PanelTown.LandmarkState.Update));
+			&& Game.Find<PanelTown>().GetCurrentState() == (ended ? PanelTown.LandmarkState.RaidResult : PanelTown.LandmarkState.Update));
 		return map;
 	}
 
-	static RaidListItem RaidItem() { return Game.T<RaidListItem>(); }
+	static RaidListItem RaidItem() { return Game.Find<RaidListItem>(); }
 
 	// The server stand-in's player state (the test plays "another device" or resets the boss).
 	internal static void ServerSet(string field, object value)
@@ -82,7 +82,7 @@ public class RaidDramaTests
 	static SystemWindow ErrorWindow()
 	{
 		SystemWindow w = null;
-		Game.Until(() => (w = Game.T<SystemWindow>()) != null && w._message.text.Length > 0);
+		Game.Until(() => (w = Game.Find<SystemWindow>()) != null && w._message.text.Length > 0);
 		return w;
 	}
 
@@ -97,7 +97,7 @@ public class RaidDramaTests
 	{
 		RaidItem().SendMessage("Execute");
 		PanelRaidBossWindow w = null;
-		Game.Until(() => (w = Game.T<PanelRaidBossWindow>()) != null);
+		Game.Until(() => (w = Game.Find<PanelRaidBossWindow>()) != null);
 		w.SendMessage(soulButton);
 		Game.Frames(5);
 	}
@@ -107,11 +107,11 @@ public class RaidDramaTests
 	{
 		PanelHelperSelect hs = null;
 		GameObject helper = null;
-		Game.Until(() => (hs = Game.T<PanelHelperSelect>()) != null && hs.GetState() == PanelHelperSelect.eHelperSelectState.SelectHelper
+		Game.Until(() => (hs = Game.Find<PanelHelperSelect>()) != null && hs.GetState() == PanelHelperSelect.eHelperSelectState.SelectHelper
 			&& (helper = GameObject.Find("HelperInfoItem 00")) != null);
 		helper.SendMessage("OnClickPanel");
 		PanelPartyCheck pc = null;
-		Game.Until(() => (pc = Game.T<PanelPartyCheck>()) != null);
+		Game.Until(() => (pc = Game.Find<PanelPartyCheck>()) != null);
 		Game.Frames(15);
 		pc.SendMessage("OnClickDecide");
 	}
@@ -120,7 +120,7 @@ public class RaidDramaTests
 	static void GiveUpTheBattle()
 	{
 		BattleManager battle = null;
-		Game.Until(() => (battle = Game.T<BattleManager>()) != null && battle.GetBattleSequence() == BattleManager.eBattleSeq.Battle
+		Game.Until(() => (battle = Game.Find<BattleManager>()) != null && battle.GetBattleSequence() == BattleManager.eBattleSeq.Battle
 			&& battle.GetMemberCount(eCharaType.ENEMY, false, false, false, false) > 0);
 		Game.Frames(150);
 		foreach (CharaBehavior p in ((System.Collections.Generic.List<CharaBehavior>)Game.Get(battle, "_aChara")).Where(c => c._type == eCharaType.PLAYER && c.IsAlive()).ToList())
@@ -138,8 +138,8 @@ public class RaidDramaTests
 		SeqEvent.SetDramaInfo(new daDrama { dramaID = 900, chapter = 0, charaList = new[] { "勇者,7015,0", "神官,1003,1" }, opening = opening }, "Map");
 		SequenceManager.ChangeSequence("Event");
 		Game.Settle("Event");
-		Game.Until(() => Game.Get(Game.T<SeqEvent>(), "_state").ToString() == "PlayingDrama");
-		return Game.T<EventPlayer>();
+		Game.Until(() => Game.Get(Game.Find<SeqEvent>(), "_state").ToString() == "PlayingDrama");
+		return Game.Find<EventPlayer>();
 	}
 
 	// A tap that shows the whole line, then one that moves on.
@@ -187,7 +187,7 @@ public class RaidDramaTests
 
 		// back in the raid town, the first attack on the player's own boss asks friends for help
 		PanelRaidBossWindow w = null;
-		Game.Until(() => (w = Game.T<PanelRaidBossWindow>()) != null && w._nullRescue.activeSelf);
+		Game.Until(() => (w = Game.Find<PanelRaidBossWindow>()) != null && w._nullRescue.activeSelf);
 		Assert.Contains(w._friendNames, l => l.gameObject.activeSelf && l.text.StartsWith("阿尔文"));
 		Assert.Contains(((IDictionary)ServerGet("raidAttackers")).Keys.Cast<int>(), uid => uid == DataManager.session.uid);
 		w.SendMessage("OnClickCallFriend");
@@ -273,18 +273,18 @@ public class RaidDramaTests
 			int place = DataManager.map.getAreaInfo(1).places.Where(p => p.enable).SelectMany(p => p.getQuests() ?? new QuestDigest[0])
 				.First(q => q.place_id > 0).place_id;	// a town that has quests
 			Game.Send("SelectArea", "_areaButtons0");
-			Game.Until(() => State(map) == "AreaMap" && !Game.T<PanelAreaMap>().IsLoadingTexture());
+			Game.Until(() => State(map) == "AreaMap" && !Game.Find<PanelAreaMap>().IsLoadingTexture());
 			GameObject.Find("Landmark_" + place).SendMessage("Tap");
 			QuestListItem quest = null;
-			Game.Until(() => State(map) == "SelectQuest" && Game.T<PanelTown>().GetCurrentState() == PanelTown.LandmarkState.Update
-				&& (quest = Game.T<QuestListItem>()) != null);
+			Game.Until(() => State(map) == "SelectQuest" && Game.Find<PanelTown>().GetCurrentState() == PanelTown.LandmarkState.Update
+				&& (quest = Game.Find<QuestListItem>()) != null);
 			quest.SendMessage("Execute");
 			Answer(Dialog("卡牌放置空间不足。"), true);	// 扩充
 			Answer(Dialog("5张　→　"), true);
 			Answer(Dialog("将卡片放置空间扩充至10张了！"), true);
 			Assert.Equal(10, DataManager.user.player.cardMax);
 			Assert.Equal(stones - 1, DataManager.user.player.soulStone);
-			Assert.Equal(PanelTown.LandmarkState.Update, Game.T<PanelTown>().GetCurrentState());	// the quest was not started
+			Assert.Equal(PanelTown.LandmarkState.Update, Game.Find<PanelTown>().GetCurrentState());	// the quest was not started
 		} finally {
 			ServerSet("cardMax", places);
 			Game.Call(r => DataManager.accessor.updateAllData(r));
@@ -373,9 +373,9 @@ public class RaidDramaTests
 		Game.Call(r => DataManager.accessor.getCoverOpeninng((x, d) => r(x)));	// the event joined (its opening seen)
 		SequenceManager.ChangeSequence("Option");
 		Game.Settle("Option");
-		Game.T<PanelOption>().SelectMenu(Game.T<PanelOption>()._objMenus[0]);
-		Game.Until(() => Game.T<PanelScenarioTop>() != null && Game.T<PanelOption>().IsScenarioReady());
-		Assert.True(Game.T<PanelScenarioTop>()._topMenu[2].isEnabled);	// the chronicle
+		Game.Find<PanelOption>().SelectMenu(Game.Find<PanelOption>()._objMenus[0]);
+		Game.Until(() => Game.Find<PanelScenarioTop>() != null && Game.Find<PanelOption>().IsScenarioReady());
+		Assert.True(Game.Find<PanelScenarioTop>()._topMenu[2].isEnabled);	// the chronicle
 		Game.Send("MainStory");
 		Game.Until(() => GameObject.Find("MainMenuItem_000") != null);
 		GameObject.Find("MainMenuItem_000").SendMessage("Select");	// episode 1
@@ -389,37 +389,37 @@ public class RaidDramaTests
 			Assert.NotEmpty(chapters);
 		}
 		// a quest with no drama to show (/quest/drama answers an empty list): the book comes back
-		Game.T<PanelScenario>().PlayQuestDrama(110001);
-		Game.Until(() => !((GameObject)Game.Get(Game.T<PanelScenario>(), "_nullScenariosPanels")).activeSelf);
-		Game.Until(() => ((GameObject)Game.Get(Game.T<PanelScenario>(), "_nullScenariosPanels")).activeSelf && Game.T<PanelDrama>() == null);
+		Game.Find<PanelScenario>().PlayQuestDrama(110001);
+		Game.Until(() => !((GameObject)Game.Get(Game.Find<PanelScenario>(), "_nullScenariosPanels")).activeSelf);
+		Game.Until(() => ((GameObject)Game.Get(Game.Find<PanelScenario>(), "_nullScenariosPanels")).activeSelf && Game.Find<PanelDrama>() == null);
 		System.IO.File.Delete(FileLoader.GetDocumentsPath() + "/drama.data");	// no chapter kept from another test's tutorial: the book asks the server
 		first.SendMessage("Select");
 		PanelDrama drama = null;
 		EventPlayer ep = null;
-		Game.Until(() => (drama = Game.T<PanelDrama>()) != null && (ep = Game.T<EventPlayer>()) != null && ep._dialogTxt.text.Length > 0);
+		Game.Until(() => (drama = Game.Find<PanelDrama>()) != null && (ep = Game.Find<EventPlayer>()) != null && ep._dialogTxt.text.Length > 0);
 		Game.Send("Next");
 		Assert.Equal("前面有魔物！", ep._dialogTxt.text);
 		NextLine(ep);
 		NextLine(ep);	// the first chapter ends, the second "1" follows
 		Game.Until(() => ep._dialogTxt.text.Length > 0 && ep.dramaName == "1");
 		Game.Send("Skip");
-		Game.Until(() => ((GameObject)Game.Get(Game.T<PanelScenario>(), "_nullScenariosPanels")).activeSelf);
+		Game.Until(() => ((GameObject)Game.Get(Game.Find<PanelScenario>(), "_nullScenariosPanels")).activeSelf);
 		Assert.False(drama.gameObject.activeSelf);
 		Assert.NotNull(new dramaDataBase().findDrama(210001));
 
 		// the chronicle: the joined event listed (/user/book cover_list), its ending replayed (/event/ending_drama)
-		Game.T<PanelScenario>().ChangeScenario(PanelScenario.ScenarioType.Chronicle);
+		Game.Find<PanelScenario>().ChangeScenario(PanelScenario.ScenarioType.Chronicle);
 		CampMenuItem ev = null;
 		Game.Until(() => (ev = GameObject.Find("EventMenuItem_000")?.GetComponent<CampMenuItem>()) != null && ev.gameObject.activeInHierarchy);
 		Assert.Null(GameObject.Find("EventMenuItem_001"));
 		ev.SendMessage("Select");
-		Game.Until(() => Game.Get(Game.T<PanelChronicle>(), "_result") != null);
+		Game.Until(() => Game.Get(Game.Find<PanelChronicle>(), "_result") != null);
 		Game.Send("PlayEndingDrama");
 		Game.Until(() => !ep.IsDone() && ep._dialogTxt.text.Length > 0 && ep.dramaName == "0E");
 		Game.Send("Next");
 		Assert.Equal("古龙退回了山里。", ep._dialogTxt.text);
 		Game.Send("Skip");
-		Game.Until(() => ((GameObject)Game.Get(Game.T<PanelScenario>(), "_nullScenariosPanels")).activeSelf);
+		Game.Until(() => ((GameObject)Game.Get(Game.Find<PanelScenario>(), "_nullScenariosPanels")).activeSelf);
 		SequenceManager.ChangeSequence("Map");
 		Game.Settle("Map");
 	}
@@ -498,7 +498,7 @@ public class RaidDramaTests
 			Assert.Equal("0/50000", RaidItem()._txtHP.text.Replace(" ", ""));
 			Answer(Dialog("您所发现的魔神任务已结束"), true);
 			PanelRaidBossWindow w = null;
-			Game.Until(() => (w = Game.T<PanelRaidBossWindow>()) != null && w._txtTitle.text == "讨伐报酬");
+			Game.Until(() => (w = Game.Find<PanelRaidBossWindow>()) != null && w._txtTitle.text == "讨伐报酬");
 			Assert.False(w._nullSoulButtons.activeSelf);
 			Assert.Equal("0/50000", w._txtBossHP.text);
 			Assert.StartsWith("造成的伤害: ", w._txtMessage.text);
@@ -532,11 +532,11 @@ public class RaidDramaTests
 			Assert.Equal(5, DataManager.user.player.powerNow);	// nothing spent
 			CloseErrorWindow(e);	// back to the raid town: to the list, or to the smashed boss's record
 			if (code == 104) {
-				Game.Until(() => State(map) == "SelectQuest" && Game.T<PanelTown>().GetCurrentState() == PanelTown.LandmarkState.Update && RaidItem() != null);
+				Game.Until(() => State(map) == "SelectQuest" && Game.Find<PanelTown>().GetCurrentState() == PanelTown.LandmarkState.Update && RaidItem() != null);
 			} else {
 				Answer(Dialog("您所发现的魔神任务已结束"), true);
 				PanelRaidBossWindow w = null;
-				Game.Until(() => (w = Game.T<PanelRaidBossWindow>()) != null && w._txtTitle.text == "讨伐报酬");
+				Game.Until(() => (w = Game.Find<PanelRaidBossWindow>()) != null && w._txtTitle.text == "讨伐报酬");
 				w.SendMessage("OnClickClose");
 				Game.Until(() => State(map) == "AreaMap");
 			}
@@ -569,7 +569,7 @@ public class RaidDramaTests
 		Game.Call(r => DataManager.accessor.updateAllData(r));
 		SequenceManager.ChangeSequence("Option");
 		Game.Settle("Option");
-		Game.T<PanelOption>().SelectMenu(Game.T<PanelOption>()._objMenus[2]);
+		Game.Find<PanelOption>().SelectMenu(Game.Find<PanelOption>()._objMenus[2]);
 		Func<int, ItemListItem> row = id => UnityEngine.Object.FindObjectsOfType(typeof(ItemListItem)).Cast<ItemListItem>()
 			.FirstOrDefault(i => !i.IsSoulStone() && i.GetItemId() == id);
 		Game.Until(() => row(1) != null);

@@ -20,8 +20,8 @@ public class TitleTutorialTests
 	{
 		Game.ToTitle();
 		Game.Send("OnClickNewGame");
-		Game.Until(() => Game.Scene == "Intro" && Game.T<SeqIntro>() != null && State(Game.T<SeqIntro>()) == "NameEntry");
-		SeqIntro intro = Game.T<SeqIntro>();
+		Game.Until(() => Game.Scene == "Intro" && Game.Find<SeqIntro>() != null && State(Game.Find<SeqIntro>()) == "NameEntry");
+		SeqIntro intro = Game.Find<SeqIntro>();
 		Ok();	// the note about names
 		Game.Until(() => ((GameObject)Game.Get(intro, "_nullTxtInput")).activeSelf);
 		return intro;
@@ -32,7 +32,7 @@ public class TitleTutorialTests
 	// The common dialog once it is up with its OK button.
 	static PanelCommonDialog Dialog()
 	{
-		Func<PanelCommonDialog> d = () => Game.T<PanelCommonDialog>();
+		Func<PanelCommonDialog> d = () => Game.Find<PanelCommonDialog>();
 		Game.Until(() => d() != null && d().gameObject.activeInHierarchy && d()._withOK && d()._messageText != "");
 		return d();
 	}
@@ -81,7 +81,7 @@ public class TitleTutorialTests
 		Game.Boot();
 		SequenceManager.ChangeSequence("TitleTop");
 		Game.Settle("TitleTop");
-		SeqTitle title = Game.T<SeqTitle>();
+		SeqTitle title = Game.Find<SeqTitle>();
 		Game.Until(() => Game.Mode(title) == "OBRATOR_World_Select_Wait");
 		Assert.True((bool)Game.Get(title, "_checkUpdateDone"));
 		Assert.Equal(2, DataManager.worldArea._worldInfo.Length);
@@ -106,8 +106,8 @@ public class TitleTutorialTests
 		// the next title offers the world chosen last
 		SequenceManager.ChangeSequence("TitleTop");
 		Game.Settle("TitleTop");
-		Game.Until(() => Game.Mode(Game.T<SeqTitle>()) == "OBRATOR_World_Select_Wait");
-		Assert.Equal("2", ((worldInfo)Game.Get(Game.T<SeqTitle>(), "_curInfo")).area_code);
+		Game.Until(() => Game.Mode(Game.Find<SeqTitle>()) == "OBRATOR_World_Select_Wait");
+		Assert.Equal("2", ((worldInfo)Game.Get(Game.Find<SeqTitle>(), "_curInfo")).area_code);
 	}
 
 	[Fact]
@@ -136,8 +136,8 @@ public class TitleTutorialTests
 		PlayerPrefs.SetInt("PushRaid", 1);
 		Game.Send("OnClickTransfer");
 		try {
-			Game.Until(() => Game.T<PanelTransAccount>() != null);
-			PanelTransAccount panel = Game.T<PanelTransAccount>();
+			Game.Until(() => Game.Find<PanelTransAccount>() != null);
+			PanelTransAccount panel = Game.Find<PanelTransAccount>();
 			Game.Send("SetID", DataManager.user.account.account);
 			Game.Send("SetPassword", "pass12");
 			Assert.True(panel._btnGameStart.isEnabled);
@@ -152,7 +152,7 @@ public class TitleTutorialTests
 			Game.Settle("Map");
 			Assert.Equal(DataManager.user.player.CheckOptionFlag(OPTION_FLAGS.NOTIFY_RAID_RESCUE) ? 1 : 0, PlayerPrefs.GetInt("PushRaid"));
 		} finally {
-			if (Game.T<PanelTransAccount>() != null) { SequenceManager.ChangeSequence("TitleTop"); Game.Settle("TitleTop"); }
+			if (Game.Find<PanelTransAccount>() != null) { SequenceManager.ChangeSequence("TitleTop"); Game.Settle("TitleTop"); }
 		}
 	}
 
@@ -165,7 +165,7 @@ public class TitleTutorialTests
 		for (int i = 0; i < 2; i++) {
 			if (i == 1) PlayerPrefs.SetString("AtomScheme", link);	// the same link again
 			Game.ToTitle();
-			SeqTitle title = Game.T<SeqTitle>();
+			SeqTitle title = Game.Find<SeqTitle>();
 			Game.Send("OnTouchScreen");
 			Game.Until(() => Game.Mode(title) == "CheckRewardWait");
 			int presents = DataManager.user.player.presentCnt;
@@ -212,7 +212,7 @@ public class TitleTutorialTests
 			Game.ToTitle();
 			Game.Send("OnTouchScreen");
 			Game.Settle("Map");
-			SeqMapTutorial guide = Game.T<SeqMapTutorial>();
+			SeqMapTutorial guide = Game.Find<SeqMapTutorial>();
 			Game.Until(() => guide.GetTutorialState() == SeqMapTutorial.TutorialSeqState.partC);
 			Assert.Equal(Step.TownEvent_IntroToMainQuest, TutorialManager.GetCurrentTutorialStep());
 			Assert.Equal(2, TutorialManager.GetCurrentChapterNo());
@@ -234,12 +234,12 @@ public class TitleTutorialTests
 			Assert.True(p.isNeedReLogin());
 			SequenceManager.ChangeSequence("Map");
 			Game.Settle("Map");
-			Game.Until(() => Game.T<PanelWebDialog>() != null);	// the log-in's news
+			Game.Until(() => Game.Find<PanelWebDialog>() != null);	// the log-in's news
 			Assert.NotEqual(sid, DataManager.session.sid);
 			Assert.False(p.isNeedReLogin());
 			Assert.Null(DataManager.session.news);
 			Game.Send("OnClickClose");
-			Game.Until(() => Game.T<PanelWebDialog>() == null);
+			Game.Until(() => Game.Find<PanelWebDialog>() == null);
 			if (day == 0) {
 				Game.Until(() => Game.OpenDialog("到手！") != null);	// the log-in bonus, the next day's below
 				PanelCommonDialog bonus = Game.OpenDialog("到手！");
@@ -256,7 +256,7 @@ public class TitleTutorialTests
 			sid = DataManager.session.sid;
 		}
 
-		SeqMap map = Game.T<SeqMap>();
+		SeqMap map = Game.Find<SeqMap>();
 		Set(map, "_nextTmpUpdateTime", 0);
 		Game.Until(() => (int)Game.Get(map, "_nextTmpUpdateTime") != 0);
 		Assert.True((int)Game.Get(map, "_nextTmpUpdateTime") > DataManager.getServerTime());
@@ -436,7 +436,7 @@ public class TitleTutorialTests
 			IEnumerator e = wc.WaitAPIResponse(true, true);
 			for (int f = 0; ; f++) {
 				Assert.True(f < 3000, "no end");
-				SystemWindow w = Game.T<SystemWindow>();
+				SystemWindow w = Game.Find<SystemWindow>();
 				if (w != null && !(bool)Game.Get(w, "_decided")) {
 					bool choice = w._btnCancel.gameObject.activeSelf;
 					windows.Add(w._message.text + (choice ? " [重试|放弃]" : " [重试]"));
@@ -536,7 +536,7 @@ public class TitleTutorialTests
 		}
 		Assert.Equal(new[] { "GetFileList", "GetCharaInfo", "GetWeaponList", "GetSkillList", "GetItemList", "GetPlaceInfo",
 			"GetEpisodeData", "GetQuestData", "CheckError", "ShowError" }, seen.Select(x => x.ToString()));
-		SystemWindow w = Game.T<SystemWindow>();
+		SystemWindow w = Game.Find<SystemWindow>();
 		Assert.Equal("维护中", w._message.text);
 		Assert.Equal("重试", w._okMsg.text);
 		w.SendMessage("Execute");
