@@ -190,14 +190,14 @@ namespace GameServer
 		}
 
 		// ---- stamina (AP) and power (souls): kept as the time they are full again ----
-		static int Now2(int refill, int max, int rec)
+		static int CountNow(int refill, int max, int rec)
 		{
 			int t = refill - Now;
 			if (t <= 0) return max;
 			return max - (t + rec - 1) / rec;
 		}
-		public int StaminaNow { get { return Now2(stmRefillTime, staminaMax, ConstInt("stamina_recover")); } }
-		public int PowerNow { get { return Now2(pwrRefillTime, powerMax, ConstInt("power_recover")); } }
+		public int StaminaNow { get { return CountNow(stmRefillTime, staminaMax, ConstInt("stamina_recover")); } }
+		public int PowerNow { get { return CountNow(pwrRefillTime, powerMax, ConstInt("power_recover")); } }
 		public void UseStamina(int n) { stmRefillTime = Math.Max(stmRefillTime, Now) + n * ConstInt("stamina_recover"); }
 		public void UsePower(int n) { pwrRefillTime = Math.Max(pwrRefillTime, Now) + n * ConstInt("power_recover"); }
 
