@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	public static class FrameLoop
 	{
-		internal const float Step_ = 1f / 30f;
+		internal const float StepSeconds = 1f / 30f;
 
 		static readonly List<GameObject> objects = new List<GameObject>();
 		static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -81,8 +81,8 @@ namespace UnityEngine
 		{
 			mainThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
 			Time.frameCount++;
-			Time.unscaled += Step_;
-			Time.scaledDelta = Step_ * Time.timeScale;
+			Time.unscaled += StepSeconds;
+			Time.scaledDelta = StepSeconds * Time.timeScale;
 			Time.now += Time.scaledDelta;
 
 			foreach (MonoBehaviour b in behaviours.ToArray())
@@ -552,9 +552,9 @@ namespace UnityEngine
 	public sealed class Time
 	{
 		internal static int frameCount;
-		internal static float now, unscaled, scaledDelta = FrameLoop.Step_, fixedAccum;
+		internal static float now, unscaled, scaledDelta = FrameLoop.StepSeconds, fixedAccum;
 		internal static bool inFixed;
-		static float _fixedDeltaTime = FrameLoop.Step_;
+		static float _fixedDeltaTime = FrameLoop.StepSeconds;
 		static float _timeScale = 1f;
 
 		public static float deltaTime { get { return inFixed ? _fixedDeltaTime : scaledDelta; } }
@@ -567,7 +567,7 @@ namespace UnityEngine
 		{
 			frameCount = 0;
 			now = unscaled = fixedAccum = 0f;
-			scaledDelta = _fixedDeltaTime = FrameLoop.Step_;
+			scaledDelta = _fixedDeltaTime = FrameLoop.StepSeconds;
 			_timeScale = 1f;
 			inFixed = false;
 		}
