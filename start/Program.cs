@@ -63,7 +63,7 @@ public static class Program
 			Vector2? from = Point(ref rest), to = Point(ref rest);
 			Console.WriteLine(from == null || to == null ? "[start] nothing to drag in " + p[1] : "[start] drag " + Player.Drag(from.Value, to.Value));
 		}
-		else if (p[0] == "skip_tutorial") DataManager.accessor.debugTutorialSkip(r => Console.WriteLine("[start] skip_tutorial: " + r), 21);
+		else if (p[0] == "skip_tutorial") DataManager.accessor.debugTutorialSkip(r => Console.WriteLine("[start] skip_tutorial: " + r), (int)TutorialManager.TutorialStep.Max);
 		else if (p[0] == "title") SequenceManager.ChangeSequence("TitleTop");
 		else if (p[0] == "look") { string rest = p.Length > 1 ? p[1] : null; foreach (string t in Player.Look(Name(ref rest))) Console.WriteLine("[start] " + t); }
 		else if (p[0] == "scene") SequenceManager.ChangeSequence(p[1]);

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
+using Step = TutorialManager.TutorialStep;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -80,15 +81,15 @@ public static class Game
 	public static void ToMap()
 	{
 		Boot();
-		if (Scene == "Map" && DataManager.user.player.tutorial > 20) return;
+		if (Scene == "Map" && DataManager.user.player.tutorial > (int)Step.DirectToPresent) return;
 		for (int i = 0; i < 2; i++) {
 			ToTitle();
 			Send("OnTouchScreen");
 			Until(() => Scene != "TitleTop" && SequenceManager.GetTransitionState() == LoadingTransition.TransitionState.Max);
-			if (DataManager.user.player.tutorial > 20) break;
+			if (DataManager.user.player.tutorial > (int)Step.DirectToPresent) break;
 			Until(() => Get(Find<SeqIntro>(), "_state").ToString() == "NameEntry");
 			bool skipped = false;
-			DataManager.accessor.debugTutorialSkip(r => skipped = true, 21);
+			DataManager.accessor.debugTutorialSkip(r => skipped = true, (int)Step.Max);
 			Until(() => skipped);
 		}
 		Settle("Map");

@@ -10,6 +10,6 @@ public class TitleTests
 		Assert.Equal("Map", Game.Scene);
 		Assert.NotEqual("INVALID", DataManager.session.sid);
 		Assert.NotNull(DataManager.chara.charainfo);
-		Assert.True(DataManager.user.player.tutorial > 20);
+		Assert.True(DataManager.user.player.tutorial > (int)TutorialManager.TutorialStep.DirectToPresent);
 	}
 }

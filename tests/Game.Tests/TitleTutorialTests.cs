@@ -49,7 +49,7 @@ public class TitleTutorialTests
 	static void FinishTutorial()
 	{
 		bool done = false;
-		DataManager.accessor.debugTutorialSkip(r => done = true, 21);
+		DataManager.accessor.debugTutorialSkip(r => done = true, (int)Step.Max);
 		Game.Until(() => done);
 	}
 
