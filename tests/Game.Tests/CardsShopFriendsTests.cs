@@ -126,7 +126,7 @@ public class CardsShopFriendsTests
 		Game.ToMap();
 		long idx = FreeCards(1).Max();
 		CardInfo card = DataManager.user.player.GetCardInfoByIndex(idx);
-		int gold = DataManager.user.player.money, rings = DataManager.user.player.item[13];
+		int gold = DataManager.user.player.money, rings = DataManager.user.player.item[(int)ItemCode.RING_01];
 		SeqCompose seq = Enter<SeqCompose>("Compose");
 		Game.Send("Switch");
 		Game.Frames(30);
@@ -135,7 +135,7 @@ public class CardsShopFriendsTests
 		Game.Send("OnClickOK");
 		Game.Until(() => DataManager.user.player.GetCardInfoByIndex(idx) == null);
 		Assert.Equal(gold + card.sellPrice, DataManager.user.player.money);
-		Assert.Equal(rings + card.GetRingEquvalent(), DataManager.user.player.item[13]);
+		Assert.Equal(rings + card.GetRingEquvalent(), DataManager.user.player.item[(int)ItemCode.RING_01]);
 		Game.Frames(10);
 		Game.Send("OnClickOK");
 		Game.Send("OnClickMap");
@@ -168,13 +168,13 @@ public class CardsShopFriendsTests
 		SequenceManager.ChangeSequence("Map");
 		Back();
 
-		int rings = DataManager.user.player.item[13], fruits = DataManager.user.player.item[1];
+		int rings = DataManager.user.player.item[(int)ItemCode.RING_01], fruits = DataManager.user.player.item[(int)ItemCode.STAMINA_01];
 		lot = Enter<SeqLottery>("Lottery");
 		Game.Until(() => Game.Get(lot, "_currentState").ToString() == "ModeSelect");
 		Game.Send("WebViewToken", "item=1&cnt=2&text=x");
 		Game.Send("OnClickOK");
-		Game.Until(() => DataManager.user.player.item[13] == rings - 2);
-		Assert.Equal(fruits + 2, DataManager.user.player.item[1]);
+		Game.Until(() => DataManager.user.player.item[(int)ItemCode.RING_01] == rings - 2);
+		Assert.Equal(fruits + 2, DataManager.user.player.item[(int)ItemCode.STAMINA_01]);
 		Game.Frames(5);
 		Game.Send("OnClickOK");
 		Game.Send("Back");
@@ -195,7 +195,7 @@ public class CardsShopFriendsTests
 	public void Job23_ShopBuysTwoPhoenixFeathersForStones()
 	{
 		SeqShop shop = Shop();
-		int stones = DataManager.user.player.soulStone, feathers = DataManager.user.player.item[3];
+		int stones = DataManager.user.player.soulStone, feathers = DataManager.user.player.item[(int)ItemCode.REVIVAL_01];
 		ShopItemDesc desc = DataManager.shop.list.First(d => d.goods_id == 3);
 		int bought = desc.bought;
 		// the rows: no limit shows dashes, a limit its remainder
@@ -207,7 +207,7 @@ public class CardsShopFriendsTests
 		Assert.Equal(1 + desc.limit - bought, ((List<DrumRollItem>)Game.Get(drum, "drumRollItemList")).Count);
 		shop.gameObject.SendMessage("OnDecideNum", ((List<DrumRollItem>)Game.Get(drum, "drumRollItemList"))[2]);
 		Game.Send("OnClickOK");
-		Game.Until(() => DataManager.user.player.item[3] == feathers + 2);
+		Game.Until(() => DataManager.user.player.item[(int)ItemCode.REVIVAL_01] == feathers + 2);
 		Assert.Equal(stones - 2 * desc.price, DataManager.user.player.soulStone);
 		Game.Frames(10);
 		Game.Send("OnClickOK");

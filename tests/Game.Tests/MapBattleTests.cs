@@ -193,7 +193,7 @@ public class MapBattleTests
 	static void EnsureAP(int cost)
 	{
 		if (DataManager.user.player.staminaNow < cost)
-			Call(r => DataManager.accessor.recoverAP(r, DataManager.user.player.item[1] > 0 ? ITEMUSE_TYPE.USE_ITEM : ITEMUSE_TYPE.USE_STONE));
+			Call(r => DataManager.accessor.recoverAP(r, DataManager.user.player.item[(int)ItemCode.STAMINA_01] > 0 ? ITEMUSE_TYPE.USE_ITEM : ITEMUSE_TYPE.USE_STONE));
 	}
 
 	static BattleManager Battle() { return Game.Find<BattleManager>(); }
@@ -246,7 +246,7 @@ public class MapBattleTests
 		FingerGestures.Drag(body(player), new Vector2(10f, -2f));
 		Assert.Equal(cell, player._moveTarget);
 		foreach (CharaBehavior p in Charas(eCharaType.PLAYER)) FingerGestures.Drag(body(p), body(p));	// a fighter dragged onto itself shows its range there
-		int revival = DataManager.user.player.item[3], stones = DataManager.user.player.soulStone;
+		int revival = DataManager.user.player.item[(int)ItemCode.REVIVAL_01], stones = DataManager.user.player.soulStone;
 
 		// the party wiped out (as a trap's hit does): the lose panel offers the continue, a revival item before stones
 		Game.Until(() => {	// the reserve that steps in falls too
@@ -256,7 +256,7 @@ public class MapBattleTests
 		Press(true);
 		Game.Until(() => battle.GetBattleSequence() == BattleManager.eBattleSeq.Battle);
 		Assert.Equal(1, battle.GetContinueCount());
-		Assert.Equal(revival > 0 ? revival - 1 : revival, DataManager.user.player.item[3]);
+		Assert.Equal(revival > 0 ? revival - 1 : revival, DataManager.user.player.item[(int)ItemCode.REVIVAL_01]);
 		Assert.Equal(revival > 0 ? stones : stones - 1, DataManager.user.player.soulStone);
 		Assert.All(Charas(eCharaType.PLAYER), p => Assert.Equal(p._param.hpMax, p._param.hp));
 		// the hero (a mana hunter) fells an enemy: a mana gem drops where it fell

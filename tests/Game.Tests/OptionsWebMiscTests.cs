@@ -235,7 +235,7 @@ public class OptionsWebMiscTests
 		System.Func<int> now = RaidDramaTests.Now;
 		System.Action<string, int> set = (f, v) => RaidDramaTests.ServerSet(f, v);
 		set("feverLv", 1); set("feverEnd", now() + 300); set("stmRefillTime", now() + DataManager.user.player.staminaMax * 480);
-		lock (s) ((int[])Game.Get(s, "item"))[4] = 1;
+		lock (s) ((int[])Game.Get(s, "item"))[(int)ItemCode.STAMINA_02] = 1;
 		Game.Call(r => DataManager.accessor.updateAllData(r));
 		System.Func<string> state = () => Game.Get(Game.Find<SeqMap>(), "_state").ToString();
 		Game.Until(() => state() == "AreaMap" && !Game.Find<PanelAreaMap>().IsLoadingTexture());
@@ -247,7 +247,7 @@ public class OptionsWebMiscTests
 		Game.Until(() => (ap = Game.OpenDialog("使用超耐力果实")) != null);
 		Assert.Contains("※进军机会中！", ap._messageText);
 		ap.SendMessage("OnClickOK");
-		Game.Until(() => DataManager.user.player.staminaNow == DataManager.user.player.staminaMax && DataManager.user.player.item[4] == 0);
+		Game.Until(() => DataManager.user.player.staminaNow == DataManager.user.player.staminaMax && DataManager.user.player.item[(int)ItemCode.STAMINA_02] == 0);
 
 		// The event's quest won twice (as MapBattleTests.Win does): event points, a fever, then a great one (past level 3).
 		set("feverEnd", 0);

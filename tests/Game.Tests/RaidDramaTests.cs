@@ -202,11 +202,11 @@ public class RaidDramaTests
 		Game.Boot();
 		FreshBoss(50000);
 		SeqMap map = RaidTown();
-		ServerItemAtLeast(2, 1);
+		ServerItemAtLeast((int)ItemCode.GUTS_01, 1);
 		ServerSet("pwrRefillTime", Now() + 4 * 600);	// one soul left
 		Game.Call(r => DataManager.accessor.updateAllData(r));
 		Assert.Equal(1, DataManager.user.player.powerNow);
-		int fruits = DataManager.user.player.item[2];
+		int fruits = DataManager.user.player.item[(int)ItemCode.GUTS_01];
 
 		AttackWith("OnClickSoul3");
 		PanelCommonDialog d = Dialog("魂力不足");
@@ -214,8 +214,8 @@ public class RaidDramaTests
 		Answer(d, true);	// /user/recover_bp?type=1
 		Game.Until(() => State(map) == "SelectHelper");
 		Assert.Equal(DataManager.user.player.powerMax, DataManager.user.player.powerNow);
-		Assert.Equal(fruits - 1, DataManager.user.player.item[2]);
-		Assert.Equal(fruits - 1, ((int[])ServerGet("item"))[2]);
+		Assert.Equal(fruits - 1, DataManager.user.player.item[(int)ItemCode.GUTS_01]);
+		Assert.Equal(fruits - 1, ((int[])ServerGet("item"))[(int)ItemCode.GUTS_01]);
 		WorldMap();
 	}
 
@@ -226,17 +226,17 @@ public class RaidDramaTests
 	{
 		Game.Boot();
 		FreshBoss(50000);
-		ServerItemAtLeast(5, 1);
+		ServerItemAtLeast((int)ItemCode.GUTS_02, 1);
 		RaidTown();
 		Game.Call(r => DataManager.accessor.updateAllData(r));
-		int power = DataManager.user.player.powerNow, fruits = DataManager.user.player.item[5];
+		int power = DataManager.user.player.powerNow, fruits = DataManager.user.player.item[(int)ItemCode.GUTS_02];
 		AttackWith("OnClickSuperSoul");
 		Answer(Dialog("使用超气合之实，\n开始战斗吗？"), true);
 		DecideHelperAndParty();	// /raid/entry?...&item=1
 		Game.Until(() => Game.Scene == "Battle");
 		Assert.Equal(1.5f, DataManager.battle.raidAttackUp);
 		Assert.Equal(power, DataManager.user.player.powerNow);
-		Assert.Equal(fruits - 1, DataManager.user.player.item[5]);
+		Assert.Equal(fruits - 1, DataManager.user.player.item[(int)ItemCode.GUTS_02]);
 		GiveUpTheBattle();
 		WorldMap();
 	}
@@ -546,14 +546,14 @@ public class RaidDramaTests
 		ServerSet("pwrRefillTime", Now() + 4 * 600);
 		Game.Call(r => DataManager.accessor.updateAllData(r));
 		ServerSet("pwrRefillTime", Now());
-		int fruits = DataManager.user.player.item[2], stones = DataManager.user.player.soulStone;
+		int fruits = DataManager.user.player.item[(int)ItemCode.GUTS_01], stones = DataManager.user.player.soulStone;
 		AttackWith("OnClickSoul3");
 		Answer(Dialog("魂力不足"), true);
 		SystemWindow full = ErrorWindow();
 		Assert.StartsWith("由于魂力已完全恢复，", full._message.text);
 		CloseErrorWindow(full);
 		Game.Until(() => State(map) == "SelectHelper");
-		Assert.Equal(fruits + stones, ((int[])ServerGet("item"))[2] + (int)ServerGet("soulStone"));	// nothing paid
+		Assert.Equal(fruits + stones, ((int[])ServerGet("item"))[(int)ItemCode.GUTS_01] + (int)ServerGet("soulStone"));	// nothing paid
 		WorldMap();
 	}
 
@@ -563,8 +563,8 @@ public class RaidDramaTests
 	public void Job16_ItemListRefillsApAndTellsWhenItIsFull()
 	{
 		Game.ToMap();
-		ServerItemAtLeast(1, 2);
-		ServerItemAtLeast(4, 1);
+		ServerItemAtLeast((int)ItemCode.STAMINA_01, 2);
+		ServerItemAtLeast((int)ItemCode.STAMINA_02, 1);
 		ServerSet("stmRefillTime", Now() + 10 * 480);
 		Game.Call(r => DataManager.accessor.updateAllData(r));
 		SequenceManager.ChangeSequence("Option");
@@ -576,10 +576,10 @@ public class RaidDramaTests
 		int max = DataManager.user.player.staminaMax;
 		Assert.Equal(max - 10, DataManager.user.player.staminaNow);
 
-		int fruits = DataManager.user.player.item[1], supers = DataManager.user.player.item[4];
+		int fruits = DataManager.user.player.item[(int)ItemCode.STAMINA_01], supers = DataManager.user.player.item[(int)ItemCode.STAMINA_02];
 		row(1).SendMessage("OnTap");
 		Answer(Dialog("（现在的AP " + (max - 10) + "/" + max + "）"), true);
-		Game.Until(() => DataManager.user.player.item[1] == fruits - 1);
+		Game.Until(() => DataManager.user.player.item[(int)ItemCode.STAMINA_01] == fruits - 1);
 		Assert.Equal(max, DataManager.user.player.staminaNow);
 		Assert.Equal((fruits - 1) + "个", row(1)._txtNum.text);
 
@@ -592,7 +592,7 @@ public class RaidDramaTests
 		Assert.Contains("进军机会中！", sd._messageText);
 		Assert.DoesNotContain("未发生", sd._messageText);
 		Answer(sd, true);	// /item/use?item=4
-		Game.Until(() => DataManager.user.player.item[4] == supers - 1);
+		Game.Until(() => DataManager.user.player.item[(int)ItemCode.STAMINA_02] == supers - 1);
 		Assert.Equal(max, DataManager.user.player.staminaNow);
 
 		ServerSet("feverEnd", 0);
@@ -604,7 +604,7 @@ public class RaidDramaTests
 		SystemWindow e = ErrorWindow();
 		Assert.Equal("AP已达MAX，\n无法使用道具。", e._message.text);
 		CloseErrorWindow(e);
-		Assert.Equal(fruits - 1, ((int[])ServerGet("item"))[1]);
+		Assert.Equal(fruits - 1, ((int[])ServerGet("item"))[(int)ItemCode.STAMINA_01]);
 		SequenceManager.ChangeSequence("Map");
 		Game.Settle("Map");
 	}
