@@ -522,16 +522,16 @@ public class RaidDramaTests
 		SeqMap map = RaidTown();
 		ServerSet("pwrRefillTime", Now());
 		Game.Call(r => DataManager.accessor.updateAllData(r));
-		foreach (int code in new[] { 104, 603 }) {
-			if (code == 104) ServerSet("pwrRefillTime", Now() + 5 * 600);
+		foreach (DP_RESULT code in new[] { DP_RESULT.ERR_USER_NOT_ENOUGH_POWER, DP_RESULT.ERR_RAID_FINISHED }) {
+			if (code == DP_RESULT.ERR_USER_NOT_ENOUGH_POWER) ServerSet("pwrRefillTime", Now() + 5 * 600);
 			else { ServerSet("pwrRefillTime", Now()); ServerSet("raidHp", 0); }
 			AttackWith("OnClickSoul1");
 			DecideHelperAndParty();
 			SystemWindow e = ErrorWindow();
-			Assert.Equal(code == 104 ? "讨伐魔神所需的魂力不足。\n请重新选择。" : "魔神已全被击败了！", e._message.text);
+			Assert.Equal(code == DP_RESULT.ERR_USER_NOT_ENOUGH_POWER ? "讨伐魔神所需的魂力不足。\n请重新选择。" : "魔神已全被击败了！", e._message.text);
 			Assert.Equal(5, DataManager.user.player.powerNow);	// nothing spent
 			CloseErrorWindow(e);	// back to the raid town: to the list, or to the smashed boss's record
-			if (code == 104) {
+			if (code == DP_RESULT.ERR_USER_NOT_ENOUGH_POWER) {
 				Game.Until(() => State(map) == "SelectQuest" && Game.Find<PanelTown>().GetCurrentState() == PanelTown.LandmarkState.Update && RaidItem() != null);
 			} else {
 				Answer(Dialog("您所发现的魔神任务已结束"), true);
