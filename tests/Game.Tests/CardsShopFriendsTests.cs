@@ -339,7 +339,7 @@ public class CardsShopFriendsTests
 	[Fact]
 	public void Job27_SoundAndPushSettingsAreSavedLocallyAndOnTheServer()
 	{
-		PanelOption option = ((SeqOption)Enter<SeqOption>("Option"))._panelOption;
+		PanelOption option = Enter<SeqOption>("Option")._panelOption;
 		option.SelectMenu(option._objMenus[3]);
 		Game.Frames(10);
 		var sound = (PanelSoundSetting)Game.Get(option, "_panelSoundSetting");
@@ -365,7 +365,7 @@ public class CardsShopFriendsTests
 	[Fact]
 	public void Job28_RenameSetsPlayerAndHeroNamesAndRefusesTooLongOnes()
 	{
-		PanelOption option = ((SeqOption)Enter<SeqOption>("Option"))._panelOption;
+		PanelOption option = Enter<SeqOption>("Option")._panelOption;
 		option.SelectMenu(option._objMenus[4]);
 		string user = DataManager.user.player.name == "玩家甲" ? "玩家乙" : "玩家甲", hero = "勇者乙";
 		option.gameObject.SendMessage("OnSubmitUser", user);
@@ -392,7 +392,7 @@ public class CardsShopFriendsTests
 	[Fact]
 	public void Job29_DownloadAllFetchesEveryMissingBundle()
 	{
-		PanelOption option = ((SeqOption)Enter<SeqOption>("Option"))._panelOption;
+		PanelOption option = Enter<SeqOption>("Option")._panelOption;
 		System.IO.File.Delete(FileLoader.GetDocumentsPath() + "/Bundle/BGM/BGM_TITLE.unity3d");
 		var ignore = new List<string> { "Banner", "RaidBanner" };
 		Assert.Contains("BGM/BGM_TITLE.unity3d", DataManager.file.getNonExistFileList(null, ignore));
