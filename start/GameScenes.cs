@@ -171,8 +171,8 @@ public static class GameScenes
 		foreach (string s in Scenes) {
 			string[] p = s.Split(':');
 			string[] roots = p[1].Split(';');
-			Action<List<GameObject>> setup = p[0] == "Battle" ? Ground : (Action<List<GameObject>>)null;
-			FrameLoop.RegisterScene(p[0], Array.IndexOf(ModelScenes, p[0]) >= 0 ? (Action)(() => { RegisterModels(); BuildScene(roots, setup); }) : () => BuildScene(roots, setup));
+			Action<List<GameObject>> setup = p[0] == "Battle" ? Ground : null;
+			FrameLoop.RegisterScene(p[0], Array.IndexOf(ModelScenes, p[0]) >= 0 ? () => { RegisterModels(); BuildScene(roots, setup); } : () => BuildScene(roots, setup));
 		}
 		foreach (string p in Prefabs) {
 			int i = p.IndexOf('=');

@@ -547,7 +547,7 @@ public class OptionsWebMiscTests
 		d.SendMessage("OnClickOK");
 		Assert.True(closed);
 		p.clientFlag = old;
-		DataManager.accessor.updateUserFlag(r => closed = false, (USER_FLAGS)0);
+		DataManager.accessor.updateUserFlag(r => closed = false, 0);
 		Game.Until(() => !closed);
 	}
 
