@@ -96,7 +96,7 @@ namespace UnityEngine
 			if (original is GameObject) return CopyTree((GameObject)original);
 			if (original is Component) {
 				Component c = (Component)original;
-				GameObject copy = CopyTree(c.gameObject, c, out Component found);
+				CopyTree(c.gameObject, c, out Component found);
 				return found;
 			}
 			var m = (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
