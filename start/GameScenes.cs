@@ -8,7 +8,7 @@ public static class GameScenes
 {
 	public const string Boot = "Boot";
 
-	// Scene name, then its root objects (";" between them), each named after its first component or "Name=components" (reference/flow.md §2).
+	// Scene name, then its root objects (";" between them), each named after its first component or "Name=components".
 	static readonly string[] Scenes = {
 		"TitleTop:SeqTitle", "Intro:SeqIntro", "Map:SeqMap;MapTextureManager;MapBase_Root=NGUIRootCustom;Camera=Camera", "Event:SeqEvent",
 		"Battle:BattleManager;PlayerManager;EnemyManager;InterfaceManager;GroundManager;CameraManager",
@@ -23,7 +23,7 @@ public static class GameScenes
 	// The scenes that show the characters' and weapons' models (a character's info shows its model: Map's helper select, Event, Reward, Party, Compose, Friend, Option's book).
 	static readonly string[] ModelScenes = { "Map", "Event", "Battle", "Reward", "Party", "Compose", "ComposeResult", "Friend", "Option", "CharaChecker", "WeaponChecker" };
 
-	// Prefab path (reference/resources_load.txt) = components of its root; ";child/path=components" for children the code finds by name.
+	// Prefab path = components of its root; ";child/path=components" for children the code finds by name.
 	static readonly string[] Prefabs = {
 		"2D/Prefab/Common/LoadingTransition=LoadingTransition", "2D/Prefab/System/SystemWindow=SystemWindow",
 		"Sound/BGMPlayer=BgmPlayer", "Sound/SEPlayer=SePlayer",
