@@ -7,13 +7,11 @@ public class NGUIColorAnimation : MonoBehaviour
     public Color color = Color.white;
     public bool inheritOnlyAlpha;
 
-    private Color _lastColor;
     private System.Collections.ArrayList _children;
     private bool _updateColor;
 
     private void OnEnable()
     {
-        _lastColor = color;
         _children = null;
 
         // 子を走査してUIWidgetを保持
@@ -71,8 +69,6 @@ public class NGUIColorAnimation : MonoBehaviour
                 }
             }
         }
-
-        _lastColor = color;
     }
 
     private void AddChild(Transform child)
