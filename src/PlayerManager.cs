@@ -225,9 +225,8 @@ public class PlayerManager : MonoBehaviour
 			}
 			
 			// Skips cells already taken in the chosen table; five entries per table and at most
-			// six members (five formed plus helper) share nine cells, so a run past all five of
-			// one table's cells would index out of range. Row index is the table's first number
-			// minus 3, so tables must hold only 3..5 and columns 0..2.
+			// five members (four formed plus helper), so a free cell is always left. Row index is
+			// the table's first number minus 3, so tables must hold only 3..5 and columns 0..2.
 			for( ; posFlag[usedTable[posRoll][0] - 3][usedTable[posRoll][1]]; posRoll++ );
 			posFlag[usedTable[posRoll][0] - 3][usedTable[posRoll][1]] = true;
 			
