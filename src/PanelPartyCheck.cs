@@ -201,8 +201,9 @@ public class PanelPartyCheck : MonoBehaviour
 		}
 
 		int listIdx	= _listIdx[_curPartyIdx];
-		// The stored slot may have no page (-1) because only its sub slots are filled; the current
-		// form index is then used and saved back.
+		// The slot may have no page (-1) when its form is not enabled (outside the tutorial only when
+		// no slot is, as a disabled one was passed over above); the current form index is then used
+		// and saved back.
 		if( listIdx < 0 ){
 			int nowIdx		= DataManager.user.player.nowFormIdx;
 			PlayerPrefs.SetInt("BattlePartyIdx", nowIdx);
