@@ -574,7 +574,10 @@ public class CharaInfo : MonoBehaviour {
 				}
 			}
 			_cardInfo = card;
-			_loadedTexHiRes = null;
+			if( _loadedTexHiRes != null && _cardTex.mainTexture != _loadedTexHiRes ) {
+				Destroy( _loadedTexHiRes );
+				_loadedTexHiRes = null;
+			}
 
 			// カードデータ取得・表示
 			if( card.type == CardType.Chara ) {
@@ -611,6 +614,7 @@ public class CharaInfo : MonoBehaviour {
 	/// <param name="cardTex">カードテクスチャ</param>
 	public void Show(CardInfo card, Texture2D cardTex) {
 		DebugUtils.Log("CharaInfo.Show("+card.ID+", idx = "+card.idx+" )", eDebugLogLevel.Verbose);
+		StopCoroutines();
 		_panelInfo.SetActive( true );
 		_nullCardPara.SetActive( true );
 		_cardTex.mainTexture	= cardTex;
@@ -644,7 +648,10 @@ public class CharaInfo : MonoBehaviour {
 				}
 			}
 			_cardInfo = card;
-			_loadedTexHiRes = null;
+			if( _loadedTexHiRes != null && _cardTex.mainTexture != _loadedTexHiRes ) {
+				Destroy( _loadedTexHiRes );
+				_loadedTexHiRes = null;
+			}
 
 			// カードデータ取得・表示
 			if( card.type == CardType.Chara ) {
@@ -786,8 +793,8 @@ public class CharaInfo : MonoBehaviour {
 	}
 
 	IEnumerator LoadHiResCharaCard() {
-		// The high-resolution texture is loaded once per card. Show clears _loadedTexHiRes when
-		// the card changes, which forces a reload.
+		// The high-resolution texture is loaded once per card. Show destroys and clears
+		// _loadedTexHiRes when another card's texture replaces it, which forces a reload.
 		if(_loadedTexHiRes != null) yield break;
 		SequenceManager.ShowOSProgressIcon( true );
 
