@@ -119,21 +119,21 @@ public class CharaTexManager : MonoBehaviour
 	{
 		// 顔枠.
 		string	faceName = string.Format( "cha_2d_face_{0:D5}", cid );
-		// Only requests textures not already loaded, so the same ID may still be listed twice when
-		// loaded earlier by a different path.
+		// Only requests textures not already loaded, but lists the ID either way, so the getters
+		// find a texture loaded earlier by a different path.
 		if( _pAssetBundleManager.GetObject( typeof( Texture2D ), faceName, null ) == null )
 		{
 			_pAssetBundleManager.LoadRequest( typeof( Texture2D ), "Bundle/Trimmed_BustUp", faceName );
-			_faceData.Add( new CharaTexData( cid, faceName ) );
 		}
+		_faceData.Add( new CharaTexData( cid, faceName ) );
 		
 		// ボディ枠.
 		string	bodyName = string.Format( "cha_2d_whole_{0:D5}", cid );
 		if( _pAssetBundleManager.GetObject( typeof(Texture2D), bodyName, null ) == null )
 		{
 			_pAssetBundleManager.LoadRequest( typeof(Texture2D), "Bundle/Trimmed_Whole", bodyName );
-			_bodyData.Add( new CharaTexData( cid, bodyName ) );
 		}
+		_bodyData.Add( new CharaTexData( cid, bodyName ) );
 	}
 	
 	/**
