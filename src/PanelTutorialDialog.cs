@@ -1495,7 +1495,7 @@ public class PanelTutorialDialog : MonoBehaviour
 				}
 			}
 			
-			next = false;
+			next = ( _mulOutNum == 0 );
 			
 			break;
 			
@@ -1796,8 +1796,8 @@ public class PanelTutorialDialog : MonoBehaviour
 			_eventChara[index] = -1;
 		}
 
-		// Any character command still pending when its tween ends (In, Out, the Dead ones, or each
-		// MulCharaOut slot) advances the row here.
+		// Any character command still pending when its tween ends (In, Out, the Dead ones) advances
+		// the row here; MulCharaOut advances it when the last of its slots has faded.
 		if( _charaCommand != EventParser.Chara_CommandType.Max )
 		{
 			_charaCommand = EventParser.Chara_CommandType.Max;
@@ -1805,6 +1805,17 @@ public class PanelTutorialDialog : MonoBehaviour
 			_curDialogIdx++;
 			
 			SetEvent();
+		}
+		else if( _normalCommand == EventParser.Normal_CommandType.MulCharaOut )
+		{
+			if( --_mulOutNum <= 0 )
+			{
+				_normalCommand = EventParser.Normal_CommandType.Max;
+
+				_curDialogIdx++;
+				
+				SetEvent();
+			}
 		}
 	}
 

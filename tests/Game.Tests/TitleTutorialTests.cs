@@ -216,6 +216,15 @@ public class TitleTutorialTests
 			Game.Until(() => guide.GetTutorialState() == SeqMapTutorial.TutorialSeqState.partC);
 			Assert.Equal(Step.TownEvent_IntroToMainQuest, TutorialManager.GetCurrentTutorialStep());
 			Assert.Equal(2, TutorialManager.GetCurrentChapterNo());
+
+			// the guide's dialog goes on past a row that fades its characters out
+			PanelTutorialDialog dialog = Game.Find<PanelTutorialDialog>();
+			dialog.LoadDramaData(new daDrama { dramaID = 900, chapter = 0, charaList = new[] { "勇者,7015,0" }, opening = new[] { "勇者,7015,你好,L,0", "MulCharaOut,0,L,C,0", "勇者,7015,再见,L,0" } });
+			Game.Until(() => dialog.IsTextureReady());
+			dialog.StartEvent();
+			Game.Frames(30);
+			Player.Tap();
+			Game.Until(() => dialog._dialogTxt.text.StartsWith("再见"));
 		} finally { FinishTutorial(); }
 	}
 
