@@ -539,7 +539,7 @@ public class BattleParam
 		defphysics = charaParam.defphysics;
 		defmagic = charaParam.defmagic;
 		// Entry 0 of skillid is the active skill. The abilities read below start at index 1.
-		atvSkillID = charaParam.skillid[0];
+		atvSkillID = ( charaParam.skillid != null ) ? charaParam.skillid[0] : 0;
 		skillCost = charaParam.skill_cost;
 		skillparam1 = charaParam.skillparam1;
 		skillparam2 = charaParam.skillparam2;
@@ -611,14 +611,15 @@ public class BattleParam
 			return null;
 		}
 
+		skillParameter ret = null;
 		if ( (isHelper == false || isFriend == true) && _listSkill.Count > 0 ) {
 			foreach( skillParameter skillParam in _listSkill ) {
 				if ( skillParam.ability == type && IsEnableAbility ( skillParam, target ) ) {
-					return skillParam;
+					ret = skillParam;
 				}
 			}
 		}
-		return null;
+		return ret;
 	}
 
 	/// <summary>
@@ -653,14 +654,15 @@ public class BattleParam
 			return null;
 		}
 
+		skillParameter ret = null;
 		if ( (isHelper == false || isFriend == true) && _listSkill.Count > 0 ) {
 			foreach( skillParameter skillParam in _listSkill ) {
 				if ( skillParam.ability == type && Constants.GetAttackFlag( (int)skillParam.flag, flag ) && IsEnableAbility ( skillParam, null ) ) {
-					return skillParam;
+					ret = skillParam;
 				}
 			}
 		}
-		return null;
+		return ret;
 	}
 
 	/// <summary>

@@ -328,6 +328,14 @@ public class MapBattleTests
 		var friend = new BattleParam();
 		friend.CreatePlayer(Card(7015), true, true);
 		Assert.Equal(1.1f, friend.GetAbilityAttack(eCharaType.ENEMY, null), 4);
+		// of two abilities of one type, GetAbility gives the first and GetAbilityLast (the wave bonus's) the last
+		int[] skills = Card(7015).skillid;
+		Card(7015).skillid = new[] { 1001, 1004 };	// both always hold
+		var twice = new BattleParam();
+		twice.CreatePlayer(Card(7015), false, false);
+		Card(7015).skillid = skills;
+		Assert.Equal(1001, twice.GetAbility(ABILITY_TYPE.Always, null).skillid);
+		Assert.Equal(1004, twice.GetAbilityLast(ABILITY_TYPE.Always).skillid);
 
 		// attack is a tenth of the card's, half again for a character of the quest played (not for a stranger)
 		QuestDigest last = DataManager.quest.lastPlayedQuest;
@@ -364,6 +372,14 @@ public class MapBattleTests
 		Assert.True(boss.isRaidBoss);
 		Assert.Equal(123, boss.hp);
 		Assert.Equal(5000, boss.hpMax);
+		// a character without a skill list (the list's check after the active skill allows it) is still made
+		charaParameter data = DataManager.chara.get(90001);
+		int[] ids = data.skillid;
+		data.skillid = null;
+		var plain = new BattleParam();
+		try { plain.CreateEnemy(new EnemyInfo { eneid = 90001, attack = 100, hp = 100 }); } finally { data.skillid = ids; }
+		Assert.Equal(0, plain.atvSkillID);
+		Assert.False(plain.haveAbility(ABILITY_TYPE.Always));
 	}
 
 	[Fact]
