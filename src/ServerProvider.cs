@@ -949,7 +949,7 @@ public class ServerProvider : MonoBehaviour
 
 				// ローカルマスターのタイムスタンプを確認
 				Dictionary<string, object> data = localJson as Dictionary<string, object>;
-				if(data.ContainsKey("sv")) {
+				if(data != null && data.ContainsKey("sv")) {
 					localVerTime = int.Parse(data["sv"].ToString());
 				}
 

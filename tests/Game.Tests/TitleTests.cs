@@ -11,5 +11,12 @@ public class TitleTests
 		Assert.NotEqual("INVALID", DataManager.session.sid);
 		Assert.NotNull(DataManager.chara.charainfo);
 		Assert.True(DataManager.user.player.tutorial > (int)TutorialManager.TutorialStep.DirectToPresent);
+
+		// a cached master that no longer parses is fetched again at the next log-in
+		Game.ToTitle();
+		System.IO.File.WriteAllBytes(FileLoader.GetDocumentsPath() + "/charainfo.data", Ionic.Zlib.GZipStream.CompressString("{\"charainfo\": [ }"));
+		Game.Send("OnTouchScreen");
+		Game.Settle("Map");
+		Assert.NotEmpty(DataManager.chara.charainfo);
 	}
 }
