@@ -280,6 +280,9 @@ public class CharaInfo : MonoBehaviour {
 
 		// テクスチャのUVを破棄
 		_cardTex = null;
+		if( _loadedTexHiRes != null ) {
+			Destroy( _loadedTexHiRes );
+		}
 		_loadedTexHiRes = null;
 		// カードTweenを破棄
 		if( _cardTween != null ) {
