@@ -949,7 +949,8 @@ public class ServerProvider : MonoBehaviour
 
 				// ローカルマスターのタイムスタンプを確認
 				Dictionary<string, object> data = localJson as Dictionary<string, object>;
-				if(data != null && data.ContainsKey("sv")) {
+				// Only a cached answer that succeeded counts; an error answer is fetched again.
+				if(data != null && data.ContainsKey("sv") && data.ContainsKey("res") && int.Parse(data["res"].ToString()) == 0) {
 					localVerTime = int.Parse(data["sv"].ToString());
 				}
 

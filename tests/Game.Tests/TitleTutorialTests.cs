@@ -553,5 +553,16 @@ public class TitleTutorialTests
 		Game.Until(() => files.Update() == SettingFiles.State.Done, 20);
 		AppInit.serverErrorMsg = "";
 		Game.Until(() => !SystemWindow.isWindowExist);
+
+		// a master answered with an error, though written to the cache with its version, is fetched again the next time
+		var got = new List<DP_RESULT>();
+		File.Delete(FileLoader.GetDocumentsPath() + "/charainfo.data");
+		using (var srv = new Canned("{\"res\":5,\"text\":\"维护中\"}")) {
+			p.ServerHost = srv.Url;
+			try { DataManager.accessor.getMasterCharaInfo((r, t) => got.Add(r)); Game.Until(() => got.Count == 1); } finally { p.ServerHost = host; }
+		}
+		DataManager.accessor.getMasterCharaInfo((r, t) => { if (t != null) t.Join(); got.Add(r); });
+		Game.Until(() => got.Count == 2);
+		Assert.Equal(new[] { DP_RESULT.ERR_API_MAINTENANCE, DP_RESULT.OK }, got);
 	}
 }
