@@ -527,7 +527,9 @@ public class CharaInfo : MonoBehaviour {
 		AssetBundleManager bundleManager = AssetBundleManager.Get();
 		bool showAtOnce	= true;
 		// The card data is refreshed only when the unique idx or the card ID changes. Re-showing
-		// the same card keeps the loaded texture, model and texts, and shows them at once.
+		// the same card keeps the loaded texture, model and texts, and shows them at once; a card
+		// whose loads Hide stopped before they ended is loaded again.
+		if( _cardTex.mainTexture == _dummyCardTex || ( card.type == CardType.Chara && _charaModel == null ) ) { _cardInfo = null; }
 		if( _cardInfo == null || card.idx != _cardInfo.idx || _cardInfo.ID != card.ID ) {
 			// The texture is reloaded only when the ID changes. Another copy of the same card (a
 			// different idx) reuses the current texture.

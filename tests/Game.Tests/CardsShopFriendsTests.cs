@@ -66,6 +66,16 @@ public class CardsShopFriendsTests
 		var main = (List<CardListItem>)Game.Get(parties, "_listItemsMain");
 		var sub = (List<CardListItem>)Game.Get(parties, "_listItemsSub");
 		long second = main[1].GetCardInfo().idx, reserve = sub[0].GetCardInfo().idx;
+		// a card's details closed before they had loaded are loaded in full when opened again
+		seq.ShowCardInfo(main[0].GetCardInfo());
+		Game.Frames(1);
+		Game.Send("Back");
+		Game.Frames(60);
+		seq.ShowCardInfo(main[0].GetCardInfo());
+		CharaInfo info = Game.Find<CharaInfo>();
+		Game.Until(() => info._nullCardPara.activeSelf && Game.Get(info, "_charaModel") != null);
+		Game.Send("Back");
+		Game.Frames(60);
 		Tap(main[1]);	// the second member and the reserve change places
 		Tap(Card(Game.Get(seq, "_panelCardList"), reserve));
 		Assert.Equal(reserve, main[1].GetCardInfo().idx);
